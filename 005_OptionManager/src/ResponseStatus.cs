@@ -1,0 +1,27 @@
+using SoldeVex;
+
+namespace OptionManager
+{
+    /// <summary>
+    /// Response status.
+    /// </summary>
+    public enum ResponseStatus
+    {
+        /// <summary>
+        /// No dependency.
+        /// </summary>
+        NoDP,
+        /// <summary>
+        /// Dependency, user choice not required.
+        /// </summary>
+        DPUserChoiceNotRequired,
+        /// <summary>
+        /// Dependency, user choice required.
+        /// </summary>
+        DPUserChoiceRequired,
+        /// <summary>
+        /// Feature conflict.
+        /// </summary>
+        Conflict
+    }
+}

@@ -1,0 +1,492 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace OptionManager
+{
+    public partial class RoboticsOption
+    {
+        #region Underlying Methods - To Find The UsageTokenCount
+
+        /// <summary>
+        /// Builds the usage tokens for one option: a Satisfied token holding the full transitive
+        /// AND dependencies, plus OR tokens as Optional or NotSatisfied. Returns null when no
+        /// dependency rule exists for the option.
+        /// </summary>
+        private IEnumerable<Token> ResolveTokens2(Option requested)
+        {
+            List<Token> UsageList = new List<Token>();
+
+            int optionRobotIndex = 0;
+
+            if (requested.GetType() == typeof(RobotOption))
+            {
+                optionRobotIndex = ((RobotOption)requested).RobotIndex;
+            }
+
+            Dependency requestedOptionDependency = GetDependencyRule(ProposeOptionCodeCombinedWithRobotID(
+                requested.OptionID, optionRobotIndex));
+            if (requestedOptionDependency == null)
+            {
+                return null;
+            }
+
+            IEnumerable<string> TokenFeatureList = new List<string>();
+
+            if (requestedOptionDependency.DependencyAndFeatures != null && requestedOptionDependency.DependencyAndFeatures.Count > 0)
+            {
+
+                TokenFeatureList = ExpandDependencies(requestedOptionDependency.DependencyAndFeatures, requestedOptionDependency.DependencyAndFeatures.Count, optionRobotIndex);
+            }
+            // Create a token only when the expansion found something, so an option with no AND
+            // features gets no empty Satisfied token.
+            if (TokenFeatureList.Count() > 0)
+            {
+                UsageList.Add(CreateToken(TokenFeatureList.ToList(), requested));
+            }
+
+            //Look for OR Constraints
+            if (HasDependencyFeatures(requestedOptionDependency))
+            {
+                Token defaul = BuildDependencyToken(requestedOptionDependency, requested);
+                // An OR set that falls wholly inside one conflict rule is NotSatisfied and is
+                // added as it is. Otherwise the set is split against the conflict rules into
+                // partial tokens.
+                if (defaul.TokenState == TokenStatus.Optional)
+                {
+                    UsageList.AddRange(GetConflictTokens(requestedOptionDependency.DependencyORFeatures, requested, true));
+                }
+                if (defaul.TokenState == TokenStatus.NotSatisfied)
+                {
+                    UsageList.Add(defaul);
+                }
+            }
+            // featureBuffer is shared state filled by ExpandDependencies. The token built above
+            // has already copied its IDs, so clearing here only resets the buffer for the next
+            // request. Without this, IDs from one request would leak into the next.
+            featureBuffer.Clear();
+            return UsageList;
+
+        }
+
+        /// <summary>
+        /// Every conflict rule that shares some but not all IDs with the input yields a token
+        /// holding only the shared IDs. If no rule splits the set, the whole input becomes a single
+        /// Optional token.
+        /// </summary>
+        private IEnumerable<Token> GetConflictTokens(ICollection<string> inputOptionIDList, Option reqOption, bool traverseAgain)
+        {
+            List<Token> dep = new List<Token>();
+            List<Conflict> conflictRules = new List<Conflict>();
+
+            foreach (ProductManifestReader manifest in ManifestReaders)
+            {
+                conflictRules.AddRange(manifest.RulesInfo.conflictsDB);
+            }
+
+
+            foreach (var conrule in conflictRules)
+            {
+                List<string> consfeatures = new List<string>(GetConflictFeatureIDList(conrule));
+                if (HasUnmatchedFeatures(consfeatures, inputOptionIDList))
+                {
+                    dep.Add(CreateTokenWithState(consfeatures.ToList().Intersect(inputOptionIDList).ToList(),
+                        reqOption, traverseAgain));
+                }
+            }
+
+            if (dep.Count() == 0)
+            {
+                dep.Add(CreateTokenWithState(inputOptionIDList, reqOption, false));
+            }
+
+            return dep;
+
+        }
+
+        /// <summary>
+        /// True only for a partial overlap. Example: rule {A,B}, input {A,C} gives 1 shared out of
+        /// 2, so true. Input {A,B} gives 2 out of 2, so false. No overlap also gives false.
+        /// </summary>
+        bool HasUnmatchedFeatures(IEnumerable<string> ruleFeatureSet, ICollection<string> optionfeatureset)
+        {
+            int count = ruleFeatureSet.Intersect(optionfeatureset).Count();
+            if (count > 0)
+            {
+                return count < optionfeatureset.Count();
+            }
+            return false;
+        }
+
+
+
+        /// <param name="robotNumber">Robot number can contain value only if 
+        /// derived from a robot option else equal to zero</param>
+        private IEnumerable<string> ExpandDependencies(ICollection<string> inputOptionIDList, int numberOfFeatures, int robotNumber)
+        {
+
+            List<string> retList = new List<string>(inputOptionIDList);
+
+            // Every ID is looked up under the same robot index as the requested option, so
+            // robot-specific rules stay tied to that robot. A zero index means the option is not a
+            // robot option.
+            foreach (string var in inputOptionIDList)
+            {
+                Dependency d1 = GetDependencyRule(ProposeOptionCodeCombinedWithRobotID(var, robotNumber));
+
+                if (d1 != null)
+                {
+                    if (d1.DependencyAndFeatures != null)
+                    {
+                        retList.AddRange(d1.DependencyAndFeatures);
+                    }
+                }
+            }
+            //At end of recursion, return the final feature list
+            if (retList.Distinct().Union(inputOptionIDList.Distinct()).Count() == inputOptionIDList.Distinct().Count())
+            {
+                featureBuffer.AddRange(inputOptionIDList.Distinct());
+                return featureBuffer;
+            }
+            //I dont need to know the number of features
+            return ExpandDependencies(retList, retList.Count(), robotNumber);
+
+        }
+
+        private bool HasDependencyFeatures(Dependency requestedOptionDependency)
+        {
+            Dependency d1 = requestedOptionDependency;
+            if (d1 == null)
+            {
+                return false;
+            }
+            if (d1.DependencyORFeatures != null && d1.DependencyORFeatures.Count > 0)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private Token BuildDependencyToken(Dependency requestedOptionDependency, Option requested)
+        {
+            if (HasConflictWith(requestedOptionDependency.DependencyORFeatures))
+            { return CreateTokenWithState(requestedOptionDependency.DependencyORFeatures, requested, true); }
+            return CreateTokenWithState(requestedOptionDependency.DependencyORFeatures, requested, false);
+
+        }
+
+        private Token CreateTokenWithState(ICollection<string> newCollection, Option requested, bool status)
+        {
+            Token retTok = BuildToken(newCollection, requested);
+
+            retTok.TokenState = status ? TokenStatus.NotSatisfied : TokenStatus.Optional;
+            return retTok;
+        }
+
+        private Token CreateToken(ICollection<string> newCollection, Option requested)
+        {
+            Token retTok = BuildToken(newCollection, requested);
+
+            retTok.TokenState = TokenStatus.Satisfied;
+            return retTok;
+        }
+
+        private Token CreateConflictToken(Conflict conflict, Option requested)
+        {
+            Token retTok = BuildToken(conflict.ConflictFeatures, requested);
+
+            retTok.TokenState = TokenStatus.Conflict;
+            return retTok;
+        }
+
+
+        private Token BuildToken(ICollection<string> newCollection, Option requested)
+        {
+            Token retTok = new Token();
+            foreach (var var in newCollection)
+            {
+                retTok.AddOption(CreateOption(var, requested));
+            }
+            retTok.SetReferenceOption(requested);
+            return retTok;
+        }
+
+        /// <summary>
+        /// For a robot feature, the robot index is passed on when it is positive. With no robot
+        /// index, robot 1 is used. Non-robot features always get zero.
+        /// </summary>
+        private Feature GetFeature(string p, int ro)
+        {
+            int foInRobot;
+
+            if (ro > 0)
+            {
+                var t1 = GetFeatureInformation(p).Classification;
+                foInRobot = t1 == FeatureType.Robot ? ro : 0;
+            }
+            else
+            {
+                foInRobot = GetFeatureInformation(p).Classification == FeatureType.Robot ? 1 : 0;
+            }
+
+            return new Feature(p, foInRobot);
+        }
+
+        private bool IsRobotFeature(string feature)
+        {
+            return GetFeatureInformation(feature).Classification != FeatureType.Robot ? false : true;
+        }
+
+        private string GetFeatureName(string featureID)
+        {
+            return GetFeatureInformation(featureID).Name;
+        }
+
+
+        #endregion
+
+        #region Sub Methods That Test Names and Codes
+
+        bool HasConflictWith(ICollection<string> namesList)
+        {
+            List<Conflict> conflictRules = new List<Conflict>();
+            foreach (ProductManifestReader manifest in ManifestReaders)
+            {
+                conflictRules.AddRange(manifest.RulesInfo.conflictsDB);
+                
+            }
+            foreach (var conrule in conflictRules)
+            {
+                if (ContainsAllFeatures(GetConflictFeatureIDList(conrule), namesList))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+
+        /// <summary>
+        /// True when every option feature appears in the rule. An empty option list counts as
+        /// contained.
+        /// </summary>
+        bool ContainsAllFeatures(IEnumerable<string> ruleFeatures, ICollection<string> optionFeatures)
+        {
+            return optionFeatures.Intersect(ruleFeatures).Count() == optionFeatures.Count();
+        }
+
+        #endregion
+
+        #region Recalulcation Helper Methods
+
+        /// <summary>
+        /// Rebuilds the tokens with fresh options created from the request and drops any token
+        /// whose state, system options and robot options match one already kept. Tokens with no
+        /// options are skipped. Returns null for null input.
+        /// </summary>
+        private IEnumerable<Token> ResolveTokenOptions(IEnumerable<Token> deltaListOfFeatures, Option requested)
+        {
+            if (deltaListOfFeatures == null)
+            {
+                return null;
+            }
+
+            List<Token> UsageList = new List<Token>();
+            Token temp = null;
+            foreach (Token structureToken in deltaListOfFeatures)
+            {
+                bool addstatus = MatchesTokens(structureToken, UsageList);
+
+                if (!addstatus)
+                {
+                    temp = new Token();
+                    if (structureToken.GetOptions().Count() > 0)
+                    {
+                        foreach (var feature in structureToken.GetOptions())
+                        {
+                            Option oneFeature = CreateOption(feature.OptionID, requested);
+                            temp.AddOption(oneFeature);
+                        }
+                        temp.SetReferenceOption(structureToken.GetReferenceOption());
+                        UsageList.Add(temp);
+                        temp.TokenState = structureToken.TokenState;
+                    }
+                }
+            }
+
+            return UsageList;
+        }
+
+        /// <summary>
+        /// Two tokens match when their states are equal and both their system option sets and their
+        /// robot option sets match by distinct count and by intersection.
+        /// </summary>
+        private bool MatchesTokens(Token structureToken, IEnumerable<Token> UsageList)
+        {
+            IEnumerable<Option> tokops = new List<Option>();
+            IEnumerable<Option> currops = new List<Option>();
+
+            IEnumerable<SystemOption> soOps = structureToken.GetSystemOptions();
+            IEnumerable<Option> robops = structureToken.GetRobotsOptions();
+
+            tokops = soOps;
+            currops = robops;
+
+            foreach (Token item in UsageList) 
+            {
+                if (item.TokenState != structureToken.TokenState)
+                {
+                    continue;
+                }
+
+                List<Option> sos = new List<Option>(item.GetSystemOptions());
+                List<Option> ros = new List<Option>(item.GetRobotsOptions());
+
+                if (sos.Distinct().Count() != tokops.Distinct().Count())
+                {
+                    continue;
+                }
+
+                if (sos.Intersect(tokops).Count() != tokops.Count())
+                {
+                    continue;
+                }
+
+                if (ros.Distinct().Count() != currops.Distinct().Count())
+                {
+                    continue;
+                }
+
+                if (ros.Intersect(currops).Count() == currops.Count())
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+
+        #endregion
+
+        #region Set Option Methods
+
+        /// <summary>
+        /// Deselecting an option that is not set is a no-op and answers Ok. If other selected
+        /// options still rely on this one through a Satisfied token, the answer is Recalculate.
+        /// Otherwise the option is removed.
+        /// </summary>
+        public DPResponse UnSetOption(Option inputOption)
+        {
+            Option reqOption = inputOption;
+            ValidateOption(reqOption);
+            DPResponse response = new DPResponse(inputOption);
+
+            if (!ContainsOption(inputOption))
+            {
+                response.DPResponseState = ResponseStatus.Ok;
+                return response;
+            }
+            Token redundancyToken = FindMatchingToken(inputOption);
+
+            if (!tokenCache.Exists(inputOption.OptionID)) 
+            {
+                return ApplyOptionToToken(inputOption, redundancyToken);
+            }
+            if (redundancyToken.GetOptions().Count() > 0)
+            {
+                return ApplyOptionToToken(inputOption, redundancyToken);
+                
+            }
+            // Null is returned when the cache entry exists but holds no tokens.
+            if (tokenCache.Get(inputOption.OptionID).Count() > 0)
+            {
+                return EvaluateOption(inputOption);
+            }
+            return null;
+        }
+
+
+        /// <summary>
+        /// Collects the selected options whose cached Satisfied token contains the requested
+        /// option. Only the first Satisfied token under each key is examined. The cache key is
+        /// rebuilt into an option that matches the request's type.
+        /// </summary>
+        private Token FindMatchingToken(Option requested)
+        {
+            Token redundancyToken = new Token();
+           
+
+            foreach (var itr in tokenCache.Keys())
+            {
+                Token tempToken = tokenCache.Get(itr).FirstOrDefault(x => x.TokenState == TokenStatus.Satisfied);
+
+                if (tempToken == null)
+                {
+                    continue;
+                }
+                if (tempToken.GetOptions().Count() == 0 )
+                {
+                    continue;
+                }
+                if (requested.GetType() == typeof(RobotOption))
+                {
+                    foreach (RobotOption item in tempToken.GetRobotsOptions())
+                    {
+                        if (requested.Equals(item))
+                        {
+                        Option tempOption = CreateOption(itr, requested);
+                        if (ContainsOption(tempOption))
+                        {
+                            redundancyToken.AddOption(tempOption);
+                        }
+                        }
+                    }
+                    continue;
+                }
+                if (requested.GetType() == typeof(SystemOption))
+                {
+                    foreach (SystemOption item in tempToken.GetSystemOptions())
+                    {
+                        if (requested.Equals(item))
+                        {
+                            Option tempOption = CreateOption(itr, requested);
+                            if (ContainsOption(tempOption))
+                            {
+                                redundancyToken.AddOption(tempOption);
+                            }
+                        }
+                    }
+                }
+                
+
+            }
+
+            return redundancyToken;
+        }
+
+        private DPResponse ApplyOptionToToken(Option requested, Token redundancyToken)
+        {
+            DPResponse returnResponse = new DPResponse(requested);
+            int count = redundancyToken.GetOptions().Count();
+
+            // Options that still depend on the request block the removal. The request is reported
+            // as the reference option so the caller knows to recalculate.
+            if (count > 0)
+            {
+                redundancyToken.SetReferenceOption(requested);
+                redundancyToken.TokenState = TokenStatus.Satisfied;
+                returnResponse.DPResponseState = ResponseStatus.Recalculate;
+                returnResponse.AddToken(redundancyToken);
+                return returnResponse;
+            }
+
+            RemoveOption(requested);
+            returnResponse.DPResponseState = ResponseStatus.Ok;
+            return returnResponse;
+        }
+
+        #endregion
+
+    }
+}

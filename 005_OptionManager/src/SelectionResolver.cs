@@ -1,0 +1,586 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace OptionManager {
+	#region SupportmaterialMethods
+
+	static class SelectionResolver {
+        internal static SelectionItems BuildSelections(RoboticsOption ro, Dependency dependency, int featureNumber)
+        {
+            //Create a SelectionItem for return value
+            SelectionItems ret = new SelectionItems();
+
+            //Set default situation
+            ret.Status = SelectionStatus.Ok;
+
+			#region ANDLogic
+
+			//When the selected feature relates to a dependencyand feature, 
+            //every combination of the features in the DependencyAndFeatures list is collected.
+			if (dependency.DependencyAndFeatures.Count > 0) {
+
+                List<Queue<string>> res = GetAllColorDescription(ro, dependency, featureNumber);
+
+				foreach (var queue in res) {
+
+                    Stack<Feature> Stack = new Stack<Feature>();
+
+                    foreach (string featureid in queue) {
+                        Stack.Push(ResolveFeature(ro, featureid, featureNumber));
+                    }
+
+                    DependencySelection ds = new DependencySelection(Stack);
+					// Combinations the licence does not allow are dropped here and never reach the
+					// expansion below.
+					if (ro.HasLicense(ds))
+						ret.DependencySelections.Add(ds);	
+				}
+			}
+			#endregion
+
+			// The AND selections are copied out and the list is cleared. Each one is then expanded
+			// again through GetFeatures, so only the expanded results stay in ret.
+			List<DependencySelection> list = new List<DependencySelection>();
+			foreach (DependencySelection current in ret.DependencySelections) {
+				list.Add(current);
+			}
+            ret.DependencySelections.Clear();
+
+			if (list.Count > 0) {
+				foreach (var dp in list) {
+					// The first feature enumerated from the selection becomes the feature whose
+					// dependency is expanded. The rest are carried as a prefix in featuresStack.
+					string firstString = "";
+					Stack<string> featuresStack = new Stack<string>();
+					foreach (var feature in dp.Selection) {
+						if (string.IsNullOrEmpty(firstString)) {
+							firstString = feature.FeatureId;
+						}
+						else {
+							featuresStack.Push(feature.FeatureId);
+						}
+					}
+					GetFeatures(firstString, ro, featuresStack, featureNumber,ref ret);
+				}
+			}
+
+			#region ORLogic
+
+			//When the selected feature relates to a dependencyor feature, 
+			//each feature in the DependencyORFeatures list is resolved together with the selected feature.
+			if (dependency.DependencyORFeatures.Count > 0) {
+				foreach (string featureid in dependency.DependencyORFeatures) {
+					Stack<string> featuresStack = new Stack<string>();
+					// For OR rules, the dependency's owner feature is paired with each OR
+					// alternative, and each alternative is then resolved on its own.
+					featuresStack.Push(dependency.FeatureId);
+					GetFeatures(featureid, ro, featuresStack, featureNumber, ref ret);
+				}
+			}
+
+			#endregion
+
+			return ret;
+		}
+        /// <summary>
+        /// This function is used to determine the result of feature selection.
+        /// If the given feature has no dependency, the features of the stack and the given feature form one selection.
+        /// Otherwise every combination of its and features is added, and each of its or features is resolved further.
+        /// </summary>
+        /// <param name="firstString"></param>
+        /// <param name="ro"></param>
+        /// <param name="featuresStack"></param>
+        /// <param name="featureNumber"></param>
+        /// <param name="ret"></param>
+		private static void GetFeatures(string firstString, RoboticsOption ro, Stack<string> featuresStack, int featureNumber, ref SelectionItems ret) {
+			//From the option manager, select the dependency which relates to feature id named firstString.
+			//If the dependency is null, which means firstString does not has any restriction.
+            Dependency dependency = ro.GetDependency(firstString, featureNumber);
+
+			#region condition1
+
+			// A feature with no rules completes the selection: the prefix plus this feature, kept
+			// only if licensed.
+			if (dependency == null) {
+				Stack<Feature> stack = new Stack<Feature>();
+				foreach (string featureid in featuresStack) {
+					stack.Push(ResolveFeature(ro, featureid, featureNumber));
+				}
+				stack.Push(ResolveFeature(ro, firstString, featureNumber));
+				DependencySelection dependencystack = new DependencySelection(stack);
+                if (ro.HasLicense(dependencystack))
+					ret.DependencySelections.Add(dependencystack);
+                return;
+			}
+			#endregion
+
+            #region condition2
+
+            //This situation means firstString relates to multiple features.
+            if (dependency.DependencyAndFeatures.Count > 0) {
+                List<Queue<string>> res = GetAllColorDescription(ro, dependency, featureNumber);
+                foreach (var queue1 in res) {
+                    Stack<Feature> stack = new Stack<Feature>();
+                    foreach (string featureid in featuresStack) {
+                        stack.Push(ResolveFeature(ro, featureid, featureNumber));
+                    }
+                    foreach (string featureID1 in queue1) {
+                        stack.Push(ResolveFeature(ro, featureID1, featureNumber));
+                    }
+                    DependencySelection dependencyStack = new DependencySelection(stack);
+					if (ro.HasLicense(dependencyStack))
+						ret.DependencySelections.Add(dependencyStack);
+				}
+			}
+			#endregion
+
+			#region condition3
+
+			//The situation where conflicted features are in the list of DependencyORFeatures
+			if (dependency.DependencyORFeatures.Count > 0) {
+				List<Feature> featureList = new List<Feature>();
+				foreach (string orid in dependency.DependencyORFeatures) {
+					featureList.Add(ResolveFeature(ro, orid, featureNumber));
+				}
+
+                //If the selected feature relates to serveral feature in the DependencyORFeatures list,
+                //The codes are going to find out all possibilities. 
+                for (int i = 0; i < featureList.Count; i = i + 1) {
+                    Stack<Feature> stack1 = new Stack<Feature>();
+                    foreach (string featureid in featuresStack) {
+                        stack1.Push(ResolveFeature(ro, featureid, featureNumber));
+                    }
+                    // The owner is pushed before the OR choice so that the OR choice is on top.
+                    // ResolveNestedSelection peeks at the top to find the next dependency.
+                    stack1.Push(ResolveFeature(ro, dependency.FeatureId, featureNumber));
+                    stack1.Push(featureList[i]);
+                    ResolveNestedSelection(ref ret, ro, stack1, featureNumber);
+				}
+			}
+			#endregion
+		}
+
+		private static void ResolveNestedSelection(ref SelectionItems ret, RoboticsOption ro, Stack<Feature> featureStack, int featureNumber) {
+			// The top of the stack is the most recently chosen feature. Its own rules decide how
+			// the selection grows.
+			Dependency dependency = ro.GetDependency(featureStack.Peek().FeatureId, featureNumber);
+
+			if (dependency == null) {
+				DependencySelection selection = new DependencySelection(featureStack);
+				if (ro.HasLicense(selection))
+					ret.DependencySelections.Add(selection);
+				return;
+			}
+
+			if (dependency.DependencyAndFeatures.Count > 0) {
+				foreach (var queue in GetAllColorDescription(ro, dependency, featureNumber)) {
+					// This variable refers to the same stack instance as featureStack, so the Pop
+					// and the Pushes below change featureStack itself.
+					Stack<Feature> featurestacktmp = featureStack;
+					// This removes the feature that was peeked above. Each AND combination starts
+					// with dependency.FeatureId, which is that same feature, so it goes back on
+					// top as part of the combination.
+					featurestacktmp.Pop();
+					foreach (string conflictids in queue) {
+						featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
+					}
+					DependencySelection ds = new DependencySelection(featurestacktmp);
+					if (ro.HasLicense(ds))
+						ret.DependencySelections.Add(ds);
+				}
+			}
+
+			if (dependency.DependencyORFeatures.Count > 0) {
+				foreach (string orfeature in dependency.DependencyORFeatures) {
+
+					//get the dependency relevant to the specific or feature.
+					Dependency ncDependency = ro.GetDependency(orfeature, featureNumber);
+
+					#region Conflictsolved
+
+					if (ncDependency == null) {
+						// The OR feature is pushed onto the shared stack and is not popped
+						// afterwards, so later OR features in this loop are added on top of it.
+						featureStack.Push(ResolveFeature(ro, orfeature, featureNumber));
+						DependencySelection ds = new DependencySelection(featureStack);
+						if (ro.HasLicense(ds))
+							ret.DependencySelections.Add(ds);
+					}
+					#endregion
+
+					#region ConflictedSituation
+					else {
+						if (ncDependency.DependencyAndFeatures.Count > 0) {
+							List<Queue<string>> res1 = GetAllColorDescription(ro, ncDependency, featureNumber);
+							foreach (var queue1 in res1) {
+								// This variable refers to the same stack instance as featureStack,
+								// so features pushed for one combination stay there for the next
+								// one and for later OR features.
+								Stack<Feature> featurestacktmp = featureStack;
+								foreach (string conflictids in queue1) {
+									featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
+								}
+								DependencySelection ds = new DependencySelection(featurestacktmp);
+								if (ro.HasLicense(ds))
+									ret.DependencySelections.Add(ds);
+							}
+						}
+
+						if (ncDependency.DependencyORFeatures.Count > 0) {
+							List<Feature> orFearurList = new List<Feature>();
+							foreach (string namelist in ncDependency.DependencyORFeatures) {
+								orFearurList.Add(ResolveFeature(ro, namelist, featureNumber));
+							}
+							for (int i = 0; i < orFearurList.Count; i = i + 1) {
+								// Each OR alternative is pushed without popping the previous one,
+								// so each selection in this loop contains all the alternatives
+								// pushed before it.
+								featureStack.Push(orFearurList[i]);
+								DependencySelection ds = new DependencySelection(featureStack);
+								if (ro.HasLicense(ds))
+									ret.DependencySelections.Add(ds);
+							}
+						}
+					}
+					#endregion
+				}
+			}
+		}
+
+        /// <summary>
+        /// Creates the feature for the given id with the robot number it belongs to.
+        /// </summary>
+        /// <param name="ro"></param>
+        /// <param name="id"></param>
+        /// <param name="featureNumber"></param>
+        /// <returns></returns>
+        internal static Feature ResolveFeature(RoboticsOption ro, string id, int featureNumber) {
+
+            FeatureType fuc = ro.GetFeatureInformation(id).Classification;
+
+            // System features always get robot number 0, whatever featureNumber is passed.
+            if (fuc == FeatureType.system) {
+                return new Feature(id, 0);
+            }
+
+            // A non-zero featureNumber takes precedence over any robot number already selected for
+            // this id.
+            if (featureNumber != 0) {
+                return new Feature(id, featureNumber);
+            }
+
+            // The id is matched case-insensitively using the invariant culture. The first match's
+            // robot number is reused, and if there is no match the robot number falls back to 1.
+            Feature feature = ro.SelectedFeatures.FirstOrDefault(f => f.FeatureId.ToLower(CultureInfo.InvariantCulture) == id.ToLower(CultureInfo.InvariantCulture));
+            if (feature != null) {
+                return new Feature(id, feature.RobotNumber);
+            }
+
+            return new Feature(id, 1);
+        }
+
+        /// <summary>
+        /// This builds candidate queues from the AND closure of the dependency, following nested
+        /// AND rules down to three levels below it. OR rules are expanded from the innermost level
+        /// outward, and each outer level multiplies the queues built by the inner one. Example: A
+        /// ANDs B, and B ORs {C, D}. colorQueue becomes [A,B], lists becomes [A,B,C] and [A,B,D],
+        /// and the result is [A,B,C], [A,B,D], [A,B]. The plain colorQueue is always added, and it
+        /// is never empty because it starts with dependency.FeatureId.
+        /// </summary>
+        private static List<Queue<string>> GetAllColorDescription(RoboticsOption ro, Dependency dependency, int robotnum) {
+
+			List<Queue<string>> res = new List<Queue<string>>();
+			List<Queue<string>> lists = new List<Queue<string>>();
+			List<Queue<string>> andFeatureQueue = new List<Queue<string>>();
+			List<Queue<string>> orFeatureQueue = new List<Queue<string>>();
+
+			bool useorfeature = false;
+			bool useLists = false;
+			bool useAndFeature = false;
+			bool useORStack = false;
+
+			Queue<string> colorQueue = new Queue<string>();
+			// colorQueue is filled while OR expansions read from it. MethodLevel clones its input,
+			// so queues built earlier keep the contents the queue had at that moment.
+			colorQueue.Enqueue(dependency.FeatureId);
+
+			#region Andfeatire
+            //Situation that selected feature and features in the DependencyAndFeature list conflict each other.
+			foreach (var andfeature in dependency.DependencyAndFeatures) {
+				colorQueue.Enqueue(andfeature);
+				Dependency dependency1 = ro.GetDependency(andfeature, robotnum);
+
+				if (dependency1 == null)
+					continue;
+
+				//there are nested dependers.
+				foreach (var andfeature0 in dependency1.DependencyAndFeatures) {
+					colorQueue.Enqueue(andfeature0);
+					Dependency dependency2 = ro.GetDependency(andfeature0, robotnum);
+
+					if (dependency2 == null)
+						continue;
+
+					foreach (var andfeature1 in dependency2.DependencyAndFeatures) {
+						colorQueue.Enqueue(andfeature1);
+						Dependency dependency3 = ro.GetDependency(andfeature1, robotnum);
+
+						if (dependency3 == null)
+							continue;
+
+						foreach (var andfeature2 in dependency3.DependencyAndFeatures) {
+							colorQueue.Enqueue(andfeature2);
+						}
+						if (dependency3.DependencyORFeatures.Count > 0) {
+							useORStack = true;
+							orFeatureQueue = MethodLevel(ro, dependency3, colorQueue);
+						}
+					}
+
+					if (dependency2.DependencyORFeatures.Count > 0) {
+						useAndFeature = true;
+						// When a deeper level produced OR queues, this level expands each of them
+						// instead of the plain colorQueue, so both choices appear together in the
+						// results.
+						if (useORStack) {
+							foreach (var oo in orFeatureQueue) {
+								andFeatureQueue.AddRange(MethodLevel(ro, dependency2, oo));
+							}
+						}
+						else {
+							andFeatureQueue = MethodLevel(ro, dependency2, colorQueue);
+						}
+					}
+				}
+
+				if (dependency1.DependencyORFeatures.Count > 0) {
+					useLists = true;
+					if (useAndFeature) {
+						foreach (var qq in andFeatureQueue) {
+							lists.AddRange(MethodLevel(ro, dependency1, qq));
+						}
+					}
+					else {
+						lists = MethodLevel(ro, dependency1, colorQueue);
+					}
+				}
+			}
+			#endregion
+
+			#region Orfeature
+			if (dependency.DependencyORFeatures.Count > 0) {
+				useorfeature = true;
+				if (useLists) {
+					foreach (var qq in lists) {
+						res.AddRange(MethodLevel(ro, dependency, qq));
+					}
+				}
+				else {
+					res = MethodLevel(ro, dependency, colorQueue);
+				}
+			}
+			#endregion
+
+			#region resCondition
+			if (useorfeature) {
+				if (colorQueue.Count() != 0) {
+					res.Add(colorQueue);
+				}
+				return res;
+			}
+			if (useLists) {
+				if (colorQueue.Count() != 0) {
+					res.Add(colorQueue);
+				}
+				res.AddRange(lists);
+				return res;
+			}
+			if (useAndFeature) {
+				if (colorQueue.Count() != 0) {
+					res.Add(colorQueue);
+				}
+				res.AddRange(andFeatureQueue);
+				return res;
+			}
+			if (useORStack) {
+				if (colorQueue.Count() != 0) {
+					res.Add(colorQueue);
+				}
+				res.AddRange(orFeatureQueue);
+				return res;
+			}
+			res.Add(colorQueue);
+			return res;
+			#endregion
+		}
+
+        /// <summary>
+        /// This branches the queue once per OR feature, using a fresh clone each time so branches
+        /// do not share state. A branch is skipped when the OR feature conflicts with something
+        /// already in the queue, unless the feature itself is already there. Example: first =
+        /// [A,B], OR {C,D}, and D conflicts with B. The result is only [A,B,C], and only if the
+        /// licence allows it.
+        /// </summary>
+        private static List<Queue<string>> MethodLevel(RoboticsOption ro, Dependency dependency, Queue<string> first) {
+			List<Queue<string>> lists = new List<Queue<string>>();
+
+            foreach (var featureid in dependency.DependencyORFeatures) {
+				Queue<string> queue1 = Utility.Clone(first);
+				bool flag = false;
+				foreach (string conflict in ro.GetAllConflictFeatures(featureid)) {
+					if (queue1.Contains(conflict)) {
+						flag = true;
+						break;
+					}
+				}
+
+				if (flag && !queue1.Contains(featureid))
+					continue;
+
+				queue1.Enqueue(featureid);
+				// The licence check is made on the whole queue, so a branch can be dropped even
+				// when each feature is allowed on its own.
+				if (ro.HasLicense(queue1))
+					lists.Add(queue1);
+			}
+			return lists;
+		}
+
+		/// <summary>
+		/// This collects id and, recursively, the features already set that depend on it. Ids are
+		/// appended without a duplicate check, so one id can appear more than once.
+		/// </summary>
+		internal static void CollectFeatureIds(string id, RoboticsOption ro, List<string> listIDs, int featureNumber) {
+
+            listIDs.Add(id);
+
+            List<string> conflicteds = GetRelatedCleanFeatures(id, ro, featureNumber);
+            if (conflicteds.Count == 0)
+                return;
+
+            // The depth limits recursion to five levels of dependents below id. This also ends the
+            // walk when dependency rules form a cycle.
+            AddRelatedFeatureIds(conflicteds, ro, listIDs, featureNumber, 4);
+		}
+
+		private static void AddRelatedFeatureIds(List<string> ids, RoboticsOption ro, List<string> listIDs, int featureNumber, int depth) {
+			foreach (string strid in ids) {
+				listIDs.Add(strid);
+				List<string> tmp = GetRelatedCleanFeatures(strid, ro, featureNumber);
+				if (tmp.Count == 0)
+					continue;
+
+				// At depth 1 the dependents found are added without being searched further.
+				if (depth == 1)
+					listIDs.AddRange(tmp);
+				else
+					AddRelatedFeatureIds(tmp, ro, listIDs, featureNumber, depth - 1);
+			}
+		}
+
+		/// <summary>
+		/// This returns the features that are already set and list id in their AND or OR rules.
+		/// System features are checked at robot 0, and the others at featureNumber. The Contains
+		/// checks keep each id once across all manifests.
+		/// </summary>
+		private static List<string> GetRelatedCleanFeatures(string id, RoboticsOption ro, int featureNumber) {
+			List<string> listIDs = new List<string>();
+			foreach (var manifestReaders in ro.ManifestReaders) {
+				foreach (var dependencys in manifestReaders.RulesInfo.dependenciesDB) {
+
+					var featureInformation = ro.GetFeatureInformation(dependencys.FeatureId);
+
+					#region condition1
+
+					if (dependencys.DependencyAndFeatures.Contains(id) && !listIDs.Contains(dependencys.FeatureId)) {
+
+						#region type
+
+						if (featureInformation.Classification == FeatureType.system) {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
+								listIDs.Add(dependencys.FeatureId);
+							}
+
+						}
+						else {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, featureNumber)) {
+
+								listIDs.Add(dependencys.FeatureId);
+							}
+						}
+
+						#endregion
+					}
+					#endregion
+
+					#region condition2
+
+					if ((dependencys.DependencyORFeatures.Contains(id)) && (!listIDs.Contains(dependencys.FeatureId))) {
+						if (featureInformation.Classification == FeatureType.system) {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
+								listIDs.Add(dependencys.FeatureId);
+							}
+
+						}
+						else {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, featureNumber)) {
+
+								listIDs.Add(dependencys.FeatureId);
+							}
+						}
+					}
+					#endregion
+
+				}
+			}
+			return listIDs;
+		}
+
+		/// <summary>
+		/// The first rule found across the manifests is returned, whether id owns it or appears in
+		/// its AND or OR list. Ids are compared ordinally and case-sensitively, and null means no
+		/// rule mentions id.
+		/// </summary>
+		internal static Dependency FindDependencyForFeature(string id, RoboticsOption ro, int featureNumber) {
+
+			foreach (var manifestReaders in ro.ManifestReaders) {
+				foreach (var dependencys in manifestReaders.RulesInfo.dependenciesDB) {
+
+
+					var featureInformation = ro.GetFeatureInformation(dependencys.FeatureId);
+
+					if (dependencys.FeatureId == id) {
+						return dependencys;
+					}
+
+					#region dependencyandfeatures
+					if (dependencys.DependencyAndFeatures.Count > 0) {
+						foreach (var ii in dependencys.DependencyAndFeatures) {
+							if (ii == id) {
+								return dependencys;
+							}
+						}
+					}
+					#endregion
+
+					#region dependencyorfeature
+
+					if (dependencys.DependencyORFeatures.Count > 0) {
+						foreach (var ii in dependencys.DependencyORFeatures) {
+							if (ii == id) {
+								return dependencys;
+							}
+						}
+					}
+
+					#endregion
+				}
+			}
+
+			return null;
+		}
+	}
+	#endregion
+}

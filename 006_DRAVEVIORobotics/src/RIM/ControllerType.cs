@@ -1,0 +1,9 @@
+namespace DRAVEVIO.Robotics.RIM
+{
+    public enum ControllerType
+    {
+        VC,
+        RC
+    }
+
+}

@@ -1,0 +1,13 @@
+using System.IO;
+using DRAVEVIO.Robotics.RIM.CIF;
+
+namespace DRAVEVIO.Robotics.RIM
+{
+    /// <summary>
+    /// Writes a controller settings file in format 2.0.
+    /// </summary>
+    public interface IGenerateControllerRSF
+    {
+        FileInfo GenerateRSF_V_2_0(string filePath);
+    }
+}
