@@ -422,22 +422,21 @@ namespace DRAVEVIO.Robotics.RIM
             if(Minor > other.Minor)
                 return 1;
 
-            // Patch is compared with Version.Revision (the 4th field), not Version.Build. An unset
-            // Revision (-1) counts as 0.
-            var otherRevision = other.Revision >= 0 ? other.Revision : 0;
+            // Patch is compared with Version.Build (the 3rd field). An unset Build (-1) counts as 0.
+            var otherBuild = other.Build >= 0 ? other.Build : 0;
             // A Build string that is not an integer, or is null, becomes -1. That turns off the
-            // final Build-vs-Version.Build check.
+            // final Build-vs-Version.Revision check.
             if(!int.TryParse(Build, out var build))
                 build = -1;
 
-            if(Patch < otherRevision)
+            if(Patch < otherBuild)
                 return -1;
-            if(Patch > otherRevision)
+            if(Patch > otherBuild)
                 return 1;
 
             // normalize the build
-            if(build >= 0 && other.Build >= 0)
-                return NormalizeReturnValue(build - other.Build);
+            if(build >= 0 && other.Revision >= 0)
+                return NormalizeReturnValue(build - other.Revision);
 
             // If either Build is missing, the versions are equal once Major, Minor and
             // Patch-vs-Revision match.

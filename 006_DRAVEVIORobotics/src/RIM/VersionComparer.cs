@@ -90,8 +90,8 @@ namespace DRAVEVIO.Robotics.RIM
                     // get major version of the versions,
                     // assume tokens are separated by '.' 
                     // assuming semVer has the format M.m.pp
-                    var verOneMajorVersion = ((SemanticVersion)m_ver1).PreRelease.Split('.');
-                    var verTwoMajorVersion = ((SemanticVersion)m_ver2).PreRelease.Split('.');
+                    var verOneMajorVersion = (((SemanticVersion)m_ver1).PreRelease ?? string.Empty).Split('.');
+                    var verTwoMajorVersion = (((SemanticVersion)m_ver2).PreRelease ?? string.Empty).Split('.');
                     int verOneMajorNumber = -1;
                     int verTwoMajorNumber = -1;
                     bool success1 = false;
