@@ -85,7 +85,7 @@ namespace DRAVEVIO.Robotics.RIM
             string exeLocation = Path.GetDirectoryName(assembly.Location);
             DirectoryInfo di = new DirectoryInfo(exeLocation);
             // The Python folder is expected next to the executable's folder, one level up.
-            string dirPath = di.Parent.FullName + @"\Python";
+            string dirPath = Path.Combine(di.Parent.FullName, "Python");
 
             if (Directory.Exists(dirPath))
             {
