@@ -49,7 +49,7 @@ namespace DRAVEVIO.Robotics.RIM
 		/// RenameSystem. Nothing else refreshes them, so details changed on the controller by other
 		/// means stay as first read.
 		/// </summary>
-		private static Dictionary<string, SystemInfo> systemsInfo = new Dictionary<string, SystemInfo>();
+		private Dictionary<string, SystemInfo> systemsInfo = new Dictionary<string, SystemInfo>();
 
 		public ControllerProvider()
 		{

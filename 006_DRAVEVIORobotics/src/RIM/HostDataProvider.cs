@@ -15,9 +15,9 @@ namespace DRAVEVIO.Robotics.RIM
         // IronPython based communication provider between client application 
         // and RIM library
 
-        static Dictionary<string, SystemInfo> systemsInfo =
+        Dictionary<string, SystemInfo> systemsInfo =
            new Dictionary<string, SystemInfo>();
-        static List<ProductInformation> _allProductInfoList =
+        List<ProductInformation> _allProductInfoList =
             new List<ProductInformation>();
         static SemaphoreSlim _updateProducts = new SemaphoreSlim(1);
 
@@ -393,7 +393,7 @@ namespace DRAVEVIO.Robotics.RIM
             try
             {
                 // Only one caller at a time may run this loop, because it reads and appends to the
-                // static _allProductInfoList cache that every instance shares. The matching
+                // _allProductInfoList cache of this controller. The matching
                 // Release sits in finally, so the semaphore is freed even when the Python call or
                 // the manifest read throws.
                 _updateProducts.Wait();

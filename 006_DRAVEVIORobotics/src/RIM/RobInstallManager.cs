@@ -25,7 +25,7 @@ namespace DRAVEVIO.Robotics.RIM
         private int oneProductMaximumLimit;
         private ProductId productId;
         
-        private string internalDirName = "INTERNAL";
+        private string internalDirName = "internal";
         private string internalDir = "internal";
         private string sysXML = "system.xml";
 

@@ -349,9 +349,8 @@ namespace DRAVEVIO.Robotics.RIM
 					ProductInformation product = enumerator2.Current;
 					if (activeProductIdList.Contains(product.Id))
 					{
-						// The index is that of the first settings id containing this product's id
-						// as a substring.
-						product.InstallationSequence = new int?(activeProductIdList.FindIndex((string id) => id.Contains(product.Id)));
+						// The index is that of the settings id equal to this product's id.
+						product.InstallationSequence = new int?(activeProductIdList.FindIndex((string id) => id == product.Id));
 					}
 					else
 					{

@@ -35,7 +35,7 @@ namespace DRAVEVIO.Robotics.RIM
         private bool vcOnNw;
         private string internalDir = "internal";
         private string sysXMLfile = "system.xml";
-        private string INTERNAL = "INTERNAL";
+        private string INTERNAL = "internal";
         private string CtrlData = "CtrlData";
         private string LICENSE = "license";
         private string CTRL = "ctrl";
@@ -242,7 +242,7 @@ namespace DRAVEVIO.Robotics.RIM
                 // Only activated products that are also installed are listed, because these come
                 // from GetUsedProducts.
                 if (selectedproducts.Contains(pi.Id))
-                    pi.InstallationSequence = selectedproducts.FindIndex(id => id.Contains(pi.Id));
+                    pi.InstallationSequence = selectedproducts.FindIndex(id => id == pi.Id);
                 else
                     pi.InstallationSequence = null;
 
@@ -1150,7 +1150,9 @@ namespace DRAVEVIO.Robotics.RIM
         internal void InstallLicense(String licenseFile)
         {
             string filename = Path.GetFileName(licenseFile);
-            string destlicensefile = Path.Combine(id.Uri, INTERNAL, LICENSE);
+            string destlicensefile = Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE);
+            if (!Directory.Exists(destlicensefile))
+                destlicensefile = Path.Combine(id.Uri, INTERNAL, LICENSE);
             try
             {
                 // File.Copy does not overwrite, so an existing file of the same name raises an
@@ -1165,7 +1167,9 @@ namespace DRAVEVIO.Robotics.RIM
 
         internal void UnInstallLicense(LicenseInformation license)
         {
-            DirectoryInfo licenseDirectory = new DirectoryInfo(Path.Combine(id.Uri, INTERNAL, LICENSE));
+            DirectoryInfo licenseDirectory = new DirectoryInfo(Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE));
+            if (!licenseDirectory.Exists)
+                licenseDirectory = new DirectoryInfo(Path.Combine(id.Uri, INTERNAL, LICENSE));
             bool licenseFoundflag = false;
             // Every .rlf file equal to the given license is deleted, so duplicates are removed
             // too. The call throws only when nothing matched.
