@@ -99,8 +99,8 @@ namespace SoldeVex
                 CryptNative.CertificateInfo requestInfo = default(CryptNative.CertificateInfo);
                 requestInfo.Identifier = StringTable.lj(35809);
                 requestInfo.Value = StringTable.lj(35743);
-                requestInfo.Blob.da = signature.Length;
-                requestInfo.Blob.db = hBuffer.AddrOfPinnedObject();
+                requestInfo.Blob.Size = signature.Length;
+                requestInfo.Blob.Data = hBuffer.AddrOfPinnedObject();
                 requestInfo.Flags = ConstantTable.GetInt32(0);
                 requestInfo.Handle = IntPtr.Zero;
 

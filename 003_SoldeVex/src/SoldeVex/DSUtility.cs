@@ -109,7 +109,7 @@ namespace SoldeVex
             const string END = "-----END CMS-----";
 
             StringBuilder signedFile = new StringBuilder();
-            signedFile.Append(BEGIN);
+            signedFile.AppendLine(BEGIN);
 
             string base64Data = Convert.ToBase64String(pkcs7);
             for (int i = 0, n = 0; i < base64Data.Length; i++)
