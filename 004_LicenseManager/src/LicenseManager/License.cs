@@ -98,8 +98,8 @@ namespace LicenseManager
                 foreach(LicenseInformation currLicense in licenses)
                 {
                     // A license file whose Guid equals one already added is ignored entirely. Its
-                    // features are not counted again and it is not stored.
-                    if (currLicense.Guid == licenseInfo.Guid)
+                    // features are not counted again and it is not stored. Licenses without a Guid are all kept.
+                    if (licenseInfo.Guid != null && currLicense.Guid == licenseInfo.Guid)
                     {
                         return;
                     }
@@ -193,10 +193,9 @@ namespace LicenseManager
         {
             foreach (ProductLicenseFeatureInfo currentext in featureLicenses.Keys)
             {
-                // A non-wildcard feature matches when its Id appears anywhere inside the requested
-                // id, so "AB" matches a request for "XABY". A wildcard feature matches only on an
-                // exact Id. The first key in dictionary order that matches supplies the count.
-                if (!currentext.IsWildCard && featureId.Contains(currentext.Id) == true)
+                // A wildcard feature matches every id that starts with its Id; a plain feature
+                // matches only its exact Id. The first key in dictionary order that matches supplies the count.
+                if (currentext.IsWildCard && featureId.StartsWith(currentext.Id) == true)
                 {
                     return featureLicenses[currentext];
                 }
@@ -228,11 +227,11 @@ namespace LicenseManager
                 {
                     foreach (ProductLicenseFeatureInfo licenseFeatureInfo in productLicense.Features)
                     {
-                        // Uses the same matching rule as GetLicenseLimit, substring for plain
-                        // features and exact match for wildcards. It scans the stored license
+                        // Uses the same matching rule as GetLicenseLimit, prefix for wildcard
+                        // features and exact match for plain ones. It scans the stored license
                         // files, so a feature that has reached the count limit is still reported
                         // as licensed.
-                        if (!licenseFeatureInfo.IsWildCard && featureId.Contains(licenseFeatureInfo.Id) == true)
+                        if (licenseFeatureInfo.IsWildCard && featureId.StartsWith(licenseFeatureInfo.Id) == true)
                         {
                             return true;
                         }

@@ -57,7 +57,7 @@ namespace LicenseManager
         /// <summary>
         /// License creation date as stored
         /// </summary>
-        private string CreationDateTime
+        internal string CreationDateTime
         {
             get { return creationDateTime; }
             set { creationDateTime = value; }

@@ -167,20 +167,19 @@ namespace LicenseManager
         /// <returns>The license</returns>
         private static LicenseInformation DoReadLicense(IXPathNavigable xmlDoc)
         {
-            // Every failure below, including a null reference when a required node such as issuer,
-            // created/on or serial-number is missing, becomes LicenseManagerException with only
+            // Every failure below, including a null reference when a required node such as client,
+            // issuer, creationDate or serialNumber is missing, becomes LicenseManagerException with only
             // the message kept.
             try
             {
                 LicenseInformation newLicense = new LicenseInformation();
 
                 //We need these nodes so we navigate to them first
-                XPathNavigator navigator = xmlDoc.CreateNavigator();
+                XPathNavigator navigator = xmlDoc.CreateNavigator().SelectSingleNode("/license/client");
 
-                // Selected relative to the document root, so it matches only a root element named
-                // licensor. In a document whose root is license it returns null.
-                var licensorNode = navigator.SelectSingleNode("licensor");
-                // A missing licensor node is allowed and leaves Guid null, while a missing issuer
+                // The header nodes are selected relative to the client element that LicenseWriter writes.
+                var licensorNode = navigator.SelectSingleNode("guid");
+                // A missing guid node is allowed and leaves Guid null, while a missing issuer
                 // further down throws.
                 if (licensorNode != null)
                 {
@@ -191,7 +190,7 @@ namespace LicenseManager
                     if (string.IsNullOrEmpty(redact))
                     {
                         // False
-                        newLicense.Guid = navigator.SelectSingleNode("licensor").InnerXml;
+                        newLicense.Guid = navigator.SelectSingleNode("guid").InnerXml;
                     }
                     else
                     {
@@ -214,13 +213,13 @@ namespace LicenseManager
                     newLicense.Issuer = encoded;
 
                 // A non-empty date attribute takes precedence over the element's inner text.
-                string date = navigator.SelectSingleNode("created/on").GetAttribute("date", "");
+                string date = navigator.SelectSingleNode("creationDate").GetAttribute("date", "");
 
                 // date wellformed?
                 if (string.IsNullOrEmpty(date))
                 {
                     // If not  - false
-                    newLicense.CreationDate = navigator.SelectSingleNode("created/on").InnerXml;
+                    newLicense.CreationDate = navigator.SelectSingleNode("creationDate").InnerXml;
                 }
                 else
                 {
@@ -229,22 +228,22 @@ namespace LicenseManager
                 }
 
                 // Site id
-                if (navigator.SelectSingleNode("site/id") != null)
-                    newLicense.SiteId = navigator.SelectSingleNode("site/id").InnerXml;
+                if (navigator.SelectSingleNode("site") != null)
+                    newLicense.SiteId = navigator.SelectSingleNode("site").InnerXml;
                 else
                     newLicense.SiteId = null;
 
                 // Serial Information
-                string encodedserialnumber = navigator.SelectSingleNode("serial-number").GetAttribute("encoded", "");
+                string encodedserialnumber = navigator.SelectSingleNode("serialNumber").GetAttribute("encoded", "");
 
                 // serial wellformed?
                 if (string.IsNullOrEmpty(encodedserialnumber))
-                    newLicense.SerialNumber = navigator.SelectSingleNode("serial-number").InnerXml;
+                    newLicense.SerialNumber = navigator.SelectSingleNode("serialNumber").InnerXml;
                 else
                     newLicense.SerialNumber = encodedserialnumber;
 
-                // The license file type is always a subscription
-                newLicense.LicenseFileType = LicenseInformation.LicenseType.Subscription;
+                // The license file type is always read as a controller license
+                newLicense.LicenseFileType = LicenseInformation.LicenseType.ControllerLicense;
 
                 // Products
                 foreach (var node in navigator.Select("/license/products/product"))

@@ -42,12 +42,12 @@ namespace LicenseManager
             // integer, fails after the document is built but before anything is signed or saved.
             switch (licenseCreationType)
             {
-                case LicenseFileCreationType.OnlyPrivate:
+                case LicenseFileCreationType.Encoded:
                     // Both cases differ only in the FileType passed. Signing and saving to the
                     // path happen inside the signing library.
                     DSCreator.SignXML(licenseDoc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Priv);
                     break;
-                case LicenseFileCreationType.OnlyPublic:
+                case LicenseFileCreationType.Plain:
                     DSCreator.SignXML(licenseDoc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Pub);
                     break;
                 default:
@@ -79,10 +79,8 @@ namespace LicenseManager
                 // are lost.
                 try
                 {
-                    // The element names written here (client/guid, creationDate, serialNumber)
-                    // differ from those the reader selects (licensor, issuer, created/on,
-                    // serial-number). The reader also queries from the document root, not under
-                    // license.
+                    // The reader selects the same elements (license/client/guid, issuer,
+                    // creationDate, site, serialNumber).
                     writer.WriteStartElement("license");
 
                     // Set the version for license
@@ -99,17 +97,13 @@ namespace LicenseManager
 
                             // Write the issuer
                             writer.WriteStartElement("issuer");
-                            // WriteRaw emits the text unescaped, so an issuer containing '<' or
-                            // '&' makes the document malformed or changes its structure.
-                            writer.WriteRaw(licenseData.Issuer);
+                            writer.WriteString(licenseData.Issuer);
                             writer.WriteEndElement();
 
                             // Write creation date
                             writer.WriteStartElement("creationDate");
-                            // The date text follows the current culture's default format, so the
-                            // same date is written differently on machines with different regional
-                            // settings.
-                            writer.WriteRaw(licenseData.CreationDate.ToString());
+                            // The date text as stored, not the "MMM. yyyy" display form, so the day is kept.
+                            writer.WriteString(licenseData.CreationDateTime);
                             writer.WriteEndElement();
 
                             // Write the site id if there is one
@@ -118,15 +112,13 @@ namespace LicenseManager
                                 writer.WriteStartElement("site");
                                 // Written only when SiteId is non-empty. An empty string and null
                                 // both leave out the site element.
-                                writer.WriteRaw(licenseData.SiteId);
+                                writer.WriteString(licenseData.SiteId);
                                 writer.WriteEndElement();
                             }
 
                             // write serial number
                             writer.WriteStartElement("serialNumber");
-                            // Unescaped like the issuer, so markup characters in the serial number
-                            // change the document.
-                            writer.WriteRaw(licenseData.SerialNumber);
+                            writer.WriteString(licenseData.SerialNumber);
                             writer.WriteEndElement();
                         writer.WriteEndElement();
 
@@ -158,8 +150,8 @@ namespace LicenseManager
 
                                 // WriteAttributeString escapes its value, unlike the WriteRaw
                                 // element text above. A trailing '*' in the id marks a wildcard
-                                // for the reader.
-                                writer.WriteAttributeString("id", feature.Id);
+                                // for the reader, which strips it from the id it reads.
+                                writer.WriteAttributeString("id", feature.IsWildCard ? feature.Id + "*" : feature.Id);
 
                                 writer.WriteAttributeString("displayName", feature.DisplayName);
                                 writer.WriteEndElement();
