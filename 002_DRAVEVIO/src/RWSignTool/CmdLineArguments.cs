@@ -119,7 +119,7 @@ namespace RWSignTool
         {
             // Create a regular expression for finding command 
             // line arguments.
-            Regex r = new Regex("^[-{1,2}|/](.*)");
+            Regex r = new Regex("^(?:-{1,2}|/)(.*)");
 
             // Strips at most one leading and one trailing quote, either kind, and they need not
             // match: "'abc\"" becomes abc.
@@ -129,8 +129,7 @@ namespace RWSignTool
             // processing a "switch with an expected following
             // parameter" that is a value.
             bool Processing = false;
-            // The pattern's character class matches one leading '-', '{', '1', ',', '2', '|' or
-            // '/', so only that single character is dropped. "--x" yields the name "-x" and
+            // The pattern drops a leading "-", "--" or "/": "--x" yields the name "x" and
             // "/settfile" yields "settfile".
             string CurrentCommand = null;
             // Parse through the arguments, checking against
