@@ -7,6 +7,7 @@ using IronPython.Compiler;
 using IronPython.Hosting;
 using IronPython.Modules;
 using IronPython.Runtime;
+using List = IronPython.Runtime.PythonList;
 
 using System.Reflection;
 
@@ -577,13 +578,16 @@ namespace DRAVEVIO.Robotics.RIM
 				List pkgs = new List();
 				// The product packages are copied into a Python list so the scripting layer
 				// receives a native list.
-				pkgs.extend(installCtx.ProductPackages);
+				foreach (var package in installCtx.ProductPackages)
+				{
+					pkgs.Add(package);
+				}
 
 				//This is to identify the type of product
 				string package_type = "";
                 // Any product type not named here is sent with an empty package type and still
                 // installed.
-                if (installCtx.ProductInstallType == ProductType.MachineWare
+                if (installCtx.ProductInstallType == ProductType.RobotWare
                     || installCtx.ProductInstallType == ProductType.AddIn
                     || installCtx.ProductInstallType == ProductType.RobotWareInstaller) {
                     package_type = "product";

@@ -1,5 +1,5 @@
-using DRAVEVIO.Robotics.RIM.PythonImports;
 using IronPython.Runtime;
+using List = IronPython.Runtime.PythonList;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;

@@ -1,4 +1,3 @@
-using DRAVEVIO.Robotics.RIM.CIF;
 
 namespace DRAVEVIO.Robotics.RIM
 {

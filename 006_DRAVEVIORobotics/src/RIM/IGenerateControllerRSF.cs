@@ -1,5 +1,4 @@
 using System.IO;
-using DRAVEVIO.Robotics.RIM.CIF;
 
 namespace DRAVEVIO.Robotics.RIM
 {

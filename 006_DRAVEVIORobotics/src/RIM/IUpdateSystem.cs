@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DRAVEVIO.Robotics.RIM.CIF;
 
 namespace DRAVEVIO.Robotics.RIM
 {

@@ -1,5 +1,3 @@
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RapidDomain;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

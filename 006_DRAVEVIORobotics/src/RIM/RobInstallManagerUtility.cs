@@ -1,4 +1,3 @@
-using HCLibrary.HCCore.HCEnumerations;
 using LicenseManager;
 using OptionManager;
 using System;

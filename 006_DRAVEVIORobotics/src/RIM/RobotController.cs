@@ -5,8 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using DRAVEVIO.Robotics.RIM.VirtualController;
-using DRAVEVIO.Robotics.RobotStudio;
 using SoldeVex;
 using IronPython.Runtime;
 using LicenseManager;

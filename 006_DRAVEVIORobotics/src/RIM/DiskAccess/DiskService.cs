@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
-using DRAVEVIO.Robotics.Utility;
 
 namespace DRAVEVIO.Robotics.RIM.DiskAccess
 {
