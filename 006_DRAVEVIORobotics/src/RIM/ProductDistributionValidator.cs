@@ -85,7 +85,7 @@ namespace DRAVEVIO.Robotics.RIM
             throw new InvalidProductDistributionException("Given productDistribution does not have any rpk files");
          }
          OM.MediaInformation mediaInfo = OM.MediaInformation.GetMediaInformation(productManifestPath);
-         IEnumerable<string> packageCountents = mediaInfo.GetPackages(OM.Platform.ALL);
+         IEnumerable<string> packageCountents = mediaInfo.GetPackages(OM.Platform.Common);
          // Only the first listed package is matched here, as a substring of the full path, and a
          // manifest with no packages skips this check.
          if ((packageCountents.Count() > 0) && (rpkFiles.Where(f => f.FullName.Contains(packageCountents.First())).Count() == 0))

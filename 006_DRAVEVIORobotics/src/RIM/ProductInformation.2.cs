@@ -41,6 +41,7 @@ namespace DRAVEVIO.Robotics.RIM
                     fileStream.Seek(0, SeekOrigin.Begin);
                     fileStream.CopyTo(ProductManifestStream);
                 }
+                ProductManifestStream.Position = 0;
 
                 //To read the manifest file from a stream
                 productInformation = OptionManager.ProductInformation.GetProductInformation(ProductManifestStream);
@@ -127,7 +128,7 @@ namespace DRAVEVIO.Robotics.RIM
                         {
                             productDependencyInfo.PlatformTypes.Add((PlatformType.RCSimulation));
                         }
-                        else if (platformType == OptionManager.Platform.Any)
+                        else if (platformType == OptionManager.Platform.All)
                         {
                             productDependencyInfo.PlatformTypes.Add((PlatformType.VC));
                             productDependencyInfo.PlatformTypes.Add((PlatformType.RC));

@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.RIM
                // the manifest this throws and the whole read fails.
                featureInfo.MinimumUsage = feature.MinimumUsage.Value;
                featureInfo.MaximumUsage = feature.MaximumUsage.Value;
-               featureInfo.Classification = feature.Classification;
+               featureInfo.Classification = (FeatureType)feature.Classification;
                if (isEncrypted)
                {
 
@@ -272,8 +272,7 @@ namespace DRAVEVIO.Robotics.RIM
             productManifestReader.productInfo.Publisher = productManifestReader.pmfReader.ProductInfo.Publisher;
             productManifestReader.productInfo.CompanyUrl = productManifestReader.pmfReader.ProductInfo.CompanyUrl;
 
-            // An unrecognised product type leaves ProductType at its default value, and no error
-            // is raised.
+            // An unrecognised product type is read as AddIn, as the path constructor does.
             if (productManifestReader.pmfReader.ProductInfo.ProductType.ToLower(CultureInfo.InvariantCulture) == "robotwareinstaller")
             {
                productManifestReader.productInfo.ProductType = ProductType.RobotWareInstaller;
@@ -293,6 +292,10 @@ namespace DRAVEVIO.Robotics.RIM
             else if (productManifestReader.pmfReader.ProductInfo.ProductType.ToLower(CultureInfo.InvariantCulture) == "robotos")
             {
                productManifestReader.productInfo.ProductType = ProductType.RobotOS;
+            }
+            else
+            {
+               productManifestReader.productInfo.ProductType = ProductType.AddIn;
             }
             // The caller's stream is kept as it is, so it must stay open as long as this
             // ProductInformation is used.
@@ -338,11 +341,11 @@ namespace DRAVEVIO.Robotics.RIM
                   {
                      productDependencyInfo.PlatformTypes.Add(PlatformType.RC);
                   }
-                  else if (platform == OM.Platform.RC_SIMULATION)
+                  else if (platform == OM.Platform.RCSimulation)
                   {
                      productDependencyInfo.PlatformTypes.Add(PlatformType.RCSimulation);
                   }
-                  else if (platform == OM.Platform.ALL)
+                  else if (platform == OM.Platform.All)
                   {
                      productDependencyInfo.PlatformTypes.Add(PlatformType.VC);
                      productDependencyInfo.PlatformTypes.Add(PlatformType.RC);
@@ -374,7 +377,7 @@ namespace DRAVEVIO.Robotics.RIM
                featureInfo.IsRequiresLicense = feature.IsRequiresLicense;
                featureInfo.MinimumUsage = feature.MinimumUsage.Value;
                featureInfo.MaximumUsage = feature.MaximumUsage.Value;
-               featureInfo.Classification = feature.Classification;
+               featureInfo.Classification = (FeatureType)feature.Classification;
                productManifestReader.featuresInfo.Add(featureInfo);
             }
 
@@ -498,7 +501,7 @@ namespace DRAVEVIO.Robotics.RIM
          // platform more than once.
          foreach (OM.Platform platForm in mic.PlatformTypes)
          {
-            if (platForm == OM.Platform.ALL)
+            if (platForm == OM.Platform.All)
             {
                package.SupportedPlatForms.Add(PlatformType.RC);
                package.SupportedPlatForms.Add(PlatformType.RCSimulation);
@@ -508,7 +511,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                package.SupportedPlatForms.Add(PlatformType.RC);
             }
-            else if (platForm == OM.Platform.RC_SIMULATION)
+            else if (platForm == OM.Platform.RCSimulation)
             {
                package.SupportedPlatForms.Add(PlatformType.RCSimulation);
             }

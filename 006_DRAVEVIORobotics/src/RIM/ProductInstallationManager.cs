@@ -352,7 +352,7 @@ namespace DRAVEVIO.Robotics.RIM
         {
             try
             {
-                return OptionManager.MediaInformation.GetMediaInformation(ProductManifest).GetPackages(platFormType);
+                return OptionManager.MediaInformation.GetMediaInformation(ProductManifest).GetPackages((OptionManager.Platform)platFormType);
             }
             catch (Exception ex)
             {

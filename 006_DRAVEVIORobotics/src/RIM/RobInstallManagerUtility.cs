@@ -48,7 +48,7 @@ namespace DRAVEVIO.Robotics.RIM
             IEnumerable<ProductInformation> productsList = null;
             // The cast depends on the platform type: virtual controllers are read through
             // VCController, all others through RobotController for the named system.
-            if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType == PlatformType.VC)
             {
                 VCController ctrlVC = (VCController)ctrl;
                 licensesList = ctrlVC.GetLicenses();
@@ -142,7 +142,7 @@ namespace DRAVEVIO.Robotics.RIM
             Settings MainSettings = new Settings();
             try
             {
-                if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+                if (ctrl.ControllerPlatformType == PlatformType.VC)
                 {
                     MainSettings = ((VCController)ctrl).GetSettings();
                 }
@@ -226,7 +226,7 @@ namespace DRAVEVIO.Robotics.RIM
                         }
                         else
                         {
-                            if (result.Status == SelectionStatus.Conflict)
+                            if (result.Status == SelectionStatus.FoundConflicts)
                             {
                                 throw new IncompatibleSettingsException("Feaure " + feature.DisplayName + "is conflict with  already selected features: Check Controller settings");
                             }
@@ -293,7 +293,7 @@ namespace DRAVEVIO.Robotics.RIM
             }
 
             IEnumerable<ProductInformation> requestedInstalledProductList = null;
-            if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType == PlatformType.VC)
             {
                 requestedInstalledProductList = ((VCController)ctrl).GetInstalledProducts();
             }
@@ -330,7 +330,7 @@ namespace DRAVEVIO.Robotics.RIM
             // On real controllers the payload folders of the installed products are deleted after
             // resolving, whatever the outcome, and this runs only when no exception came before
             // it.
-            if (ctrl.ControllerPlatformType != PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType != PlatformType.VC)
             {
                 foreach (ProductInformation installedprod in requestedInstalledProductList)
                 {

@@ -70,8 +70,8 @@ namespace DRAVEVIO.Robotics.RIM
                 foreach (OptionManager.Feature settingFeature in productSettingInfo.SettingsFeatures)
                 {
                     // Each setting feature is copied into the API Feature type together with its
-                    // robot number.
-                    Feature feature = new Feature(settingFeature.FeatureId, settingFeature.FeatureDisplayName, settingFeature.RobotNumber);
+                    // robot number; robot 0 (same as system) becomes robot 1.
+                    Feature feature = new Feature(settingFeature.FeatureId, settingFeature.FeatureDisplayName, settingFeature.RobotNumber == 0 ? 1 : settingFeature.RobotNumber);
                     this.features.Add(feature);
                 }
 
@@ -328,8 +328,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
             }
 
-            // Returns null for an unknown Id. GetProductsSequence adds that null to its list, and
-            // its InstallationSequence check then throws.
+            // Returns null for an unknown Id; GetProductsSequence leaves such dependencies out.
             return null;
         }
 
@@ -364,7 +363,11 @@ namespace DRAVEVIO.Robotics.RIM
                     {
                         foreach (var dependentProductInfo in dependentProductsInfo)
                         {
-                            dependentProductsList.Add(this.GetProductInformation(dependentProductInfo.Id));
+                            ProductInformation dependentProduct = this.GetProductInformation(dependentProductInfo.Id);
+                            if (dependentProduct != null)
+                            {
+                                dependentProductsList.Add(dependentProduct);
+                            }
                         }
                     }
 

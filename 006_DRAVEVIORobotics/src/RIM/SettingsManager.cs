@@ -672,7 +672,7 @@ namespace DRAVEVIO.Robotics.RIM
                     IsDefaultSelected = featureInfo.isDefaultSelected,
                     MinimumUsage = featureInfo.MinimumUsage.Value,
                     MaximumUsage = featureInfo.MaximumUsage.Value,
-                    Classification = featureInfo.Classification
+                    Classification = (FeatureType)featureInfo.Classification
                 };
 
                 return fetureInfo;
@@ -726,7 +726,7 @@ namespace DRAVEVIO.Robotics.RIM
                 OptionManager.Feature f = new OptionManager.Feature(feature.FeatureId, feature.RobotNumber);
                 OptionManager.OptionSelectionResult result =  optionMngrObject.SelectFeature(f);                
 
-                if (result.Status == OptionManager.SelectionStatus.SelectionOk)
+                if (result.Status == OptionManager.SelectionStatus.Ok)
                 {
                     selRes.status = SelectionStatus.SelectionOk;
                 }
@@ -738,7 +738,7 @@ namespace DRAVEVIO.Robotics.RIM
                 {
                     selRes.status = SelectionStatus.ExceedUsageLimit;
                 }
-                else if (result.Status == OptionManager.SelectionStatus.FoundConflicts)
+                else if (result.Status == OptionManager.SelectionStatus.Conflict)
                 {
                     selRes.status = SelectionStatus.FoundConflicts;
 
@@ -759,7 +759,7 @@ namespace DRAVEVIO.Robotics.RIM
                     // stay empty.
                     return selRes;
                 }
-                else if (result.Status == OptionManager.SelectionStatus.FoundDependencies)
+                else if (result.Status == OptionManager.SelectionStatus.Dependency)
                 {
                     selRes.status = SelectionStatus.FoundDependencies;
 
@@ -815,7 +815,7 @@ namespace DRAVEVIO.Robotics.RIM
             List<Feature> featuresSelected = new List<Feature>();
             // Unlike the list overload, an unknown feature id in the file throws here instead of
             // being listed as corrupted.
-            OptionManager.ProductSettings prodSetting = OptionManager.ProductSettingsReader.ProductSettingsFileReader(settingsPath);
+            OptionManager.ProductSettingsReader prodSetting = OptionManager.ProductSettingsReader.ProductSettingsFileReader(settingsPath);
             foreach (OptionManager.Feature feature in prodSetting.SettingsFeatures)
             {
                 FeatureInformation featureInfo = GetFeatureInformation(feature.FeatureId);
@@ -869,7 +869,7 @@ namespace DRAVEVIO.Robotics.RIM
             // first validate dependency
             foreach (Feature ff in selectedFeatureValid)
             {
-                Dependency dep = optionMngrObject.GetDependencyList(ff.FeatureId);
+                OptionManager.Dependency dep = optionMngrObject.GetDependencyList(ff.FeatureId);
                 if (dep != null)
                 {                    
                     // check for AND features fulfill based on featureIdForDep
@@ -1738,11 +1738,11 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // Only conflicts and dependencies go on to build lists. The other statuses return
                 // at once with empty lists.
-                if (selectionItems.Status == OptionManager.SelectionStatus.FoundConflicts)
+                if (selectionItems.Status == OptionManager.SelectionStatus.Conflict)
                 {
                     setFeatureResult.Status = SelectionStatus.FoundConflicts;
                 }
-                else if (selectionItems.Status == OptionManager.SelectionStatus.FoundDependencies)
+                else if (selectionItems.Status == OptionManager.SelectionStatus.Dependency)
                 {
                     setFeatureResult.Status = SelectionStatus.FoundDependencies;
                 }

@@ -36,15 +36,15 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
         private class RmfFileAndReader : ISerializable
         {
             public string fileName;
-            public ProductManifestReader reader;
+            public OptionManager.ProductManifestReader reader;
 
             public RmfFileAndReader(SerializationInfo info, StreamingContext context)
             {
                 fileName = info.GetString("file");
-                reader = ProductManifestReader.ProductManifestFileReader(fileName);
+                reader = OptionManager.ProductManifestReader.ProductManifestFileReader(fileName);
             }
 
-            public RmfFileAndReader(string name, ProductManifestReader reader)
+            public RmfFileAndReader(string name, OptionManager.ProductManifestReader reader)
             {
                 this.reader = reader;
                 fileName = name;
@@ -97,7 +97,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     {
                         string key = cacheReader.ReadString();
                         string file = cacheReader.ReadString();
-                        cache[key] = new RmfFileAndReader(file, ProductManifestReader.ProductManifestFileReader(file));
+                        cache[key] = new RmfFileAndReader(file, OptionManager.ProductManifestReader.ProductManifestFileReader(file));
                     }
                 }
                 _prodRmfCache = cache;
@@ -172,7 +172,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 if (!_prodRmfCacheScanned.Contains(p))
                 {
                     _prodRmfCacheScanned.Add(p);
-                    ProductManifestReader reader = ProductManifestReader.ProductManifestFileReader(p);
+                    OptionManager.ProductManifestReader reader = OptionManager.ProductManifestReader.ProductManifestFileReader(p);
                     string base_id_version2 = reader.ProductInfo.Id + "_" + reader.ProductInfo.Version;
                     // A manifest is only usable when the package named in its first media entry
                     // sits next to it.
@@ -281,8 +281,8 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
             string ctrl_prod_dir = _ctrlProductDir + "/" + name_version;
             foreach (var mediaInfo in rmfFile.reader.MediaInfo.MediaContextInfo)
             {
-                if (mediaInfo.PlatformTypes.Contains(_platform)
-                    || mediaInfo.PlatformTypes.Contains(Platform.Generic))
+                if (mediaInfo.PlatformTypes.Contains((Platform)_platform)
+                    || mediaInfo.PlatformTypes.Contains(Platform.Common))
                 {
                     if (!_diskService.AddRpk(folder_path + "\\" + mediaInfo.RobotPackageName,
                                    pInfo.Name + "_" + pInfo.Version))
@@ -362,7 +362,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
             {
                 foreach (var file in Directory.EnumerateFiles(path, "*.rmf"))
                 {
-                    ProductManifestReader reader = ProductManifestReader.ProductManifestFileReader(file);
+                    OptionManager.ProductManifestReader reader = OptionManager.ProductManifestReader.ProductManifestFileReader(file);
                     if (reader.ProductInfo.Name + "_" + reader.ProductInfo.Version == productname_version ||
                         (isMinVersion && productname_version == reader.ProductInfo.Name))
                     {
@@ -466,7 +466,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 }
                 _diskService.ResetContent();
                 _cbIf.SetStatus(StateT.PROCESSING, Status.READING_BACKUP);
-                IEnumerable<ProductId> requiredProducts;
+                IEnumerable<OptionManager.ProductId> requiredProducts;
                 // The literal "Clean Disk" path means no backup is used: only the newest
                 // BootServer is put on the disk.
                 if (_backupPath != "Clean Disk")
@@ -496,8 +496,8 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 }
                 else
                 {
-                    List<ProductId> prodIds = new List<ProductId>(1);
-                    prodIds.Add(new ProductId("BootServer", "*", "dravevio.robotics.robotware.bootserver"));
+                    List<OptionManager.ProductId> prodIds = new List<OptionManager.ProductId>(1);
+                    prodIds.Add(new OptionManager.ProductId("BootServer", "*", "dravevio.robotics.robotware.bootserver"));
                     requiredProducts = prodIds;
                 }
                 if (_kill)
@@ -507,7 +507,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 }
                 _missingProducts.Clear();
                 _cbIf.SetStatus(StateT.PROCESSING, Status.FINDING_PRODUCTS, _systemName);
-                foreach (ProductId p in requiredProducts)
+                foreach (OptionManager.ProductId p in requiredProducts)
                 {
                     RmfFileAndReader prod = null;
                     Version minVersion;
