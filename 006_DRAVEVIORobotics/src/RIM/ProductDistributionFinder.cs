@@ -93,12 +93,10 @@ namespace DRAVEVIO.Robotics.RIM
 
       /// <summary>
       /// The first manifest whose product name is not "bootserver" (in any letter case) is used. If
-      /// every manifest is a boot server, an empty ProductInformation is returned, and the caller
-      /// above then reads its ProductIdentity.
+      /// every manifest is a boot server, the folder is not a product distribution.
       /// </summary>
       private static ProductInformation GetDistributionInfo(string path)
       {
-         ProductInformation productInfo = new ProductInformation();
          string[] productManifestFiles = Directory.GetFiles(path, "*.rmf");
 
          foreach (string productManifest in productManifestFiles)
@@ -108,11 +106,10 @@ namespace DRAVEVIO.Robotics.RIM
             // manifests the one picked can differ between machines.
             if (manifestReader.ProductInfo.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) != "bootserver")
             {
-               productInfo = manifestReader.ProductInfo;
-               break;
+               return manifestReader.ProductInfo;
             }
          }
-         return productInfo;
+         throw new InvalidProductDistributionException("Given productDistribution has only boot server manifests");
       }
    }
 }

@@ -8,6 +8,7 @@ using OM = OptionManager;
 using Lic = LicenseManager;
 using DS = SoldeVex;
 using System.Threading.Tasks;
+using System.Runtime.ExceptionServices;
 
 namespace DRAVEVIO.Robotics.RIM
 {
@@ -41,9 +42,10 @@ namespace DRAVEVIO.Robotics.RIM
          {
             throw new InvalidProductDistributionException("Given productDistribution does not have any product manifest files");
          }
-         // Manifests are checked in parallel, so an exception from any of them reaches the caller
-         // wrapped in an AggregateException, not as InvalidProductDistributionException. The catch
-         // blocks in ProductDistributionFinder do not catch AggregateException.
+         // Manifests are checked in parallel; the first failure is rethrown unwrapped from the
+         // AggregateException, so callers catch InvalidProductDistributionException.
+         try
+         {
          Parallel.ForEach(rmfFiles, (pmf) =>
             {
                //call product manifest validator.
@@ -61,6 +63,11 @@ namespace DRAVEVIO.Robotics.RIM
                   ValidateRpks(pmf.FullName, rpkFiles);
                }
             });
+         }
+         catch (AggregateException e)
+         {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+         }
       }
 
       /// <summary>
@@ -92,6 +99,8 @@ namespace DRAVEVIO.Robotics.RIM
          {
             throw new InvalidProductDistributionException("Invalid productDistribution, rpk is missing ");
          }
+         try
+         {
          Parallel.ForEach(mediaInfo.MediaContextInfo, (miCntxt) =>
          {
             // Here the file name must match exactly, with letter case, and each package's digest
@@ -112,6 +121,11 @@ namespace DRAVEVIO.Robotics.RIM
             }
          }
          );
+         }
+         catch (AggregateException e)
+         {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+         }
       }
    }
 }

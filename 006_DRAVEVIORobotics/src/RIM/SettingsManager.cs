@@ -230,17 +230,8 @@ namespace DRAVEVIO.Robotics.RIM
                     Name = prodDepInfo.Name,
                 };
 
-                // When only a minimum version is given, it is also used as the maximum, which pins
-                // the dependency to exactly that version. Example: Min "6.10", Max empty gives
-                // range 6.10–6.10. When both are empty, MaxVersion stays unset.
-                if (string.IsNullOrEmpty(prodDepInfo.MaxVersion))
-                {
-                    if (!string.IsNullOrEmpty(prodDepInfo.MinVersion))
-                    {
-                        productDependencyInfo.MaxVersion = prodDepInfo.MinVersion;
-                    }
-                }
-                else
+                // An empty maximum leaves the dependency open-ended.
+                if (!string.IsNullOrEmpty(prodDepInfo.MaxVersion))
                 {
                     productDependencyInfo.MaxVersion = prodDepInfo.MaxVersion;
                 }
@@ -1133,17 +1124,13 @@ namespace DRAVEVIO.Robotics.RIM
                     Status = UnSetFeatureStatus.UnSetFeatureOk
                 };
 
-                // When reverse dependencies exist, they are unset at once and
-                // ReverseDependencyFeatures is left unset. Only when there are none does it get an
-                // empty list.
+                // Reverse dependencies are unset at once and reported in the result.
                 if (reverseDepFeatures.Count() > 0)
                 {
                     UnSetFeature(reverseDepFeatures);
+                    unSetFeatureResult.Status = UnSetFeatureStatus.FoundReverseDependencies;
                 }
-                else
-                {
-                    unSetFeatureResult.ReverseDependencyFeatures = reverseDepFeatures;
-                }
+                unSetFeatureResult.ReverseDependencyFeatures = reverseDepFeatures;
 
                 return unSetFeatureResult;
             }
