@@ -325,6 +325,13 @@ namespace OptionManager
 			return list;
 		}
 		/// <summary>
+		/// Returns the ids of all the manifest's features.
+		/// </summary>
+		internal static IEnumerable<string> GetFeatures(IXPathNavigable productManifest)
+		{
+			return GetFeatures(productManifest.CreateNavigator().Select(Constants.ALLFEATURESPATH));
+		}
+		/// <summary>
 		/// Returns only the id attribute of each node; a null list is rejected with an
 		/// ArgumentException rather than yielding an empty result.
 		/// </summary>

@@ -94,7 +94,7 @@ namespace OptionManager
             foreach (Feature featureId in sysProductInfo.SelectedFeatures)
             {
                 if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Classification ==
-                    Classification.Software)
+                    FeatureType.System)
                 {
                     writer.WriteStartElement(Resources.OptionNameStr);
                     writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Name);
@@ -137,7 +137,7 @@ namespace OptionManager
                 {
                     if (robotHwOptFeature.RobotNumber == robId)
                     {
-                        if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Classification == Classification.Hardware)
+                        if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Classification == FeatureType.Robot)
                         {
                             writer.WriteStartElement(Resources.OptionNameStr);
                             writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Name);

@@ -460,10 +460,10 @@ namespace OptionManager
     public sealed class OptionSelectionResult
     {
         // the features need to be selected
-        internal List<String> andFeatureList;
-        internal List<String> orFeatureList;
+        internal List<String> andFeatureList = new List<String>();
+        internal List<String> orFeatureList = new List<String>();
         // features to be deselected
-        internal List<String> conflictFeatureList;
+        internal List<String> conflictFeatureList = new List<String>();
         SelectionStatus status;
 
         public IEnumerable<String> AndFeatures
@@ -703,7 +703,7 @@ namespace OptionManager
         public Token GetAndToken()
         {
             // Returns null when no token has the Required state.
-            return tokens.Find(x => (x.TokenState == TokenStatus.Required));
+            return tokens.Find(x => (x.TokenState == TokenStatus.AndToken));
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace OptionManager
         public Token GetConflictToken()
         {
             // Returns null when no token has the Conflict state.
-            return tokens.Find(x => (x.TokenState == TokenStatus.Conflict));
+            return tokens.Find(x => (x.TokenState == TokenStatus.ConflictToken));
         }
 
         /// <summary>
@@ -723,7 +723,7 @@ namespace OptionManager
         {
             // Normal and Dependency tokens both count as the OR group; the first one in list order
             // is returned, or null if there is none.
-            return tokens.Find(x => (x.TokenState == TokenStatus.Normal || x.TokenState == TokenStatus.Dependency));
+            return tokens.Find(x => (x.TokenState == TokenStatus.OrTokenMutual || x.TokenState == TokenStatus.OrTokenIndependent));
         }
 
 

@@ -510,7 +510,7 @@ namespace OptionManager
                     {
                         // A dependency with no platform attribute, or an empty one, defaults to a
                         // single VirtualController entry.
-                        dependecyInfo.PlatformTypes.Add(Platform.VirtualController);
+                        dependecyInfo.PlatformTypes.Add(Platform.VC);
                     }
                     productInfo.productDependencyInfo.Add(dependecyInfo);
                 }

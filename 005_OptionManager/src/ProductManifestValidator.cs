@@ -64,7 +64,7 @@ namespace OptionManager
             List<string> listOptionFeatureId = new List<string>();
             foreach (FeatureInformation featureInformation in productManifestReader.FeaturesInfo)
             {
-                if (featureInformation.Classification == FeatureClassificationType.Product)
+                if (featureInformation.Classification == FeatureType.Product)
                 {
                     foreach (FeatureData featureData in featureInformation.FeatureIdKeyData)
                     {

@@ -22,6 +22,14 @@ namespace OptionManager
         /// <summary>
         /// Feature conflict.
         /// </summary>
-        Conflict
+        Conflict,
+        /// <summary>
+        /// Other selected options still depend on the option; the selection must be recalculated.
+        /// </summary>
+        Recalculate,
+        /// <summary>
+        /// Options that came with the option lack a licence.
+        /// </summary>
+        LicenseNotInstalled
     }
 }

@@ -282,7 +282,7 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             FeatureType featureType = GetFeatureInformation(feature).Classification;
 
             // Options are checked against index 0 whatever index was passed.
-            if (featureType == FeatureType.Option)
+            if (featureType == FeatureType.System)
             {
                 selectionDBIndex = 0;
             }

@@ -16,7 +16,7 @@ namespace OptionManager
 
             if (ContainsOption(inputOption))
             {
-                response.DPResponseState = ResponseStatus.SUCCESS;
+                response.DPResponseState = ResponseStatus.NoDP;
 
                 return response;
             }
@@ -45,7 +45,7 @@ namespace OptionManager
 
             conflictToken = CreateConflictToken(conflictInformation, inputOption);
             response.AddToken(conflictToken);
-            response.DPResponseState = ResponseStatus.CONFLICT;
+            response.DPResponseState = ResponseStatus.Conflict;
 
             // The conflicting options are removed before the related tokens are resolved, so those
             // tokens are worked out against the reduced selection.
@@ -96,7 +96,7 @@ namespace OptionManager
             if (!tokenCache.Exists(inputOption.OptionID))
             {
                 AddOption(inputOption);
-                response.DPResponseState = ResponseStatus.SUCCESS;
+                response.DPResponseState = ResponseStatus.NoDP;
 
                 return response;
             }
@@ -106,14 +106,14 @@ namespace OptionManager
             if (tokens == null)
             {
                 AddOption(inputOption);
-                response.DPResponseState = ResponseStatus.SUCCESS;
+                response.DPResponseState = ResponseStatus.NoDP;
 
                 return response;
             }
 
             // ADD tokens list features that must come with the input option; each is rechecked
             // against licence and usage before being proposed.
-            foreach (Token token in tokens.Where(t => t.TokenState == TokenState.ADD))
+            foreach (Token token in tokens.Where(t => t.TokenState == TokenStatus.AndToken))
             {
                 Token matchedToken = new Token();
                 matchedToken.SetReferenceOption(inputOption);
@@ -139,7 +139,7 @@ namespace OptionManager
                 }
             }
 
-            foreach (Token token in tokens.Where(t => t.TokenState == TokenState.SELECT))
+            foreach (Token token in tokens.Where(t => t.TokenState == TokenStatus.OrTokenMutual))
             {
                 Token selectToken = new Token();
                 selectToken.SetReferenceOption(token.GetReferenceOption());
@@ -169,7 +169,7 @@ namespace OptionManager
                 }
             }
 
-            foreach (Token token in tokens.Where(t => t.TokenState == TokenState.PROPOSAL))
+            foreach (Token token in tokens.Where(t => t.TokenState == TokenStatus.OrTokenIndependent))
             {
                 Token proposalToken = new Token();
                 proposalToken.SetReferenceOption(token.GetReferenceOption());
@@ -200,13 +200,13 @@ namespace OptionManager
 
             // Any SELECT or PROPOSAL token means the user still has to decide, so the state
             // becomes PROPOSAL_CHANGE; ADD tokens alone give AUTO_CHANGE.
-            if (response.GetTokens().Any(t => t.TokenState == TokenState.PROPOSAL || t.TokenState == TokenState.SELECT))
+            if (response.GetTokens().Any(t => t.TokenState == TokenStatus.OrTokenIndependent || t.TokenState == TokenStatus.OrTokenMutual))
             {
-                response.DPResponseState = ResponseStatus.PROPOSAL_CHANGE;
+                response.DPResponseState = ResponseStatus.DPUserChoiceRequired;
             }
             else
             {
-                response.DPResponseState = ResponseStatus.AUTO_CHANGE;
+                response.DPResponseState = ResponseStatus.DPUserChoiceNotRequired;
             }
 
             return response;
@@ -225,7 +225,7 @@ namespace OptionManager
                 return null;
             }
 
-            foreach (Token token in tokens.Where(t => t.TokenState == TokenState.ADD))
+            foreach (Token token in tokens.Where(t => t.TokenState == TokenStatus.AndToken))
             {
                 foreach (Option o in token.GetOptions())
                 {
@@ -357,13 +357,13 @@ namespace OptionManager
 
             // A floating feature must be requested through RobotOption, and a normal feature
             // through SystemOption.
-            if (featureInformation.Classification == CLASSIFICATION.FLOATING
+            if (featureInformation.Classification == FeatureType.Robot
                 && inputOption.GetType() == typeof(SystemOption))
             {
                 throw new OptionManagerException("Option " + inputOption.OptionID + " is not available in the system.");
             }
 
-            if (featureInformation.Classification == CLASSIFICATION.NORMAL
+            if (featureInformation.Classification == FeatureType.System
                 && inputOption.GetType() == typeof(RobotOption))
             {
                 throw new OptionManagerException("Option " + inputOption.OptionID
@@ -385,24 +385,24 @@ namespace OptionManager
                     throw new OptionManagerException("Option " + featureInformation.Name + " required license not verified.");
                 }
 
-                if (featureInformation.Classification == CLASSIFICATION.FLOATING)
+                if (featureInformation.Classification == FeatureType.Robot)
                 {
 
                     // A floating option that also needs the system option is accepted only when it
                     // is already selected.
-                    if (IsSystemOptionRequired(inputOption) && !ContainsOption(inputOption))
+                    if (!CanSelectOption(inputOption) && !ContainsOption(inputOption))
                     {
                         throw new OptionManagerException("Option " + featureInformation.Name + " is not a system option.");
                     }
 
-                    if (IsFeatureMaxUsage(inputOption.OptionID, featureInformation.MaximumUsage.Value))
+                    if (CanAddRobot(inputOption.OptionID, featureInformation.MaximumUsage.Value))
                     {
                         throw new OptionMaxUsageLimitException("Option " + featureInformation.Name + " maximum option usage exceeded (" + featureInformation.MaximumUsage + ").");
                     }
                 }
             }
-            else if (featureInformation.Classification == CLASSIFICATION.FLOATING
-                && IsFeatureMaxUsage(inputOption.OptionID, featureInformation.MaximumUsage.Value))
+            else if (featureInformation.Classification == FeatureType.Robot
+                && CanAddRobot(inputOption.OptionID, featureInformation.MaximumUsage.Value))
             {
                 // The unlicensed branch applies the same usage cap, so a floating feature is
                 // capped whether or not it needs a licence; MaximumUsage must have a value for

@@ -24,7 +24,7 @@ namespace OptionManager
                 optionRobotIndex = ((RobotOption)requested).RobotIndex;
             }
 
-            Dependency requestedOptionDependency = GetDependencyRule(ProposeOptionCodeCombinedWithRobotID(
+            Dependency requestedOptionDependency = GetDependencyList(ProposeOptionCodeCombinedWithRobotID(
                 requested.OptionID, optionRobotIndex));
             if (requestedOptionDependency == null)
             {
@@ -52,11 +52,11 @@ namespace OptionManager
                 // An OR set that falls wholly inside one conflict rule is NotSatisfied and is
                 // added as it is. Otherwise the set is split against the conflict rules into
                 // partial tokens.
-                if (defaul.TokenState == TokenStatus.Optional)
+                if (defaul.TokenState == TokenStatus.OrTokenIndependent)
                 {
                     UsageList.AddRange(GetConflictTokens(requestedOptionDependency.DependencyORFeatures, requested, true));
                 }
-                if (defaul.TokenState == TokenStatus.NotSatisfied)
+                if (defaul.TokenState == TokenStatus.OrTokenMutual)
                 {
                     UsageList.Add(defaul);
                 }
@@ -87,7 +87,7 @@ namespace OptionManager
 
             foreach (var conrule in conflictRules)
             {
-                List<string> consfeatures = new List<string>(GetConflictFeatureIDList(conrule));
+                List<string> consfeatures = new List<string>(ExpandConflictFeatures(conrule));
                 if (HasUnmatchedFeatures(consfeatures, inputOptionIDList))
                 {
                     dep.Add(CreateTokenWithState(consfeatures.ToList().Intersect(inputOptionIDList).ToList(),
@@ -132,7 +132,7 @@ namespace OptionManager
             // robot option.
             foreach (string var in inputOptionIDList)
             {
-                Dependency d1 = GetDependencyRule(ProposeOptionCodeCombinedWithRobotID(var, robotNumber));
+                Dependency d1 = GetDependencyList(ProposeOptionCodeCombinedWithRobotID(var, robotNumber));
 
                 if (d1 != null)
                 {
@@ -179,7 +179,7 @@ namespace OptionManager
         {
             Token retTok = BuildToken(newCollection, requested);
 
-            retTok.TokenState = status ? TokenStatus.NotSatisfied : TokenStatus.Optional;
+            retTok.TokenState = status ? TokenStatus.OrTokenMutual : TokenStatus.OrTokenIndependent;
             return retTok;
         }
 
@@ -187,7 +187,7 @@ namespace OptionManager
         {
             Token retTok = BuildToken(newCollection, requested);
 
-            retTok.TokenState = TokenStatus.Satisfied;
+            retTok.TokenState = TokenStatus.AndToken;
             return retTok;
         }
 
@@ -195,7 +195,7 @@ namespace OptionManager
         {
             Token retTok = BuildToken(conflict.ConflictFeatures, requested);
 
-            retTok.TokenState = TokenStatus.Conflict;
+            retTok.TokenState = TokenStatus.ConflictToken;
             return retTok;
         }
 
@@ -257,7 +257,7 @@ namespace OptionManager
             }
             foreach (var conrule in conflictRules)
             {
-                if (ContainsAllFeatures(GetConflictFeatureIDList(conrule), namesList))
+                if (ContainsAllFeatures(ExpandConflictFeatures(conrule), namesList))
                 {
                     return true;
                 }
@@ -384,7 +384,7 @@ namespace OptionManager
 
             if (!ContainsOption(inputOption))
             {
-                response.DPResponseState = ResponseStatus.Ok;
+                response.DPResponseState = ResponseStatus.NoDP;
                 return response;
             }
             Token redundancyToken = FindMatchingToken(inputOption);
@@ -419,7 +419,7 @@ namespace OptionManager
 
             foreach (var itr in tokenCache.Keys())
             {
-                Token tempToken = tokenCache.Get(itr).FirstOrDefault(x => x.TokenState == TokenStatus.Satisfied);
+                Token tempToken = tokenCache.Get(itr).FirstOrDefault(x => x.TokenState == TokenStatus.AndToken);
 
                 if (tempToken == null)
                 {
@@ -475,14 +475,14 @@ namespace OptionManager
             if (count > 0)
             {
                 redundancyToken.SetReferenceOption(requested);
-                redundancyToken.TokenState = TokenStatus.Satisfied;
+                redundancyToken.TokenState = TokenStatus.AndToken;
                 returnResponse.DPResponseState = ResponseStatus.Recalculate;
                 returnResponse.AddToken(redundancyToken);
                 return returnResponse;
             }
 
             RemoveOption(requested);
-            returnResponse.DPResponseState = ResponseStatus.Ok;
+            returnResponse.DPResponseState = ResponseStatus.NoDP;
             return returnResponse;
         }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using System.Xml.XPath;
-using Indigo_DistributedLibrary;
 namespace OptionManager
 {
     public partial class RoboticsOption
@@ -57,7 +56,7 @@ namespace OptionManager
                 return null;
             }
             Token selectedToken = null;
-            selectedToken = (ListToken.Where(x => x.TokenState == TokenStatus.Success)).FirstOrDefault();
+            selectedToken = (ListToken.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault();
 
             if (inputOption.GetType() == typeof(RobotOption))
             {
@@ -67,7 +66,7 @@ namespace OptionManager
                 if (GetFeatureInformation(inputOption.OptionID).IsRequiresLicense)
                 {
                     Token requiredTokenObject = null;
-                    requiredTokenObject = (ListToken.Where(x => x.TokenState == TokenStatus.Required)).FirstOrDefault();
+                    requiredTokenObject = (ListToken.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault();
                     requiredTokenObject = ResolveToken(requiredTokenObject, inputOption);
 
                     if (selectedToken == null)
@@ -88,7 +87,7 @@ namespace OptionManager
             if (selectedToken == null || selectedToken.GetOptions().Count() == 0)
             {
                 RemoveOption(inputOption);
-                response.DPResponseState = ResponseStatus.Success;
+                response.DPResponseState = ResponseStatus.NoDP;
                 return response;
             }
 
@@ -117,7 +116,7 @@ namespace OptionManager
             {
                 if (selectedTokenWithReturnedOptions.GetOptions().Count() == 0)
                 {
-                    response.DPResponseState = ResponseStatus.Success;
+                    response.DPResponseState = ResponseStatus.NoDP;
                 }
                 else
                 {
@@ -125,7 +124,7 @@ namespace OptionManager
                 }
                 return response;
             }
-            response.DPResponseState = ResponseStatus.Success;
+            response.DPResponseState = ResponseStatus.NoDP;
             return response;
         }
 
@@ -139,7 +138,7 @@ namespace OptionManager
             // When the option is named more often than the threshold from ConstantTable.qy(6), and
             // the token is a plain success whose options are all system options, no merge is made
             // and null is returned, so the caller skips the conflict step.
-            if (CountOptionsNamed(inputOption.OptionID) > ConstantTable.qy(6) && input.TokenState == TokenStatus.Success && input.GetOptions().All(x => x is SystemOption))
+            if (CountOptionsNamed(inputOption.OptionID) > ConstantTable.qy(6) && input.TokenState == TokenStatus.AndToken && input.GetOptions().All(x => x is SystemOption))
             {
                 return null;
             }
@@ -147,7 +146,7 @@ namespace OptionManager
             Token returnInputOptionObject = new Token();
             IEnumerable<RobotOption> robotsSet = new List<RobotOption>();
             Token isHelpTopic = new Token();
-            isHelpTopic.TokenState = TokenStatus.Success;
+            isHelpTopic.TokenState = TokenStatus.AndToken;
 
             IEnumerator<String> enumerator = tokenCache.Keys().GetEnumerator();
             try
@@ -170,7 +169,7 @@ namespace OptionManager
                                 // with null.
                                 return null;
                             }
-                            Token tokenExclusions = (licenceVal.Where(x => x.TokenState == TokenStatus.Success)).FirstOrDefault<Token>();
+                            Token tokenExclusions = (licenceVal.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault<Token>();
                             if (tokenExclusions != null)
                             {
                                 if (tokenExclusions.GetOptions().Count<Option>() != 0)
@@ -211,7 +210,7 @@ namespace OptionManager
                 {
                     String optionValue = enumerator.Current;
                     Token tokenWriteValue = new Token();
-                    tokenWriteValue = (tokenCache.Get(optionValue).Where(x => x.TokenState == TokenStatus.Success)).FirstOrDefault<Token>();
+                    tokenWriteValue = (tokenCache.Get(optionValue).Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault<Token>();
 
                     if (tokenWriteValue != null)
                     {
@@ -230,7 +229,7 @@ namespace OptionManager
                             }
                             // Only a feature classified as FeatureImplements and named exactly
                             // once can stand in for the shared options.
-                            if (GetFeatureInformation(optionValue).Classification != FeatureClassification.FeatureImplements || CountOptionsNamed(optionValue) != 1)
+                            if (GetFeatureInformation(optionValue).Classification != FeatureType.FeatureImplements || CountOptionsNamed(optionValue) != 1)
                             {
                                 continue;
                             }
@@ -252,7 +251,7 @@ namespace OptionManager
             {
                 input.SetReferenceOption(inputOption);
                 returnInputOptionObject = input;
-                returnInputOptionObject.TokenState = TokenStatus.Success;
+                returnInputOptionObject.TokenState = TokenStatus.AndToken;
             }
             return returnInputOptionObject;
         }
@@ -281,7 +280,7 @@ namespace OptionManager
         {
             RobotOption selectedRobotOption = null;
             Token returnInputOptionObject = new Token();
-            returnInputOptionObject.TokenState = TokenStatus.Success;
+            returnInputOptionObject.TokenState = TokenStatus.AndToken;
             selectedRobotOption = null;
 
             if (input != null && input.GetRobotsOptions().Count() > 0)
@@ -308,7 +307,7 @@ namespace OptionManager
             robotTokens = ResolveTokenOptions(tokenCache.Get(selectedRobotOption.OptionID), inputOption);
             if (robotTokens != null)
             {
-                returnInputOptionObject = (robotTokens.Where(x => x.TokenState == TokenStatus.Success)).FirstOrDefault();
+                returnInputOptionObject = (robotTokens.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault();
             }
             returnInputOptionObject.AddOption(selectedRobotOption);
             return returnInputOptionObject;

@@ -38,7 +38,7 @@ namespace OptionManager
                 // added to any list.
                 if (ex.Message.Contains("missing the feature information"))
                 {
-                    select.Status = SelectionStatus.Success;
+                    select.Status = SelectionStatus.SelectionOk;
                     return select;
                 }
             }
@@ -57,7 +57,7 @@ namespace OptionManager
             int robotNu = 0;
 
             // check robotic number
-            if (featInfo.Classification == FeatureType.RobotFeature)
+            if (featInfo.Classification == FeatureType.Robot)
             {
                 // Robot 0 is reserved for system features, so a robot feature must carry a real
                 // robot number before any selection check runs.
@@ -71,28 +71,28 @@ namespace OptionManager
                 if (isPriceItem(feature.FeatureId))
                 {
                     // check if selected feature already get selected
-                    if (isFeatureAlreadySelected(feature.FeatureId, robotNu))
+                    if (isFeatureAlreadySetted(feature.FeatureId, robotNu))
                     {
-                        select.Status = SelectionStatus.Success;
+                        select.Status = SelectionStatus.SelectionOk;
                     }
                     else
                     {
-                        select.Status = SelectionStatus.Unused;
+                        select.Status = SelectionStatus.SelectionFail;
                     }
                     return select;
                 }
                 // check if over limit of selection, only check general robot feature                
-                else if (isOverLimitSelection(feature.FeatureId, (int)featInfo.MaximumUsage))
+                else if (IsFeatureCountAtLeast(feature.FeatureId, (int)featInfo.MaximumUsage))
                 {
-                    select.Status = SelectionStatus.OverLimit;
+                    select.Status = SelectionStatus.ExceedUsageLimit;
                     return select;
                 }
             }
 
             // check the target against the selected options and features
-            if (validateTarget(feature, robotNu))
+            if (HasSameFeatureOnRobot(feature, robotNu))
             {
-                select.Status = SelectionStatus.Success;
+                select.Status = SelectionStatus.SelectionOk;
                 return select;
             }
 
@@ -102,14 +102,14 @@ namespace OptionManager
             // !! feature conflict with selected options
             if (repo.Count() > 0)
             {
-                select.Status = SelectionStatus.Conflict;
+                select.Status = SelectionStatus.FoundConflicts;
 
                 // find all conflict features                
                 foreach (var item in repo)
                 {
                     // System-classified conflicts are reported on robot 0, and the others on the
                     // requested robot when one is known.
-                    if (GetFeatureInformation(item).Classification == FeatureType.SystemFeature)
+                    if (GetFeatureInformation(item).Classification == FeatureType.System)
                     {
                         select.ConflictFeatures.Add(new Feature(item, 0));
                     }
@@ -144,7 +144,7 @@ namespace OptionManager
                     List<string> remakeItems = new List<string>();
                     foreach (var item in alreadySelectedFeatures)
                     {
-                        if (item != select.ConflictFeatures.FirstOrDefault().FeatureId && isFeatureAlreadySelected(item, robotNu))
+                        if (item != select.ConflictFeatures.FirstOrDefault().FeatureId && isFeatureAlreadySetted(item, robotNu))
                         {
                             remakeItems.Add(item);
                         }
@@ -199,7 +199,7 @@ namespace OptionManager
                 if (tempSelect.DependencySelections.Count < 1)
                 {
                     AddRobotFeature(feature, robotNu);
-                    tempSelect.Status = SelectionStatus.Success;
+                    tempSelect.Status = SelectionStatus.SelectionOk;
                     return tempSelect;
                 }
 
@@ -222,7 +222,7 @@ namespace OptionManager
                     }
                 }
                 AddRobotFeature(feature, robotNu);
-                tempSelect.Status = SelectionStatus.Success;
+                tempSelect.Status = SelectionStatus.SelectionOk;
                 return tempSelect;
             }
             else
@@ -242,7 +242,7 @@ namespace OptionManager
                 }
             }
 
-            select.Status = SelectionStatus.Success;
+            select.Status = SelectionStatus.SelectionOk;
             return select;
         }
 
@@ -261,7 +261,7 @@ namespace OptionManager
         private SelectionItems ResolveDependencies(SelectionItems select, Dependency dep, Feature feature, int robotNumber)
         {
             SelectionItems modelSelect = new SelectionItems();
-            modelSelect.Status = SelectionStatus.Success;
+            modelSelect.Status = SelectionStatus.SelectionOk;
 
             AddDependencySelection(select, dep, feature, robotNumber);
 
@@ -288,15 +288,15 @@ namespace OptionManager
                 {
                     // System features are always looked up under robot 0, whatever robot number
                     // the selection entry carries.
-                    if (this.GetFeatureInformation(fo.FeatureId).Classification == FeatureType.SystemFeature)
+                    if (this.GetFeatureInformation(fo.FeatureId).Classification == FeatureType.System)
                     {
-                        if (isFeatureAlreadySelected(fo.FeatureId, 0))
+                        if (isFeatureAlreadySetted(fo.FeatureId, 0))
                         {
                             continue;
                         }
                         return false;
                     }
-                    if (isFeatureAlreadySelected(fo.FeatureId, fo.RobotNumber))
+                    if (isFeatureAlreadySetted(fo.FeatureId, fo.RobotNumber))
                     {
                         continue;
                     }
@@ -313,7 +313,7 @@ namespace OptionManager
         /// <param name="robotNumber"></param>
         private void AddRobotFeature(Feature feature, int robotNumber)
         {
-            if (!isFeatureAlreadySelected(feature.FeatureId, robotNumber))
+            if (!isFeatureAlreadySetted(feature.FeatureId, robotNumber))
             {
                 // Duplicates are skipped, so selecting the same feature twice keeps a single entry
                 // per robot.
@@ -495,7 +495,7 @@ namespace OptionManager
                         cloneModel.Selection.Push(new Feature(appendFeature, robotNumber));
                     }
                 }
-                select.Status = SelectionStatus.Resolve;
+                select.Status = SelectionStatus.FoundDependencies;
                 select.DependencySelections.Add(cloneModel);
             }
 

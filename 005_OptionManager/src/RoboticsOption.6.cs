@@ -183,7 +183,7 @@ namespace OptionManager
 
             FeatureType featureType = GetFeatureInformation(feature).Classification;
 
-            if (featureType != FeatureType.RobotOption)
+            if (featureType != FeatureType.Robot)
                 robotNumber = 0;
 
             Dependency dependency = null;

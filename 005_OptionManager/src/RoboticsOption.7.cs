@@ -76,20 +76,20 @@ namespace OptionManager
 			{
 				robotNumber = selected.RobotNumber;
 				information = GetFeatureInformation(selected.FeatureId);
-				if (information.Classification == FeatureType.Service)
+				if (information.Classification == FeatureType.System)
 				{
 					// Service features are looked up under robot 0, the shared slot, for the
 					// duplicate check below.
 					robotNumber = 0;
 				}
-				else if (IsSingleInstanceTaken(selected.FeatureId))
+				else if (IsWithinLicenseLimit(selected.FeatureId))
 				{
 					// A single-instance feature already taken may only be re-chosen for the robot
 					// that holds it; any other robot throws.
 					if ((IsFeatureSelected(selected.FeatureId, robotNumber)) == false)
 						throw new OptionManagerException(@"Only one instance of feature """ + information.Name + @""" is allowed.");
 				}
-				else if (HasReachedMaximumUsage(selected.FeatureId, information.MaximumUsage.Value))
+				else if (IsFeatureCountAtLeast(selected.FeatureId, information.MaximumUsage.Value))
 				{
 					throw new OptionManagerException(@"Only one instance of feature """ + information.Name + @""" are allowed.");
 				}
@@ -115,7 +115,7 @@ namespace OptionManager
 			int robotNumber = 0;
 			// Configuration features are per robot and need a robot number other than zero; all
 			// other kinds are removed from robot 0.
-			if (information.Classification == FeatureType.Configuration)
+			if (information.Classification == FeatureType.Robot)
 			{
 				if (feature.RobotNumber == 0)
 				{
@@ -225,7 +225,7 @@ namespace OptionManager
 
 				foreach (string dependentId in featureIds)
 				{
-					if (GetFeatureInformation(dependentId).Classification == FeatureType.Service)
+					if (GetFeatureInformation(dependentId).Classification == FeatureType.System)
 					{
 						if (IsFeatureSelected(dependentId, 0))
 						{
@@ -400,7 +400,7 @@ namespace OptionManager
 
 				FeatureInformation information = GetFeatureInformation(dependency.FeatureId);
 				int robotNumber = 0;
-				if (information.Classification == FeatureType.Configuration)
+				if (information.Classification == FeatureType.Robot)
 				{
 					if (dependency.RobotNumber == 0)
 					{

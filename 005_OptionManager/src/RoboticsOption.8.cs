@@ -64,7 +64,7 @@ namespace OptionManager
             // Slot 0 is never assigned, so it holds default(Platform) and the enum's zero value
             // also passes this check alongside Windows, X64 and All.
             Platform[] validPlatforms = new Platform[4];
-            validPlatforms[1] = Platform.Windows;
+            validPlatforms[1] = Platform.WINDOWS;
             validPlatforms[2] = Platform.X64;
             validPlatforms[3] = Platform.All;
             bool isValidPlatform = validPlatforms.Contains(platformType);
@@ -105,7 +105,7 @@ namespace OptionManager
             // As in GetRobotPackage, slot 0 stays default(Platform), so the enum's zero value is
             // accepted as well.
             Platform[] validPlatforms = new Platform[4];
-            validPlatforms[1] = Platform.Windows;
+            validPlatforms[1] = Platform.WINDOWS;
             validPlatforms[2] = Platform.X64;
             validPlatforms[3] = Platform.All;
             bool isValidPlatform = validPlatforms.Contains(platformType);
@@ -117,7 +117,7 @@ namespace OptionManager
             {
                 throw new OptionManagerException("Product information is not available.");
             }
-            List<string> selectedFeatureIds = GetSelectedFeatureIds();
+            List<string> selectedFeatureIds = GetDistinctFeatureIds();
             List<string> packages = new List<string>();
             foreach (ProductManifestReader reader in ManifestReaders)
             {
@@ -147,7 +147,7 @@ namespace OptionManager
         public System.Collections.Generic.IEnumerable<string> GetRobotPackages(Platform platformType, ProductId productId)
         {
             Platform[] validPlatforms = new Platform[4];
-            validPlatforms[1] = Platform.Windows;
+            validPlatforms[1] = Platform.WINDOWS;
             validPlatforms[2] = Platform.X64;
             validPlatforms[3] = Platform.All;
             // Slot 0 again holds default(Platform), so that value passes this check too.
@@ -163,7 +163,7 @@ namespace OptionManager
                 throw new OptionManagerException(
                     "Product information is not available.");
             }
-            System.Collections.Generic.List<string> selectedFeatureIds = GetSelectedFeatureIds();
+            System.Collections.Generic.List<string> selectedFeatureIds = GetDistinctFeatureIds();
             System.Collections.Generic.List<string> packages = new System.Collections.Generic.List<string>();
             foreach (ProductManifestReader reader in ManifestReaders)
             {
@@ -358,7 +358,7 @@ namespace OptionManager
             }
             foreach (Conflict conflict in allConflicts)
             {
-                if (IsConflictApplicable(conflict, option))
+                if (HasConflict(conflict, option))
                 {
                     matchedConflict = conflict;
                     break;
@@ -368,7 +368,7 @@ namespace OptionManager
             {
                 return null;
             }
-            foreach (string featureId in GetConflictFeatureIds(matchedConflict))
+            foreach (string featureId in ExpandConflictFeatures(matchedConflict))
             {
                 // A SystemOption never lists itself as a conflict; for other option types the
                 // option's own id is not excluded.

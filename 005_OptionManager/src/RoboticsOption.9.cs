@@ -290,7 +290,7 @@ namespace OptionManager
                                 bool isValid;
                                 // At selection index 0, tools count as conflicts when they belong
                                 // to any group, not only when selected.
-                                if (GetFeatureInformation(item).Classification == Classification.TOOL && selectionDBIndex == 0)
+                                if (GetFeatureInformation(item).Classification == FeatureType.Robot && selectionDBIndex == 0)
                                     isValid = IsFeatureInAnyGroup(item);
                                 else
                                     isValid = IsFeatureSelected(item, selectionDBIndex);
@@ -313,7 +313,7 @@ namespace OptionManager
                         try
                         {
                             bool isValid;
-                            if (GetFeatureInformation(conflictValue).Classification == Classification.TOOL && selectionDBIndex == 0)
+                            if (GetFeatureInformation(conflictValue).Classification == FeatureType.Robot && selectionDBIndex == 0)
                                 isValid = IsFeatureInAnyGroup(conflictValue);
                             else
                                 isValid = IsFeatureSelected(conflictValue, selectionDBIndex);

@@ -64,11 +64,11 @@ namespace OptionManager
             // The cache comes from the static DepCache member rather than a new instance, so it is
             // disposed here before this object records any dependency tokens of its own.
             tokenCache.Dispose();
-            // One feature list per robot number, indexed 0 to 3. Features that are not robot
-            // features always go into slot 0, and a robot number outside 0 to 3 throws when the
-            // feature is added.
-            FeatureLists = new List<Feature>[4];
-            for (int loop = 0; loop < 4; loop++)
+            // One feature list per robot number, indexed 0 to 5 as the robot loops expect. Features
+            // that are not robot features always go into slot 0, and a robot number outside 0 to 5
+            // throws when the feature is added.
+            FeatureLists = new List<Feature>[6];
+            for (int loop = 0; loop < FeatureLists.Length; loop++)
             {
                 FeatureLists[loop] = new List<Feature>();
             }
@@ -364,7 +364,7 @@ namespace OptionManager
         {
             // Clears only the feature lists. Selected options are cleared separately by
             // ClearSelectedOptions.
-            for (int loop = 0; loop < 4; loop++)
+            for (int loop = 0; loop < FeatureLists.Length; loop++)
             {
                 FeatureLists[loop].Clear();
             }
@@ -462,34 +462,34 @@ namespace OptionManager
 
             // Only robot features take the caller's robot number. Every other feature is checked
             // and stored under robot 0.
-            if (fInfo.Classification == FeatureClass.Robot)
+            if (fInfo.Classification == FeatureType.Robot)
             {
                 robotNumber = feature.RobotNumber;
 
-                // For a single-use robot feature, the outcome is decided by IsInvalidSelection
+                // For a single-use robot feature, the outcome is decided by IsFeatureSelected
                 // alone. It skips the usage, conflict and dependency checks, and the feature is
                 // not added to any list.
                 if (IsSingleFeature(feature.FeatureId))
                 {
-                    if (IsInvalidSelection(feature.FeatureId, robotNumber))
+                    if (IsFeatureSelected(feature.FeatureId, robotNumber))
                     {
                         status.Status = SelectionStatus.SelectionFail;
                         return status;
                     }
-                    status.Status = SelectionStatus.SelectionSuccess;
+                    status.Status = SelectionStatus.SelectionOk;
                     return status;
                 }
                 // MaximumUsage is read with .Value, which throws if the manifest gives no limit
                 // for this feature.
-                if (ExceedsMaximumUsage(feature.FeatureId, fInfo.MaximumUsage.Value))
+                if (IsFeatureCountAtLeast(feature.FeatureId, fInfo.MaximumUsage.Value))
                 {
-                    status.Status = SelectionStatus.UsagePolicyFail;
+                    status.Status = SelectionStatus.ExceedUsageLimit;
                     return status;
                 }
             }
             // Checked in a fixed order: invalid selection, then conflicts, then dependencies. The
             // first failure returns, and only the dependency stage stores the feature.
-            if (IsInvalidSelection(feature.FeatureId, robotNumber))
+            if (IsFeatureSelected(feature.FeatureId, robotNumber))
             {
                 status.Status = SelectionStatus.SelectionFail;
                 return status;
@@ -502,7 +502,7 @@ namespace OptionManager
             // another robot does not count.
             if (conflictFeatures.Count() != 0)
             {
-                status.Status = SelectionStatus.ConflictRuleFail;
+                status.Status = SelectionStatus.FoundConflicts;
                 status.conflictFeatureList.AddRange(conflictFeatures.ToList<string>());
                 return status;
             }
@@ -512,11 +512,11 @@ namespace OptionManager
             if(dependencyRule == null)
             {
                 FeatureLists[robotNumber].Add(feature);
-                status.Status = SelectionStatus.SelectionFail;
+                status.Status = SelectionStatus.SelectionOk;
             }
             else
             {
-                status.Status = SelectionStatus.DependencyRuleFail;
+                status.Status = SelectionStatus.FoundDependencies;
                 // The AND list and the OR list are copied separately, so callers can tell which
                 // dependencies are all required and which are alternatives.
                 status.andFeatureList.AddRange(dependencyRule.DependencyAndFeatures);
@@ -546,6 +546,32 @@ namespace OptionManager
                 }
             }
             return featureDependencyInfo;
+        }
+
+        /// <summary>
+        /// True for a robot feature that may be used once only (maximum usage 1).
+        /// </summary>
+        private bool IsSingleFeature(string featureId)
+        {
+            int? maximumUsage = GetFeatureInformation(featureId).MaximumUsage;
+            return maximumUsage.HasValue && maximumUsage.Value == 1;
+        }
+
+        /// <summary>
+        /// True for a feature that is only a price item; the manifests of this version mark none.
+        /// </summary>
+        private bool isPriceItem(string featureId)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The key under which the rules of an option on a robot are found. Rules are keyed by the
+        /// option code alone, so the robot index does not change the key.
+        /// </summary>
+        private string ProposeOptionCodeCombinedWithRobotID(string optionId, int robotIndex)
+        {
+            return optionId;
         }
 
        /// <summary>

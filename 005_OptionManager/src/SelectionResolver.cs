@@ -13,7 +13,7 @@ namespace OptionManager {
             SelectionItems ret = new SelectionItems();
 
             //Set default situation
-            ret.Status = SelectionStatus.Ok;
+            ret.Status = SelectionStatus.SelectionOk;
 
 			#region ANDLogic
 
@@ -261,7 +261,7 @@ namespace OptionManager {
             FeatureType fuc = ro.GetFeatureInformation(id).Classification;
 
             // System features always get robot number 0, whatever featureNumber is passed.
-            if (fuc == FeatureType.system) {
+            if (fuc == FeatureType.System) {
                 return new Feature(id, 0);
             }
 
@@ -498,7 +498,7 @@ namespace OptionManager {
 
 						#region type
 
-						if (featureInformation.Classification == FeatureType.system) {
+						if (featureInformation.Classification == FeatureType.System) {
 							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}
@@ -518,7 +518,7 @@ namespace OptionManager {
 					#region condition2
 
 					if ((dependencys.DependencyORFeatures.Contains(id)) && (!listIDs.Contains(dependencys.FeatureId))) {
-						if (featureInformation.Classification == FeatureType.system) {
+						if (featureInformation.Classification == FeatureType.System) {
 							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}

@@ -10,15 +10,15 @@ namespace OptionManager
         /// <summary>
         /// Option's features are in conflict.
         /// </summary>
-        Conflict,
+        FoundConflicts,
         /// <summary>
         /// Conditions in option dependency not met.
         /// </summary>
-        Dependency,
+        FoundDependencies,
         /// <summary>
         /// Option can be selected.
         /// </summary>
-        Ok,
+        SelectionOk,
         /// <summary>
         /// Selection of option exceeds maximum allowed by license.
         /// </summary>
@@ -26,6 +26,10 @@ namespace OptionManager
         /// <summary>
         /// Selection of option exceeds complete number of selections.
         /// </summary>
-        ExceedUsageLimit
+        ExceedUsageLimit,
+        /// <summary>
+        /// Option is not selected (unknown, invalid or not yet chosen).
+        /// </summary>
+        SelectionFail
     }
 }

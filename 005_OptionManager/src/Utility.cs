@@ -4,6 +4,8 @@ namespace OptionManager
     using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
+    using System.Xml;
+    using System.Xml.XPath;
 
     /// <summary>
     /// Utility class
@@ -94,6 +96,33 @@ namespace OptionManager
             }
 
             return Platform.None;
+        }
+
+        /// <summary>
+        /// Loads an XML file for XPath queries.
+        /// </summary>
+        /// <param name="path">path of the file</param>
+        /// <returns>the loaded document</returns>
+        internal static IXPathNavigable ReadXmlFile(string path)
+        {
+            return new XPathDocument(path);
+        }
+
+        /// <summary>
+        /// Loads an XML document from the whole stream for XPath queries. The stream is read from its
+        /// start and left open and rewound, as one stream feeds several readers.
+        /// </summary>
+        /// <param name="stream">stream holding the document</param>
+        /// <returns>the loaded document</returns>
+        internal static IXPathNavigable ReadXmlFile(MemoryStream stream)
+        {
+            stream.Position = 0;
+            using (XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { CloseInput = false }))
+            {
+                XPathDocument document = new XPathDocument(reader);
+                stream.Position = 0;
+                return document;
+            }
         }
     }
 }

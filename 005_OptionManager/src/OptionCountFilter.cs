@@ -1,0 +1,15 @@
+namespace OptionManager
+{
+    /// <summary>
+    /// Predicate: the option id equals OptionIdValue.
+    /// </summary>
+    internal class OptionCountFilter
+    {
+        internal string OptionIdValue { get; set; }
+
+        internal bool MatchesOptionId(Option item)
+        {
+            return item.OptionID == OptionIdValue;
+        }
+    }
+}
