@@ -717,7 +717,7 @@ namespace DRAVEVIO.Robotics.RIM
                 OptionManager.Feature f = new OptionManager.Feature(feature.FeatureId, feature.RobotNumber);
                 OptionManager.OptionSelectionResult result =  optionMngrObject.SelectFeature(f);                
 
-                if (result.Status == OptionManager.SelectionStatus.Ok)
+                if (result.Status == OptionManager.SelectionStatus.SelectionOk)
                 {
                     selRes.status = SelectionStatus.SelectionOk;
                 }
@@ -729,7 +729,7 @@ namespace DRAVEVIO.Robotics.RIM
                 {
                     selRes.status = SelectionStatus.ExceedUsageLimit;
                 }
-                else if (result.Status == OptionManager.SelectionStatus.Conflict)
+                else if (result.Status == OptionManager.SelectionStatus.FoundConflicts)
                 {
                     selRes.status = SelectionStatus.FoundConflicts;
 
@@ -750,7 +750,7 @@ namespace DRAVEVIO.Robotics.RIM
                     // stay empty.
                     return selRes;
                 }
-                else if (result.Status == OptionManager.SelectionStatus.Dependency)
+                else if (result.Status == OptionManager.SelectionStatus.FoundDependencies)
                 {
                     selRes.status = SelectionStatus.FoundDependencies;
 
@@ -1725,11 +1725,11 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // Only conflicts and dependencies go on to build lists. The other statuses return
                 // at once with empty lists.
-                if (selectionItems.Status == OptionManager.SelectionStatus.Conflict)
+                if (selectionItems.Status == OptionManager.SelectionStatus.FoundConflicts)
                 {
                     setFeatureResult.Status = SelectionStatus.FoundConflicts;
                 }
-                else if (selectionItems.Status == OptionManager.SelectionStatus.Dependency)
+                else if (selectionItems.Status == OptionManager.SelectionStatus.FoundDependencies)
                 {
                     setFeatureResult.Status = SelectionStatus.FoundDependencies;
                 }
