@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.RIM
                }
                licenseInfo.Products.Add(pl);
             }
-            Lic.LicenseWriter.WriteLicense(licenseFilePath, licenseCreationType, licenseInfo, signingCert, timestampServerUrl);
+            Lic.LicenseWriter.WriteLicense(licenseFilePath, (Lic.LicenseFileCreationType)licenseCreationType, licenseInfo, signingCert, timestampServerUrl);
          }
          catch (Exception ex)
          {

@@ -846,52 +846,52 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 switch (newLicense.LicenseFileType)
                 {
-                    case LicenseManager.LicenseInformation.LicenseType.Unlimited:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Unlimited:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
                                     ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     break;
 
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
                                     // Inside the Unlimited case this test is always true, so the
                                     // Volume branch below is never reached.
-                                    if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Unlimited)
+                                    if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense)
                                     {
                                         ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     }
-                                    else if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Volume)
+                                    else if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense)
                                     {
                                         ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     }
 
                                     break;
 
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     break;
                             }
                         }
 
                         break;
-                    case LicenseManager.LicenseInformation.LicenseType.Binding:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
 
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Unlimited:
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
                                     ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     break;
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     {
                                         // The type test is always true inside the Binding case;
                                         // the site id is compared only when the new license has
                                         // one.
-                                        if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Binding
+                                        if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense
                                             && newLicense.SiteId != null)
                                         {
                                             ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
@@ -903,18 +903,18 @@ namespace DRAVEVIO.Robotics.RIM
                         }
 
                         break;
-                    case LicenseManager.LicenseInformation.LicenseType.Volume:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
-                            if (l.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Binding)
+                            if (l.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense)
                             {
                                 bindinglicenseExist = true;
                             }
 
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     break;
                             }

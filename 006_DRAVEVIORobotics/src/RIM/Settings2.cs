@@ -17,11 +17,11 @@ namespace DRAVEVIO.Robotics.RIM
     public class Settings2
     {
         /// <summary>
-        /// Names the "2.0" form adds: a version attribute on the settings element and three
-        /// attributes on each product element.
+        /// The "2.0" form has this version on the settings element and three more attributes on
+        /// each product element.
         /// </summary>
-        private const string VersionAttribute = "rsfVersion", Version2 = "2.0", SequenceAttribute = "installationSequence",
-            DistributionNameAttribute = "distributionName", DistributionVersionAttribute = "distributionVersion";
+        private const string Version2 = "2.0", SequenceAttribute = "InstallationSequence",
+            DistributionNameAttribute = "DistributionName", DistributionVersionAttribute = "DistributionVersion";
 
         /// <summary>
         /// List of options which have been either selected for installation or read from a settings file.
@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 XDocument document = XDocument.Load(settingsFilePath);
-                if ((string)document.Root.Attribute(VersionAttribute) == Version2)
+                if ((string)document.Root.Attribute(OptionManager.Resources.Attribute) == Version2)
                 {
                     // Product elements come in the order Settings read them.
                     int index = 0;
@@ -168,8 +168,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 new XDocument(new XElement(OptionManager.Resources.SettingsStr,
-                    new XAttribute(OptionManager.Resources.Attribute, OptionManager.Resources.SetStr),
-                    new XAttribute(VersionAttribute, Version2), productsElement)).Save(settingsFilePath);
+                    new XAttribute(OptionManager.Resources.Attribute, Version2), productsElement)).Save(settingsFilePath);
             }
             catch (Exception exception)
             {

@@ -1451,7 +1451,7 @@ namespace DRAVEVIO.Robotics.RIM
                 if (string.IsNullOrEmpty(categoryInfo.CategoryName))
                 {
                     categoryInfo.CategoryName = catInfomation.Name;
-                    categoryInfo.CategoryFeaturesType = catInfomation.CategoryFeaturesType;
+                    categoryInfo.CategoryFeaturesType = (FeatureType)catInfomation.CategoryFeaturesType;
                 }
 
                 if (categoryInfo.Groups == null)

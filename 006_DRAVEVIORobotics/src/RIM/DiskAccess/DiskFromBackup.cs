@@ -254,7 +254,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 try
                 {
                     var license_data = LicenseManager.LicenseReader.ReadLicense(license_file);
-                    if (license_data.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.GeneralLicense)
+                    if (license_data.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.ControllerLicense)
                     {
                         ctrl_id = license_data.SerialNumber;
                     }
