@@ -275,7 +275,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
         {
             var folder_path = Path.GetDirectoryName(rmfFile.fileName);
             var rmf_file = Path.GetFileName(rmfFile.fileName);
-            ProductInformation pInfo = rmfFile.reader.ProductInfo;
+            OptionManager.ProductInformation pInfo = rmfFile.reader.ProductInfo;
             string name_version = pInfo.Name + "_" + pInfo.Version;
             string prod_dir = _productDir + "\\" + name_version;
             string ctrl_prod_dir = _ctrlProductDir + "/" + name_version;
