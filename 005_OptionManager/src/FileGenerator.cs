@@ -257,6 +257,32 @@ namespace OptionManager
         }
 
         /// <summary>
+        /// Generates the key.id file: the key data of the selected features of every product, in
+        /// product order
+        /// </summary>
+        /// <param name="keyIdInputData">KeyId file data</param>
+        public static void GenerateKeyIdFile(KeyIdFileInputData keyIdInputData)
+        {
+            if (keyIdInputData == null || keyIdInputData.ProdSelectedOptionsInfo == null
+                || string.IsNullOrEmpty(keyIdInputData.KeyIdFilePath) || keyIdInputData.RoboticsOptionObject == null)
+            {
+                throw new ArgumentException(Resources.NullKeyIdParameter);
+            }
+
+            byte[] fileText = null;
+            FileStream keyIdFile = new FileStream(keyIdInputData.KeyIdFilePath, FileMode.Create, FileAccess.Write);
+            MemoryStream memStream = new MemoryStream();
+            foreach (ProductSelectedOptionsInfo productOptions in keyIdInputData.ProdSelectedOptionsInfo)
+            {
+                WriteKeyIdData(ref fileText, ref keyIdFile, ref memStream, productOptions.SelectedFeatures, keyIdInputData.RoboticsOptionObject);
+            }
+
+            memStream.WriteTo(keyIdFile);
+            memStream.Close();
+            keyIdFile.Close();
+        }
+
+        /// <summary>
         /// Writes the key data of the selected features to the memory stream
         /// </summary>
         /// <param name="fileText">buffer for the text to write</param>

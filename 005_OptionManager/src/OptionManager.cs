@@ -46,7 +46,7 @@ namespace OptionManager
         /// <summary>
         /// the <see cref="featureName"/> holds the product name, used as feature id for nodes outside a feature.
         /// </summary>
-        private static string featureName;
+        private string featureName;
 
         /// <summary>
         /// the <see cref="mediaContextInfoEntries"/>list that stores the filtered media contextinfo 
@@ -86,10 +86,9 @@ namespace OptionManager
 
 
                 ProductInformation productInfoObject = ProductInformation.ParseProductInformation(navigableProductManifestDoc.CreateNavigator().SelectSingleNode("Product"));
-                // featureName is static and shared by every MediaInformation. It has to be set
-                // before MakeUpMediaContextObject runs, because PlatformType nodes read it as
-                // their feature id. A later call overwrites it.
-                featureName = productInfoObject.Name;
+                // featureName has to be set before MakeUpMediaContextObject runs, because
+                // PlatformType nodes read it as their feature id.
+                mediaInfoObject.featureName = productInfoObject.Name;
                 mediaInfoObject.productIdInformation = new ProductId(productInfoObject.Name, productInfoObject.Version);
 
                 MakeUpMediaContextObject(mediaInfoObject, tempNodes, productInfoObject.Version);
@@ -130,7 +129,7 @@ namespace OptionManager
 
 
                 ProductInformation productInfoObject = ProductInformation.ParseProductInformation(navigableProductManifestDoc.CreateNavigator().SelectSingleNode("Product"));
-                featureName = productInfoObject.Name;
+                mediaInfoObject.featureName = productInfoObject.Name;
                 mediaInfoObject.productIdInformation = new ProductId(productInfoObject.Name, productInfoObject.Version);
 
                 MakeUpMediaContextObject(mediaInfoObject, tempNodes, productInfoObject.Version);
@@ -254,7 +253,7 @@ namespace OptionManager
                     {
                         var featObject = new MediaInformationContext();
                         // Product-level packages use the product name as their feature id.
-                        featObject.FeatureId = featureName;
+                        featObject.FeatureId = mediaInfoObject.featureName;
                         featObject.RobotPackageName = node.GetAttribute("Id", "").Replace(".", defaultPackage);
                         featObject.PackageDigest = node.GetAttribute("Digest", "");
 
@@ -358,9 +357,9 @@ namespace OptionManager
 
         public DependencySelection(Stack<Feature> stack)
         {
-            // The stack is stored as given, not copied, so changes made by the caller remain
-            // visible through Selection.
-            selection = stack;
+            // The stack is copied in the same order, so later changes made by the caller do not
+            // show through Selection.
+            selection = new Stack<Feature>(stack.Reverse());
         }
 
         public override string ToString()

@@ -15,9 +15,9 @@ namespace OptionManager
             {
                 throw new ArgumentException("Could not locate the specification for product source files.  File name: " + Path.GetFileName(productManifestPath));
             }
-            if (Path.GetExtension(productManifestPath) != ".xml")
+            if (Path.GetExtension(productManifestPath) != ".xml" && Path.GetExtension(productManifestPath) != ".rmf")
             {
-                throw new ArgumentException("The specification for product source files must be a .xml file.");
+                throw new ArgumentException("The specification for product source files must be a .xml or .rmf file.");
             }
             ValidateSchema(productManifestPath);
         }

@@ -17,6 +17,7 @@ namespace OptionManager
         internal const string NullSettingsParameter = "Products, selected features, settings file path and options object are required.";
         internal const string SelectedFeaturesCount = "No feature is selected.";
         internal const string NoFeatureInfo = "No feature information for a selected feature.";
+        internal const string NullKeyIdParameter = "Products, key.id file path and options object are required.";
 
         // Values
         internal const string RobotWareStr = "robotware";

@@ -443,8 +443,9 @@ namespace OptionManager
                     if (conflictFeature.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                     {
                         // For a wildcard owner, each known feature matching its prefix is added as
-                        // a conflicting feature, together with the list's own entries.
-                        if (conflict.FeatureId.Contains("*"))
+                        // a conflicting feature, together with the list's own entries. A rule
+                        // without an owner ("*") is a plain set: its other entries conflict.
+                        if (conflict.FeatureId.Contains("*") && conflict.FeatureId != "*")
                         {
                             List<string> tempListOfconflctFeatures = new List<string>();
                             foreach (string conflictingFeature in conflict.ConflictFeatures)
@@ -481,9 +482,10 @@ namespace OptionManager
         }
 
         /// <summary>
-        /// Merges every collected conflict into a single Conflict for featureId. The exact
-        /// featureId string is left out and duplicates are dropped. Both comparisons are ordinal
-        /// and case-sensitive, unlike the matching in GetConflicts.
+        /// Merges every collected conflict, with its owner unless that is featureId or "*", into a
+        /// single Conflict for featureId. The exact featureId string is left out and duplicates are
+        /// dropped. Both comparisons are ordinal and case-sensitive, unlike the matching in
+        /// GetConflicts.
         /// </summary>
         private Conflict GetConflictsInformation(IEnumerable<Conflict> conflictingFeatures, string featureId)
         {
@@ -492,6 +494,10 @@ namespace OptionManager
 
             foreach (var conflict in conflictingFeatures)
             {
+                if (conflict.FeatureId != featureId && conflict.FeatureId != "*" && !newConflict.ConflictFeatures.Contains(conflict.FeatureId))
+                {
+                    newConflict.ConflictFeatures.Add(conflict.FeatureId);
+                }
                 foreach (var feature in conflict.ConflictFeatures)
                 {
                     if (feature != featureId)

@@ -176,9 +176,8 @@ namespace OptionManager {
 
 			if (dependency.DependencyAndFeatures.Count > 0) {
 				foreach (var queue in GetAllColorDescription(ro, dependency, featureNumber)) {
-					// This variable refers to the same stack instance as featureStack, so the Pop
-					// and the Pushes below change featureStack itself.
-					Stack<Feature> featurestacktmp = featureStack;
+					// A copy of featureStack, so each combination starts from the same stack.
+					Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
 					// This removes the feature that was peeked above. Each AND combination starts
 					// with dependency.FeatureId, which is that same feature, so it goes back on
 					// top as part of the combination.
@@ -215,10 +214,9 @@ namespace OptionManager {
 						if (ncDependency.DependencyAndFeatures.Count > 0) {
 							List<Queue<string>> res1 = GetAllColorDescription(ro, ncDependency, featureNumber);
 							foreach (var queue1 in res1) {
-								// This variable refers to the same stack instance as featureStack,
-								// so features pushed for one combination stay there for the next
-								// one and for later OR features.
-								Stack<Feature> featurestacktmp = featureStack;
+								// A copy of featureStack, so features pushed for one combination
+								// do not stay there for the next one or for later OR features.
+								Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
 								foreach (string conflictids in queue1) {
 									featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
 								}
