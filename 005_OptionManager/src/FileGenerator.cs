@@ -94,7 +94,7 @@ namespace OptionManager
             foreach (Feature featureId in sysProductInfo.SelectedFeatures)
             {
                 if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Classification ==
-                    Classification.Software)
+                    FeatureType.System)
                 {
                     writer.WriteStartElement(Resources.OptionNameStr);
                     writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Name);
@@ -137,7 +137,7 @@ namespace OptionManager
                 {
                     if (robotHwOptFeature.RobotNumber == robId)
                     {
-                        if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Classification == Classification.Hardware)
+                        if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Classification == FeatureType.Robot)
                         {
                             writer.WriteStartElement(Resources.OptionNameStr);
                             writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(robotHwOptFeature.FeatureId).Name);
@@ -254,6 +254,32 @@ namespace OptionManager
             xmlWriterObj.WriteEndElement();
             xmlWriterObj.WriteEndDocument();
             xmlWriterObj.Close();
+        }
+
+        /// <summary>
+        /// Generates the key.id file: the key data of the selected features of every product, in
+        /// product order
+        /// </summary>
+        /// <param name="keyIdInputData">KeyId file data</param>
+        public static void GenerateKeyIdFile(KeyIdFileInputData keyIdInputData)
+        {
+            if (keyIdInputData == null || keyIdInputData.ProdSelectedOptionsInfo == null
+                || string.IsNullOrEmpty(keyIdInputData.KeyIdFilePath) || keyIdInputData.RoboticsOptionObject == null)
+            {
+                throw new ArgumentException(Resources.NullKeyIdParameter);
+            }
+
+            byte[] fileText = null;
+            FileStream keyIdFile = new FileStream(keyIdInputData.KeyIdFilePath, FileMode.Create, FileAccess.Write);
+            MemoryStream memStream = new MemoryStream();
+            foreach (ProductSelectedOptionsInfo productOptions in keyIdInputData.ProdSelectedOptionsInfo)
+            {
+                WriteKeyIdData(ref fileText, ref keyIdFile, ref memStream, productOptions.SelectedFeatures, keyIdInputData.RoboticsOptionObject);
+            }
+
+            memStream.WriteTo(keyIdFile);
+            memStream.Close();
+            keyIdFile.Close();
         }
 
         /// <summary>

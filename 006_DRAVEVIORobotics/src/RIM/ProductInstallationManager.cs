@@ -1,5 +1,3 @@
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RapidDomain;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -354,7 +352,7 @@ namespace DRAVEVIO.Robotics.RIM
         {
             try
             {
-                return OptionManager.MediaInformation.GetMediaInformation(ProductManifest).GetPackages(platFormType);
+                return OptionManager.MediaInformation.GetMediaInformation(ProductManifest).GetPackages((OptionManager.Platform)platFormType);
             }
             catch (Exception ex)
             {
