@@ -30,8 +30,9 @@ namespace OptionManager
         internal const string SystemNameStr = "SystemName";
         internal const string LicenseSerialNumberStr = "SerialNumber";
         internal const string SoftwareStr = "Software";
-        internal const string LicensedProductStr = "Product";
-        internal const string InstalledFolderStr = "Path";
+        // One media element per product, its installed folder in "path": 006 reads them so.
+        internal const string LicensedProductStr = "media";
+        internal const string InstalledFolderStr = "path";
         internal const string Name = "Name";
         internal const string InstalledVersionStr = "Version";
         internal const string SourceFilePathStr = "Feature";
