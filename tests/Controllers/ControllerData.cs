@@ -6,6 +6,7 @@ using System.Xml;
 using DRAVEVIO.Robotics.RIM;
 using SoldeVex;
 using Tests.SoldeVex;
+using Xunit;
 
 namespace Tests.Controllers
 {
@@ -57,6 +58,12 @@ namespace Tests.Controllers
                 system.AddProduct(product);
             }
             system.AddLicense(license);
+            system.SelectedSettings2 = Settings(products, new LicenseInformation(license.Path));
+            return system;
+        }
+
+        public static Settings2 Settings(IEnumerable<ProductInformation> products, LicenseInformation license)
+        {
             var manager = new SettingsManager(products, new[] { license });
             // The base product needs a selected option for system.xml; the manifest feature parser
             // reads hidden names, so the feature is put in as OptionManager's tests do.
@@ -69,8 +76,25 @@ namespace Tests.Controllers
             feature.MaximumUsage = 1;
             ((List<OptionManager.FeatureInformation>)reader.FeaturesInfo).Add(feature);
             manager.RawSetOption(new OptionManager.SystemOption { OptionID = feature.Id });
-            system.SelectedSettings2 = manager.GetSettings2;
-            return system;
+            return manager.GetSettings2;
+        }
+
+        /// <summary>The base product and two add-ins, the id of the first containing the id of the second.</summary>
+        public static List<ProductInformation> Products(string search)
+        {
+            ControllerData.Distribution(search, "IRC.robotware", "RobotWare", "7.1.0", "RobotWare");
+            ControllerData.Distribution(search, "IRC.weld.arc", "WeldArc", "2.0", "AddIn");
+            ControllerData.Distribution(search, "IRC.weld", "Weld", "1.0", "AddIn");
+            var products = ProductDistributionFinder.GetProductInformationFromDistribution(search);
+            return new[] { "RobotWare", "WeldArc", "Weld" }.Select(n => products.Single(p => p.ProductIdentity.Name == n)).ToList();
+        }
+
+        /// <summary>Each product's InstallationSequence is the place of its id in the settings.</summary>
+        public static void AssertSequence(IEnumerable<ProductInformation> products, IEnumerable<string> settingsIds)
+        {
+            var ids = settingsIds.ToList();
+            Assert.Equal(3, products.Count(p => p.InstallationSequence != null));
+            Assert.All(products.Where(p => p.InstallationSequence != null), p => Assert.Equal(ids.IndexOf(p.Id), p.InstallationSequence));
         }
     }
 }

@@ -4,6 +4,7 @@ using DRAVEVIO.Robotics.RIM;
 using Tests.SoldeVex;
 using Xunit;
 
+#pragma warning disable CS0618 // the older IController methods are jobs too
 namespace Tests.Controllers
 {
     public class VirtualControllerTests
@@ -12,10 +13,7 @@ namespace Tests.Controllers
         public void VirtualControllerIsCreatedReadValidatedAndModified()
         {
             string root = TestCert.TempDir();
-            string search = Path.Combine(root, "distributions");
-            ControllerData.Distribution(search, "IRC.robotware", "RobotWare", "7.1.0", "RobotWare");
-            ControllerData.Distribution(search, "IRC.weld", "Weld", "1.0", "AddIn");
-            var products = ProductDistributionFinder.GetProductInformationFromDistribution(search).ToList();
+            var products = ControllerData.Products(Path.Combine(root, "distributions"));
             LicenseInformation license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld");
             string controllers = Directory.CreateDirectory(Path.Combine(root, "controllers")).FullName;
             string installed = Directory.CreateDirectory(Path.Combine(root, "products")).FullName;
@@ -26,14 +24,30 @@ namespace Tests.Controllers
             Assert.Equal(Path.Combine(controllers, "Cell1"), id.Uri);
             IController2 vc = new RobInstallManager().Connect2(id);
             ControllerSystem2 read = vc.GetSystemInformation2("Cell1");
-            Assert.Equal(new[] { "RobotWare", "Weld" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
             Assert.Equal("12-3456", read.GetLicenses().Single().SerialNumber);
-            Assert.Equal(new[] { "RobotWare", "Weld" }, read.SelectedSettings2.Products.Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.SelectedSettings2.Products.Select(p => p.ProductIdentity.Name).OrderBy(n => n));
             Assert.Equal(Status.Okay, vc.ValidateControllerSystem("Cell1").Single().StatusError);
+            ControllerSystem older = ((IController)vc).GetSystemInformation("Cell1");
+            ControllerData.AssertSequence(older.GetProducts(), older.SelectedSettings.Products.Select(p => p.Id));
 
-            ControllerSystem2 modified = ControllerData.System("Cell1", products.Where(p => p.ProductIdentity.Name == "RobotWare"), read.GetLicenses().Single());
-            vc.ModifySystem(modified);
-            Assert.Equal(new[] { "RobotWare" }, vc.GetSystemInformation2("Cell1").GetProducts().Select(p => p.ProductIdentity.Name));
+            // A controller of the newer layout keeps its licences in internal/CtrlData/license.
+            Directory.CreateDirectory(Path.Combine(id.Uri, "internal", "CtrlData"));
+            Directory.Move(Path.Combine(id.Uri, "internal", "license"), Path.Combine(id.Uri, "internal", "CtrlData", "license"));
+            read.RemoveProduct(read.GetProducts().Single(p => p.ProductIdentity.Name == "Weld"));
+            read.RemoveLicense(read.GetLicenses().Single());
+            LicenseInformation other = ControllerData.License(Path.Combine(root, "licences"), "12-7890", "RobotWare");
+            read.AddLicense(other);
+            read.SelectedSettings2 = ControllerData.Settings(read.GetProducts(), new LicenseInformation(other.Path));
+            vc.ModifySystem(read);
+            ControllerSystem2 modified = vc.GetSystemInformation2("Cell1");
+            Assert.Equal(new[] { "RobotWare", "WeldArc" }, modified.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal("12-7890", modified.GetLicenses().Single().SerialNumber);
+
+            // A controller of the same system name elsewhere is read as itself.
+            string elsewhere = Directory.CreateDirectory(Path.Combine(root, "elsewhere")).FullName;
+            IController2 second = new RobInstallManager().CreateVirtualController2(ControllerData.System("Cell1", products.Take(1), new LicenseInformation(license.Path)), elsewhere, installed);
+            Assert.Equal(Path.Combine(elsewhere, "Cell1", "system.xml"), second.GetSystemInformation2("Cell1").Information.SystemXMLPath);
         }
     }
 }

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using DRAVEVIO.Robotics.RIM;
+using Tests.SoldeVex;
+using Xunit;
+
+#pragma warning disable CS0618 // the older IController methods are jobs too
+
+namespace Tests.Controllers
+{
+    /// <summary>
+    /// Runs against the Python stand-in of the controller layer, whose controller disk the setting
+    /// RIM_STANDIN_CONTROLLER_DIR puts in the test's folder.
+    /// </summary>
+    public class RobotControllerTests
+    {
+        [Fact]
+        public void SystemIsCreatedListedReadAndDeletedButNotWhileActive()
+        {
+            string root = TestCert.TempDir();
+            Environment.SetEnvironmentVariable("RIM_STANDIN_CONTROLLER_DIR", Path.Combine(root, "controller"));
+            var products = ControllerData.Products(Path.Combine(root, "distributions"));
+            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld").Path;
+            IController2 rc = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "127.0.0.1" }, new LogOnCredential("Admin", "pw"));
+
+            // The controller starts in its boot server, so the new system is selected at once.
+            Assert.Equal(RestartMode.IStart, rc.CreateSystem(ControllerData.System("CellA", products, new LicenseInformation(license))));
+            Assert.Contains("CellA", rc.GetSystemNames());
+            Assert.Equal("CellA", rc.GetActiveSystem());
+            ControllerSystem2 read = rc.GetSystemInformation2("CellA");
+            Assert.Equal(new[] { "BootServer", "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal("12-3456", read.GetLicenses().Single().SerialNumber);
+            Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.SelectedSettings2.Products.Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            ControllerSystem older = ((IController)rc).GetSystemInformation("CellA");
+            ControllerData.AssertSequence(older.GetProducts(), older.SelectedSettings.Products.Select(p => p.Id));
+
+            rc.CreateSystem(ControllerData.System("CellB", products, new LicenseInformation(license)));
+            Assert.Equal("CellB", rc.GetActiveSystem());
+            rc.DeleteSystem(read);
+            Assert.Equal(new[] { "CellB" }, rc.GetSystemNames());
+            Assert.Throws<ActiveSystemException>(() => rc.DeleteSystem(rc.GetSystemInformation2("CellB")));
+            Assert.Equal(new[] { "CellB" }, rc.GetSystemNames());
+        }
+
+        [Fact]
+        public void SystemsOfOneNameOnTwoControllersAreReadEachFromItsOwn()
+        {
+            string root = TestCert.TempDir();
+            Environment.SetEnvironmentVariable("RIM_STANDIN_CONTROLLER_DIR", Path.Combine(root, "controller"));
+            var products = ControllerData.Products(Path.Combine(root, "distributions")).Take(1).ToList();
+            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare").Path;
+            var credential = new LogOnCredential("Admin", "pw");
+            IController2 first = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "127.0.0.1" }, credential);
+            first.CreateSystem(ControllerData.System("Cell", products, new LicenseInformation(license)));
+            string firstId = first.GetSystemInformation2("Cell").Information.Id;
+            IController2 second = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "::1" }, credential);
+            second.CreateSystem(ControllerData.System("Cell", products, new LicenseInformation(license)));
+
+            Assert.NotEqual(firstId, second.GetSystemInformation2("Cell").Information.Id);
+        }
+    }
+}
