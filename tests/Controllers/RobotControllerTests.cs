@@ -59,5 +59,34 @@ namespace Tests.Controllers
 
             Assert.NotEqual(firstId, second.GetSystemInformation2("Cell").Information.Id);
         }
+
+        [Fact]
+        public void ActiveSystemIsModifiedRenamedAndItsBootServerUpgraded()
+        {
+            string root = TestCert.TempDir();
+            Environment.SetEnvironmentVariable("RIM_STANDIN_CONTROLLER_DIR", Path.Combine(root, "controller"));
+            var products = ControllerData.Products(Path.Combine(root, "distributions"));
+            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld").Path;
+            IController2 rc = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "127.0.0.1" }, new LogOnCredential("Admin", "pw"));
+            rc.CreateSystem(ControllerData.System("CellA", products, new LicenseInformation(license)));
+            Assert.Equal(ProgressStatus.Completed, rc.GetSystemProgress("CellA").ProgressStatus);
+            rc.RestartController(RestartMode.IStart);
+
+            ControllerSystem2 system = rc.GetSystemInformation2("CellA");
+            system.RemoveProduct(system.GetProducts().Single(p => p.ProductIdentity.Name == "Weld"));
+            system.SelectedSettings2 = ControllerData.Settings(system.GetProducts().Where(p => p.ProductType != ProductType.BootServer), new LicenseInformation(license));
+            Assert.Equal(RestartMode.IStart, rc.ModifySystem(system));
+            Assert.Equal(new[] { "BootServer", "RobotWare", "WeldArc" }, rc.GetSystemInformation2("CellA").GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal(RestartMode.IStart, rc.RenameSystem("CellB", "CellA"));
+            Assert.Equal("CellB", rc.GetActiveSystem());
+
+            string bootServer = ControllerData.Distribution(Path.Combine(root, "bootserver"), "IRC.bootserver", "BootServer", "7.5", "BootServer");
+            var upgrade = new ControllerSystem2("CellB", "");
+            upgrade.AddProduct(new ProductInformation(Directory.GetFiles(bootServer, "*.rmf").Single()));
+            Assert.Equal(RestartMode.XStart, rc.UpgradeBootServer(upgrade));
+            Assert.Equal("7.5", rc.GetSystemInformation2("CellB").GetProducts().Single(p => p.ProductType == ProductType.BootServer).ProductIdentity.Version);
+            rc.CleanUpResources();
+            Assert.All(((RobotController)rc).ctrlProvider.cleanUpPaths, p => Assert.False(Directory.Exists(p)));
+        }
     }
 }

@@ -49,5 +49,25 @@ namespace Tests.Controllers
             IController2 second = new RobInstallManager().CreateVirtualController2(ControllerData.System("Cell1", products.Take(1), new LicenseInformation(license.Path)), elsewhere, installed);
             Assert.Equal(Path.Combine(elsewhere, "Cell1", "system.xml"), second.GetSystemInformation2("Cell1").Information.SystemXMLPath);
         }
+
+        [Fact]
+        public void VirtualControllerIsRenamedAndDeleted()
+        {
+            string root = TestCert.TempDir();
+            var products = ControllerData.Products(Path.Combine(root, "distributions")).Take(1);
+            LicenseInformation license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare");
+            string controllers = Directory.CreateDirectory(Path.Combine(root, "controllers")).FullName;
+            var manager = new RobInstallManager();
+            IController2 vc = manager.CreateVirtualController2(ControllerData.System("Cell1", products, license), controllers,
+                Directory.CreateDirectory(Path.Combine(root, "products")).FullName);
+            Assert.Equal(ProgressStatus.Completed, manager.GetVCCreationProgress("Cell1").ProgressStatus);
+
+            Assert.Equal(RestartMode.IStart, vc.RenameSystem("Cell2", "Cell1"));
+            ControllerId id = manager.FindVirtualControllers(controllers).Single();
+            Assert.Equal("Cell2", id.Name);
+            Assert.Equal(Status.Okay, manager.Connect2(id).ValidateControllerSystem("Cell2").Single().StatusError);
+            manager.DeleteVirtualController(id);
+            Assert.Empty(manager.FindVirtualControllers(controllers));
+        }
     }
 }
