@@ -347,6 +347,7 @@ class RobInstallManagerInterface(object):
     def retreive_product_manifest(self, product, version, name, path):
         info = self._product(product, version)
         target = path or _temp_dir()
+        Directory.CreateDirectory(target)
         File.Copy(Path.Combine(info['manifest_location'], info['manifest_file']), Path.Combine(target, info['manifest_file']), True)
         return Path.Combine(target, info['manifest_file'])
 
