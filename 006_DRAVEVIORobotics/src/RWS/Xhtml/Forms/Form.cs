@@ -281,9 +281,9 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Forms
             }
             else
             {
-                // Without a file the action is treated as a relative URI, so the client is
-                // expected to resolve it against its base address.
-                RWSRequest request = new RWSRequest(new Uri(formAction, UriKind.Relative));
+                // The action is absolute (the parser joins it to the base URL) or relative, which
+                // the client resolves against its base address.
+                RWSRequest request = new RWSRequest(new Uri(formAction, UriKind.RelativeOrAbsolute));
                 // With the default or an empty encoding, the serialized fields replace any data
                 // the caller passed.
                 if (this.EncType.Equals("application/x-www-form-urlencoded;v=2.0") || this.EncType.Equals(""))

@@ -169,8 +169,7 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Forms
         }
 
         /// <summary>
-        /// The whole group is added once for every field in it that matches. For example, a group
-        /// of two fields that both match appears four times in the result.
+        /// The whole group is added once when any field in it matches.
         /// </summary>
         public IList<FormField> GetFormFieldsWithClass(String className)
         {
@@ -182,6 +181,7 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Forms
                     if (field.ClassName != null && field.ClassName.Equals(className))
                     {
                         formFields.AddRange(formFieldsMap[key]);
+                        break;
                     }
                 }
             }
