@@ -1,0 +1,55 @@
+using System.Linq;
+using OptionManager;
+using Xunit;
+
+namespace Tests.OptionManager
+{
+    public class RoboticsOptionTests
+    {
+        private readonly string folder = TestManifest.NewFolder();
+
+        [Fact]
+        public void SelectFeatureFollowsRules()
+        {
+            var option = new RoboticsOption();
+            option.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn", TestManifest.Body)));
+            foreach (string id in new[] { "weld.a", "weld.b", "weld.c", "weld.d", "weld.e" })
+            {
+                TestManifest.AddFeature(option, 0, id, FeatureType.System);
+            }
+            TestManifest.AddFeature(option, 0, "weld.r", FeatureType.Robot);
+
+            Assert.Equal(SelectionStatus.SelectionOk, option.SelectFeature(new Feature("weld.b", 0)).Status);
+            OptionSelectionResult dependent = option.SelectFeature(new Feature("weld.a", 0));
+            Assert.Equal(SelectionStatus.FoundDependencies, dependent.Status);
+            Assert.Equal(new[] { "weld.b" }, dependent.AndFeatures);
+            Assert.Equal(new[] { "weld.c", "weld.d" }, dependent.OrFeatures);
+            OptionSelectionResult conflicting = option.SelectFeature(new Feature("weld.e", 0));
+            Assert.Equal(SelectionStatus.FoundConflicts, conflicting.Status);
+            Assert.Equal(new[] { "weld.a" }, conflicting.ConflictFeatures);
+            Assert.Equal(SelectionStatus.SelectionOk, option.SelectFeature(new Feature("weld.r", 4)).Status);
+            Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.b", 0)).Status);
+            Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.x", 0)).Status);
+            Assert.Equal(new[] { ("weld.b", 0), ("weld.a", 0), ("weld.r", 4) }, option.SelectedFeatures.Select(f => (f.FeatureId, f.RobotNumber)));
+        }
+
+        [Fact]
+        public void ProductDependenciesNeedAddedProductsInRange()
+        {
+            var option = new RoboticsOption();
+            option.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("dravevio.weld", "Weld", "2.1.0", "AddIn", TestManifest.Body)));
+            option.AddProduct(TestManifest.Write(folder, "base.rmf", TestManifest.Xml("dravevio.base", "Base", "6.9", "base")));
+
+            Assert.Equal(new[] { "Vision" }, option.GetProductDependency(Platform.VC).Select(d => d.Name));
+            Assert.Equal(new[] { "Base" }, option.GetProductDependency(Platform.LINUX).Select(d => d.Name));
+
+            var inRange = new RoboticsOption();
+            inRange.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("dravevio.weld", "Weld", "2.1.0", "AddIn", TestManifest.Body)));
+            inRange.AddProduct(TestManifest.Write(folder, "base2.rmf", TestManifest.Xml("dravevio.base", "Base", "6.99", "base")));
+            inRange.AddProduct(TestManifest.Write(folder, "vision.rmf", TestManifest.Xml("dravevio.vision", "Vision", "1.0", "AddIn")));
+            Assert.False(inRange.HasProductDependency(Platform.VC));
+            Assert.False(inRange.HasProductDependency(Platform.WINDOWS));
+            Assert.Throws<OptionManagerException>(() => inRange.AddProduct(TestManifest.Write(folder, "vision2.rmf", TestManifest.Xml("dravevio.vision", "Vision", "1.0", "AddIn"))));
+        }
+    }
+}
