@@ -68,9 +68,9 @@ namespace OptionManager
             {
                 return false;
             }
-            // "_None_" marks a rule with no owning feature. In that case the other conflict
+            // "*" (RulesInformation's mark) is a rule with no owning feature. In that case the other conflict
             // entries are checked against the current selection instead.
-            if (feature.FeatureId != "_None_")
+            if (feature.FeatureId != "*")
             {
                 string featureName = feature.FeatureId;
                 if (!featureName.Contains('_'))//Its params or bool etc
@@ -90,7 +90,7 @@ namespace OptionManager
                     }
                 }
             }
-            if (feature.FeatureId == "_None_")
+            if (feature.FeatureId == "*")
             {
                 List<string> systemOptionsIDs = new List<string>(CollectOptionIds(optionClicked).Distinct());
                 foreach (string item in feature.ConflictFeatures)

@@ -198,7 +198,7 @@ namespace OptionManager
                     var newConflict = new Conflict();
                     var featureIdConflict = conflictsInformation.GetAttribute("id", "");
                     // A Conflicts node without an id is stored under the FeatureId "*".
-                    // GetConflicts treats that key as applying to every feature.
+                    // GetConflicts then gives each listed feature the others as conflicts.
                     newConflict.FeatureId = string.IsNullOrEmpty(featureIdConflict) ? "*" : featureIdConflict;
                     foreach (XPathNavigator conflictingFeatures in conflictsInformation.Select("RequiredFeature"))
                     {

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.OptionManager
 {
+    [Collection("RoboticsOption")]
     public class FileGeneratorTests
     {
         private readonly string folder = TestManifest.NewFolder();

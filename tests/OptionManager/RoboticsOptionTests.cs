@@ -4,6 +4,8 @@ using Xunit;
 
 namespace Tests.OptionManager
 {
+    // RoboticsOption keeps the selected options in static state that every new instance clears.
+    [Collection("RoboticsOption")]
     public class RoboticsOptionTests
     {
         private readonly string folder = TestManifest.NewFolder();
@@ -31,6 +33,28 @@ namespace Tests.OptionManager
             Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.b", 0)).Status);
             Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.x", 0)).Status);
             Assert.Equal(new[] { ("weld.b", 0), ("weld.a", 0), ("weld.r", 4) }, option.SelectedFeatures.Select(f => (f.FeatureId, f.RobotNumber)));
+        }
+
+        [Fact]
+        public void SetOptionAddsDependenciesAndResolvesConflicts()
+        {
+            var option = new RoboticsOption();
+            option.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn", TestManifest.Body)));
+            foreach (string id in new[] { "weld.a", "weld.b", "weld.c", "weld.d", "weld.e" })
+            {
+                TestManifest.AddFeature(option, 0, id, FeatureType.System);
+            }
+
+            DPResponse added = option.SetOption(new SystemOption { OptionID = "weld.a" });
+            Assert.Equal(ResponseStatus.DPUserChoiceRequired, added.DPResponseState);
+            Assert.Equal(new[] { "weld.b" }, added.GetAndToken().GetOptions().Select(o => o.OptionID));
+            Assert.Equal(new[] { "weld.c", "weld.d" }, added.GetOrToken().GetOptions().Select(o => o.OptionID));
+            Assert.Equal(new[] { "weld.a", "weld.b" }, option.SelectedSystemOptions.Select(o => o.OptionID));
+
+            DPResponse conflicting = option.SetOption(new SystemOption { OptionID = "weld.e" });
+            Assert.Equal(ResponseStatus.Conflict, conflicting.DPResponseState);
+            Assert.Equal(new[] { "weld.a" }, conflicting.GetConflictToken().GetOptions().Select(o => o.OptionID));
+            Assert.Empty(option.SelectedSystemOptions);
         }
 
         [Fact]
