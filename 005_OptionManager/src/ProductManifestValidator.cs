@@ -15,9 +15,9 @@ namespace OptionManager
             {
                 throw new ArgumentException("Could not locate the specification for product source files.  File name: " + Path.GetFileName(productManifestPath));
             }
-            if (Path.GetExtension(productManifestPath) != ".xml")
+            if (Path.GetExtension(productManifestPath) != ".xml" && Path.GetExtension(productManifestPath) != ".rmf")
             {
-                throw new ArgumentException("The specification for product source files must be a .xml file.");
+                throw new ArgumentException("The specification for product source files must be a .xml or .rmf file.");
             }
             ValidateSchema(productManifestPath);
         }
@@ -64,7 +64,7 @@ namespace OptionManager
             List<string> listOptionFeatureId = new List<string>();
             foreach (FeatureInformation featureInformation in productManifestReader.FeaturesInfo)
             {
-                if (featureInformation.Classification == FeatureClassificationType.Product)
+                if (featureInformation.Classification == FeatureType.Product)
                 {
                     foreach (FeatureData featureData in featureInformation.FeatureIdKeyData)
                     {
