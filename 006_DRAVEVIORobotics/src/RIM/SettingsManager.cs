@@ -230,17 +230,8 @@ namespace DRAVEVIO.Robotics.RIM
                     Name = prodDepInfo.Name,
                 };
 
-                // When only a minimum version is given, it is also used as the maximum, which pins
-                // the dependency to exactly that version. Example: Min "6.10", Max empty gives
-                // range 6.10–6.10. When both are empty, MaxVersion stays unset.
-                if (string.IsNullOrEmpty(prodDepInfo.MaxVersion))
-                {
-                    if (!string.IsNullOrEmpty(prodDepInfo.MinVersion))
-                    {
-                        productDependencyInfo.MaxVersion = prodDepInfo.MinVersion;
-                    }
-                }
-                else
+                // An empty maximum leaves the dependency open-ended.
+                if (!string.IsNullOrEmpty(prodDepInfo.MaxVersion))
                 {
                     productDependencyInfo.MaxVersion = prodDepInfo.MaxVersion;
                 }
@@ -672,7 +663,7 @@ namespace DRAVEVIO.Robotics.RIM
                     IsDefaultSelected = featureInfo.isDefaultSelected,
                     MinimumUsage = featureInfo.MinimumUsage.Value,
                     MaximumUsage = featureInfo.MaximumUsage.Value,
-                    Classification = featureInfo.Classification
+                    Classification = (FeatureType)featureInfo.Classification
                 };
 
                 return fetureInfo;
@@ -815,7 +806,7 @@ namespace DRAVEVIO.Robotics.RIM
             List<Feature> featuresSelected = new List<Feature>();
             // Unlike the list overload, an unknown feature id in the file throws here instead of
             // being listed as corrupted.
-            OptionManager.ProductSettings prodSetting = OptionManager.ProductSettingsReader.ProductSettingsFileReader(settingsPath);
+            OptionManager.ProductSettingsReader prodSetting = OptionManager.ProductSettingsReader.ProductSettingsFileReader(settingsPath);
             foreach (OptionManager.Feature feature in prodSetting.SettingsFeatures)
             {
                 FeatureInformation featureInfo = GetFeatureInformation(feature.FeatureId);
@@ -869,7 +860,7 @@ namespace DRAVEVIO.Robotics.RIM
             // first validate dependency
             foreach (Feature ff in selectedFeatureValid)
             {
-                Dependency dep = optionMngrObject.GetDependencyList(ff.FeatureId);
+                OptionManager.Dependency dep = optionMngrObject.GetDependencyList(ff.FeatureId);
                 if (dep != null)
                 {                    
                     // check for AND features fulfill based on featureIdForDep
@@ -1133,17 +1124,13 @@ namespace DRAVEVIO.Robotics.RIM
                     Status = UnSetFeatureStatus.UnSetFeatureOk
                 };
 
-                // When reverse dependencies exist, they are unset at once and
-                // ReverseDependencyFeatures is left unset. Only when there are none does it get an
-                // empty list.
+                // Reverse dependencies are unset at once and reported in the result.
                 if (reverseDepFeatures.Count() > 0)
                 {
                     UnSetFeature(reverseDepFeatures);
+                    unSetFeatureResult.Status = UnSetFeatureStatus.FoundReverseDependencies;
                 }
-                else
-                {
-                    unSetFeatureResult.ReverseDependencyFeatures = reverseDepFeatures;
-                }
+                unSetFeatureResult.ReverseDependencyFeatures = reverseDepFeatures;
 
                 return unSetFeatureResult;
             }
@@ -1464,7 +1451,7 @@ namespace DRAVEVIO.Robotics.RIM
                 if (string.IsNullOrEmpty(categoryInfo.CategoryName))
                 {
                     categoryInfo.CategoryName = catInfomation.Name;
-                    categoryInfo.CategoryFeaturesType = catInfomation.CategoryFeaturesType;
+                    categoryInfo.CategoryFeaturesType = (FeatureType)catInfomation.CategoryFeaturesType;
                 }
 
                 if (categoryInfo.Groups == null)
