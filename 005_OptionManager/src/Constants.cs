@@ -11,7 +11,7 @@ namespace OptionManager
         internal const string PRODUCTCATEGORIESINFOPATH = "/Product/Categories/Category";
         internal const string ALLFEATURESPATH = "/Product/Features/Feature";
         /// <summary>Lower-case product type of the base product.</summary>
-        internal const string BASE = Resources.RobotWareStr;
+        internal static readonly string BASE = Resources.RobotWareStr;
 
         /// <summary>Settings file.</summary>
         internal const string ENCODINGTYPE = "utf-8";

@@ -20,7 +20,8 @@ namespace OptionManager
         internal const string NullKeyIdParameter = "Products, key.id file path and options object are required.";
 
         // Values
-        internal const string RobotWareStr = "robotware";
+        // The base product: the lower-case name of its product type.
+        internal static readonly string RobotWareStr = LicenseManager.ProductType.RobotWare.ToString().ToLowerInvariant();
         internal const string PlatformWindows = "windows";
         internal const string PlatformNovb = "novb";
         internal const string PlatformLinux = "linux";
