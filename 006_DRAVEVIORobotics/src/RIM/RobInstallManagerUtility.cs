@@ -1,4 +1,3 @@
-using HCLibrary.HCCore.HCEnumerations;
 using LicenseManager;
 using OptionManager;
 using System;
@@ -49,7 +48,7 @@ namespace DRAVEVIO.Robotics.RIM
             IEnumerable<ProductInformation> productsList = null;
             // The cast depends on the platform type: virtual controllers are read through
             // VCController, all others through RobotController for the named system.
-            if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType == PlatformType.VC)
             {
                 VCController ctrlVC = (VCController)ctrl;
                 licensesList = ctrlVC.GetLicenses();
@@ -143,7 +142,7 @@ namespace DRAVEVIO.Robotics.RIM
             Settings MainSettings = new Settings();
             try
             {
-                if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+                if (ctrl.ControllerPlatformType == PlatformType.VC)
                 {
                     MainSettings = ((VCController)ctrl).GetSettings();
                 }
@@ -227,7 +226,7 @@ namespace DRAVEVIO.Robotics.RIM
                         }
                         else
                         {
-                            if (result.Status == SelectionStatus.Conflict)
+                            if (result.Status == SelectionStatus.FoundConflicts)
                             {
                                 throw new IncompatibleSettingsException("Feaure " + feature.DisplayName + "is conflict with  already selected features: Check Controller settings");
                             }
@@ -294,7 +293,7 @@ namespace DRAVEVIO.Robotics.RIM
             }
 
             IEnumerable<ProductInformation> requestedInstalledProductList = null;
-            if (ctrl.ControllerPlatformType == PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType == PlatformType.VC)
             {
                 requestedInstalledProductList = ((VCController)ctrl).GetInstalledProducts();
             }
@@ -331,7 +330,7 @@ namespace DRAVEVIO.Robotics.RIM
             // On real controllers the payload folders of the installed products are deleted after
             // resolving, whatever the outcome, and this runs only when no exception came before
             // it.
-            if (ctrl.ControllerPlatformType != PlatformType.VirtualController)
+            if (ctrl.ControllerPlatformType != PlatformType.VC)
             {
                 foreach (ProductInformation installedprod in requestedInstalledProductList)
                 {
@@ -847,52 +846,52 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 switch (newLicense.LicenseFileType)
                 {
-                    case LicenseManager.LicenseInformation.LicenseType.Unlimited:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Unlimited:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
                                     ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     break;
 
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
                                     // Inside the Unlimited case this test is always true, so the
                                     // Volume branch below is never reached.
-                                    if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Unlimited)
+                                    if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense)
                                     {
                                         ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     }
-                                    else if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Volume)
+                                    else if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense)
                                     {
                                         ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     }
 
                                     break;
 
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     break;
                             }
                         }
 
                         break;
-                    case LicenseManager.LicenseInformation.LicenseType.Binding:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
 
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Unlimited:
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.ControllerLicense:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
                                     ValidateLicenseNumber(l.SerialNumber, newLicense.SerialNumber, null, null);
                                     break;
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     {
                                         // The type test is always true inside the Binding case;
                                         // the site id is compared only when the new license has
                                         // one.
-                                        if (newLicense.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Binding
+                                        if (newLicense.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense
                                             && newLicense.SiteId != null)
                                         {
                                             ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
@@ -904,18 +903,18 @@ namespace DRAVEVIO.Robotics.RIM
                         }
 
                         break;
-                    case LicenseManager.LicenseInformation.LicenseType.Volume:
+                    case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                         foreach (LicenseInformation l in AddedLicensesList)
                         {
-                            if (l.LicenseFileType == LicenseManager.LicenseInformation.LicenseType.Binding)
+                            if (l.LicenseFileType == (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense)
                             {
                                 bindinglicenseExist = true;
                             }
 
                             switch (l.LicenseFileType)
                             {
-                                case LicenseManager.LicenseInformation.LicenseType.Binding:
-                                case LicenseManager.LicenseInformation.LicenseType.Volume:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.BindingLicense:
+                                case (int)LicenseManager.LicenseInformation.LicenseType.VolumeLicense:
                                     ValidateLicenseSiteId(l.SiteId, newLicense.SiteId);
                                     break;
                             }
