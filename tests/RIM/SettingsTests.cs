@@ -64,8 +64,8 @@ namespace Tests.RIM
 
             Assert.Equal(new[] { "IRC.a.sys:1", "IRC.a.rob:3" }, new Settings(rsf).Features.Select(f => f.FeatureId + ":" + f.RobotNumber));
             var options = new Settings2(rsf).Options.ToList();
-            Assert.IsType<OptionManager.SystemOption>(options[0]);
-            Assert.Equal(3, Assert.IsType<OptionManager.RobotOption>(options[1]).RobotIndex);
+            Assert.IsType<global::OptionManager.SystemOption>(options[0]);
+            Assert.Equal(3, Assert.IsType<global::OptionManager.RobotOption>(options[1]).RobotIndex);
             Assert.Null(new Settings2(rsf).Products.Single().InstallationSequence);
         }
 
