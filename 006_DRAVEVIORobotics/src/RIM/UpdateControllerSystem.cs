@@ -40,8 +40,8 @@ namespace DRAVEVIO.Robotics.RIM
             aTimer = new Timer(1000);
             // Hook up the Elapsed event for the timer. 
             aTimer.Elapsed += ATimer_Elapsed;
-            // Starts disabled. Once enabled, OnDownloadProgressIncrement polls the update status
-            // once a second until it is disabled again.
+            // Starts disabled. UpdateSystem enables it once the update is accepted;
+            // OnDownloadProgressIncrement then polls the update status once a second until Ready.
             aTimer.AutoReset = true;
             aTimer.Enabled = false;
         }
@@ -418,6 +418,8 @@ namespace DRAVEVIO.Robotics.RIM
                     }
 
                     //Post processing of controller information to combine Installation Sequence and Distribition Identity
+                    if (controllerInfo.SelectedSettings2.Products != null)
+                    {
                     foreach (var product in controllerInfo.SelectedSettings2.Products)
                     {
                         foreach (var item in controllerInfo.GetProducts())
@@ -432,8 +434,6 @@ namespace DRAVEVIO.Robotics.RIM
                         }
                     }
 
-                    if (controllerInfo.SelectedSettings2.Products != null)
-                    {
                         foreach (var item in controllerInfo.SelectedSettings2.Products)
                         {
                             if (item.DistributionIdentity != null)
@@ -502,6 +502,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                     if (postUpdateTesponse.GetStatus() == HttpStatusCode.Accepted)
                     {
+                        aTimer.Enabled = true;
                         return true;
                     }
                 }
@@ -559,6 +560,8 @@ namespace DRAVEVIO.Robotics.RIM
             else
             {
                 installProgress.Progress = Progress.Ready;
+                aTimer.Enabled = false;
+                OnDownloadCompleted();
             }
 
             InstallationProgressStatus?.Invoke(this, installProgress);

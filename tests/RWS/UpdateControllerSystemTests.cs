@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DRAVEVIO.Robotics.RIM;
+using RwsStandIn;
+using Xunit;
+
+namespace Tests.RWS
+{
+    public sealed class UpdateControllerSystemTests : IAsyncLifetime
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "rws-" + Guid.NewGuid().ToString("N"));
+        private StandInServer server;
+
+        public async Task InitializeAsync()
+        {
+            Directory.CreateDirectory(root);
+            File.WriteAllLines(Path.Combine(root, "users.txt"), new[] { "admin:pw:1:UAS_READ,UAS_FILE_ACCESS_READ_WRITE", "guest:pw:2:UAS_READ" });
+            server = await StandInServer.StartAsync(root, 0, 100000);
+        }
+
+        public async Task DisposeAsync()
+        {
+            await server.DisposeAsync();
+            Directory.Delete(root, true);
+        }
+
+        private async Task<UpdateControllerSystem> Connect(string user)
+        {
+            var system = new UpdateControllerSystem();
+            Assert.True(await system.ConnectToController("127.0.0.1", user, "pw", server.Port));
+            return system;
+        }
+
+        [Fact]
+        public async Task ConnectNeedsTheFileAccessGrant()
+        {
+            await Connect("admin");
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Connect("guest"));
+        }
+
+        [Fact]
+        public async Task UploadsPackageWithSubfolderAndStartsUpdate()
+        {
+            string package = Path.Combine(root, "local", "pkg");
+            Directory.CreateDirectory(Path.Combine(package, "sub"));
+            File.WriteAllText(Path.Combine(package, "a.rmf"), "a");
+            File.WriteAllText(Path.Combine(package, "sub", "b.rpk"), "b");
+            Directory.CreateDirectory(Path.Combine(package, "sub2"));
+            File.WriteAllText(Path.Combine(package, "sub2", "c.rpk"), "c");
+            UpdateControllerSystem system = await Connect("admin");
+            var ready = new TaskCompletionSource();
+            system.DownloadCompleted += (s, e) => ready.TrySetResult();
+
+            Assert.True(await system.UpdateSystem(package, 1));
+
+            foreach (string file in new[] { "a.rmf", "sub/b.rpk", "sub2/c.rpk" })
+            {
+                Assert.Equal(File.ReadAllText(Path.Combine(package, file)), File.ReadAllText(Path.Combine(root, "disk", "temp", "pkg", file)));
+            }
+            // the status timer follows the update to its end
+            Assert.Same(ready.Task, await Task.WhenAny(ready.Task, Task.Delay(10000)));
+            Assert.True(File.Exists(Path.Combine(root, "disk", "system", "sub2", "c.rpk")));
+        }
+
+        [Fact]
+        public async Task FullControllerDiskIsReportedAsOutOfMemory()
+        {
+            string package = Path.Combine(root, "local", "big");
+            Directory.CreateDirectory(package);
+            File.WriteAllBytes(Path.Combine(package, "big.rpk"), new byte[200000]);
+            UpdateControllerSystem system = await Connect("admin");
+
+            Exception e = await Assert.ThrowsAnyAsync<Exception>(() => system.UpdateSystem(package, 1));
+
+            Assert.IsType<OutOfMemoryException>(e.GetBaseException());
+        }
+    }
+}
