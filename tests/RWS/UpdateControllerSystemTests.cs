@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using DRAVEVIO.Robotics.RIM;
 using RwsStandIn;
+using Tests.RIM;
 using Xunit;
 
 namespace Tests.RWS
@@ -39,6 +40,32 @@ namespace Tests.RWS
         {
             await Connect("admin");
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Connect("guest"));
+        }
+
+        [Fact]
+        public async Task ReadsTheControllersProductsAndSettings()
+        {
+            string system = Path.Combine(root, "disk", "system");
+            RimData.Manifest(system, "IRC.a", "AddA", "1.0");
+            RimData.Manifest(system, "IRC.b", "AddB", "2.0");
+            File.WriteAllText(Path.Combine(system, "controller.rsf"), "<Settings Version='2.0'><Products>"
+                + "<Product Name='AddB' Version='2.0' Id='IRC.b' InstallationSequence='0' DistributionName='Dist' DistributionVersion='3.0'><Features/></Product>"
+                + "<Product Name='AddA' Version='1.0' Id='IRC.a' InstallationSequence='1'><Features><Feature Id='IRC.a.sys' Option='Sys' Robot=''/></Features></Product>"
+                + "</Products></Settings>");
+            UpdateControllerSystem updater = await Connect("admin");
+
+            ControllerSystem2 controller = await updater.GetControllerInformation();
+
+            Assert.Equal(new[] { "IRC.a:1", "IRC.b:0:Dist_3.0" }, controller.GetProducts().OrderBy(p => p.Id)
+                .Select(p => p.Id + ":" + p.InstallationSequence + (p.DistributionIdentity == null ? "" : ":" + p.DistributionIdentity)));
+            Assert.Equal("IRC.a.sys", controller.SelectedSettings2.Options.Single().OptionID);
+        }
+
+        [Fact]
+        public async Task ReadsTheOperationMode()
+        {
+            File.WriteAllText(Path.Combine(root, "opmode.txt"), "MANR");
+            Assert.Equal("MANR", await (await Connect("admin")).GetControllerOperationMode());
         }
 
         [Fact]
