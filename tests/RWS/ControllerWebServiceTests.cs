@@ -1,16 +1,22 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DRAVEVIO.Robotics.RIM;
+using DRAVEVIO.Robotics.RWS.Xhtml.Parser;
+using DRAVEVIO.Robotics.RWS.Xhtml.Forms;
+using DRAVEVIO.Robotics.RWS.Xhtml;
+using DRAVEVIO.Robotics.RWS.Http;
 using RwsStandIn;
 using Tests.RIM;
 using Xunit;
 
 namespace Tests.RWS
 {
-    public sealed class UpdateControllerSystemTests : IAsyncLifetime
+    /// <summary>UpdateControllerSystem and Form against the stand-in web service (stubs/RwsStandIn).</summary>
+    public sealed class ControllerWebServiceTests : IAsyncLifetime
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "rws-" + Guid.NewGuid().ToString("N"));
         private StandInServer server;
@@ -103,6 +109,20 @@ namespace Tests.RWS
             Exception e = await Assert.ThrowsAnyAsync<Exception>(() => system.UpdateSystem(package, 1));
 
             Assert.IsType<OutOfMemoryException>(e.GetBaseException());
+        }
+
+        [Fact]
+        public async Task FormSubmitPostsToTheParsedAction()
+        {
+            var client = new RwsHttpClient("127.0.0.1", server.Port, "admin", "pw", false);
+            AppState app = XHTMLAppStateParser.ToAppState("<html xmlns=\"http://www.w3.org/1999/xhtml\"><head><base href=\"https://127.0.0.1:" + server.Port
+                + "/\"/></head><body><div class=\"state\"><form id=\"mk\" action=\"fileservice/temp/create\" method=\"post\"><input type=\"text\" name=\"fs-newname\" value=\"made\"/></form></div></body></html>");
+            Form form = ((FormResourceState)app.State).GetFormCollection().GetForm("mk");
+
+            IResponse response = await form.Submit(client);
+
+            Assert.Equal(HttpStatusCode.Created, response.GetStatus());
+            Assert.True(Directory.Exists(Path.Combine(root, "disk", "temp", "made")));
         }
     }
 }
