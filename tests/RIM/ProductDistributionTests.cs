@@ -77,9 +77,9 @@ namespace Tests.RIM
         public void PackageDigestsMustMatchTheirFiles()
         {
             string dir = TestCert.TempDir();
-            string rpk = RimData.Rpk(dir, "pkg");
-            string good = RimData.Manifest(Path.Combine(dir, "good"), "IRC.g", "Good", "1.0", RimData.Package("pkg", DSUtility.GetRPKDigest(rpk)));
-            string bad = RimData.Manifest(Path.Combine(dir, "bad"), "IRC.b", "Bad", "1.0", RimData.Package("pkg", "0123"));
+            string rpk = RimData.Rpk(dir, "pkg.rpk");
+            string good = RimData.Manifest(Path.Combine(dir, "good"), "IRC.g", "Good", "1.0", RimData.Package("pkg.rpk", DSUtility.GetRPKDigest(rpk)));
+            string bad = RimData.Manifest(Path.Combine(dir, "bad"), "IRC.b", "Bad", "1.0", RimData.Package("pkg.rpk", "0123"));
             FileInfo[] rpks = { new FileInfo(rpk) };
 
             ProductDistributionValidator.ValidateRpks(good, rpks);
