@@ -78,6 +78,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                 }
 
                 string packagePath;
+                parameters.TryGetValue("-timestampurl", out string timestampUrl);
 
                 if (parameters.Keys.Contains("-projectfilename"))
                 {
@@ -144,17 +145,18 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             SemanticVersion newProductVersion = new SemanticVersion(productVersion.Major, productVersion.Minor, productVersion.Patch + 1, productVersion.PreRelease, productVersion.Build);
 
                             applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = newProductVersion.ToString();
+                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new SemanticVersion(newProductVersion.Major, newProductVersion.Minor, newProductVersion.Patch, newProductVersion.PreRelease, "").ToString();
 
                             List<ProductManifestPackage> manifestpackages = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Packages;
                             string productId = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Identity;
-                            string productNewVersion = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted;
+                            string productNewVersion = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName;
                             for (int packageListIndex = 0; packageListIndex < manifestpackages.Count; packageListIndex++)
                             {
                                 for (int packageRefListIndex = 0; packageRefListIndex < manifestpackages[packageListIndex].PackageReferencies.Count; packageRefListIndex++)
                                 {
                                     // Every package reference in every package gets the same id,
-                                    // the product id joined to the version, e.g.
-                                    // "MyApp_1.2.4-beta+7.rpk".
+                                    // the product id joined to the version name, e.g.
+                                    // "MyApp_1.2.4-beta.rpk".
                                     string newId = productId + "_" + productNewVersion + ".rpk";
                                     manifestpackages[packageListIndex].PackageReferencies[packageRefListIndex].Id = newId;
                                 }
@@ -187,7 +189,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             SemanticVersion tempversion;
                             if (SemanticVersion.TryParse(parameters["-version"].ToString(), out tempversion))
                             {
-                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = parameters["-version"].ToString();
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = tempversion.ToString();
                                 // VersionName is the version without build metadata, so 1.2.3+45
                                 // gives the name 1.2.3, and reference ids use that name.
                                 applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new SemanticVersion(tempversion.Major, tempversion.Minor, tempversion.Patch, tempversion.PreRelease, "").ToString();
@@ -259,9 +261,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             if (pubCert != null)
                             {
                                 if (pubCert.NotAfter < DateTime.Now || pubCert.NotBefore > DateTime.Now) { throw new InvalidOperationException("Certficate is either invalid or expired"); }
-                                // This indexer throws KeyNotFoundException when -timestampurl was
-                                // not given. The default URL applies only to an empty value.
-                                packagePath = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, null, parameters["-timestampurl"], true);
+                                packagePath = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, null, timestampUrl, true);
                             }
                             else
                             {
@@ -282,11 +282,11 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         // current time.
                         if (pubCert.NotAfter < DateTime.Now || pubCert.NotBefore > DateTime.Now || licCert.NotAfter < DateTime.Now || licCert.NotBefore > DateTime.Now)
                         { throw new InvalidOperationException("Certficate is either invalid or expired"); }
-                        packagePath = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, parameters["-timestampurl"], true);
+                        packagePath = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, timestampUrl, true);
                     }
                     else
                     {
-                        Console.WriteLine("Signing information/certificate are not correct, provide correct information to proceed" + Environment.NewLine + "If an open add-in generation is intended, please use commandline argument '-isopenadding:True' ");
+                        Console.WriteLine("Signing information/certificate are not correct, provide correct information to proceed" + Environment.NewLine + "If an open add-in generation is intended, please use commandline argument '-isopenaddin:True' ");
                         return -1;
                     }
                 }
@@ -311,7 +311,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
             }
             catch (Exception QueryEx)
             {
-                // Any exception, including a missing timestamp URL or an invalid certificate, ends
+                // Any exception, including a failed timestamp or an invalid certificate, ends
                 // here with exit code -1.
                 Console.WriteLine("Add-in couldn't be generated due to error." + Environment.NewLine + QueryEx.Message + Environment.NewLine + QueryEx.StackTrace);
                 return -1;
@@ -345,7 +345,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
 
             string exampleText = "Examples:" + Environment.NewLine +
                                 "    APTCommandLine -projectfilename:ProjectFile.rpkproj -outputfolder:\"c:\\projectoutput\\" + Environment.NewLine +
-                                "    APTCommandLine -projectfilename:ProjectFile.rpkproj –pubcertfile:publishercertificate.pfx  –liccertfile:licensecertificate.pfx –timestampurl:http://timestamp.comodoca.com -outputfolder:\"c:\\projectoutput\\\"";
+                                "    APTCommandLine -projectfilename:ProjectFile.rpkproj -pubcertfile:publishercertificate.pfx  -liccertfile:licensecertificate.pfx -timestampurl:http://timestamp.comodoca.com -outputfolder:\"c:\\projectoutput\\\"";
 
             Console.WriteLine(optionsText);
             Console.WriteLine(exampleText);
@@ -425,7 +425,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         break;
                     case "-timestampurl":
                         // Only an empty "-timestampurl:" gets the default URL; leaving the switch
-                        // out adds no entry at all.
+                        // out signs without a timestamp.
                         parameters.Add(argumentName, !string.IsNullOrEmpty(consolidatedString) ? consolidatedString : "http://timestamp.comodoca.com");
                         break;
                     case "-outputfolder":
