@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using DRAVEVIO.Robotics.Packaging.CommandLine;
 using DRAVEVIO.Robotics.RWAddinCreator;
+using SoldeVex;
 using Xunit;
 
 namespace Tests.Packaging
@@ -106,7 +107,7 @@ namespace Tests.Packaging
                 Assert.Equal("payload/readme.txt", Assert.Single(archive.Entries).FullName);
             }
             XElement package = Manifest("open.myaddin_1.0.0").Elements().Single(e => (string)e.Attribute("Id") == "open.myaddin_1.0.0.rpk");
-            Assert.Equal(SoldeVex.DSUtility.GetRPKDigest(rpk), (string)package.Attribute("Digest"));
+            Assert.Equal(DSUtility.GetRPKDigest(rpk), (string)package.Attribute("Digest"));
         }
 
         [Fact]
@@ -117,7 +118,7 @@ namespace Tests.Packaging
             var (code, _) = Run("-projectfilename:" + project, "-isopenaddin:True", "-pubcertfile:" + cert, "-pubcertfilepassword:pw", "-outputfolder:" + output);
 
             Assert.Equal(0, code);
-            Assert.NotNull(SoldeVex.DSVerifier.GetXMLSignature(Path.Combine(output, "open.myaddin_1.0.0", "open.myaddin.rmf")));
+            Assert.NotNull(DSVerifier.GetXMLSignature(Path.Combine(output, "open.myaddin_1.0.0", "open.myaddin.rmf")));
         }
 
         [Fact]
@@ -129,7 +130,7 @@ namespace Tests.Packaging
             var (code, _) = Run(new[] { "-projectfilename:" + project, "-outputfolder:" + output }.Concat(certificates).ToArray());
             Assert.Equal(0, code);
             string manifest = Path.Combine(output, "my.addin_1.0.0", "my.addin.rmf");
-            Assert.Equal(2, SoldeVex.DSVerifier.GetXMLSignature(manifest).SignerInfos.Count);
+            Assert.Equal(2, DSVerifier.GetXMLSignature(manifest).SignerInfos.Count);
 
             File.Delete(manifest);
             (code, _) = Run(new[] { "-projectfilename:" + project, "-outputfolder:" + output, "-timestampurl:http://127.0.0.1:9/" }.Concat(certificates).ToArray());
