@@ -13,7 +13,7 @@ namespace OptionManager {
             SelectionItems ret = new SelectionItems();
 
             //Set default situation
-            ret.Status = SelectionStatus.Ok;
+            ret.Status = SelectionStatus.SelectionOk;
 
 			#region ANDLogic
 
@@ -176,9 +176,8 @@ namespace OptionManager {
 
 			if (dependency.DependencyAndFeatures.Count > 0) {
 				foreach (var queue in GetAllColorDescription(ro, dependency, featureNumber)) {
-					// This variable refers to the same stack instance as featureStack, so the Pop
-					// and the Pushes below change featureStack itself.
-					Stack<Feature> featurestacktmp = featureStack;
+					// A copy of featureStack, so each combination starts from the same stack.
+					Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
 					// This removes the feature that was peeked above. Each AND combination starts
 					// with dependency.FeatureId, which is that same feature, so it goes back on
 					// top as part of the combination.
@@ -215,10 +214,9 @@ namespace OptionManager {
 						if (ncDependency.DependencyAndFeatures.Count > 0) {
 							List<Queue<string>> res1 = GetAllColorDescription(ro, ncDependency, featureNumber);
 							foreach (var queue1 in res1) {
-								// This variable refers to the same stack instance as featureStack,
-								// so features pushed for one combination stay there for the next
-								// one and for later OR features.
-								Stack<Feature> featurestacktmp = featureStack;
+								// A copy of featureStack, so features pushed for one combination
+								// do not stay there for the next one or for later OR features.
+								Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
 								foreach (string conflictids in queue1) {
 									featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
 								}
@@ -261,7 +259,7 @@ namespace OptionManager {
             FeatureType fuc = ro.GetFeatureInformation(id).Classification;
 
             // System features always get robot number 0, whatever featureNumber is passed.
-            if (fuc == FeatureType.system) {
+            if (fuc == FeatureType.System) {
                 return new Feature(id, 0);
             }
 
@@ -498,7 +496,7 @@ namespace OptionManager {
 
 						#region type
 
-						if (featureInformation.Classification == FeatureType.system) {
+						if (featureInformation.Classification == FeatureType.System) {
 							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}
@@ -518,7 +516,7 @@ namespace OptionManager {
 					#region condition2
 
 					if ((dependencys.DependencyORFeatures.Contains(id)) && (!listIDs.Contains(dependencys.FeatureId))) {
-						if (featureInformation.Classification == FeatureType.system) {
+						if (featureInformation.Classification == FeatureType.System) {
 							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}
