@@ -191,7 +191,7 @@ namespace OptionManager
         /// </summary>
         /// <param name="mediaInfoObject">mediaInfo object to be returned from the parent method</param>
         /// <param name="tempNodes">temp nodes containg the required info</param>
-        /// <param name="defaultPackage">text that replaces the dots of the package ids</param>
+        /// <param name="defaultPackage">product version</param>
         private static void MakeUpMediaContextObject(MediaInformation mediaInfoObject, XPathNodeIterator tempNodes, string defaultPackage)
         {
             string defaultPlatform;
@@ -212,10 +212,8 @@ namespace OptionManager
                         {
                             var featObject = new MediaInformationContext();
                             featObject.FeatureId = parentFeatureId;
-                            // Each dot in the package Id is replaced by the whole product version
-                            // string, not removed. For example, Id "a.b" with version "V" gives
-                            // the package name "aVb".
-                            featObject.RobotPackageName = childNode.GetAttribute("Id", "").Replace(".", defaultPackage);
+                            // The package name is the Id as written: the .rpk file name.
+                            featObject.RobotPackageName = childNode.GetAttribute("Id", "");
                             featObject.PackageDigest = childNode.GetAttribute("Digest", "");
 
                             defaultPlatform = childNode.GetAttribute("Dependency", "");
@@ -254,7 +252,7 @@ namespace OptionManager
                         var featObject = new MediaInformationContext();
                         // Product-level packages use the product name as their feature id.
                         featObject.FeatureId = mediaInfoObject.featureName;
-                        featObject.RobotPackageName = node.GetAttribute("Id", "").Replace(".", defaultPackage);
+                        featObject.RobotPackageName = node.GetAttribute("Id", "");
                         featObject.PackageDigest = node.GetAttribute("Digest", "");
 
                         string platformtypeInfo = node.GetAttribute("Dependency", "");

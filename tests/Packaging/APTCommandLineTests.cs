@@ -10,6 +10,7 @@ using DRAVEVIO.Robotics.Packaging.CommandLine;
 using DRAVEVIO.Robotics.RWAddinCreator;
 using SoldeVex;
 using Xunit;
+using OM = OptionManager;
 
 namespace Tests.Packaging
 {
@@ -106,8 +107,11 @@ namespace Tests.Packaging
             {
                 Assert.Equal("payload/readme.txt", Assert.Single(archive.Entries).FullName);
             }
-            XElement package = Manifest("open.myaddin_1.0.0").Elements().Single(e => (string)e.Attribute("Id") == "open.myaddin_1.0.0.rpk");
-            Assert.Equal(DSUtility.GetRPKDigest(rpk), (string)package.Attribute("Digest"));
+            // 005 reads the manifest: product header and the package with its digest.
+            var reader = OM.ProductManifestReader.ProductManifestFileReader(Path.Combine(output, "open.myaddin_1.0.0", "open.myaddin.rmf"));
+            Assert.Equal(("open.myaddin", "MyAddin", "1.0.0", "1.0.0"), (reader.ProductInfo.Id, reader.ProductInfo.Name, reader.ProductInfo.Version, reader.ProductInfo.VersionName));
+            var package = Assert.Single(reader.MediaInfo.MediaContextInfo);
+            Assert.Equal(("open.myaddin_1.0.0.rpk", DSUtility.GetRPKDigest(rpk)), (package.RobotPackageName, package.PackageDigest));
         }
 
         [Fact]
