@@ -212,7 +212,7 @@ namespace OptionManager
                         {
                             var featObject = new MediaInformationContext();
                             featObject.FeatureId = parentFeatureId;
-                            // The package name is the Id as written: the .rpk file name.
+                            // The package Id is the package's file name.
                             featObject.RobotPackageName = childNode.GetAttribute("Id", "");
                             featObject.PackageDigest = childNode.GetAttribute("Digest", "");
 
