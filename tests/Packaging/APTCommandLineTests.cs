@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using DRAVEVIO.Robotics.Packaging.CommandLine;
+using DRAVEVIO.Robotics.RIM;
 using DRAVEVIO.Robotics.RWAddinCreator;
 using SoldeVex;
 using Xunit;
@@ -126,15 +127,19 @@ namespace Tests.Packaging
         }
 
         [Fact]
-        public void SignedAddin_SignsWithBothCertificates_TimestampStopsAtHiddenValue()
+        public void SignedAddin_SignsWithBothCertificates_FoundBy006_TimestampStopsAtHiddenValue()
         {
-            File.WriteAllText(project, File.ReadAllText(project).Replace("open.myaddin", "my.addin"));
+            // A manifest whose signer certificate names no namespaces passes 005's validator only
+            // for product ids with its fixed prefix.
+            File.WriteAllText(project, File.ReadAllText(project).Replace("open.myaddin", "IRC.myaddin"));
             string[] certificates = { "-pubcertfile:" + ValidCertificate("pub"), "-pubcertfilepassword:pw", "-liccertfile:" + ValidCertificate("lic"), "-liccertfilepassword:pw" };
 
             var (code, _) = Run(new[] { "-projectfilename:" + project, "-outputfolder:" + output }.Concat(certificates).ToArray());
             Assert.Equal(0, code);
-            string manifest = Path.Combine(output, "my.addin_1.0.0", "my.addin.rmf");
+            string manifest = Path.Combine(output, "IRC.myaddin_1.0.0", "IRC.myaddin.rmf");
             Assert.Equal(2, DSVerifier.GetXMLSignature(manifest).SignerInfos.Count);
+            var found = Assert.Single(ProductDistributionFinder.GetProductDistribution(output));
+            Assert.Equal(("MyAddin", "1.0.0", Path.Combine(output, "IRC.myaddin_1.0.0")), (found.Name, found.Version, found.Location));
 
             File.Delete(manifest);
             (code, _) = Run(new[] { "-projectfilename:" + project, "-outputfolder:" + output, "-timestampurl:http://127.0.0.1:9/" }.Concat(certificates).ToArray());
