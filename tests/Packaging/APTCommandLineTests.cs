@@ -180,8 +180,8 @@ namespace Tests.Packaging
             Assert.Equal("1.2.3+4", saved.Product.VersionFormatted);
             Assert.Equal("1.2.3", saved.Product.VersionName);
             Assert.Equal("open.myaddin_1.2.3.rpk", saved.Packages[0].PackageReferencies[0].Id);
-            Assert.True(File.Exists(Path.Combine(output, "open.myaddin_1.2.3", "open.myaddin_1.2.3.rpk")));
-            Assert.Equal("1.2.3+4", (string)Manifest("open.myaddin_1.2.3").Attribute("Version"));
+            Assert.True(File.Exists(Path.Combine(output, "open.myaddin_1.2.3+4", "open.myaddin_1.2.3.rpk")));
+            Assert.Equal("1.2.3", (string)Manifest("open.myaddin_1.2.3+4").Attribute("VersionName"));
         }
 
         [Fact]

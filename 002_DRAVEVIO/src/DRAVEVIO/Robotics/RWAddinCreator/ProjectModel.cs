@@ -94,7 +94,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         }
 
         /// <summary>
-        /// Builds the product distribution: a folder "&lt;Identity&gt;_&lt;VersionName&gt;" in the output
+        /// Builds the product distribution: a folder "&lt;Identity&gt;_&lt;Version&gt;" in the output
         /// folder with one .rpk (zip of the project's files) per package reference, named as the
         /// reference, and the manifest "&lt;Identity&gt;.rmf" listing the packages with their digests.
         /// </summary>
@@ -107,7 +107,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         public string BuildAndPublishPackage(string outputFolder, X509Certificate2 publisherCertificate, X509Certificate2 licensingCertificate, string timestampUrl, bool sign)
         {
             ProductManifestProduct product = ProductManifest.Product;
-            string distributionName = product.Identity + "_" + (string.IsNullOrEmpty(product.VersionName) ? product.VersionFormatted : product.VersionName);
+            string versionName = string.IsNullOrEmpty(product.VersionName) ? product.VersionFormatted : product.VersionName;
+            string distributionName = product.Identity + "_" + product.VersionFormatted;
             string distributionFolder = Path.Combine(outputFolder, distributionName);
             Directory.CreateDirectory(distributionFolder);
             string projectFolder = Path.GetDirectoryName(Path.GetFullPath(ProjectFilePath));
@@ -121,7 +122,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             productElement.SetAttribute("Id", product.Identity);
             productElement.SetAttribute("Name", product.Name);
             productElement.SetAttribute("Version", product.VersionFormatted);
-            productElement.SetAttribute("VersionName", product.VersionName ?? product.VersionFormatted);
+            productElement.SetAttribute("VersionName", versionName);
             productElement.SetAttribute("Type", product.Type.ToString());
             productElement.SetAttribute("CreationDate", DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             XmlElement informationElement = manifest.CreateElement("ProductInformation");
