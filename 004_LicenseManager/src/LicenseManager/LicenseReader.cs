@@ -45,10 +45,11 @@ namespace LicenseManager
         {
             // Create a new XML Document, put the license in
             XmlDocument licenseDoc = new XmlDocument();
-            // Loading reads from the stream's current position, so a stream left at its end gives
-            // an empty-document error.
+            // Loading reads from the stream's start, as one licence stream is loaded again by each
+            // settings manager that is given the licence.
             licenseDoc.XmlResolver = null;
             // Parse errors surface as XmlException, as in the path overload.
+            licenseFile.Position = 0;
             licenseDoc.Load(licenseFile);
 
             // Validate the license

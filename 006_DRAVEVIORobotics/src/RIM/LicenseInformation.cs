@@ -52,7 +52,7 @@ namespace DRAVEVIO.Robotics.RIM
             this.Issuer = license.Issuer;
             this.SiteId = license.SiteId;
             this.SerialNumber = license.SerialNumber;
-            this.CreationDate = GetCurrentDate(license.CreationDate);
+            this.CreationDate = GetCurrentDate(license.CreationDateTime);
             this.Guid = license.Guid;
             this.LicenseFileType = ClassifyLicenseFiles(license.SerialNumber, license.SiteId);
             // The computed type is also written back to the reader's result object, cast to its
@@ -97,7 +97,7 @@ namespace DRAVEVIO.Robotics.RIM
             this.Issuer = licenseInfo.Issuer;
             this.SiteId = licenseInfo.SiteId;
             this.SerialNumber = licenseInfo.SerialNumber;
-            this.CreationDate = GetCurrentDate(licenseInfo.CreationDate);
+            this.CreationDate = GetCurrentDate(licenseInfo.CreationDateTime);
             this.Guid = licenseInfo.Guid;
             this.LicenseFileType = ClassifyLicenseFiles(licenseInfo.SerialNumber, licenseInfo.SiteId);
             licenseInfo.LicenseFileType = (LicenseManager.LicenseInformation.LicenseType)this.LicenseFileType;
