@@ -144,6 +144,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
             }
 
             var paths = new List<string>();
+            RmfFileAndReader newest = null;
 
             // Unlike the file listings below, a failure here is not caught and reaches the caller.
             var dirs = Directory.EnumerateDirectories(base_dir);
@@ -177,7 +178,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     // A manifest is only usable when the package named in its first media entry
                     // sits next to it.
                     if (!_prodRmfCache.ContainsKey(base_id_version2) &&
-                        File.Exists(Path.GetDirectoryName(p) + "\\" + reader.MediaInfo.MediaContextInfo.First().RobotPackageName))
+                        File.Exists(Path.Combine(Path.GetDirectoryName(p), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
                     {
                         try
                         {
@@ -185,14 +186,19 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                             Version version2 = new Version(reader.ProductInfo.Version);
                             if (reader.ProductInfo.Id == id)
                             {
-                                // With "*" a match must be strictly newer than minVersion. For
-                                // example, with minVersion 6.05, a found 6.05 is skipped and 6.06
-                                // is returned.
+                                // With "*" a match must be strictly newer than minVersion, and the
+                                // newest match is returned. For example, with minVersion 6.05, a
+                                // found 6.05 is skipped and 6.06 is returned.
                                 if (reader.ProductInfo.Version == version ||
                                     (minVersion != null && version == "*" && version2 > minVersion))
                                 {
                                     foundVersion = version2;
-                                    return _prodRmfCache[base_id_version2];
+                                    if (version != "*")
+                                    {
+                                        return _prodRmfCache[base_id_version2];
+                                    }
+                                    newest = _prodRmfCache[base_id_version2];
+                                    minVersion = version2;
                                 }
                             }
                         }
@@ -202,7 +208,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     }
                 }
             }
-            return null;
+            return newest;
         }
 
         /// <summary>
@@ -248,7 +254,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
         private string FindControllerId()
         {
             string ctrl_id = null;
-            foreach (var license_file in Directory.EnumerateFiles(_backupPath + "\\backinfo\\license", "*", SearchOption.AllDirectories))
+            foreach (var license_file in Directory.EnumerateFiles(Path.Combine(_backupPath, "backinfo", "license"), "*", SearchOption.AllDirectories))
             {
                 _diskService.AddSingleFile(license_file, _systemDir + "\\internal\\license\\" + Path.GetFileName(license_file));
                 try
@@ -284,7 +290,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 if (mediaInfo.PlatformTypes.Contains((Platform)_platform)
                     || mediaInfo.PlatformTypes.Contains(Platform.Common))
                 {
-                    if (!_diskService.AddRpk(folder_path + "\\" + mediaInfo.RobotPackageName,
+                    if (!_diskService.AddRpk(Path.Combine(folder_path, mediaInfo.RobotPackageName),
                                    pInfo.Name + "_" + pInfo.Version))
                     {
                         return false;
@@ -329,7 +335,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                         "\t</active_bootserver>\n" +
                         "</bootserver_database>\n"
                 );
-                if (!_diskService.AddRpk(folder_path + "\\dravevio.robotics.robotware.bootserver_" + pInfo.Version + ".rpk",
+                if (!_diskService.AddRpk(Path.Combine(folder_path, "dravevio.robotics.robotware.bootserver_" + pInfo.Version + ".rpk"),
                                   "Robotware Bootserver_" + pInfo.Version))
                 {
                     return false;
@@ -366,7 +372,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     if (reader.ProductInfo.Name + "_" + reader.ProductInfo.Version == productname_version ||
                         (isMinVersion && productname_version == reader.ProductInfo.Name))
                     {
-                        if (File.Exists(Path.GetDirectoryName(file) + "\\" + reader.MediaInfo.MediaContextInfo.First().RobotPackageName))
+                        if (File.Exists(Path.Combine(Path.GetDirectoryName(file), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
                         {
                             return true;
                         }
@@ -383,11 +389,11 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
         /// </summary>
         public void StopService()
         {
-            // Aborting and joining is done on an MTA thread. From any other apartment the call
-            // runs itself on a new thread and waits for it.
+            // Killing and joining is not done on an STA thread. From there the call runs itself on
+            // a new thread and waits for it.
             if (_thr != null)
             {
-                if (Thread.CurrentThread.GetApartmentState() != ApartmentState.MTA)
+                if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
                 {
                     Thread t = new Thread(StopService);
                     t.Start();
@@ -396,12 +402,11 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 else
                 {
 
-                    // The disk service is killed before the flag is set and the thread aborted, so
-                    // a blocking disk call can return first.
+                    // The disk service is killed before the flag is set, so a blocking disk call can
+                    // return first; the worker ends at its next check of the flag.
                     _diskService.Kill();
                     _kill = true;
 
-                    _thr.Abort();
                     _thr.Join();
                 }
             }
@@ -459,7 +464,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
             {
                 _diskService
                      = (RobotDisk)Activator.CreateInstance(
-                        Type.GetTypeFromCLSID(new Guid("2A2A642B-BA82-4E32-B978-47264861E623")));
+                        Type.GetTypeFromCLSID(new Guid("2A2A642B-BA82-4E32-B978-47264861E623")) ?? typeof(RobotDiskStandIn));
                 if (RemoteDisk != null && RemoteDisk.Length > 0)
                 {
                     _diskService.SetRemoteDisk(RemoteDisk);
@@ -474,10 +479,10 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     ProductSettingsReader sReader;
                     try
                     {
-                        sReader = ProductSettingsReader.ProductSettingsFileReader(_backupPath + "\\backinfo\\controller.rsf");
+                        sReader = ProductSettingsReader.ProductSettingsFileReader(Path.Combine(_backupPath, "backinfo", "controller.rsf"));
 
                         XmlDocument systemXml = new XmlDocument();
-                        systemXml.Load(_backupPath + "\\system.xml");
+                        systemXml.Load(Path.Combine(_backupPath, "system.xml"));
                         _systemName = systemXml.SelectSingleNode("/SystemProperties/SystemName").InnerText;
 
                         _systemDir = "\\" + _systemName;
@@ -541,7 +546,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                                 break;
                             }
                             // if looking for *, take product in directory list that is the newest
-                            minVersion = foundVersion;
+                            minVersion = foundVersion ?? minVersion;
                         }
                     }
                     if (prod == null)
@@ -579,14 +584,14 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
 
                 if (_backupPath != "Clean Disk")
                 {
-                    if (!File.Exists(_backupPath + "\\fakeBackup"))
+                    if (!File.Exists(Path.Combine(_backupPath, "fakeBackup")))
                     {
                         //copy content of backup to disk
                         foreach (var file in Directory.EnumerateFiles(_backupPath, "*", SearchOption.AllDirectories))
                         {
                             // Keeps the backup folder's own name under BACKUP. For example,
                             // C:\b\Sys1\x.txt becomes \BACKUP\Sys1\x.txt.
-                            _diskService.AddSingleFile(file, "\\BACKUP\\" + file.Substring(_backupPath.LastIndexOf('\\') + 1));
+                            _diskService.AddSingleFile(file, "\\BACKUP\\" + file.Substring(_backupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
                         }
 
                         Version verRW605 = new Version("6.05");
@@ -606,12 +611,12 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     }
 
                     // backup/product settings
-                    _diskService.AddSingleFile(_backupPath + "\\system.xml", _systemDir + "\\system.xml");
-                    _diskService.AddSingleFile(_backupPath + "\\BACKINFO\\rw6system.xml", _systemDir + "\\RW6system.xml");
-                    _diskService.AddSingleFile(_backupPath + "\\BACKINFO\\key.id", _internalDir + "\\key.id");
-                    _diskService.AddSingleFile(_backupPath + "\\BACKINFO\\program.id", _internalDir + "\\program.id");
-                    _diskService.AddSingleFile(_backupPath + "\\BACKINFO\\controller.rsf", _internalDir + "\\controller.rsf");
-                    _diskService.AddSingleFile(_backupPath + "\\BACKINFO\\template.guid", _internalDir + "\\template.guid");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "system.xml"), _systemDir + "\\system.xml");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "backinfo", "rw6system.xml"), _systemDir + "\\RW6system.xml");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "backinfo", "key.id"), _internalDir + "\\key.id");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "backinfo", "program.id"), _internalDir + "\\program.id");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "backinfo", "controller.rsf"), _internalDir + "\\controller.rsf");
+                    _diskService.AddSingleFile(Path.Combine(_backupPath, "backinfo", "template.guid"), _internalDir + "\\template.guid");
                     _diskService.AddSingleStringFile(_internalDir + "\\system.guid", "{" + Guid.NewGuid().ToString() + "}");
 
                     // find controller id from licenses. Just add the licenses here
@@ -705,13 +710,14 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 _diskService.Kill();
                 return;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Exceptions raised by the abort in StopService are swallowed. Any other exception
-                // is rethrown on the worker thread.
+                // Exceptions raised after StopService killed the disk service are swallowed. Any
+                // other exception is reported as a failed write.
                 if (!_kill)
                 {
-                    throw;
+                    _cbIf.SetStatus(StateT.IDLE, Status.WRITE_ERROR, e.Message);
+                    _diskService?.Kill();
                 }
             }
         }
