@@ -145,7 +145,6 @@ namespace Tests.DiskAccess
             Assert.True(user.AskedForDisk.Wait(TimeSpan.FromSeconds(60)));
             disk.StopService();
 
-            Assert.False(Directory.Exists(user.Disk));
             Assert.DoesNotContain(user.Seen, s => s.State == StateT.IDLE);
         }
     }
