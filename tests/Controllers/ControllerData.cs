@@ -7,6 +7,7 @@ using DRAVEVIO.Robotics.RIM;
 using SoldeVex;
 using Tests.SoldeVex;
 using Xunit;
+using OM = OptionManager;
 
 namespace Tests.Controllers
 {
@@ -67,15 +68,15 @@ namespace Tests.Controllers
             var manager = new SettingsManager(products, new[] { license });
             // The base product needs a selected option for system.xml; the manifest feature parser
             // reads hidden names, so the feature is put in as OptionManager's tests do.
-            OptionManager.ProductManifestReader reader = manager.GetSettings2.OptionMngrObject.ManifestReaders
+            OM.ProductManifestReader reader = manager.GetSettings2.OptionMngrObject.ManifestReaders
                 .Single(r => r.ProductInfo.Name == "RobotWare");
-            var feature = (OptionManager.FeatureInformation)Activator.CreateInstance(typeof(OptionManager.FeatureInformation), true);
+            var feature = (OM.FeatureInformation)Activator.CreateInstance(typeof(OM.FeatureInformation), true);
             feature.Id = "IRC.robotware.sys";
             feature.Name = "SYS";
-            feature.Classification = OptionManager.FeatureType.System;
+            feature.Classification = OM.FeatureType.System;
             feature.MaximumUsage = 1;
-            ((List<OptionManager.FeatureInformation>)reader.FeaturesInfo).Add(feature);
-            manager.RawSetOption(new OptionManager.SystemOption { OptionID = feature.Id });
+            ((List<OM.FeatureInformation>)reader.FeaturesInfo).Add(feature);
+            manager.RawSetOption(new OM.SystemOption { OptionID = feature.Id });
             return manager.GetSettings2;
         }
 

@@ -58,7 +58,7 @@ namespace Tests.OptionManager
             doc.Load(path);
             Assert.Equal("Cell1", doc.SelectSingleNode("/SystemProperties/SystemName").InnerText);
             Assert.Equal("12-3456", doc.SelectSingleNode("/SystemProperties/SerialNumber").InnerText);
-            Assert.Equal(new[] { "Base", "Weld" }, doc.SelectNodes("/SystemProperties/Software/Product/@Name").Cast<XmlNode>().Select(n => n.Value));
+            Assert.Equal(new[] { "Base", "Weld" }, doc.SelectNodes("/SystemProperties/Software/media/@Name").Cast<XmlNode>().Select(n => n.Value));
             // System options, then one section per robot, then one per other product.
             Assert.Equal(new[] { "", "Robot2", "Robot4", "Weld" }, doc.SelectNodes("/SystemProperties/Feature").Cast<XmlNode>().Select(n => n.SelectSingleNode("Controller")?.InnerText ?? ""));
             Assert.Equal(new[] { "DRAVEVIO.BASE.SYS", "DRAVEVIO.BASE.ARM", "DRAVEVIO.BASE.ARM", "DRAVEVIO.WELD.TORCH" },
