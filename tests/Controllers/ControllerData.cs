@@ -17,9 +17,8 @@ namespace Tests.Controllers
         private const string Ns = "http://licensing.vendor.example/Products/";
 
         /// <summary>
-        /// &lt;search&gt;/&lt;name&gt;/ with a signed &lt;name&gt;.rmf (no features, no categories) naming one
-        /// package, the package file and a .rpk. The package id has no dot: MediaInformation puts the
-        /// product version in place of every dot of a package id.
+        /// &lt;search&gt;/&lt;name&gt;/ with a signed &lt;name&gt;.rmf (no features, no categories) naming its one
+        /// package &lt;name&gt;.rpk, and that package.
         /// </summary>
         public static string Distribution(string search, string id, string name, string version, string type)
         {
@@ -28,9 +27,8 @@ namespace Tests.Controllers
             var doc = new XmlDocument();
             doc.LoadXml($"<Product Id='{id}' Name='{name}' Version='{version}' VersionName='{name} {version}' CompanyUrl='' CreationDate='2026-01-02' " +
                 $"Publisher='Pub' Copyright='C' Type='{type}'><ProductInformation ManifestVersion='1.1'/><Description>{name}</Description>" +
-                $"<Family><Features><Feature Id='media'><Package Id='{name}_pkg'/></Feature></Features></Family></Product>");
+                $"<Family><Features><Feature Id='media'><Package Id='{name}.rpk'/></Feature></Features></Family></Product>");
             DSCreator.SignXML(doc, Path.Combine(dir, name + ".rmf"), TestCert.Make("Publisher"), null, null, FileType.Pub);
-            File.WriteAllText(Path.Combine(dir, name + "_pkg"), "package of " + name);
             File.WriteAllText(Path.Combine(dir, name + ".rpk"), "rpk of " + name);
             return dir;
         }

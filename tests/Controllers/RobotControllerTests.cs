@@ -9,10 +9,10 @@ using Xunit;
 
 namespace Tests.Controllers
 {
-    /// <summary>
-    /// Runs against the Python stand-in of the controller layer, whose controller disk the setting
-    /// RIM_STANDIN_CONTROLLER_DIR puts in the test's folder.
-    /// </summary>
+    // Runs against the Python stand-in of the controller layer, whose controller disk the setting
+    // RIM_STANDIN_CONTROLLER_DIR puts in the test's folder. SettingsManager's RoboticsOption keeps
+    // the selection in static state that every new one clears.
+    [Collection("RoboticsOption")]
     public class RobotControllerTests
     {
         [Fact]

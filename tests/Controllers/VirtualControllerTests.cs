@@ -7,6 +7,8 @@ using Xunit;
 #pragma warning disable CS0618 // the older IController methods are jobs too
 namespace Tests.Controllers
 {
+    // SettingsManager's RoboticsOption keeps the selection in static state that every new one clears.
+    [Collection("RoboticsOption")]
     public class VirtualControllerTests
     {
         [Fact]

@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Tests.Licenses
 {
+    // SettingsManager's RoboticsOption keeps the selection in static state that every new one clears.
+    [Collection("RoboticsOption")]
     public class LicenseTests
     {
         private const string Ns = "http://licensing.vendor.example/Products/";

@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Tests.RIM
 {
+    // SettingsManager's RoboticsOption keeps the selection in static state that every new one clears.
+    [Collection("RoboticsOption")]
     public class SettingsTests
     {
         private const string Ns = "http://licensing.vendor.example/Products/";
