@@ -63,19 +63,29 @@ namespace Tests.Controllers
 
         public static Settings2 Settings(IEnumerable<ProductInformation> products, LicenseInformation license)
         {
+            SettingsManager manager = Manager(products, license);
+            manager.RawSetOption(new OM.SystemOption { OptionID = BaseFeature });
+            return manager.GetSettings2;
+        }
+
+        public const string BaseFeature = "IRC.robotware.sys";
+
+        /// <summary>A SettingsManager of the products and licence, the base product with the system feature BaseFeature.</summary>
+        public static SettingsManager Manager(IEnumerable<ProductInformation> products, LicenseInformation license)
+        {
             var manager = new SettingsManager(products, new[] { license });
             // The base product needs a selected option for system.xml; the manifest feature parser
             // reads hidden names, so the feature is put in as OptionManager's tests do.
             OM.ProductManifestReader reader = manager.GetSettings2.OptionMngrObject.ManifestReaders
                 .Single(r => r.ProductInfo.Name == "RobotWare");
             var feature = (OM.FeatureInformation)Activator.CreateInstance(typeof(OM.FeatureInformation), true);
-            feature.Id = "IRC.robotware.sys";
+            feature.Id = BaseFeature;
             feature.Name = "SYS";
             feature.Classification = OM.FeatureType.System;
+            feature.MinimumUsage = 0;
             feature.MaximumUsage = 1;
             ((List<OM.FeatureInformation>)reader.FeaturesInfo).Add(feature);
-            manager.RawSetOption(new OM.SystemOption { OptionID = feature.Id });
-            return manager.GetSettings2;
+            return manager;
         }
 
         /// <summary>The base product and two add-ins, the id of the first containing the id of the second.</summary>

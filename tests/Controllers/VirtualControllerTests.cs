@@ -71,5 +71,27 @@ namespace Tests.Controllers
             manager.DeleteVirtualController(id);
             Assert.Empty(manager.FindVirtualControllers(controllers));
         }
+
+        [Fact]
+        public void OlderVirtualControllerIsCreatedAndRead()
+        {
+            string root = TestCert.TempDir();
+            var products = ControllerData.Products(Path.Combine(root, "distributions"));
+            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld").Path;
+            string controllers = Directory.CreateDirectory(Path.Combine(root, "controllers")).FullName;
+            var system = new ControllerSystem("Cell1", "made by the test");
+            products.ForEach(system.AddProduct);
+            system.AddLicense(new LicenseInformation(license));
+            SettingsManager manager = ControllerData.Manager(products, new LicenseInformation(license));
+            manager.SetFeature(new Feature(ControllerData.BaseFeature, 1));
+            system.SelectedSettings = manager.GetSettings;
+
+            new RobInstallManager().CreateVirtualController(system, controllers, Directory.CreateDirectory(Path.Combine(root, "products")).FullName);
+
+            IController vc = new RobInstallManager().Connect(new RobInstallManager().FindVirtualControllers(controllers).Single());
+            ControllerSystem read = vc.GetSystemInformation("Cell1");
+            Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
+            Assert.Equal(new[] { ControllerData.BaseFeature }, read.SelectedSettings.Features.Select(f => f.FeatureId));
+        }
     }
 }
