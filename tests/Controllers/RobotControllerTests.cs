@@ -85,6 +85,11 @@ namespace Tests.Controllers
             upgrade.AddProduct(new ProductInformation(Directory.GetFiles(bootServer, "*.rmf").Single()));
             Assert.Equal(RestartMode.XStart, rc.UpgradeBootServer(upgrade));
             Assert.Equal("7.5", rc.GetSystemInformation2("CellB").GetProducts().Single(p => p.ProductType == ProductType.BootServer).ProductIdentity.Version);
+            // Outside the boot server, a system whose RobotWare the boot server covers asks for an X-start first.
+            Assert.Equal(RestartMode.XStart, rc.CreateSystem(ControllerData.System("CellC", products, new LicenseInformation(license))));
+            Assert.DoesNotContain("CellC", rc.GetSystemNames());
+            rc.RestartController(RestartMode.XStart);
+            Assert.Equal(RestartMode.IStart, rc.CreateSystem(ControllerData.System("CellC", products, new LicenseInformation(license))));
             rc.CleanUpResources();
             Assert.All(((RobotController)rc).ctrlProvider.cleanUpPaths, p => Assert.False(Directory.Exists(p)));
         }
