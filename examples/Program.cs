@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short example per library part: each calls the library as a caller does and prints what
+    /// comes back. The first argument names the example; README "Examples" lists the commands.
+    /// </summary>
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            try
+            {
+                switch (args.FirstOrDefault())
+                {
+                    case "sign": Sign(args[1], Certificate(args, 2)); break;
+                    case "license": License(args[1], Certificate(args, 2)); break;
+                    case "manifest": Manifest(args[1], args[2]); break;
+                    case "relkey": Relkey(args[1]); break;
+                    case "distributions": Distributions(args[1]); break;
+                    default: Console.WriteLine("examples: sign | license | manifest | relkey | distributions (see README \"Examples\")"); return 1;
+                }
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.GetType().Name + ": " + e.Message);
+                return 2;
+            }
+        }
+
+        private static X509Certificate2 Certificate(string[] args, int i) =>
+            X509CertificateLoader.LoadPkcs12FromFile(args[i], args.Length > i + 1 ? args[i + 1] : null);
+
+        /// <summary>003: signs an XML file in place, then verifies it.</summary>
+        private static void Sign(string file, X509Certificate2 certificate)
+        {
+            var doc = new XmlDocument();
+            doc.Load(file);
+            SoldeVex.DSCreator.SignXML(doc, file, certificate, null, null, SoldeVex.FileType.Pub);
+            SoldeVex.DSVerifier.VerifyXMLSignature(file);
+            foreach (var signer in SoldeVex.DSVerifier.GetXMLSignature(file).SignerInfos)
+            {
+                Console.WriteLine("signed and verified: " + file + ", signer " + signer.Certificate.Subject);
+            }
+        }
+
+        /// <summary>004: writes a licence for one product and feature, then reads it back.</summary>
+        private static void License(string file, X509Certificate2 certificate)
+        {
+            const string ns = "http://licensing.vendor.example/Products/";
+            var info = new LicenseManager.LicenseInformation { Issuer = "Example", SiteId = "Site1", SerialNumber = "12-3456", CreationDate = DateTime.Today.ToString("yyyy-MM-dd") };
+            var product = new LicenseManager.ProductLicense { ProductName = "Demo", ProductVersion = "1.0", ProductId = ns + "Demo" };
+            product.Features.Add(new LicenseManager.ProductLicenseFeatureInfo(ns + "ALL/Demo/Feature1", "Feature 1"));
+            info.Products.Add(product);
+            LicenseManager.LicenseWriter.WriteLicense(file, LicenseManager.LicenseFileCreationType.Plain, info, certificate);
+
+            LicenseManager.LicenseInformation read = LicenseManager.LicenseReader.ReadLicense(file);
+            Console.WriteLine("licence " + file + ": issuer " + read.Issuer + ", serial " + read.SerialNumber + ", type " + read.LicenseFileType + ", guid " + read.Guid);
+            foreach (var p in read.Products)
+            {
+                Console.WriteLine("  product " + p.ProductName + " " + p.ProductVersion + ": " + string.Join(", ", p.Features.Select(f => f.Id)));
+            }
+        }
+
+        /// <summary>005: reads a manifest, then writes controller.rsf and system.xml for all its features.</summary>
+        private static void Manifest(string rmf, string outFolder)
+        {
+            var reader = OptionManager.ProductManifestReader.ProductManifestFileReader(rmf);
+            var product = reader.ProductInfo;
+            Console.WriteLine("product " + product.Id + ": " + product.Name + " " + product.Version + ", type " + product.ProductType + ", features " + reader.FeaturesInfo.Count());
+            foreach (var dependency in product.ProductDependencyInfo)
+            {
+                Console.WriteLine("  needs " + dependency.Name + " " + dependency.MinVersion + ".." + dependency.MaxVersion);
+            }
+            Console.WriteLine("  packages: " + string.Join(", ", reader.MediaInfo.MediaContextInfo.Select(m => m.RobotPackageName)));
+
+            var option = new OptionManager.RoboticsOption();
+            option.AddProduct(rmf);
+            var features = reader.FeaturesInfo.Select(f => new OptionManager.Feature(f.Id, 0)).ToList();
+            var id = new OptionManager.ProductId(product.Name, product.Version, product.Id);
+            Directory.CreateDirectory(outFolder);
+            Write(Path.Combine(outFolder, "controller.rsf"), path =>
+                OptionManager.FileGenerator.GenerateSettingsFile(new OptionManager.SettingsFileInputData(path, features, new List<OptionManager.ProductId> { id }, option)));
+            Write(Path.Combine(outFolder, "system.xml"), path => OptionManager.FileGenerator.GenerateSystemFile(new List<OptionManager.SystemFileProductInfo>
+            {
+                new OptionManager.SystemFileProductInfo(new OptionManager.SystemProductInfo { ProductInstallationPath = Path.GetDirectoryName(Path.GetFullPath(rmf)), ProductIdentity = id }, features)
+                { SystemFilePath = path, SystemName = "System1", LicenseSerialNumber = "12-3456", ProductType = product.ProductType, RoboticsOptionObject = option },
+            }));
+        }
+
+        private static void Write(string path, Action<string> generate)
+        {
+            try
+            {
+                generate(path);
+                Console.WriteLine("written " + path);
+            }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine(Path.GetFileName(path) + " not written: " + e.Message);
+            }
+        }
+
+        /// <summary>001: converts a relkey file (its .dat files beside it) to a product manifest.</summary>
+        private static void Relkey(string file)
+        {
+            var manifest = new AddOptConverterLib.RelkeyConverter(AddOptConverterLib.Relkey.ReadFrom(file), Path.GetDirectoryName(Path.GetFullPath(file))).Convert();
+            Console.WriteLine("product " + manifest.Product.Name);
+            foreach (var feature in manifest.Features)
+            {
+                Console.WriteLine("  " + feature.Identity + " \"" + feature.DisplayName + "\" licence " + feature.RequiresLicense + ", default " + feature.IsDefaultSelected +
+                    string.Concat(feature.FeatureData.Select(d => ", " + d.Key + "=" + d.Value)));
+            }
+        }
+
+        /// <summary>006: lists the product distributions found under a folder.</summary>
+        private static void Distributions(string folder)
+        {
+            foreach (var distribution in DRAVEVIO.Robotics.RIM.ProductDistributionFinder.GetProductDistribution(folder))
+            {
+                Console.WriteLine(distribution.Name + " " + distribution.Version + " at " + distribution.Location);
+            }
+        }
+    }
+}
