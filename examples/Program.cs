@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Xml;
+using DRAVEVIO.Robotics.RIM.DiskAccess;
 
 namespace Examples
 {
@@ -24,7 +26,9 @@ namespace Examples
                     case "manifest": Manifest(args[1], args[2]); break;
                     case "relkey": Relkey(args[1]); break;
                     case "distributions": Distributions(args[1]); break;
-                    default: Console.WriteLine("examples: sign | license | manifest | relkey | distributions (see README \"Examples\")"); return 1;
+                    case "update": Update(args[1], int.Parse(args[2]), args[3], args[4], int.Parse(args[5])); break;
+                    case "disk": Disk(args[1], args.Skip(2).ToArray()); break;
+                    default: Console.WriteLine("examples: sign | license | manifest | relkey | distributions | update | disk (see README \"Examples\")"); return 1;
                 }
                 return 0;
             }
@@ -126,6 +130,54 @@ namespace Examples
             foreach (var distribution in DRAVEVIO.Robotics.RIM.ProductDistributionFinder.GetProductDistribution(folder))
             {
                 Console.WriteLine(distribution.Name + " " + distribution.Version + " at " + distribution.Location);
+            }
+        }
+
+        /// <summary>006: updates the controller behind the web service on 127.0.0.1 with a package folder.</summary>
+        private static void Update(string package, int port, string user, string password, int uid)
+        {
+            var updater = new DRAVEVIO.Robotics.RIM.UpdateControllerSystem();
+            Console.WriteLine("connected: " + updater.ConnectToController("127.0.0.1", user, password, port).Result);
+            var done = new ManualResetEventSlim();
+            updater.DownloadCompleted += (sender, e) => done.Set();
+            Console.WriteLine("update started: " + updater.UpdateSystem(package, uid).Result);
+            Console.WriteLine("update completed: " + done.Wait(TimeSpan.FromSeconds(60)));
+            foreach (var product in updater.GetControllerInformation().Result.GetProducts())
+            {
+                Console.WriteLine("  controller product " + product.Id + " " + product.ProductIdentity + ", installation sequence " + product.InstallationSequence);
+            }
+        }
+
+        /// <summary>Prints each new disk status (they repeat while waiting for the disk).</summary>
+        private sealed class DiskStatus : IStatusUpdate
+        {
+            public readonly ManualResetEventSlim Idle = new ManualResetEventSlim();
+            private string last;
+
+            public void SetStatus(StateT state, Status status, string additional = "")
+            {
+                string text = state + " " + status + " " + additional;
+                if (text != last)
+                {
+                    Console.WriteLine(last = text);
+                }
+                if (state == StateT.IDLE)
+                {
+                    Idle.Set();
+                }
+            }
+        }
+
+        /// <summary>006: writes a backup (or "Clean Disk") and its products to the robot disk.</summary>
+        private static void Disk(string backup, string[] productFolders)
+        {
+            var status = new DiskStatus();
+            var disk = new DiskFromBackup(status);
+            disk.InitiateDiskService(backup, productFolders, DRAVEVIO.Robotics.RIM.PlatformType.RC, "");
+            status.Idle.Wait();
+            foreach (string missing in disk.MissingProducts)
+            {
+                Console.WriteLine("  missing product " + missing);
             }
         }
     }
