@@ -22,13 +22,15 @@ namespace Examples
                 switch (args.FirstOrDefault())
                 {
                     case "sign": Sign(args[1], Certificate(args, 2)); break;
-                    case "license": License(args[1], Certificate(args, 2)); break;
+                    case "license": License(args[1], Certificate(args, 2), args.Skip(4)); break;
                     case "manifest": Manifest(args[1], args[2]); break;
                     case "relkey": Relkey(args[1]); break;
                     case "distributions": Distributions(args[1]); break;
                     case "update": Update(args[1], int.Parse(args[2]), args[3], args[4], int.Parse(args[5])); break;
                     case "disk": Disk(args[1], args.Skip(2).ToArray()); break;
-                    default: Console.WriteLine("examples: sign | license | manifest | relkey | distributions | update | disk (see README \"Examples\")"); return 1;
+                    case "vc": VirtualController(System(args[1], args[2], args[3]), args[4], args[5]); break;
+                    case "controller": Controller(System(args[1], args[2], args[3])); break;
+                    default: Console.WriteLine("examples: sign | license | manifest | relkey | distributions | update | disk | vc | controller (see README \"Examples\")"); return 1;
                 }
                 return 0;
             }
@@ -55,14 +57,17 @@ namespace Examples
             }
         }
 
-        /// <summary>004: writes a licence for one product and feature, then reads it back.</summary>
-        private static void License(string file, X509Certificate2 certificate)
+        /// <summary>004: writes a licence with one feature for each product named, then reads it back.</summary>
+        private static void License(string file, X509Certificate2 certificate, IEnumerable<string> products)
         {
             const string ns = "http://licensing.vendor.example/Products/";
             var info = new LicenseManager.LicenseInformation { Issuer = "Example", SiteId = "Site1", SerialNumber = "12-3456", CreationDate = DateTime.Today.ToString("yyyy-MM-dd") };
-            var product = new LicenseManager.ProductLicense { ProductName = "Demo", ProductVersion = "1.0", ProductId = ns + "Demo" };
-            product.Features.Add(new LicenseManager.ProductLicenseFeatureInfo(ns + "ALL/Demo/Feature1", "Feature 1"));
-            info.Products.Add(product);
+            foreach (string name in products)
+            {
+                var product = new LicenseManager.ProductLicense { ProductName = name, ProductVersion = "1.0", ProductId = ns + name };
+                product.Features.Add(new LicenseManager.ProductLicenseFeatureInfo(ns + "ALL/" + name + "/Feature1", "Feature 1"));
+                info.Products.Add(product);
+            }
             LicenseManager.LicenseWriter.WriteLicense(file, LicenseManager.LicenseFileCreationType.Plain, info, certificate);
 
             LicenseManager.LicenseInformation read = LicenseManager.LicenseReader.ReadLicense(file);
@@ -179,6 +184,48 @@ namespace Examples
             {
                 Console.WriteLine("  missing product " + missing);
             }
+        }
+
+        /// <summary>A system of the distributions under a folder and a licence, with the settings a SettingsManager makes of them.</summary>
+        private static DRAVEVIO.Robotics.RIM.ControllerSystem2 System(string name, string distributions, string licenseFile)
+        {
+            var products = DRAVEVIO.Robotics.RIM.ProductDistributionFinder.GetProductInformationFromDistribution(distributions).ToList();
+            var license = new DRAVEVIO.Robotics.RIM.LicenseInformation(licenseFile);
+            var system = new DRAVEVIO.Robotics.RIM.ControllerSystem2(name, "made by the example");
+            products.ForEach(system.AddProduct);
+            system.AddLicense(license);
+            system.SelectedSettings2 = new DRAVEVIO.Robotics.RIM.SettingsManager(products, new[] { license }).GetSettings2;
+            return system;
+        }
+
+        private static void Print(DRAVEVIO.Robotics.RIM.IController2 controller, string name)
+        {
+            var system = controller.GetSystemInformation2(name);
+            Console.WriteLine("system " + name + ": products " + string.Join(", ", system.GetProducts().Select(p => p.ProductIdentity)) +
+                "; licences " + string.Join(", ", system.GetLicenses().Select(l => l.SerialNumber)));
+        }
+
+        /// <summary>006: creates a virtual controller in a folder, installing its products into another, and reads it back.</summary>
+        private static void VirtualController(DRAVEVIO.Robotics.RIM.ControllerSystem2 system, string controllers, string installed)
+        {
+            var manager = new DRAVEVIO.Robotics.RIM.RobInstallManager();
+            manager.CreateVirtualController2(system, controllers, installed);
+            foreach (var id in manager.FindVirtualControllers(controllers))
+            {
+                Console.WriteLine("virtual controller " + id.Name + " at " + id.Uri);
+                Print(manager.Connect2(id), id.Name);
+            }
+        }
+
+        /// <summary>006: connects to the real controller (its stand-in) at 127.0.0.1 and creates a system on it.</summary>
+        private static void Controller(DRAVEVIO.Robotics.RIM.ControllerSystem2 system)
+        {
+            var controller = new DRAVEVIO.Robotics.RIM.RobInstallManager().Connect2(new DRAVEVIO.Robotics.RIM.ControllerEndpoint { IPAddress = "127.0.0.1" },
+                new DRAVEVIO.Robotics.RIM.LogOnCredential("Admin", "pw"));
+            Console.WriteLine("connected: systems " + string.Join(", ", controller.GetSystemNames()) + "; active " + controller.GetActiveSystem());
+            Console.WriteLine("created " + system.Information.Name + ", restart " + controller.CreateSystem(system));
+            Console.WriteLine("systems " + string.Join(", ", controller.GetSystemNames()) + "; active " + controller.GetActiveSystem());
+            Print(controller, system.Information.Name);
         }
     }
 }
