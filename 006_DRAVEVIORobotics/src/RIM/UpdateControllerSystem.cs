@@ -418,7 +418,7 @@ namespace DRAVEVIO.Robotics.RIM
                     }
 
                     //Post processing of controller information to combine Installation Sequence and Distribition Identity
-                    if (controllerInfo.SelectedSettings2.Products != null)
+                    if (controllerInfo.SelectedSettings2?.Products != null)
                     {
                     foreach (var product in controllerInfo.SelectedSettings2.Products)
                     {
