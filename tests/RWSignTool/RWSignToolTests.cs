@@ -32,6 +32,8 @@ namespace Tests.RWSignTool
             try
             {
                 Assert.NotEqual(0, Program.Main(new[] { "-filetype", "Pub", "a.xml" }));
+                // Only the names Priv and Pub are file types.
+                Assert.Equal(1, Program.Main(new[] { "-certfile", "c.pfx", "-filetype", "7", "a.xml" }));
             }
             finally
             {

@@ -30,7 +30,7 @@ namespace RWSignTool
             arguments.Parse(args);
 
             FileType fileType;
-            if (!arguments.ParameterIsSet("certfile") || !Enum.TryParse(arguments["filetype"], true, out fileType) || arguments.RemainingArgs.Length == 0)
+            if (!arguments.ParameterIsSet("certfile") || !Array.Exists(Enum.GetNames<FileType>(), name => name.Equals(arguments["filetype"], StringComparison.OrdinalIgnoreCase)) || !Enum.TryParse(arguments["filetype"], true, out fileType) || arguments.RemainingArgs.Length == 0)
             {
                 Console.WriteLine(Usage);
                 return 1;
