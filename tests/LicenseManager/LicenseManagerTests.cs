@@ -14,7 +14,7 @@ namespace Tests.LicenseManager
 
         private static string Write(string productId = Ns + "Arc")
         {
-            var info = new LicenseInformation { Issuer = "A & B <Co>", SiteId = "S1", SerialNumber = "12-3456", CreationDate = "2026-03-15" };
+            var info = new LicenseInformation { Issuer = "A & B <Co>", SiteId = "S&T <1>", SerialNumber = "12-3456&7", CreationDate = "2026-03-15" };
             var arc = new ProductLicense { ProductName = "Arc", ProductVersion = "1.0", ProductId = productId };
             arc.Features.Add(new ProductLicenseFeatureInfo(F + "Arc/Weld", "Weld"));
             arc.Features.Add(new ProductLicenseFeatureInfo(F + "Arc/Opt/", "Options") { IsWildCard = true });
@@ -33,8 +33,8 @@ namespace Tests.LicenseManager
             LicenseInformation read = LicenseReader.ReadLicense(Write());
 
             Assert.Equal("A & B <Co>", read.Issuer);
-            Assert.Equal("S1", read.SiteId);
-            Assert.Equal("12-3456", read.SerialNumber);
+            Assert.Equal("S&T <1>", read.SiteId);
+            Assert.Equal("12-3456&7", read.SerialNumber);
             Assert.Equal("2026-03-15", read.CreationDateTime);
             Assert.NotNull(read.Guid);
             Assert.Equal(LicenseInformation.LicenseType.ControllerLicense, read.LicenseFileType);

@@ -191,7 +191,7 @@ namespace LicenseManager
                     if (string.IsNullOrEmpty(redact))
                     {
                         // False
-                        newLicense.Guid = navigator.SelectSingleNode("guid").InnerXml;
+                        newLicense.Guid = navigator.SelectSingleNode("guid").Value;
                     }
                     else
                     {
@@ -220,7 +220,7 @@ namespace LicenseManager
                 if (string.IsNullOrEmpty(date))
                 {
                     // If not  - false
-                    newLicense.CreationDate = navigator.SelectSingleNode("creationDate").InnerXml;
+                    newLicense.CreationDate = navigator.SelectSingleNode("creationDate").Value;
                 }
                 else
                 {
@@ -230,7 +230,7 @@ namespace LicenseManager
 
                 // Site id
                 if (navigator.SelectSingleNode("site") != null)
-                    newLicense.SiteId = navigator.SelectSingleNode("site").InnerXml;
+                    newLicense.SiteId = navigator.SelectSingleNode("site").Value;
                 else
                     newLicense.SiteId = null;
 
@@ -239,7 +239,7 @@ namespace LicenseManager
 
                 // serial wellformed?
                 if (string.IsNullOrEmpty(encodedserialnumber))
-                    newLicense.SerialNumber = navigator.SelectSingleNode("serialNumber").InnerXml;
+                    newLicense.SerialNumber = navigator.SelectSingleNode("serialNumber").Value;
                 else
                     newLicense.SerialNumber = encodedserialnumber;
 
