@@ -36,7 +36,7 @@ namespace OptionManager
             {
                 // A feature with no stored information is accepted as a success without being
                 // added to any list.
-                if (ex.Message.Contains("missing the feature information"))
+                if (ex.Message.Contains(missingFeatureMessage))
                 {
                     select.Status = SelectionStatus.SelectionOk;
                     return select;

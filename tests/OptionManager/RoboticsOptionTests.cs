@@ -32,6 +32,7 @@ namespace Tests.OptionManager
             Assert.Equal(SelectionStatus.SelectionOk, option.SelectFeature(new Feature("weld.r", 4)).Status);
             Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.b", 0)).Status);
             Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.x", 0)).Status);
+            Assert.Equal(SelectionStatus.SelectionOk, option.SetFeature(new Feature("weld.x", 0)).Status);
             Assert.Equal(new[] { ("weld.b", 0), ("weld.a", 0), ("weld.r", 4) }, option.SelectedFeatures.Select(f => (f.FeatureId, f.RobotNumber)));
         }
 
