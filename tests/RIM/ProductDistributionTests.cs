@@ -63,6 +63,12 @@ namespace Tests.RIM
             RimData.Rpk(d, "d.rpk");
             RimData.Manifest(Path.Combine(search, "e"), "IRC.e", "BootServer", "1.0");
             RimData.Rpk(Path.Combine(search, "e"), "e.rpk");
+            // Refused by 005's manifest validator: an open add-in id; a manifest changed after signing.
+            RimData.Manifest(Path.Combine(search, "f"), "open.f", "AddF", "1.0");
+            RimData.Rpk(Path.Combine(search, "f"), "f.rpk");
+            string g = RimData.Manifest(Path.Combine(search, "g"), "IRC.g", "AddG", "1.0");
+            File.WriteAllText(g, File.ReadAllText(g).Replace(">AddG</Description>", ">AddX</Description>"));
+            RimData.Rpk(Path.Combine(search, "g"), "g.rpk");
 
             var found = ProductDistributionFinder.GetProductDistribution(search).OrderBy(p => p.Name).ToList();
             Assert.Equal(new[] { "AddA_1.0.0", "AddB_2.0" }, found.Select(p => p.ToString()));

@@ -48,6 +48,10 @@ namespace DRAVEVIO.Robotics.RIM
             {
                //This is a non issue, beacuse not all the subdirectories for a given search path will have a product dis content signature
             }
+            catch (OptionManager.InvalidProductManifestException)
+            {
+               //A manifest that its validator refuses, signature included, is skipped the same way
+            }
          }
 
          return productDistributions;
@@ -85,6 +89,10 @@ namespace DRAVEVIO.Robotics.RIM
             catch (SoldeVex.DSVerificationFailedException)
             {
                //This is a non issue, beacuse not all the subdirectories for a given search path will have a product dis content signature
+            }
+            catch (OptionManager.InvalidProductManifestException)
+            {
+               //A manifest that its validator refuses, signature included, is skipped the same way
             }
          }
 
