@@ -24,7 +24,8 @@ namespace Tests.Controllers
 
             ControllerId id = new RobInstallManager().FindVirtualControllers(controllers).Single();
             Assert.Equal(Path.Combine(controllers, "Cell1"), id.Uri);
-            IController2 vc = new RobInstallManager().Connect2(id);
+            var manager = new RobInstallManager();
+            IController2 vc = manager.Connect2(id);
             ControllerSystem2 read = vc.GetSystemInformation2("Cell1");
             Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
             Assert.Equal("12-3456", read.GetLicenses().Single().SerialNumber);
@@ -46,10 +47,12 @@ namespace Tests.Controllers
             Assert.Equal(new[] { "RobotWare", "WeldArc" }, modified.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
             Assert.Equal("12-7890", modified.GetLicenses().Single().SerialNumber);
 
-            // A controller of the same system name elsewhere is read as itself.
+            // A controller of the same system name elsewhere is read as itself, through the same manager too.
             string elsewhere = Directory.CreateDirectory(Path.Combine(root, "elsewhere")).FullName;
             IController2 second = new RobInstallManager().CreateVirtualController2(ControllerData.System("Cell1", products.Take(1), new LicenseInformation(license.Path)), elsewhere, installed);
             Assert.Equal(Path.Combine(elsewhere, "Cell1", "system.xml"), second.GetSystemInformation2("Cell1").Information.SystemXMLPath);
+            second = manager.Connect2(manager.FindVirtualControllers(elsewhere).Single());
+            Assert.Equal(new[] { "RobotWare" }, second.GetSystemInformation2("Cell1").GetProducts().Select(p => p.ProductIdentity.Name));
         }
 
         [Fact]

@@ -636,18 +636,16 @@ namespace DRAVEVIO.Robotics.RIM
 
                 DirectoryInfo directoryInfo = new DirectoryInfo(controllerId.Uri);
                 string productPath = getProductPath(controllerId.Name, directoryInfo.Parent.FullName);
-                // Handles are cached by name only, so a second controller with the same name in
-                // another directory gets the first cached handle. A handle cached by Connect is
-                // also returned by Connect2, and the reverse.
-                if (!VCHolder.ContainsKey(controllerId.Name))
+                // A handle cached by Connect is also returned by Connect2, and the reverse.
+                if (!VCHolder.ContainsKey(controllerId.Uri))
                 {
-                    VCHolder.Add(controllerId.Name, new VCController(controllerId.Name, directoryInfo.Parent.FullName, productPath));
+                    VCHolder.Add(controllerId.Uri, new VCController(controllerId.Name, directoryInfo.Parent.FullName, productPath));
                 }
                 else
                 {
-                    return VCHolder[controllerId.Name];
+                    return VCHolder[controllerId.Uri];
                 }
-                return VCHolder[controllerId.Name];
+                return VCHolder[controllerId.Uri];
             }
             // A null id returns null instead of throwing.
             return null;
@@ -677,17 +675,17 @@ namespace DRAVEVIO.Robotics.RIM
                 string systemXmlPath = GetSystemXmlPath(controllerId.Name, directoryInfo.Parent.FullName);
                 string settingsPath = GetSettingsPath(controllerId.Name, directoryInfo.Parent.FullName);
 
-                if (!VCHolder.ContainsKey(controllerId.Name))
+                if (!VCHolder.ContainsKey(controllerId.Uri))
                 {
                     // The cache is shared with Connect, so the first overload to connect a name
                     // decides which constructor built the handle.
-                    VCHolder.Add(controllerId.Name, new VCController(controllerId.Name, directoryInfo.Parent.FullName, productPath, systemXmlPath, settingsPath));
+                    VCHolder.Add(controllerId.Uri, new VCController(controllerId.Name, directoryInfo.Parent.FullName, productPath, systemXmlPath, settingsPath));
                 }
                 else
                 {
-                    return VCHolder[controllerId.Name];
+                    return VCHolder[controllerId.Uri];
                 }
-                return VCHolder[controllerId.Name];
+                return VCHolder[controllerId.Uri];
             }
             return null;
         }
