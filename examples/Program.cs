@@ -36,6 +36,7 @@ namespace Examples
             }
             catch (Exception e)
             {
+                if (e is AggregateException) e = e.GetBaseException();
                 Console.WriteLine(e.GetType().Name + ": " + e.Message);
                 return 2;
             }

@@ -46,6 +46,8 @@ namespace Tests.RWS
         {
             await Connect("admin");
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Connect("guest"));
+            var refused = await Assert.ThrowsAsync<UnauthorizedAccessException>(() => new UpdateControllerSystem().ConnectToController("127.0.0.1", "admin", "wrong", server.Port));
+            Assert.Contains("admin", refused.Message);
         }
 
         [Fact]

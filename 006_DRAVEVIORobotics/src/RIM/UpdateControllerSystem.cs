@@ -617,7 +617,7 @@ namespace DRAVEVIO.Robotics.RIM
                 client.BaseClient.DefaultRequestHeaders.Clear();
                 client.BaseClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "application/xhtml+xml;v=2.0");
 
-                var errorResponse = Task.Run(() => { return client.DoGet(request.GetUri()); }).Result;
+                var errorResponse = Task.Run(() => { return client.DoGet(request.GetUri()); }).GetAwaiter().GetResult();
                 var state = Task.Run(() => { return errorResponse.ToAppState(); }).Result;
                 var resourceArr = (state.State as DRAVEVIO.Robotics.RWS.Xhtml.ResourceState).resources;
 

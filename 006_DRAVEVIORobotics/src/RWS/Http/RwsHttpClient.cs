@@ -13,8 +13,8 @@ namespace DRAVEVIO.Robotics.RWS.Http
     /// <summary>
     /// IHttpClient over System.Net.Http for a controller at https://ip:port. The user logs on with
     /// the user name and password (the handler answers the service's authentication challenge) and
-    /// the session continues on the cookies the service sets. Relative URIs are resolved against
-    /// the base address.
+    /// the session continues on the cookies the service sets; a refused log-on (401) throws
+    /// UnauthorizedAccessException. Relative URIs are resolved against the base address.
     /// </summary>
     public class RwsHttpClient : IHttpClient
     {
@@ -153,7 +153,12 @@ namespace DRAVEVIO.Robotics.RWS.Http
 
         private async Task<IResponse> Send(HttpRequestMessage message, CancellationToken ct)
         {
-            return new RWSResponse(await BaseClient.SendAsync(message, ct).ConfigureAwait(false));
+            HttpResponseMessage response = await BaseClient.SendAsync(message, ct).ConfigureAwait(false);
+            if (response.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                throw new UnauthorizedAccessException("The controller refused the log-on of " + userName + ".");
+            }
+            return new RWSResponse(response);
         }
     }
 }
