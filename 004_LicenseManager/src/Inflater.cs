@@ -300,9 +300,10 @@ internal sealed class Inflater {
         }
 
         internal void ReadBytes(byte[] buffer, int offset, int length) {
-            int read = inputStream.Read(buffer, offset, length);
+            // A stream may return fewer bytes than asked, so the read is repeated until all are in.
+            inputStream.ReadExactly(buffer, offset, length);
             // Shifting by 3 converts the bytes read into bits. For example, 5 bytes add 40.
-            bitPosition += read << 3;
+            bitPosition += length << 3;
         }
     }
 
@@ -345,7 +346,7 @@ internal sealed class Inflater {
                 if (end == size)
                     end = 0;
             } else {
-                Array.Copy(buffer, offset, window, 0, size);
+                Array.Copy(buffer, offset + count - size, window, 0, size);
                 end = 0;
             }
         }

@@ -46,6 +46,10 @@ namespace Tests.SoldeVex
 
             File.WriteAllText(path, File.ReadAllText(path).Replace("b=\"1\"", "b=\"2\""));
             Assert.Throws<DSVerificationFailedException>(() => DSVerifier.VerifyXMLSignature(path));
+
+            DSCreator.SignXML(Doc("<r><x><![CDATA[a<b]]></x></r>"), path, TestCert.Make("Signer"), null, null, FileType.Pub);
+            File.WriteAllText(path, File.ReadAllText(path).Replace("a<b", "a>b"));
+            Assert.Throws<DSVerificationFailedException>(() => DSVerifier.VerifyXMLSignature(path));
         }
 
         [Fact]

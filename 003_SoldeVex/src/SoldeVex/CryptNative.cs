@@ -133,7 +133,9 @@ namespace SoldeVex
             // The only update is marked final, so the message cannot be fed more data afterward.
             if ( !CryptMsgUpdate( message, encoded, encoded.Length, ConstantTable.GetInt32( 1 ) != 0 ) )
             {
-                throw new CryptographicException( Marshal.GetHRForLastWin32Error() );
+                Int32 error = Marshal.GetHRForLastWin32Error();
+                CloseMessage( message );
+                throw new CryptographicException( error );
             }
 
             return message;
@@ -172,6 +174,7 @@ namespace SoldeVex
             Int32 size = ConstantTable.GetInt32( 0 );
             Byte[ ] result = new Byte[ ConstantTable.GetInt32( 0 ) ];
             IntPtr encoded;
+            Boolean marshalled = false;
 
             try
             {
@@ -179,6 +182,7 @@ namespace SoldeVex
                 // The buffer is freshly allocated, so there is no earlier content for
                 // StructureToPtr to release.
                 Marshal.StructureToPtr( value, buffer, ConstantTable.GetInt32( 0 ) != 0 );
+                marshalled = true;
 
                 // Crypt32 allocates the output and writes its length into size; that output must
                 // be released with LocalFree.
@@ -197,6 +201,11 @@ namespace SoldeVex
             {
                 if ( buffer != IntPtr.Zero )
                 {
+                    // Strings and other references marshalled into the buffer are released first.
+                    if ( marshalled )
+                    {
+                        Marshal.DestroyStructure( buffer, value.GetType() );
+                    }
                     Marshal.FreeHGlobal( buffer );
                 }
             }

@@ -158,15 +158,10 @@ namespace SoldeVex
                 }
 
                 Stream responseStream = timestampResponse.GetResponseStream();
-                tsResponseData = new byte[timestampResponse.ContentLength];
-                int offset = ConstantTable.GetInt32(0);
-                int bytesRead = ConstantTable.GetInt32(0);
-
-                do
-                {
-                    bytesRead = responseStream.Read(tsResponseData, offset, (int)(timestampResponse.ContentLength - offset));
-                    offset += bytesRead;
-                } while (bytesRead > ConstantTable.GetInt32(0));
+                // The server may send no content length (chunked), so the stream is read to its end.
+                MemoryStream responseData = new MemoryStream();
+                responseStream.CopyTo(responseData);
+                tsResponseData = responseData.ToArray();
 
                 responseStream.Close();
                 tsResponse = Convert.FromBase64String(Encoding.ASCII.GetString(tsResponseData));
@@ -210,6 +205,10 @@ namespace SoldeVex
         {
             DateTime timestamp = DateTime.Now;
             SignerInfo signer = inputMessage.SignerInfos[ConstantTable.GetInt32(0)].CounterSignerInfos.Cast<SignerInfo>().FirstOrDefault(csi => csi.SignedAttributes.Cast<CryptographicAttributeObject>().Any(csa => csa.Oid.Value == "1.2.840.113549.1.9.5"));
+            if (signer == null)
+            {
+                throw new DSVerificationFailedException("The signature has no timestamp");
+            }
             if (signer != null)
             {
                 try

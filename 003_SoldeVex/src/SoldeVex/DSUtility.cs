@@ -273,6 +273,7 @@ namespace SoldeVex
             switch (currentNode.NodeType)
             {
                 case XmlNodeType.Text:
+                case XmlNodeType.CDATA:
                     nameValueSequence.Append(currentNode.Value.Trim());
                     break;
                 case XmlNodeType.Attribute:
