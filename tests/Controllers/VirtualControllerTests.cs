@@ -95,6 +95,10 @@ namespace Tests.Controllers
             ControllerSystem read = vc.GetSystemInformation("Cell1");
             Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
             Assert.Equal(new[] { ControllerData.BaseFeature }, read.SelectedSettings.Features.Select(f => f.FeatureId));
+
+            // A new add-in beside the two installed ones is validated with them.
+            ControllerData.Distribution(Path.Combine(root, "more"), "IRC.spot", "Spot", "1.0", "AddIn");
+            RobInstallManagerUtility.ValidateControllerSettings(vc, ProductDistributionFinder.GetProductInformationFromDistribution(Path.Combine(root, "more")), null, "Cell1");
         }
     }
 }

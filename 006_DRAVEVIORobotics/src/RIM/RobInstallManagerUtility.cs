@@ -82,19 +82,19 @@ namespace DRAVEVIO.Robotics.RIM
                     List<ProductInformation> finalproduct_list = new List<ProductInformation>();
                     List<ProductInformation> replaceproductlist = new List<ProductInformation>();
                     // Builds the merged list: an installed product is kept only when no requested
-                    // product has the same ProductType; otherwise the requested one replaces it.
-                    // For example, installed {RobotWare A, AddIn B} plus requested {RobotWare C}
-                    // gives kept {B} and replacements {C}.
+                    // product has the same ProductType and name (ignoring case); otherwise the
+                    // requested one replaces it. For example, installed {RobotWare 7.1, AddIn B}
+                    // plus requested {RobotWare 7.2} gives kept {B} and replacements {RobotWare 7.2}.
                     foreach (ProductInformation install_prod in productsList)
                     {
                         bool addProduct = true;
                         foreach (ProductInformation product in productsHasToBeInstalled)
                         {
-                            if (install_prod.ProductType == product.ProductType)
+                            if (install_prod.ProductType == product.ProductType && install_prod.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) == product.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                             {
-                                // Only the first requested product with a matching type is taken
-                                // as the replacement, so a second requested product of that type
-                                // falls through to the loop below.
+                                // Only the first requested product with a matching type and name
+                                // is taken as the replacement, so a second one falls through to
+                                // the loop below.
                                 replaceproductlist.Add(product);
                                 addProduct = false;
                                 break;
