@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -91,6 +92,14 @@ namespace Tests.RIM
             ProductDistributionValidator.ValidateRpks(good, rpks);
             Assert.Throws<InvalidProductDistributionException>(() => ProductDistributionValidator.ValidateRpks(bad, rpks));
             Assert.Throws<InvalidProductDistributionException>(() => ProductDistributionValidator.ValidateRpks(good, new FileInfo[0]));
+        }
+
+        [Fact]
+        public void ProductsOfOneIdAndVersionAreOneInAHashSet()
+        {
+            string path = RimData.Manifest(TestCert.TempDir(), "IRC.a", "AddA", "1.0");
+            var other = new ProductInformation(path) { Publisher = "Other", Copyright = null };
+            Assert.Single(new HashSet<ProductInformation> { new ProductInformation(path), other });
         }
     }
 }

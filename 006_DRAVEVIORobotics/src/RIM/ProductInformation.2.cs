@@ -219,8 +219,7 @@ namespace DRAVEVIO.Robotics.RIM
         {
             VersionComparer versionComparer = new VersionComparer(ProductIdentity.Version, other.ProductIdentity.Version);
 
-            return versionComparer.VersionEquality && Id.ToLower(CultureInfo.InvariantCulture) == other.Id.ToLower(CultureInfo.InvariantCulture)
-                   && Id == other.Id;
+            return versionComparer.VersionEquality && Id.ToLower(CultureInfo.InvariantCulture) == other.Id.ToLower(CultureInfo.InvariantCulture);
         }
 
         public override bool Equals(object obj)
@@ -232,7 +231,7 @@ namespace DRAVEVIO.Robotics.RIM
 
         public override int GetHashCode()
         {
-            return Publisher.GetHashCode() ^ Copyright.GetHashCode();
+            return Id.ToLower(CultureInfo.InvariantCulture).GetHashCode();
         }
 
         public override string ToString()
