@@ -401,8 +401,7 @@ namespace DRAVEVIO.Robotics.RIM
                 return false;
 
             ControllerSystem2 sys = (ControllerSystem2)obj;
-            // Equality ignores case, but GetHashCode uses the name as given, so names differing
-            // only by case compare equal with different hashes.
+            // Equality ignores case, and so does GetHashCode.
             if (this.Information.Name.ToLower(CultureInfo.InvariantCulture) == sys.Information.Name.ToLower(CultureInfo.InvariantCulture))
             {
                 return true;
@@ -415,7 +414,7 @@ namespace DRAVEVIO.Robotics.RIM
 
         public override int GetHashCode()
         {
-            return this.Information.Name.GetHashCode();
+            return this.Information.Name.ToLower(CultureInfo.InvariantCulture).GetHashCode();
         }
     }
 }
