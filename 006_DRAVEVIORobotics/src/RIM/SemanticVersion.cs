@@ -385,9 +385,9 @@ namespace DRAVEVIO.Robotics.RIM
                 if(aIsNum && bIsNum)
                     return NormalizeReturnValue(aValue - bValue);
 
-                // The invariant culture keeps the order the same on every machine. The result is
-                // not normalized to -1/0/1.
-                return string.Compare(aPreParts[i], bPreParts[i], CultureInfo.InvariantCulture, CompareOptions.StringSort);
+                // Identifiers are compared in ASCII sort order (ordinal). The result is not
+                // normalized to -1/0/1.
+                return string.CompareOrdinal(aPreParts[i], bPreParts[i]);
             }
 
             // With a common prefix, more segments means greater. For example, alpha.1 > alpha
@@ -439,7 +439,7 @@ namespace DRAVEVIO.Robotics.RIM
                 return NormalizeReturnValue(build - other.Revision);
 
             // If either Build is missing, the versions are equal once Major, Minor and
-            // Patch-vs-Revision match.
+            // Patch-vs-Build match.
             return 0;
         }
 
