@@ -155,6 +155,8 @@ namespace DRAVEVIO.Robotics.RIM
         public RestartMode Install(InstallProductContext installContext)
         {
             RestartMode restartMode;
+            // A manager installs one product after another, so the last one's 100 is cleared.
+            progressStatus = 0;
             try
             {
                 string licensePath = null;

@@ -446,15 +446,17 @@ namespace DRAVEVIO.Robotics.RIM
             // Polls only while products are being installed. The create methods set
             // currentProgress to 95 and oneProductMaximumLimit to 0 once installation ends or
             // fails, so later license, settings and completion states written by the create
-            // methods are not overwritten here.
-            if (currentProgress < allProductsMaximumLimit && oneProductMaximumLimit != 0 && prodInstallationmanager != null)
+            // methods are not overwritten here. The share is read once, as the create methods
+            // zero it on their own thread.
+            int oneProductShare = oneProductMaximumLimit;
+            if (currentProgress < allProductsMaximumLimit && oneProductShare != 0 && prodInstallationmanager != null)
             {
                 int currentPercent = prodInstallationmanager.PollOnInstallationProgress();
                 if (currentPercent == 0)
                 {
-                    // Shows 1 rather than 0 so a started installation is not mistaken for the idle
-                    // state.
-                    progressInfo.Percent = 1;
+                    // Shows the points of products already done, and at least 1 rather than 0 so
+                    // a started installation is not mistaken for the idle state.
+                    progressInfo.Percent = Math.Max(currentProgress, 1);
                 }
                 else if (currentPercent == 100)
                 {
@@ -465,10 +467,10 @@ namespace DRAVEVIO.Robotics.RIM
                 else
                 {                    
                     // Scales the installer's 0-100 value into this product's share.
-                    // oneProductMaximumLimit is between 1 and 90 whenever this runs, so 100 /
-                    // oneProductMaximumLimit is at least 1. Example: share 30 gives 100 / 30 = 3,
+                    // oneProductShare is between 1 and 90 whenever this runs, so 100 /
+                    // oneProductShare is at least 1. Example: share 30 gives 100 / 30 = 3,
                     // and 60 % gives 60 / 3 = 20, added to the points of products already done.
-                    int innnerPercent = currentPercent / (100 / oneProductMaximumLimit);
+                    int innnerPercent = currentPercent / (100 / oneProductShare);
                     int totalPercent = currentProgress + innnerPercent;
                     progressInfo.Percent = totalPercent;
                 }
@@ -531,6 +533,9 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 rootDir.Delete(true);
+                // The cached handle goes with the controller, so one made again in its place is
+                // connected afresh.
+                VCHolder.Remove(vc.ControllerId.Uri);
             }
             else
             {

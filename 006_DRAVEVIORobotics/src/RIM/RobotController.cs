@@ -487,6 +487,11 @@ namespace DRAVEVIO.Robotics.RIM
 			}
 			catch (Exception ex)
 			{
+				// A null system is reported as the documented ArgumentException.
+				if (cSys == null)
+				{
+					throw;
+				}
 				this.currentProgress = 85;
 				this.oneProductMaximumLimit = 0;
 				this.progressInfo.Percent = 0;
@@ -610,14 +615,17 @@ namespace DRAVEVIO.Robotics.RIM
 			// Polls the installer only while a product install is in flight. A share of 0 marks
 			// "not installing" and also keeps the divisor below from being 100 / 0.
 			// currentProgress at or above 80 means the install phase is over. Otherwise the last
-			// stored progressInfo is returned unchanged.
-			if (this.currentProgress < 80 && this.oneProductMaximumLimit != 0 && this.prodmanager != null)
+			// stored progressInfo is returned unchanged. The share is read once, as the install
+			// methods zero it on their own thread.
+			int oneProductShare = this.oneProductMaximumLimit;
+			if (this.currentProgress < 80 && oneProductShare != 0 && this.prodmanager != null)
 			{
 				int currentInstallationProgress = this.prodmanager.PollOnInstallationProgress();
-				// A raw 0 is reported as 1 so the caller can tell an install has started.
+				// A raw 0 is reported as the shares already done, and at least 1 so the caller can
+				// tell an install has started.
 				if (currentInstallationProgress == 0)
 				{
-					this.progressInfo.Percent = 1;
+					this.progressInfo.Percent = Math.Max(this.currentProgress, 1);
 				}
 				else if (currentInstallationProgress == 100)
 				{
@@ -633,7 +641,7 @@ namespace DRAVEVIO.Robotics.RIM
 					// 50 becomes 10 on top of currentProgress. With a share of 90 (boot server
 					// upgrade), 100 / 90 is 1, so the raw value passes through unchanged. Integer
 					// division drops remainders.
-					int num = currentInstallationProgress / (100 / this.oneProductMaximumLimit);
+					int num = currentInstallationProgress / (100 / oneProductShare);
 					int num2 = this.currentProgress + num;
 					this.progressInfo.Percent = num2;
 				}
@@ -1592,6 +1600,11 @@ namespace DRAVEVIO.Robotics.RIM
 			}
 			catch (Exception ex)
 			{
+				// A null system is reported as the documented ArgumentException.
+				if (cSys == null)
+				{
+					throw;
+				}
 				this.currentProgress = 85;
 				this.oneProductMaximumLimit = 0;
 				this.progressInfo.Percent = 0;

@@ -608,13 +608,16 @@ namespace DRAVEVIO.Robotics.RIM
             if (currentProgress < allProductsMaximumLimit)
             {
                 // oneProductMaximumLimit is non-zero only inside the install loop, so this also
-                // keeps the division below from running with a zero share.
-                if ((oneProductMaximumLimit != 0) && (prodmanager != null))
+                // keeps the division below from running with a zero share. It is read once, as
+                // ModifySystem zeroes it on its own thread.
+                int oneProductShare = oneProductMaximumLimit;
+                if ((oneProductShare != 0) && (prodmanager != null))
                 {
                     int percetProgress = prodmanager.PollOnInstallationProgress();
-                    // A poll of 0 is shown as 1 so the caller sees that work has started.
+                    // A poll of 0 shows the shares already done, and at least 1 so the caller
+                    // sees that work has started.
                     if (percetProgress == 0)
-                        progressInfo.Percent = 1;
+                        progressInfo.Percent = Math.Max(currentProgress, 1);
                     else if (percetProgress == 100)
                         progressInfo.Percent = currentProgress;
                     else
@@ -625,7 +628,7 @@ namespace DRAVEVIO.Robotics.RIM
                         // two products are already done (currentProgress 52), the bar shows 52 +
                         // 16 = 68. Integer division keeps every step whole and below the next
                         // product's start.
-                        int singleProductPercentageProgress = percetProgress / (100 / oneProductMaximumLimit);
+                        int singleProductPercentageProgress = percetProgress / (100 / oneProductShare);
                         int totalPercentage = currentProgress + singleProductPercentageProgress;
                         progressInfo.Percent = totalPercentage;
                     }
