@@ -289,6 +289,7 @@ namespace DRAVEVIO.Robotics.RIM
             try
             {
                 bool result = false;
+                bool allUpdated = true;
 
                 // 1. Clear all Product System links
                 // ------------------------------------------
@@ -306,8 +307,8 @@ namespace DRAVEVIO.Robotics.RIM
                         product.Version);
 
                     // Settings are updated only for a product whose link succeeded. The value
-                    // returned is from the last product alone, so an earlier failure can be
-                    // hidden. An empty collection returns false.
+                    // returned is true only when every product was linked and updated. An empty
+                    // collection returns false.
                     if (result)
                     {
                         // 4. Update System info such as LID, products, device files, settings files
@@ -315,9 +316,10 @@ namespace DRAVEVIO.Robotics.RIM
                         result = rim.update_system_settings(product.Name,
                             product.Version.ToString(), ctrlName, location);
                     }
+                    allUpdated = allUpdated && result;
                 }
 
-                return result;
+                return result && allUpdated;
             }
             catch (Exception ex)
             {
