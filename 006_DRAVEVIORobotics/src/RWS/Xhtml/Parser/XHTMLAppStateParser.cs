@@ -159,10 +159,9 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Parser
                             {
                                 foreach (XmlNode xmlFieldsetElement in fieldSets)
                                 {
-                                    // A fieldset needs a name or class attribute. Without both,
-                                    // Attributes["class"] is null and .Value throws
-                                    // NullReferenceException.
-                                    var fieldSet = new FieldSet(xmlFieldsetElement.Attributes["name"] != null ? xmlFieldsetElement.Attributes["name"].Value : xmlFieldsetElement.Attributes["class"].Value);
+                                    // A fieldset is named by its name or else its class attribute;
+                                    // with neither its name is empty.
+                                    var fieldSet = new FieldSet(xmlFieldsetElement.Attributes["name"] != null ? xmlFieldsetElement.Attributes["name"].Value : xmlFieldsetElement.Attributes["class"]?.Value ?? string.Empty);
                                     foreach (var xmlFormFieldsOfFieldset in XPathParser.GetFieldSetFormFields(xmlFieldsetElement))
                                     {
                                         FormField formFieldOfFieldset = GetFormField((XmlNode)xmlFormFieldsOfFieldset);
@@ -283,10 +282,14 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Parser
             // select.
             selectField.Multiple = multiple != null;
 
-            // Every child node becomes an option, with no check of its element name. For a text or
-            // comment child, Attributes is null and this throws NullReferenceException.
+            // Every child element becomes an option, with no check of its element name. Text and
+            // comment children are skipped.
             foreach (XmlNode childNode in xmlNode.ChildNodes)
             {
+                if (childNode.NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
                 string optionValue = null;
                 if (childNode.Attributes["value"] != null)
                 {
