@@ -308,17 +308,23 @@ namespace DRAVEVIO.Robotics.RIM
 		{
 			List<LicenseInformation> licenceInformation = new List<LicenseInformation>();
 			string directoryPath = GetLicenseFiles(systemName);
-			// Only files with the .rlf extension are read as licenses. Other files in the folder
-			// are ignored.
-			foreach (string filePath in Directory.GetFiles(directoryPath, "*.rlf"))
+			try
 			{
-				LicenseInformation licence = new LicenseInformation(filePath);
-				licenceInformation.Add(licence);
+				// Only files with the .rlf extension are read as licenses. Other files in the folder
+				// are ignored.
+				foreach (string filePath in Directory.GetFiles(directoryPath, "*.rlf"))
+				{
+					LicenseInformation licence = new LicenseInformation(filePath);
+					licenceInformation.Add(licence);
+				}
 			}
-			// The fetched folder is deleted recursively once it has been read, so the returned
-			// objects must not depend on the files still being there. Nothing deletes it if a
-			// license file fails to load.
-			Directory.Delete(directoryPath, true);
+			finally
+			{
+				// The fetched folder is deleted recursively once it has been read, or a license
+				// file failed to load, so the returned objects must not depend on the files still
+				// being there.
+				Directory.Delete(directoryPath, true);
+			}
 			return licenceInformation;
 		}
 
