@@ -41,6 +41,7 @@ namespace OptionManager
                     select.Status = SelectionStatus.SelectionOk;
                     return select;
                 }
+                throw;
             }
 
             // determine if feature requires license

@@ -458,6 +458,7 @@ namespace OptionManager
                     status.Status = SelectionStatus.SelectionFail;
                     return status;
                 }
+                throw;
             }
 
             // Only robot features take the caller's robot number. Every other feature is checked

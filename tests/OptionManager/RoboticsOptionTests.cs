@@ -13,6 +13,11 @@ namespace Tests.OptionManager
         [Fact]
         public void SelectFeatureFollowsRules()
         {
+            // Before any product is added the lookup's own error reaches the caller.
+            var empty = new RoboticsOption();
+            Assert.Throws<OptionManagerException>(() => empty.SelectFeature(new Feature("weld.a", 0)));
+            Assert.Throws<OptionManagerException>(() => empty.SetFeature(new Feature("weld.a", 0)));
+
             var option = new RoboticsOption();
             option.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn", TestManifest.Body)));
             foreach (string id in new[] { "weld.a", "weld.b", "weld.c", "weld.d", "weld.e" })
