@@ -95,9 +95,9 @@ namespace OptionManager
 				}
 				if ((IsFeatureSelected(selected.FeatureId, robotNumber)) == false)
 				{
-					// The add goes into the selection's own robot list even for services, while
-					// the duplicate check above used robot 0.
-					FeatureLists[selected.RobotNumber].Add(selected);
+					// The add goes into the list the duplicate check above used, robot 0 for
+					// services.
+					FeatureLists[robotNumber].Add(selected);
 				}
 			}
 			return conflicts;

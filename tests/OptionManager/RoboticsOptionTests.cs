@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using OptionManager;
 using Xunit;
@@ -39,6 +40,12 @@ namespace Tests.OptionManager
             Assert.Equal(SelectionStatus.SelectionFail, option.SelectFeature(new Feature("weld.x", 0)).Status);
             Assert.Equal(SelectionStatus.SelectionOk, option.SetFeature(new Feature("weld.x", 0)).Status);
             Assert.Equal(new[] { ("weld.b", 0), ("weld.a", 0), ("weld.r", 4) }, option.SelectedFeatures.Select(f => (f.FeatureId, f.RobotNumber)));
+
+            // A system feature chosen for a robot is kept once, in the shared list.
+            var selection = new DependencySelection(new Stack<Feature>(new[] { new Feature("weld.c", 2) }));
+            option.SetFeature(selection);
+            option.SetFeature(selection);
+            Assert.Single(option.SelectedFeatures, f => f.FeatureId == "weld.c");
         }
 
         [Fact]
