@@ -847,14 +847,14 @@ namespace OptionManager
                 return false;
             }
             Option inputFeature = (Option)obj;
-            // Two options are equal only when their IDs match ignoring case and both Paths are
-            // non-empty and match ignoring case. If either Path is null or empty, the result is
-            // false, even when an object is compared with itself. The exact runtime type must also
-            // match, so a subclass never equals a base Option.
+            // Two options are equal when their IDs match ignoring case and, when both Paths are
+            // non-empty, the Paths match ignoring case. If either Path is null or empty, the IDs
+            // alone decide. The exact runtime type must also match, so a subclass never equals a
+            // base Option.
             return (OptionID.ToLower(System.Globalization.CultureInfo.InvariantCulture) == inputFeature.OptionID.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                    && ((Path != null && inputFeature.Path != null &&
                    Path != string.Empty && inputFeature.Path != string.Empty) ?
-                   Path.ToLower(System.Globalization.CultureInfo.InvariantCulture) == inputFeature.Path.ToLower(System.Globalization.CultureInfo.InvariantCulture) : false);
+                   Path.ToLower(System.Globalization.CultureInfo.InvariantCulture) == inputFeature.Path.ToLower(System.Globalization.CultureInfo.InvariantCulture) : true);
         }
 
         /// <summary>
@@ -863,9 +863,9 @@ namespace OptionManager
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The hash uses OptionID alone, so options that differ only by Path fall into the same
-            // bucket.
-            return OptionID.GetHashCode();
+            // The hash uses OptionID alone, ignoring case as Equals does, so options that differ
+            // only by Path or by the case of their ID fall into the same bucket.
+            return OptionID.ToLower(System.Globalization.CultureInfo.InvariantCulture).GetHashCode();
         }
         #endregion Methods
     }
@@ -909,7 +909,7 @@ namespace OptionManager
 
         public override int GetHashCode()
         {
-            return OptionID.GetHashCode();
+            return OptionID.ToLower(System.Globalization.CultureInfo.InvariantCulture).GetHashCode();
         }
 
     }

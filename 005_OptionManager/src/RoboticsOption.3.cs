@@ -398,12 +398,12 @@ namespace OptionManager
                 return ApplyOptionToToken(inputOption, redundancyToken);
                 
             }
-            // Null is returned when the cache entry exists but holds no tokens.
+            // A cache entry that holds no tokens is treated like no entry: the option is removed.
             if (tokenCache.Get(inputOption.OptionID).Count() > 0)
             {
                 return EvaluateOption(inputOption);
             }
-            return null;
+            return ApplyOptionToToken(inputOption, redundancyToken);
         }
 
 

@@ -307,7 +307,7 @@ namespace OptionManager
             robotTokens = ResolveTokenOptions(tokenCache.Get(selectedRobotOption.OptionID), inputOption);
             if (robotTokens != null)
             {
-                returnInputOptionObject = (robotTokens.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault();
+                returnInputOptionObject = (robotTokens.Where(x => x.TokenState == TokenStatus.AndToken)).FirstOrDefault() ?? returnInputOptionObject;
             }
             returnInputOptionObject.AddOption(selectedRobotOption);
             return returnInputOptionObject;

@@ -68,6 +68,33 @@ namespace Tests.OptionManager
             Assert.Equal(ResponseStatus.Conflict, conflicting.DPResponseState);
             Assert.Equal(new[] { "weld.a" }, conflicting.GetConflictToken().GetOptions().Select(o => o.OptionID));
             Assert.Empty(option.SelectedSystemOptions);
+
+            // Rules naming one feature in two cases, and a wildcard rule that matches no feature.
+            option.AddProduct(TestManifest.Write(folder, "tool.rmf", TestManifest.Xml("tool", "Tool", "1.0", "AddIn",
+                "<Dependencies><Feature id=\"tool.a\"><RequiredFeature id=\"tool.b\"/><RequiredFeature id=\"tool.c\"/></Feature>" +
+                "<Feature id=\"tool.c\"><RequiredFeature id=\"tool.B\"/></Feature>" +
+                "<Feature id=\"tool.f\"><RequiredFeature id=\"tool.*\"/></Feature></Dependencies>")));
+            foreach (string id in new[] { "tool.a", "tool.b", "tool.c", "tool.f" })
+            {
+                TestManifest.AddFeature(option, 1, id, FeatureType.System);
+            }
+            DPResponse tool = option.SetOption(new SystemOption { OptionID = "tool.a" });
+            Assert.Equal(new[] { "tool.b", "tool.c" }, tool.GetAndToken().GetOptions().Select(o => o.OptionID));
+            Assert.Equal(ResponseStatus.DPUserChoiceNotRequired, option.SetOption(new SystemOption { OptionID = "tool.f" }).DPResponseState);
+            Assert.Equal(ResponseStatus.NoDP, option.UnSetOption(new SystemOption { OptionID = "tool.f" })?.DPResponseState);
+            Assert.DoesNotContain(option.SelectedSystemOptions, o => o.OptionID == "tool.f");
+        }
+
+        [Fact]
+        public void TokenHoldsOneOptionPerId()
+        {
+            var token = new Token();
+            var plain = new Option { OptionID = "weld.a" };
+            token.AddOption(plain);
+            token.AddOption(new Option { OptionID = "weld.a" });
+            Assert.Single(token.GetOptions());
+            token.RemoveOption(plain);
+            Assert.Empty(token.GetOptions());
         }
 
         [Fact]
