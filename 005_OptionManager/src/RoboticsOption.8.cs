@@ -83,14 +83,13 @@ namespace OptionManager
             {
                 foreach (MediaInformationContext context in reader.MediaInfo.MediaContextInfo)
                 {
-                    // This is a substring match on the id, so a short id can select the first
-                    // context whose FeatureId merely contains it; manifest and context order
-                    // decide which package wins.
-                    if (context.FeatureId.Contains(id))
+                    // The id must match the context's FeatureId exactly; manifest and context
+                    // order decide which package wins.
+                    if (context.FeatureId == id)
                     {
-                        // A context tagged Platform.All applies to any requested platform,
-                        // including one the caller names explicitly.
-                        if (context.PlatformTypes.ToList().Contains(platformType) || context.PlatformTypes.Contains(Platform.All))
+                        // A context tagged Platform.All or Platform.Common applies to any
+                        // requested platform, including one the caller names explicitly.
+                        if (context.PlatformTypes.ToList().Contains(platformType) || context.PlatformTypes.Contains(Platform.All) || context.PlatformTypes.Contains(Platform.Common))
                         {
                             return context.RobotPackageName;
                         }
@@ -128,7 +127,7 @@ namespace OptionManager
                     if (selectedFeatureIds.Contains(context.FeatureId))
                     {
                         if (!context.PlatformTypes.ToList().Contains(platformType) &&
-                            !context.PlatformTypes.ToList().Contains(Platform.All))
+                            !context.PlatformTypes.ToList().Contains(Platform.All) && !context.PlatformTypes.Contains(Platform.Common))
                         {
                             continue;
                         }
@@ -168,9 +167,10 @@ namespace OptionManager
             foreach (ProductManifestReader reader in ManifestReaders)
             {
                 VersionMatch versionMatch = new VersionMatch(reader.ProductInfo.Version, productId.Version);
-                // The product name uses a case-sensitive substring test, so a reader whose name
-                // only contains productId.Name also qualifies if its version matches.
-                if (reader.ProductInfo.Name.Contains(productId.Name))
+                // The product name must match in full, ignoring case, and the version must also
+                // match.
+                if (reader.ProductInfo.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) ==
+                    productId.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                 {
                     if (versionMatch.IsMatch)
                     {
@@ -179,7 +179,7 @@ namespace OptionManager
                             if (selectedFeatureIds.Contains(context.FeatureId))
                             {
                                 if (!context.PlatformTypes.ToList().Contains(platformType) &&
-                                    !context.PlatformTypes.ToList().Contains(Platform.All))
+                                    !context.PlatformTypes.ToList().Contains(Platform.All) && !context.PlatformTypes.Contains(Platform.Common))
                                 {
                                     continue;
                                 }
@@ -325,12 +325,13 @@ namespace OptionManager
         }
         public bool IsOptionFromProduct(ProductId product, string optionid, bool checkProductVersions)
         {
-            // The product is found by name alone, ignoring case; product.Version is used only in
-            // the error message. Find returns the first reader with that name.
+            // The product is found by name, ignoring case, and with checkProductVersions also by
+            // version. Find returns the first such reader.
             ProductManifestReader manifestReader =
                 ManifestReaders.Find(prod => prod.ProductInfo.Name.ToLower(
                     System.Globalization.CultureInfo.InvariantCulture) == product.Name.ToLower(
-                    System.Globalization.CultureInfo.InvariantCulture));
+                    System.Globalization.CultureInfo.InvariantCulture)
+                    && (!checkProductVersions || new VersionMatch(prod.ProductInfo.Version, product.Version).IsMatch));
             if (manifestReader == null)
             {
                 throw new OptionManagerException("Feature: " + product.Name + " version: " + product.Version.ToString() + " is not supported in current version of OptionManager library or DSProductManifest.xml could not be located.");

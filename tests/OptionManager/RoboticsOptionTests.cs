@@ -98,6 +98,27 @@ namespace Tests.OptionManager
         }
 
         [Fact]
+        public void PackagesAndOptionsComeFromTheirProduct()
+        {
+            var option = new RoboticsOption();
+            option.AddProduct(TestManifest.Write(folder, "weld.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
+                "<Family><Features><Feature Id=\"weld.base2\"><Package Id=\"weld2\" Digest=\"d1\"/></Feature>" +
+                "<Feature Id=\"weld.base\"><Package Id=\"weldall\" Digest=\"d2\"/></Feature></Features></Family>")));
+            TestManifest.AddFeature(option, 0, "weld.base", FeatureType.System);
+            Assert.Equal(SelectionStatus.SelectionOk, option.SelectFeature(new Feature("weld.base", 0)).Status);
+
+            // A package without Dependency is common to every platform.
+            Assert.Equal("weldall", option.GetRobotPackage("weld.base", Platform.WINDOWS));
+            Assert.Equal(new[] { "weldall" }, option.GetRobotPackages(Platform.WINDOWS));
+            Assert.Equal(new[] { "weldall" }, option.GetRobotPackages(Platform.WINDOWS, new ProductId("weld", "2.1.0")));
+            Assert.Empty(option.GetRobotPackages(Platform.WINDOWS, new ProductId("Wel", "2.1.0")));
+
+            Assert.True(option.IsOptionFromProduct(new ProductId("Weld", "2.1.0"), "weld.base"));
+            Assert.True(option.IsOptionFromProduct(new ProductId("Weld", "3.0"), "weld.base", false));
+            Assert.Throws<OptionManagerException>(() => option.IsOptionFromProduct(new ProductId("Weld", "3.0"), "weld.base"));
+        }
+
+        [Fact]
         public void ProductDependenciesNeedAddedProductsInRange()
         {
             var option = new RoboticsOption();
