@@ -285,9 +285,10 @@ namespace OptionManager
             catch (Exception e)
             {
                 // Any exception, including an unsupported platform word, ends the loop at that
-                // node and is only written to the console. Entries added before it stay in the
-                // list, and the caller still gets the object without an error.
+                // node; it is written to the console and passed on, so the caller gets an error
+                // rather than a shortened list.
                 Console.Write(e);
+                throw;
             }
         }
 
@@ -297,12 +298,12 @@ namespace OptionManager
         /// </summary>
         private static void MakeUpMediaContextObject(MediaInformationContext mediaContextObject, string node)
         {
-            string dump = node.ToLower();
+            string dump = node.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 
             bool option = false;
 
-            // dump is already lower-cased with the current culture, and the invariant lower-casing
-            // here only makes the comparison case-insensitive. Several checks may run, but at most
+            // dump is already lower-cased with the invariant culture, so the comparison is
+            // case-insensitive whatever the machine's culture. Several checks may run, but at most
             // one can match a single word.
             if (dump.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "no_choice")
             {

@@ -430,7 +430,7 @@ namespace OptionManager
                 // value that fails makes parsing throw before any other field is used.
                 if (System.Text.RegularExpressions.Regex.IsMatch(productInfo.productName, ConstantsLib.MMRULES_VERSION) == false)
                 {
-                    throw new OptionManagerException(ConstantsLib.MM_1X_YACPAC_ATTRIBUTE + ConstantsLib.VALUEVAR + productInfo.productName + ConstantsLib.ILLEGAL_CHAR_FOUND);
+                    throw new OptionManagerException(ConstantsLib.MM_1X_NAME_ATTRIBUTE + ConstantsLib.VALUEVAR + productInfo.productName + ConstantsLib.ILLEGAL_CHAR_FOUND);
                 }
 
                 System.Version me;

@@ -76,10 +76,13 @@ namespace Tests.OptionManager
         public void IllegalNameAndBadWildcardAreRefused()
         {
             string folder = TestManifest.NewFolder();
-            Assert.Throws<OptionManagerException>(() => ProductManifestReader.ProductManifestFileReader(
-                TestManifest.Write(folder, "n.rmf", TestManifest.Xml("dravevio.n", "We|ld", "1.0", "AddIn"))));
+            Assert.StartsWith("Name value We|ld", Assert.Throws<OptionManagerException>(() => ProductManifestReader.ProductManifestFileReader(
+                TestManifest.Write(folder, "n.rmf", TestManifest.Xml("dravevio.n", "We|ld", "1.0", "AddIn")))).Message);
             Assert.Throws<OptionManagerException>(() => ProductManifestReader.ProductManifestFileReader(
                 TestManifest.Write(folder, "w.rmf", TestManifest.Xml("dravevio.w", "W", "1.0", "AddIn", "<Conflicts><RequiredFeature id=\"w.*.x\"/></Conflicts>"))));
+            // A Dependency word that is not one of the supported ones refuses the media, not a part of it.
+            Assert.Throws<OptionManagerException>(() => MediaInformation.GetMediaInformation(
+                TestManifest.Write(folder, "p.rmf", TestManifest.Xml("dravevio.p", "P", "1.0", "AddIn", "<PlatformType Id=\"p\" Dependency=\"common, nospawncheckneeded\"/>"))));
         }
     }
 }
