@@ -85,7 +85,8 @@ namespace OptionManager
 
             List<string> m_Options = new List<string>();
 
-            foreach (String FindItem in dependency.DependencyORFeatures)
+            // A feature without a dependency rule has no OR features to count.
+            foreach (String FindItem in (dependency ?? new Dependency()).DependencyORFeatures)
             {
                 String[] Option = FindItem.Split('|');
 
@@ -102,7 +103,7 @@ namespace OptionManager
             {
                 if (m_Options[0].StartsWith("option"))
                 {
-                    FindOptions = m_Options[0].Substring(2, 1);
+                    FindOptions = m_Options[0].Substring("option".Length, 1);
                 }
             }
 
@@ -269,7 +270,7 @@ namespace OptionManager
                 String notRepeatQueueFeatureID = String.Empty;
                 foreach (Feature item in nowSelectFQueue)
                 {
-                    if (!notRepeatQueueFeatureID.Contains(item.FeatureId))
+                    if (!("|" + notRepeatQueueFeatureID).Contains("|" + item.FeatureId + "|"))
                         notRepeatQueueFeatureIDStack.Push(item);
                     notRepeatQueueFeatureID = notRepeatQueueFeatureID + item.FeatureId + "|";
                 }
@@ -303,7 +304,7 @@ namespace OptionManager
 
                 foreach (Feature iF in nowQueue)
                 {
-                    if (hasPickupSolution[j].Contains(iF.FeatureId) == false)
+                    if (("|" + hasPickupSolution[j]).Contains("|" + iF.FeatureId + "|") == false)
                     {
                         bHasSame = false;
                     }
