@@ -64,7 +64,7 @@ namespace OptionManager
 
             // UTF8Encoding(false) writes the file without a byte order mark.
             UTF8Encoding noBomUtf8Encoding = new UTF8Encoding(false);
-            XmlTextWriter writer = new XmlTextWriter(sysProductInfo.SystemFilePath, noBomUtf8Encoding);
+            using XmlTextWriter writer = new XmlTextWriter(sysProductInfo.SystemFilePath, noBomUtf8Encoding);
             writer.WriteStartDocument();
             writer.Formatting = Formatting.Indented;
             writer.Indentation = 2;
@@ -176,8 +176,7 @@ namespace OptionManager
             // inside their loops.
             writer.WriteFullEndElement();
             writer.WriteEndDocument();
-            // The writer is closed only on success; an exception after the file is opened leaves
-            // it open.
+            // The using declaration also closes the writer when an exception ends the method.
             writer.Close();
         }
 
@@ -206,7 +205,7 @@ namespace OptionManager
                 throw new ArgumentException(Resources.SelectedFeaturesCount);
             }
 
-            XmlTextWriter xmlWriterObj = new XmlTextWriter(settingsInputData.SettingsFilePath, Encoding.UTF8);
+            using XmlTextWriter xmlWriterObj = new XmlTextWriter(settingsInputData.SettingsFilePath, Encoding.UTF8);
             // The declaration is written with standalone set to yes.
             xmlWriterObj.WriteStartDocument(true);
             xmlWriterObj.Formatting = Formatting.Indented;

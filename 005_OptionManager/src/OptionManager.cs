@@ -737,7 +737,7 @@ namespace OptionManager
             string datadump = String.Empty;
             foreach (Token opt in tokens)
             {
-                datadump += opt.GetOptions().ToString() + ", ";
+                datadump += String.Join(", ", opt.GetOptions().Select(o => o.OptionID)) + ", ";
             }
             return base.ToString() + "\t" + serializedData + datadump + "\tStatusType : " + DPResponseState.ToString();
         }
