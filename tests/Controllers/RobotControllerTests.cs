@@ -41,6 +41,9 @@ namespace Tests.Controllers
             Assert.Equal(new[] { "CellB" }, rc.GetSystemNames());
             Assert.Throws<ActiveSystemException>(() => rc.DeleteSystem(rc.GetSystemInformation2("CellB")));
             Assert.Equal(new[] { "CellB" }, rc.GetSystemNames());
+            // A new connection finds the system before its names are listed.
+            IController again = new RobInstallManager().Connect(new ControllerEndpoint { IPAddress = "127.0.0.1" }, new LogOnCredential("Admin", "pw"));
+            Assert.True(new ProductInstallationManager(again, "CellB").Uninstall(products.Single(p => p.ProductIdentity.Name == "Weld").ProductIdentity));
         }
 
         [Fact]
@@ -55,6 +58,8 @@ namespace Tests.Controllers
             first.CreateSystem(ControllerData.System("Cell", products, new LicenseInformation(license)));
             string firstId = first.GetSystemInformation2("Cell").Information.Id;
             IController2 second = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "::1" }, credential);
+            Assert.Empty(second.GetSystemNames());
+            Assert.Equal(new[] { "Cell" }, first.GetSystemNames());
             second.CreateSystem(ControllerData.System("Cell", products, new LicenseInformation(license)));
 
             Assert.NotEqual(firstId, second.GetSystemInformation2("Cell").Information.Id);

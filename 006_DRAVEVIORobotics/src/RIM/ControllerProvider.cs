@@ -39,11 +39,11 @@ namespace DRAVEVIO.Robotics.RIM
 		internal List<string> cleanUpPaths = new List<string>();
 
 		/// <summary>
-		/// These caches are static, so every ControllerProvider instance shares one list of system
-		/// names, and a Connect on any instance marks it stale for all of them.
+		/// These caches belong to this instance, so each controller keeps its own list of system
+		/// names, and a Connect marks it stale.
 		/// </summary>
-		private static List<string> systemNames = new List<string>();
-		private static bool         needFreshSystemList = true;
+		private List<string> systemNames = new List<string>();
+		private bool         needFreshSystemList = true;
 
 		/// <summary>
 		/// Cached details are keyed by system name and are dropped only by DeleteSystem and
@@ -70,7 +70,7 @@ namespace DRAVEVIO.Robotics.RIM
 			});
 			if (rim == null) throw new ConnectionFailedException("Connection failed");
 			// A new connection may reach a different controller, so the next GetSystemList must
-			// fetch names again instead of using the shared cache.
+			// fetch names again instead of using the cache.
 			needFreshSystemList = true;
 		}
 
@@ -164,10 +164,8 @@ namespace DRAVEVIO.Robotics.RIM
 		{
 			try
 			{
-				// Membership is checked against the cached name list only, so GetSystemList must
-				// have run since the last Connect. Otherwise an existing system reports as
-				// missing.
-				if (systemNames.Contains(system_name))
+				// Membership is checked against the name list, fetched again when it is stale.
+				if (GetSystemList().Contains(system_name))
 				{
 					List productListValues = rim.get_system_product_list(system_name);
 					List<ProductInformation> productList = new List<ProductInformation>();
@@ -856,11 +854,10 @@ namespace DRAVEVIO.Robotics.RIM
 		internal bool CreateSystem(string system, string description = null)
 		{
 			bool result = rim.create_system(system, description);
-			if (result) {
+			// The name is added only to a fresh cache; a stale one is fetched again, new name
+			// included, by the next GetSystemList.
+			if (result && !needFreshSystemList) {
 				systemNames.Add(system);
-				// The name is added to the cache here and the list is marked fresh, so the next
-				// GetSystemList returns the cache without asking the controller.
-				needFreshSystemList = false ;
 			}
 			return result ;
 		}
