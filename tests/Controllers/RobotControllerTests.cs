@@ -75,6 +75,10 @@ namespace Tests.Controllers
             IController2 rc = new RobInstallManager().Connect2(new ControllerEndpoint { IPAddress = "127.0.0.1" }, new LogOnCredential("Admin", "pw"));
             rc.CreateSystem(ControllerData.System("CellA", products, new LicenseInformation(license)));
             Assert.Equal(ProgressStatus.Completed, rc.GetSystemProgress("CellA").ProgressStatus);
+            // Settings whose first product is not on the controller are not reported as applied.
+            string newer = ControllerData.Distribution(Path.Combine(root, "newer"), "IRC.robotware", "RobotWare", "7.2.0", "RobotWare");
+            var notInstalled = products.Skip(1).Prepend(new ProductInformation(Directory.GetFiles(newer, "*.rmf").Single()));
+            Assert.False(((RobotController)rc).ctrlProvider.UpdateSettings(ControllerData.Settings(notInstalled, new LicenseInformation(license)), "CellA", TestCert.TempDir(), true, false));
             rc.RestartController(RestartMode.IStart);
 
             ControllerSystem2 system = rc.GetSystemInformation2("CellA");

@@ -651,6 +651,7 @@ namespace DRAVEVIO.Robotics.RIM
 			try
 			{
 				bool result = false;
+				bool failed = false;
 
 				// Need to remove all products before updating the settings. (Only when it is Update and not activating a new system)
 				if (!isNewSystemCreation && !isSystemActivation)
@@ -662,9 +663,10 @@ namespace DRAVEVIO.Robotics.RIM
 						// unlinking and when linking.
 						if (p.ProductType != ProductType.BootServer)
 						{
-							// Each unlink overwrites result, so only the last outcome survives,
-							// and it is replaced again below.
+							// A failed unlink is remembered in failed, though result is replaced
+							// below.
 							result = rim.unlink_product_from_system(controllerName, p.ProductIdentity.Name, p.ProductIdentity.Version.ToString());
+							failed |= !result;
 						}
 					}
 				}
@@ -686,12 +688,13 @@ namespace DRAVEVIO.Robotics.RIM
 						if (result){
 							result = rim.update_system_settings(p.ProductIdentity.Name, p.ProductIdentity.Version.ToString(), controllerName, pathLocation);
 						}
+						failed |= !result;
 					}
 				}
 
-				// The value returned reflects only the last product handled. With no linkable
-				// products it is false, or the last unlink result for an update.
-				return result;
+				// True only when every unlink, link and settings update succeeded. With no
+				// linkable products it is false, or the unlink outcome for an update.
+				return result && !failed;
 			}
 			catch (Exception ex)
 			{
@@ -712,6 +715,7 @@ namespace DRAVEVIO.Robotics.RIM
             try
             {
                 bool result = false;
+                bool failed = false;
 
                 // Need to remove all products before updating the settings. (Only when it is Update and not activating a new system)
                 if (!isNewSystemCreation && !isSystemActivation)
@@ -722,6 +726,7 @@ namespace DRAVEVIO.Robotics.RIM
                         if (p.ProductType != ProductType.BootServer)
                         {
                             result = rim.unlink_product_from_system(controllerName, p.ProductIdentity.Name, p.ProductIdentity.Version.ToString());
+                            failed |= !result;
                         }
                     }
                 }
@@ -742,11 +747,12 @@ namespace DRAVEVIO.Robotics.RIM
                         {
                             result = rim.update_system_settings(p.ProductIdentity.Name, p.ProductIdentity.Version.ToString(), controllerName, pathLocation);
                         }
+                        failed |= !result;
                     }
                 }
 
-                // As in the other overload, only the outcome for the last product is returned.
-                return result;
+                // As in the other overload, true only when every step succeeded.
+                return result && !failed;
             }
             catch (Exception ex)
             {
