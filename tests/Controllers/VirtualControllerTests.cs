@@ -20,7 +20,8 @@ namespace Tests.Controllers
             string controllers = Directory.CreateDirectory(Path.Combine(root, "controllers")).FullName;
             string installed = Directory.CreateDirectory(Path.Combine(root, "products")).FullName;
 
-            new RobInstallManager().CreateVirtualController2(ControllerData.System("Cell1", products, license), controllers, installed);
+            var created = (VCController)new RobInstallManager().CreateVirtualController2(ControllerData.System("Cell1", products, license), controllers, installed);
+            Assert.Equal((Path.Combine(controllers, "Cell1", "system.xml"), Path.Combine(controllers, "Cell1", "internal", "controller.rsf")), (created.SysXmlPath, created.SettingsPath));
 
             ControllerId id = new RobInstallManager().FindVirtualControllers(controllers).Single();
             Assert.Equal(Path.Combine(controllers, "Cell1"), id.Uri);

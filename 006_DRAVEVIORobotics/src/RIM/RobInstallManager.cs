@@ -383,8 +383,8 @@ namespace DRAVEVIO.Robotics.RIM
 
 
                 // Both paths are inside systemPath, which was created just above.
-                string systemXmlPath = GetSystemXmlPath(cSys.Information.Name, systemPath);
-                string settingsPath = GetSettingsPath(cSys.Information.Name, systemPath);
+                string systemXmlPath = GetSystemXmlPath(cSys.Information.Name, controllerLocation);
+                string settingsPath = GetSettingsPath(cSys.Information.Name, controllerLocation);
                 VCController vc = new VCController(cSys.Information.Name, controllerLocation, productsInstallationParentPath, systemXmlPath, settingsPath);
 
                 vc.CreateVC(cSys.Information.Name, cSys.Information.Description);
