@@ -25,7 +25,9 @@ namespace Tests.RIM
             var b = Product("b", "2.0", dependsOn: "rw", min: "7.0");
             var a = Product("a", "1.0", dependsOn: "b", min: "1.0", max: "2.0");
 
-            Assert.Equal(new[] { "a", "b", "rw" }, RobInstallManagerUtility.ResolveProductDependencies(new[] { rw, a, b }, new ProductInformation[0]).Select(p => p.Id).Distinct());
+            Assert.Equal(new[] { "a", "b", "rw" }, RobInstallManagerUtility.ResolveProductDependencies(new[] { rw, a, b }, new ProductInformation[0]).Select(p => p.Id));
+            Assert.Equal(new[] { "x", "y" }, RobInstallManagerUtility.ResolveProductDependencies(
+                new[] { Product("x", "1.0", dependsOn: "y", min: "1.0"), Product("y", "1.0", dependsOn: "x", min: "1.0") }, new ProductInformation[0]).Select(p => p.Id));
             Assert.Equal(new[] { "a", "rw" }, RobInstallManagerUtility.ResolveProductDependencies(new[] { rw, a, b }, new[] { b }).Select(p => p.Id));
             Assert.Throws<ProductNotFoundException>(() => RobInstallManagerUtility.ResolveProductDependencies(new[] { a, Product("b", "2.1") }, new ProductInformation[0]));
 

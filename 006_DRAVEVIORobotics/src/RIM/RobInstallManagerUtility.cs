@@ -357,7 +357,7 @@ namespace DRAVEVIO.Robotics.RIM
                 // are not installed.
                 if (p.ProductDependencyInfo.Count() != 0)
                 {
-                    if (!installedProducts.Contains(p))
+                    if (!installedProducts.Contains(p) && !productsHasToBeInstalled.Contains(p))
                     {
                         productsHasToBeInstalled.Add(p);
                     }
@@ -390,10 +390,9 @@ namespace DRAVEVIO.Robotics.RIM
             ProductInformation product = LookUpProductFromDistribution(distributionProducts, dependencyProductInfo);
 
             // Installed dependencies are not walked further, so their own dependencies are taken
-            // as satisfied. There is no check for products already in the list, so a shared
-            // dependency can be added more than once, and a dependency cycle between uninstalled
-            // products recurses until the stack overflows.
-            if (!installedProducts.Contains(product))
+            // as satisfied. A product already in the list is not added or walked again, so a
+            // shared dependency is added once and a dependency cycle ends.
+            if (!installedProducts.Contains(product) && !productsHasToBeInstalled.Contains(product))
             {
                 productsHasToBeInstalled.Add(product);
                 foreach (ProductDependencyInformation pdi in product.ProductDependencyInfo)
