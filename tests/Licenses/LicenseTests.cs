@@ -68,5 +68,26 @@ namespace Tests.Licenses
             new SettingsManager(new[] { product }, new[] { license });
             new SettingsManager(new[] { product }, new[] { license });
         }
+
+        [Fact]
+        public void LicenceWithoutAFileNameIsHeldBesideANamedOne()
+        {
+            string dir = TestCert.TempDir();
+            LicenseInformation nameless = Write(dir, "first", "12-3456", null);
+            nameless.LicenseFileName = null;
+            LicenseInformation named = Write(dir, "second", "12-3456", null);
+            var system = new ControllerSystem("Sys", "");
+            var system2 = new ControllerSystem2("Sys", "");
+            var manager = new SettingsManager("");
+
+            system.AddLicense(nameless);
+            system.AddLicense(named);
+            system2.AddLicense(nameless);
+            system2.AddLicense(named);
+            manager.AddLicense(nameless);
+            manager.AddLicense(named);
+            Assert.Equal(2, system.GetLicenses().Count());
+            Assert.Equal(2, system2.GetLicenses().Count());
+        }
     }
 }

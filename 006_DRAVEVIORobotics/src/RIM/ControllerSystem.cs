@@ -163,7 +163,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 foreach (LicenseInformation info in licenses)
                 {
-                    if (license.LicenseFileName != null)
+                    if (license.LicenseFileName != null && info.LicenseFileName != null)
                     {
                         if (info.LicenseFileName.ToLower(CultureInfo.InvariantCulture) == license.LicenseFileName.ToLower(CultureInfo.InvariantCulture))
                         {
@@ -357,7 +357,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 foreach (LicenseInformation info in licenses)
                 {
-                    if (license.LicenseFileName != null)
+                    if (license.LicenseFileName != null && info.LicenseFileName != null)
                     {
                         if (info.LicenseFileName.ToLower(CultureInfo.InvariantCulture) == license.LicenseFileName.ToLower(CultureInfo.InvariantCulture))
                         {

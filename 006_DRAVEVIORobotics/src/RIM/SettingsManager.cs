@@ -440,8 +440,8 @@ namespace DRAVEVIO.Robotics.RIM
                 foreach (LicenseInformation li in addedLicensedInfoList)
                 {
                     // File names are compared case-insensitively with the invariant culture. A
-                    // licence with a null file name skips this check entirely.
-                    if (licenseInfo.LicenseFileName != null && li.LicenseFileName.ToLower(CultureInfo.InvariantCulture) == licenseInfo.LicenseFileName.ToLower(CultureInfo.InvariantCulture))
+                    // null file name, new or already added, skips this check.
+                    if (licenseInfo.LicenseFileName != null && li.LicenseFileName != null && li.LicenseFileName.ToLower(CultureInfo.InvariantCulture) == licenseInfo.LicenseFileName.ToLower(CultureInfo.InvariantCulture))
                     {
                         throw new SameNameLicensealreadyAdded("Rename the license file " + licenseInfo.LicenseFileName + " name which is already added, and then try to add the renamed license file");
                     }
