@@ -35,7 +35,7 @@ namespace Tests.RWS
             AppState app = XHTMLAppStateParser.ToAppState(Head + "<div class=\"state\"><form id=\"f1\" action=\"rw/y?action=set\" method=\"post\">"
                 + "<input type=\"text\" name=\"a\" value=\"1\" class=\"c\"/><input type=\"hidden\" name=\"h\" value=\"2\"/><input type=\"submit\" name=\"s\"/>"
                 + "<select name=\"m\"><option value=\"x\"/><option value=\"y\" selected=\"\"/></select>"
-                + "<fieldset name=\"g\"><input type=\"checkbox\" name=\"b\" value=\"3\" checked=\"\" class=\"c\"/><input type=\"checkbox\" name=\"b\" value=\"4\" class=\"c\"/></fieldset>"
+                + "<fieldset name=\"g\"><input type=\"checkbox\" name=\"b\" value=\"3\" checked=\"\" class=\"c\"/><input type=\"checkbox\" name=\"b\" value=\"4\" class=\"c\"/><input type=\"checkbox\" name=\"b\" value=\"5\"/></fieldset>"
                 + "</form></div></body></html>");
 
             Form form = Assert.IsType<FormResourceState>(app.State).GetFormCollection().GetForm("f1");
@@ -43,8 +43,8 @@ namespace Tests.RWS
             Assert.Equal(new[] { "a", "h", "m" }, form.GetFormFields().Concat(form.GetHiddenFormFields()).Select(f => f.Name).Distinct().OrderBy(n => n));
             Assert.Equal("y", ((SelectFormField)form.GetNamedFormField("m")).GetSelectedOption());
             Assert.Null(form.GetNamedFormField("s"));
-            // each group once, however many of its fields carry the class
-            Assert.Equal(2, form.GetFieldSet("g").GetFormFieldsWithClass("c").Count);
+            // each field with the class once, none without it
+            Assert.Equal(new[] { "3", "4" }, form.GetFieldSet("g").GetFormFieldsWithClass("c").Select(f => ((CheckboxFormField)f).Value));
         }
     }
 }

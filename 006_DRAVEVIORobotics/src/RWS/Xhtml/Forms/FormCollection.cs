@@ -169,7 +169,7 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Forms
         }
 
         /// <summary>
-        /// The whole group is added once when any field in it matches.
+        /// Each field that carries the class is added once; the others under its name are not.
         /// </summary>
         public IList<FormField> GetFormFieldsWithClass(String className)
         {
@@ -180,8 +180,7 @@ namespace DRAVEVIO.Robotics.RWS.Xhtml.Forms
                 {
                     if (field.ClassName != null && field.ClassName.Equals(className))
                     {
-                        formFields.AddRange(formFieldsMap[key]);
-                        break;
+                        formFields.Add(field);
                     }
                 }
             }
