@@ -111,6 +111,15 @@ namespace Tests.RWS
             Exception e = await Assert.ThrowsAnyAsync<Exception>(() => system.UpdateSystem(package, 1));
 
             Assert.IsType<OutOfMemoryException>(e.GetBaseException());
+
+            // any other refused upload fails too: a file left in the controller's temp folder where the package has a folder
+            string pkg = Path.Combine(root, "local", "pkg");
+            Directory.CreateDirectory(Path.Combine(pkg, "sub"));
+            File.WriteAllText(Path.Combine(pkg, "sub", "b.rpk"), "b");
+            Directory.CreateDirectory(Path.Combine(root, "disk", "temp", "pkg"));
+            File.WriteAllText(Path.Combine(root, "disk", "temp", "pkg", "sub"), "left");
+            e = await Assert.ThrowsAnyAsync<Exception>(() => system.UpdateSystem(pkg, 1));
+            Assert.Contains("NotFound", e.GetBaseException().Message);
         }
 
         [Fact]

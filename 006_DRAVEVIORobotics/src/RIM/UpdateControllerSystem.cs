@@ -173,9 +173,9 @@ namespace DRAVEVIO.Robotics.RIM
         }
 
         /// <summary>
-        /// Only a 500 response is examined. The controller's event log is read, and if its first
-        /// entry reports "Server out of memory", a full disk is turned into an
-        /// OutOfMemoryException. Any other error status returns false without throwing.
+        /// For a 500 response the controller's event log is read, and if its first entry reports
+        /// "Server out of memory", a full disk is turned into an OutOfMemoryException. Any other
+        /// error status throws an exception naming it; a success returns false.
         /// </summary>
         private bool HandleServerOutofMemoryConditon(IResponse postResponse)
         {
@@ -201,6 +201,10 @@ namespace DRAVEVIO.Robotics.RIM
                 KeyValuePair<string, DRAVEVIO.Robotics.RWS.Xhtml.Resource> res = resourceArr.ElementAt(0);
                 if (res.Value.properties.ContainsKey("arg1") && res.Value.properties["arg1"].Value.Contains("Server out of memory"))
                     throw new OutOfMemoryException("Controller has run out of disk space, failed to update system on controller");
+            }
+            if (postResponse.IsError())
+            {
+                throw new Exception("Failed to upload to controller: " + postResponse.GetStatus());
             }
             return false;
         }
