@@ -67,6 +67,10 @@ namespace Tests.RWS
             Assert.Equal(new[] { "IRC.a:1", "IRC.b:0:Dist_3.0" }, controller.GetProducts().OrderBy(p => p.Id)
                 .Select(p => p.Id + ":" + p.InstallationSequence + (p.DistributionIdentity == null ? "" : ":" + p.DistributionIdentity)));
             Assert.Equal("IRC.a.sys", controller.SelectedSettings2.Options.Single().OptionID);
+
+            // a controller without settings still gives its products
+            File.Delete(Path.Combine(system, "controller.rsf"));
+            Assert.Equal(2, (await updater.GetControllerInformation()).GetProducts().Count());
         }
 
         [Fact]
