@@ -105,7 +105,9 @@ namespace Tests.DiskAccess
                 Product(folder, "dravevio.robotics.robotware.bootserver", "BootServer", version);
                 RimData.Rpk(folder, "dravevio.robotics.robotware.bootserver_" + version + ".rpk");
             }
-            Directory.CreateDirectory(Path.Combine(root, "p2"));
+            // p2 holds no usable manifest: one that does not parse, one without media entries
+            RimData.Manifest(Path.Combine(root, "p2"), "dravevio.robotics.robotware.bootserver", "BootServer", "3.0");
+            File.WriteAllText(Path.Combine(root, "p2", "bad.rmf"), "<Product");
             string written = Path.Combine(root, "written");
 
             var user = new User { Written = written };
@@ -131,6 +133,18 @@ namespace Tests.DiskAccess
             user = new User();
             Run(user, backup, Path.Combine(root, "none"));
             Assert.Equal(Status.WRITE_ERROR, user.Seen.Last().Status);
+        }
+
+        [Fact]
+        public void DirectoryContainsProductSkipsUnusableManifests()
+        {
+            string dir = Path.Combine(root, "p1");
+            Product(dir, "IRC.a", "AddA", "1.0");
+            File.WriteAllText(Path.Combine(dir, "broken.rmf"), "<Product");
+            File.Move(RimData.Manifest(Path.Combine(root, "p2"), "IRC.a", "AddA", "0.9"), Path.Combine(dir, "empty.rmf"));
+
+            Assert.True(DiskFromBackup.DirectoryContainsProduct(dir, "AddA_1.0"));
+            Assert.True(DiskFromBackup.DirectoryContainsProduct(dir, "AddA_*"));
         }
 
         [Fact]

@@ -173,11 +173,20 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                 if (!_prodRmfCacheScanned.Contains(p))
                 {
                     _prodRmfCacheScanned.Add(p);
-                    OptionManager.ProductManifestReader reader = OptionManager.ProductManifestReader.ProductManifestFileReader(p);
+                    // A manifest that cannot be read is skipped.
+                    OptionManager.ProductManifestReader reader;
+                    try
+                    {
+                        reader = OptionManager.ProductManifestReader.ProductManifestFileReader(p);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                     string base_id_version2 = reader.ProductInfo.Id + "_" + reader.ProductInfo.Version;
                     // A manifest is only usable when the package named in its first media entry
                     // sits next to it.
-                    if (!_prodRmfCache.ContainsKey(base_id_version2) &&
+                    if (!_prodRmfCache.ContainsKey(base_id_version2) && reader.MediaInfo.MediaContextInfo.Any() &&
                         File.Exists(Path.Combine(Path.GetDirectoryName(p), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
                     {
                         try
@@ -355,7 +364,8 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
 
         /// <summary>
         /// A trailing '*' means any version of the named product. The last two characters are cut,
-        /// so "RobotWare_*" becomes "RobotWare". Any error counts as not found.
+        /// so "RobotWare_*" becomes "RobotWare". A manifest that cannot be read, or one without
+        /// media entries, is skipped; any other error counts as not found.
         /// </summary>
         public static bool DirectoryContainsProduct(string path, string productname_version)
         {
@@ -368,11 +378,19 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
             {
                 foreach (var file in Directory.EnumerateFiles(path, "*.rmf"))
                 {
-                    OptionManager.ProductManifestReader reader = OptionManager.ProductManifestReader.ProductManifestFileReader(file);
+                    OptionManager.ProductManifestReader reader;
+                    try
+                    {
+                        reader = OptionManager.ProductManifestReader.ProductManifestFileReader(file);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                     if (reader.ProductInfo.Name + "_" + reader.ProductInfo.Version == productname_version ||
                         (isMinVersion && productname_version == reader.ProductInfo.Name))
                     {
-                        if (File.Exists(Path.Combine(Path.GetDirectoryName(file), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
+                        if (reader.MediaInfo.MediaContextInfo.Any() && File.Exists(Path.Combine(Path.GetDirectoryName(file), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
                         {
                             return true;
                         }
