@@ -422,7 +422,7 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
 
                     // The disk service is killed before the flag is set, so a blocking disk call can
                     // return first; the worker ends at its next check of the flag.
-                    _diskService.Kill();
+                    _diskService?.Kill();
                     _kill = true;
 
                     _thr.Join();
@@ -457,9 +457,8 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
         /// <returns></returns>
         public int GetPercentage()
         {
-            // Only valid after the worker thread has created the disk service; before that
-            // _diskService is null.
-            return _diskService.GetPercentage();
+            // Before the worker thread has created the disk service there is no progress yet.
+            return _diskService?.GetPercentage() ?? 0;
         }
 
         /// <summary>
