@@ -78,7 +78,7 @@ namespace Tests.Controllers
             // Settings whose first product is not on the controller are not reported as applied.
             string newer = ControllerData.Distribution(Path.Combine(root, "newer"), "IRC.robotware", "RobotWare", "7.2.0", "RobotWare");
             var notInstalled = products.Skip(1).Prepend(new ProductInformation(Directory.GetFiles(newer, "*.rmf").Single()));
-            Assert.False(((RobotController)rc).ctrlProvider.UpdateSettings(ControllerData.Settings(notInstalled, new LicenseInformation(license)), "CellA", TestCert.TempDir(), true, false));
+            Assert.Throws<InternalSystemException>(() => ((RobotController)rc).UpdateSettings(ControllerData.Settings(notInstalled, new LicenseInformation(license)), "CellA", true, false));
             rc.RestartController(RestartMode.IStart);
 
             ControllerSystem2 system = rc.GetSystemInformation2("CellA");

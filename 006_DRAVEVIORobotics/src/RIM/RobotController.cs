@@ -1313,7 +1313,10 @@ namespace DRAVEVIO.Robotics.RIM
 				settings.SaveKeyIdFile(path2);
 				settings.SaveToFile(path);
 				RobInstallManagerUtility.CreateProgramId(path3, list, null, false);
-				this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation,isSystemActivation);
+				if (!this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation,isSystemActivation))
+				{
+					throw new ProductSettingsException("The settings could not be applied to the system " + systemName);
+				}
 				Directory.Delete(text2, true);
 				// Activation is selected here for any call except a pure activation one. In the
 				// boot server, a version above the threshold allows selecting the system directly.
@@ -1765,7 +1768,10 @@ namespace DRAVEVIO.Robotics.RIM
 				settings.SaveKeyIdFile(path2);
 				settings.SaveToFile(path);
 				RobInstallManagerUtility.CreateProgramId(path3, list, null,false);
-				this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation, isSystemActivation);
+				if (!this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation, isSystemActivation))
+				{
+					throw new ProductSettingsException("The settings could not be applied to the system " + systemName);
+				}
 				Directory.Delete(text2, true);
 				// Same activation rule as the Settings overload: select directly on a newer boot
 				// server, otherwise ask for a full restart.

@@ -782,7 +782,10 @@ namespace DRAVEVIO.Robotics.RIM
                 //
                 // Update the settings via HostData Provider
                 //
-                vcontroller.UpdateSettings(prodList, id.Name, intTempPath);
+                if (!vcontroller.UpdateSettings(prodList, id.Name, intTempPath))
+                {
+                    throw new ProductSettingsException("The settings could not be applied to the system " + id.Name);
+                }
                 //
                 // Delete the temp directory
                 //
@@ -1060,7 +1063,10 @@ namespace DRAVEVIO.Robotics.RIM
                 //
                 // Update the settings via HostData Provider
                 //
-                vcontroller.UpdateSettings(prodList, id.Name, intTempPath);
+                if (!vcontroller.UpdateSettings(prodList, id.Name, intTempPath))
+                {
+                    throw new ProductSettingsException("The settings could not be applied to the system " + id.Name);
+                }
                 //
                 // Delete the temp directory
                 //
