@@ -200,10 +200,11 @@ namespace OptionManager {
 					#region Conflictsolved
 
 					if (ncDependency == null) {
-						// The OR feature is pushed onto the shared stack and is not popped
-						// afterwards, so later OR features in this loop are added on top of it.
-						featureStack.Push(ResolveFeature(ro, orfeature, featureNumber));
-						DependencySelection ds = new DependencySelection(featureStack);
+						// A copy of featureStack, so each OR feature of this loop is a selection
+						// of its own.
+						Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
+						featurestacktmp.Push(ResolveFeature(ro, orfeature, featureNumber));
+						DependencySelection ds = new DependencySelection(featurestacktmp);
 						if (ro.HasLicense(ds))
 							ret.DependencySelections.Add(ds);
 					}
@@ -232,11 +233,12 @@ namespace OptionManager {
 								orFearurList.Add(ResolveFeature(ro, namelist, featureNumber));
 							}
 							for (int i = 0; i < orFearurList.Count; i = i + 1) {
-								// Each OR alternative is pushed without popping the previous one,
-								// so each selection in this loop contains all the alternatives
-								// pushed before it.
-								featureStack.Push(orFearurList[i]);
-								DependencySelection ds = new DependencySelection(featureStack);
+								// A copy of featureStack with this OR feature and one of its own
+								// alternatives, so each selection holds one choice per OR rule.
+								Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
+								featurestacktmp.Push(ResolveFeature(ro, orfeature, featureNumber));
+								featurestacktmp.Push(orFearurList[i]);
+								DependencySelection ds = new DependencySelection(featurestacktmp);
 								if (ro.HasLicense(ds))
 									ret.DependencySelections.Add(ds);
 							}
@@ -282,7 +284,7 @@ namespace OptionManager {
         /// <summary>
         /// This builds candidate queues from the AND closure of the dependency, following nested
         /// AND rules down to three levels below it. OR rules are expanded from the innermost level
-        /// outward, and each outer level multiplies the queues built by the inner one. Example: A
+        /// outward, and each OR rule met multiplies the queues built so far. Example: A
         /// ANDs B, and B ORs {C, D}. colorQueue becomes [A,B], lists becomes [A,B,C] and [A,B,D],
         /// and the result is [A,B,C], [A,B,D], [A,B]. The plain colorQueue is always added, and it
         /// is never empty because it starts with dependency.FeatureId.
@@ -290,18 +292,14 @@ namespace OptionManager {
         private static List<Queue<string>> GetAllColorDescription(RoboticsOption ro, Dependency dependency, int robotnum) {
 
 			List<Queue<string>> res = new List<Queue<string>>();
-			List<Queue<string>> lists = new List<Queue<string>>();
-			List<Queue<string>> andFeatureQueue = new List<Queue<string>>();
-			List<Queue<string>> orFeatureQueue = new List<Queue<string>>();
+			IEnumerable<Queue<string>> lists = new List<Queue<string>>();
 
 			bool useorfeature = false;
 			bool useLists = false;
-			bool useAndFeature = false;
-			bool useORStack = false;
 
 			Queue<string> colorQueue = new Queue<string>();
-			// colorQueue is filled while OR expansions read from it. MethodLevel clones its input,
-			// so queues built earlier keep the contents the queue had at that moment.
+			// colorQueue is filled while the OR rules are met. lists is expanded lazily, only when
+			// it is read after the loop, so every queue starts from the whole AND closure.
 			colorQueue.Enqueue(dependency.FeatureId);
 
 			#region Andfeatire
@@ -332,37 +330,20 @@ namespace OptionManager {
 							colorQueue.Enqueue(andfeature2);
 						}
 						if (dependency3.DependencyORFeatures.Count > 0) {
-							useORStack = true;
-							orFeatureQueue = MethodLevel(ro, dependency3, colorQueue);
+							lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency3, qq));
+							useLists = true;
 						}
 					}
 
 					if (dependency2.DependencyORFeatures.Count > 0) {
-						useAndFeature = true;
-						// When a deeper level produced OR queues, this level expands each of them
-						// instead of the plain colorQueue, so both choices appear together in the
-						// results.
-						if (useORStack) {
-							foreach (var oo in orFeatureQueue) {
-								andFeatureQueue.AddRange(MethodLevel(ro, dependency2, oo));
-							}
-						}
-						else {
-							andFeatureQueue = MethodLevel(ro, dependency2, colorQueue);
-						}
+						lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency2, qq));
+						useLists = true;
 					}
 				}
 
 				if (dependency1.DependencyORFeatures.Count > 0) {
+					lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency1, qq));
 					useLists = true;
-					if (useAndFeature) {
-						foreach (var qq in andFeatureQueue) {
-							lists.AddRange(MethodLevel(ro, dependency1, qq));
-						}
-					}
-					else {
-						lists = MethodLevel(ro, dependency1, colorQueue);
-					}
 				}
 			}
 			#endregion
@@ -393,20 +374,6 @@ namespace OptionManager {
 					res.Add(colorQueue);
 				}
 				res.AddRange(lists);
-				return res;
-			}
-			if (useAndFeature) {
-				if (colorQueue.Count() != 0) {
-					res.Add(colorQueue);
-				}
-				res.AddRange(andFeatureQueue);
-				return res;
-			}
-			if (useORStack) {
-				if (colorQueue.Count() != 0) {
-					res.Add(colorQueue);
-				}
-				res.AddRange(orFeatureQueue);
 				return res;
 			}
 			res.Add(colorQueue);
