@@ -20,7 +20,7 @@ namespace OptionManager
             {
                 var conflictid = conflictFeature;
                 if (conflictid.Contains("_none"))
-                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(conflictid.TrimEnd('_')));
+                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(conflictid.Replace("_none", "")));
                 else
                 {
                     FeatureInformation conflictSelection = this.FindFeature(conflictid);
@@ -31,7 +31,7 @@ namespace OptionManager
             if(feature.FeatureId!="")
             {
                 if (feature.FeatureId.Contains("_none"))
-                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(feature.FeatureId.TrimEnd('_')));
+                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(feature.FeatureId.Replace("_none", "")));
                 else
                 {
                     FeatureInformation conflictSelection = this.FindFeature(feature.FeatureId);
@@ -54,7 +54,7 @@ namespace OptionManager
             {
                 if (item.EndsWith("_none"))
                 {
-                    if (FindFeaturesByPrefix(item.TrimEnd('_')).Any(a => a.Id == optionClicked.OptionID))
+                    if (FindFeaturesByPrefix(item.Replace("_none", "")).Any(a => a.Id == optionClicked.OptionID))
                         exists = true;
                 }
                 if (optionClicked.OptionID.Trim() == item.Trim())
@@ -84,7 +84,7 @@ namespace OptionManager
                 {
                     // A feature id containing '_' is matched as a prefix against every option id
                     // in the current selection.
-                    if (FindFeatureIdsByPrefix(featureName.TrimEnd('_')).Intersect(CollectOptionIds(optionClicked).Distinct()).Count() > 0)
+                    if (FindFeatureIdsByPrefix(featureName.Replace("_none", "").TrimEnd('_')).Intersect(CollectOptionIds(optionClicked).Distinct()).Count() > 0)
                     {
                         return true;
                     }
@@ -97,7 +97,7 @@ namespace OptionManager
                 {
                     if (item.EndsWith("_none"))
                     {
-                        if (FindFeatureIdsByPrefix(item.TrimEnd('_')).Intersect(systemOptionsIDs).Count() > 0)
+                        if (FindFeatureIdsByPrefix(item.Replace("_none", "")).Intersect(systemOptionsIDs).Count() > 0)
                         {
                             return true;
                         }

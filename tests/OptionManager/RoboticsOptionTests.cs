@@ -83,6 +83,22 @@ namespace Tests.OptionManager
             Assert.Equal(ResponseStatus.DPUserChoiceNotRequired, option.SetOption(new SystemOption { OptionID = "tool.f" }).DPResponseState);
             Assert.Equal(ResponseStatus.NoDP, option.UnSetOption(new SystemOption { OptionID = "tool.f" })?.DPResponseState);
             Assert.DoesNotContain(option.SelectedSystemOptions, o => o.OptionID == "tool.f");
+            // An entry ending "_none" stands for every feature of its category, on either side.
+            var category = new RoboticsOption();
+            category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
+                "<Conflicts><RequiredFeature id=\"weld_tool_none\"/><RequiredFeature id=\"weld.e\"/></Conflicts>")));
+            foreach (string id in new[] { "weld_tool_a", "weld_tool_b", "weld.e" })
+            {
+                TestManifest.AddFeature(category, 0, id, FeatureType.System);
+            }
+            Assert.Equal(ResponseStatus.NoDP, category.SetOption(new SystemOption { OptionID = "weld.e" }).DPResponseState);
+            DPResponse toolClicked = category.SetOption(new SystemOption { OptionID = "weld_tool_b" });
+            Assert.Equal(ResponseStatus.Conflict, toolClicked.DPResponseState);
+            Assert.Equal(new[] { "weld.e" }, toolClicked.GetConflictToken().GetOptions().Select(o => o.OptionID));
+            Assert.Equal(ResponseStatus.NoDP, category.SetOption(new SystemOption { OptionID = "weld_tool_a" }).DPResponseState);
+            DPResponse toolSelected = category.SetOption(new SystemOption { OptionID = "weld.e" });
+            Assert.Equal(ResponseStatus.Conflict, toolSelected.DPResponseState);
+            Assert.Equal(new[] { "weld_tool_a" }, toolSelected.GetConflictToken().GetOptions().Select(o => o.OptionID));
         }
 
         [Fact]
