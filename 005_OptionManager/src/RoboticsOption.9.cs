@@ -272,13 +272,13 @@ namespace OptionManager
                     if (conflictValue.Contains("_none"))// remove all the products of similar categories
                     {
                         conflictString = new List<string>();
-                        // Only the text before the first '_' is used. It is matched as a
-                        // substring, not a prefix, against the features of all products.
-                        string[] str = conflictValue.Split(new char[] { '_' });
+                        // The text before "_none" names the category. It is matched as a
+                        // prefix against the features of all products.
+                        string[] str = conflictValue.Split(new string[] { "_none" }, StringSplitOptions.None);
 
                         foreach (FeatureInformation info in allFeatures)
                         {
-                            if (info.Id.Contains(str[0]))
+                            if (info.Id.StartsWith(str[0]))
                             {
                                 conflictString.Add(info.Id);
                             }

@@ -46,6 +46,17 @@ namespace Tests.OptionManager
             option.SetFeature(selection);
             option.SetFeature(selection);
             Assert.Single(option.SelectedFeatures, f => f.FeatureId == "weld.c");
+            // An entry ending "_none" stands for the features of its category only.
+            var category = new RoboticsOption();
+            category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
+                "<Conflicts><RequiredFeature id=\"weld_tool_none\"/><RequiredFeature id=\"weld.e\"/></Conflicts>")));
+            foreach (string id in new[] { "weld_tool_a", "weld.b", "weld.e" })
+            {
+                TestManifest.AddFeature(category, 0, id, FeatureType.System);
+            }
+            Assert.Equal(SelectionStatus.SelectionOk, category.SelectFeature(new Feature("weld.b", 0)).Status);
+            Assert.Equal(SelectionStatus.SelectionOk, category.SelectFeature(new Feature("weld_tool_a", 0)).Status);
+            Assert.Equal(new[] { "weld_tool_a" }, category.SelectFeature(new Feature("weld.e", 0)).ConflictFeatures);
         }
 
         [Fact]
