@@ -422,12 +422,13 @@ namespace OptionManager
                 foreach (var conflictFeature in conflict.ConflictFeatures)
                 {
                     // Wildcard entries in ConflictFeatures are only evaluated for the global "*"
-                    // owner. For any other owner the rest of that conflict's list is skipped.
+                    // owner. For any other owner the entry is skipped and the list's expanded
+                    // features are still checked.
                     if (conflictFeature.Contains("*"))
                     {
                         if (conflict.FeatureId.ToLower(CultureInfo.InvariantCulture) != "*")
                         {
-                            break;
+                            continue;
                         }
                         var featureInfo = conflictFeature;
                         String[] conflictFeatureSplit = featureInfo.Split('.');
