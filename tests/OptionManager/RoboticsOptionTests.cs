@@ -46,6 +46,7 @@ namespace Tests.OptionManager
             option.SetFeature(selection);
             option.SetFeature(selection);
             Assert.Single(option.SelectedFeatures, f => f.FeatureId == "weld.c");
+
             // An entry ending "_none" stands for the features of its category only.
             var category = new RoboticsOption();
             category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
@@ -94,6 +95,7 @@ namespace Tests.OptionManager
             Assert.Equal(ResponseStatus.DPUserChoiceNotRequired, option.SetOption(new SystemOption { OptionID = "tool.f" }).DPResponseState);
             Assert.Equal(ResponseStatus.NoDP, option.UnSetOption(new SystemOption { OptionID = "tool.f" })?.DPResponseState);
             Assert.DoesNotContain(option.SelectedSystemOptions, o => o.OptionID == "tool.f");
+
             // An entry ending "_none" stands for every feature of its category, on either side.
             var category = new RoboticsOption();
             category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
