@@ -11,6 +11,19 @@ namespace Tests.OptionManager
     {
         private readonly string folder = TestManifest.NewFolder();
 
+        /// <summary>A Weld product whose conflict rule pairs the weld_tool category with weld.e, and the given system features.</summary>
+        private RoboticsOption CategoryConflict(params string[] ids)
+        {
+            var category = new RoboticsOption();
+            category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
+                "<Conflicts><RequiredFeature id=\"weld_tool_none\"/><RequiredFeature id=\"weld.e\"/></Conflicts>")));
+            foreach (string id in ids)
+            {
+                TestManifest.AddFeature(category, 0, id, FeatureType.System);
+            }
+            return category;
+        }
+
         [Fact]
         public void SelectFeatureFollowsRules()
         {
@@ -48,13 +61,7 @@ namespace Tests.OptionManager
             Assert.Single(option.SelectedFeatures, f => f.FeatureId == "weld.c");
 
             // An entry ending "_none" stands for the features of its category only.
-            var category = new RoboticsOption();
-            category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
-                "<Conflicts><RequiredFeature id=\"weld_tool_none\"/><RequiredFeature id=\"weld.e\"/></Conflicts>")));
-            foreach (string id in new[] { "weld_tool_a", "weld.b", "weld.e" })
-            {
-                TestManifest.AddFeature(category, 0, id, FeatureType.System);
-            }
+            RoboticsOption category = CategoryConflict("weld_tool_a", "weld.b", "weld.e");
             Assert.Equal(SelectionStatus.SelectionOk, category.SelectFeature(new Feature("weld.b", 0)).Status);
             Assert.Equal(SelectionStatus.SelectionOk, category.SelectFeature(new Feature("weld_tool_a", 0)).Status);
             Assert.Equal(new[] { "weld_tool_a" }, category.SelectFeature(new Feature("weld.e", 0)).ConflictFeatures);
@@ -97,13 +104,7 @@ namespace Tests.OptionManager
             Assert.DoesNotContain(option.SelectedSystemOptions, o => o.OptionID == "tool.f");
 
             // An entry ending "_none" stands for every feature of its category, on either side.
-            var category = new RoboticsOption();
-            category.AddProduct(TestManifest.Write(folder, "category.rmf", TestManifest.Xml("weld", "Weld", "2.1.0", "AddIn",
-                "<Conflicts><RequiredFeature id=\"weld_tool_none\"/><RequiredFeature id=\"weld.e\"/></Conflicts>")));
-            foreach (string id in new[] { "weld_tool_a", "weld_tool_b", "weld.e" })
-            {
-                TestManifest.AddFeature(category, 0, id, FeatureType.System);
-            }
+            RoboticsOption category = CategoryConflict("weld_tool_a", "weld_tool_b", "weld.e");
             Assert.Equal(ResponseStatus.NoDP, category.SetOption(new SystemOption { OptionID = "weld.e" }).DPResponseState);
             DPResponse toolClicked = category.SetOption(new SystemOption { OptionID = "weld_tool_b" });
             Assert.Equal(ResponseStatus.Conflict, toolClicked.DPResponseState);
