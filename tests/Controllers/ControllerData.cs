@@ -74,18 +74,26 @@ namespace Tests.Controllers
         public static SettingsManager Manager(IEnumerable<ProductInformation> products, LicenseInformation license)
         {
             var manager = new SettingsManager(products, new[] { license });
-            // The base product needs a selected option for system.xml; the manifest feature parser
-            // reads hidden names, so the feature is put in as OptionManager's tests do.
+            // The base product needs a selected option for system.xml.
+            AddFeature(manager, "RobotWare", BaseFeature, "SYS");
+            return manager;
+        }
+
+        /// <summary>
+        /// A system feature of the named product; the manifest feature parser reads hidden names, so
+        /// the feature is put in as OptionManager's tests do.
+        /// </summary>
+        public static void AddFeature(SettingsManager manager, string product, string id, string name)
+        {
             OM.ProductManifestReader reader = manager.GetSettings2.OptionMngrObject.ManifestReaders
-                .Single(r => r.ProductInfo.Name == "RobotWare");
+                .Single(r => r.ProductInfo.Name == product);
             var feature = (OM.FeatureInformation)Activator.CreateInstance(typeof(OM.FeatureInformation), true);
-            feature.Id = BaseFeature;
-            feature.Name = "SYS";
+            feature.Id = id;
+            feature.Name = name;
             feature.Classification = OM.FeatureType.System;
             feature.MinimumUsage = 0;
             feature.MaximumUsage = 1;
             ((List<OM.FeatureInformation>)reader.FeaturesInfo).Add(feature);
-            return manager;
         }
 
         /// <summary>The base product and two add-ins, the id of the first containing the id of the second.</summary>

@@ -81,21 +81,26 @@ namespace Tests.Controllers
         {
             string root = TestCert.TempDir();
             var products = ControllerData.Products(Path.Combine(root, "distributions"));
-            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld").Path;
+            string license = ControllerData.License(Path.Combine(root, "licences"), "12-3456", "RobotWare", "Weld", "WeldArc").Path;
             string controllers = Directory.CreateDirectory(Path.Combine(root, "controllers")).FullName;
             var system = new ControllerSystem("Cell1", "made by the test");
             products.ForEach(system.AddProduct);
             system.AddLicense(new LicenseInformation(license));
             SettingsManager manager = ControllerData.Manager(products, new LicenseInformation(license));
             manager.SetFeature(new Feature(ControllerData.BaseFeature, 1));
+            // The id of WeldArc holds the id of Weld, so its feature id holds both.
+            ControllerData.AddFeature(manager, "WeldArc", "IRC.weld.arc.x", "ARCX");
+            manager.SetFeature(new Feature("IRC.weld.arc.x", 1));
             system.SelectedSettings = manager.GetSettings;
 
             new RobInstallManager().CreateVirtualController(system, controllers, Directory.CreateDirectory(Path.Combine(root, "products")).FullName);
+            Assert.Single(File.ReadAllLines(Path.Combine(controllers, "Cell1", "internal", "key.id")), l => l.Contains("OPTION ARCX"));
+            Assert.Single(File.ReadAllLines(Path.Combine(controllers, "Cell1", "system.xml")), l => l.Contains("ARCX"));
 
             IController vc = new RobInstallManager().Connect(new RobInstallManager().FindVirtualControllers(controllers).Single());
             ControllerSystem read = vc.GetSystemInformation("Cell1");
             Assert.Equal(new[] { "RobotWare", "Weld", "WeldArc" }, read.GetProducts().Select(p => p.ProductIdentity.Name).OrderBy(n => n));
-            Assert.Equal(new[] { ControllerData.BaseFeature }, read.SelectedSettings.Features.Select(f => f.FeatureId));
+            Assert.Equal(new[] { ControllerData.BaseFeature, "IRC.weld.arc.x" }, read.SelectedSettings.Features.Select(f => f.FeatureId));
 
             // A new add-in beside the two installed ones is validated with them.
             ControllerData.Distribution(Path.Combine(root, "more"), "IRC.spot", "Spot", "1.0", "AddIn");

@@ -69,6 +69,13 @@ namespace Tests.RIM
             Assert.IsType<global::OptionManager.SystemOption>(options[0]);
             Assert.Equal(3, Assert.IsType<global::OptionManager.RobotOption>(options[1]).RobotIndex);
             Assert.Null(new Settings2(rsf).Products.Single().InstallationSequence);
+
+            // An option of IRC.a.b is written under IRC.a.b alone, though its id holds IRC.a too.
+            var both = new Settings2(rsf);
+            both.products.Add(new ProductInformation { ProductIdentity = new ProductId("AddB", "1.0"), Id = "IRC.a.b" });
+            both.options.Add(new global::OptionManager.SystemOption { OptionID = "IRC.a.b.x" });
+            both.SaveToFile_v2(rsf);
+            Assert.Equal(3, new Settings2(rsf).Options.Count());
         }
 
         [Fact]

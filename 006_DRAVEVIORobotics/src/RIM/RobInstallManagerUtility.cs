@@ -666,7 +666,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 // Matches by substring, so "productId." found anywhere in the feature id counts,
                 // not only as a prefix.
-                if (feature.FeatureId.Contains(productId + "."))
+                if (IsProductFeature(feature.FeatureId, productId, OptionMngrObject))
                 {
                     _Features.Add(feature);
                 }
@@ -677,7 +677,7 @@ namespace DRAVEVIO.Robotics.RIM
 
         /// <summary>
         /// Builds Feature objects from the selected system options (count 1) and robot options
-        /// (robot index). It keeps those whose id contains "productId.".
+        /// (robot index). It keeps those of the product (IsProductFeature).
         /// </summary>
         internal static ICollection<OptionManager.Feature> GetProductSelectedOptions(string productId, OptionManager.RoboticsOption OptionMngrObject)
         {
@@ -691,7 +691,7 @@ namespace DRAVEVIO.Robotics.RIM
                     fObj.FeatureDisplayName = selsysoption.OptionDisplayName;
                 }
 
-                if (fObj.FeatureId.Contains(productId + "."))
+                if (IsProductFeature(fObj.FeatureId, productId, OptionMngrObject))
                 {
                     _Features.Add(fObj);
                 }
@@ -705,13 +705,22 @@ namespace DRAVEVIO.Robotics.RIM
                     fObj.FeatureDisplayName = robotsysoption.OptionDisplayName;
                 }
 
-                if (fObj.FeatureId.Contains(productId + "."))
+                if (IsProductFeature(fObj.FeatureId, productId, OptionMngrObject))
                 {
                     _Features.Add(fObj);
                 }
             }
 
             return _Features;
+        }
+
+        /// <summary>
+        /// Whether the feature id holds "productId." and no longer product id that holds productId, so
+        /// the features of "x.bootserver" don't also go to "x".
+        /// </summary>
+        private static bool IsProductFeature(string featureId, string productId, OptionManager.RoboticsOption OptionMngrObject)
+        {
+            return featureId.Contains(productId + ".") && !OptionMngrObject.ProductInfo.Any(p => p.Id.Length > productId.Length && p.Id.Contains(productId) && featureId.Contains(p.Id + "."));
         }
 
         /// <summary>

@@ -301,9 +301,9 @@ namespace DRAVEVIO.Robotics.RIM
 
             foreach (Feature feature in this.features)
             {
-                // This is a substring match, so a feature belongs to every product whose Id
-                // appears anywhere in its FeatureId.
-                if (feature.FeatureId.Contains(id))
+                // A feature belongs to the product with the longest Id found in its FeatureId, so
+                // the features of "x.bootserver" don't also go to "x".
+                if (feature.FeatureId.Contains(id) && !this.products.Any(p => p.Id.Length > id.Length && p.Id.Contains(id) && feature.FeatureId.Contains(p.Id)))
                 {
                     OptionManager.Feature productFeature = new OptionManager.Feature()
                     {
