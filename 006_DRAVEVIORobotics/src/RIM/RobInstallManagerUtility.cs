@@ -720,7 +720,16 @@ namespace DRAVEVIO.Robotics.RIM
         /// </summary>
         private static bool IsProductFeature(string featureId, string productId, OptionManager.RoboticsOption OptionMngrObject)
         {
-            return featureId.Contains(productId + ".") && !OptionMngrObject.ProductInfo.Any(p => p.Id.Length > productId.Length && p.Id.Contains(productId) && featureId.Contains(p.Id + "."));
+            return featureId.Contains(productId + ".") && !HoldsLongerProductId(featureId, productId + ".", OptionMngrObject.ProductInfo.Select(p => p.Id + "."));
+        }
+
+        /// <summary>
+        /// Whether the feature id also holds one of the product ids that is longer than id and holds it;
+        /// the feature then belongs to that product and not to the product of id.
+        /// </summary>
+        internal static bool HoldsLongerProductId(string featureId, string id, IEnumerable<string> productIds)
+        {
+            return productIds.Any(p => p.Length > id.Length && p.Contains(id) && featureId.Contains(p));
         }
 
         /// <summary>

@@ -303,7 +303,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 // A feature belongs to the product with the longest Id found in its FeatureId, so
                 // the features of "x.bootserver" don't also go to "x".
-                if (feature.FeatureId.Contains(id) && !this.products.Any(p => p.Id.Length > id.Length && p.Id.Contains(id) && feature.FeatureId.Contains(p.Id)))
+                if (feature.FeatureId.Contains(id) && !RobInstallManagerUtility.HoldsLongerProductId(feature.FeatureId, id, this.products.Select(p => p.Id)))
                 {
                     OptionManager.Feature productFeature = new OptionManager.Feature()
                     {

@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                     XElement featuresElement = new XElement(OptionManager.Resources.FeatureStr);
                     // As in Settings, an option belongs to the product with the longest Id its OptionID contains.
-                    foreach (OptionManager.Option option in this.options.Where(o => o.OptionID.Contains(product.Id) && !this.products.Any(p => p.Id.Length > product.Id.Length && p.Id.Contains(product.Id) && o.OptionID.Contains(p.Id))))
+                    foreach (OptionManager.Option option in this.options.Where(o => o.OptionID.Contains(product.Id) && !RobInstallManagerUtility.HoldsLongerProductId(o.OptionID, product.Id, this.products.Select(p => p.Id))))
                     {
                         OptionManager.RobotOption robotOption = option as OptionManager.RobotOption;
                         featuresElement.Add(new XElement(OptionManager.Resources.SourceFilePathStr,
