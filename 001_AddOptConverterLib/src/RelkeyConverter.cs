@@ -231,7 +231,7 @@ namespace AddOptConverterLib
         private RelkeyGroup FindSubGroup(string groupRef)
         {
             // First match wins if several groups share a sub group id.
-            return relkey.Groups.FirstOrDefault(group => @group.SubGroupId == groupRef);
+            return relkey.Groups.FirstOrDefault(group => group.SubGroupId == groupRef);
         }
 
         /// <summary>
