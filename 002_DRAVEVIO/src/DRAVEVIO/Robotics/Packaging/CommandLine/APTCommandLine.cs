@@ -187,7 +187,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
                             SemanticVersion tempversion;
-                            if (SemanticVersion.TryParse(parameters["-version"].ToString(), out tempversion))
+                            if (SemanticVersion.TryParse(parameters["-version"], out tempversion))
                             {
                                 applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = tempversion.ToString();
                                 // VersionName is the version without build metadata, so 1.2.3+45
@@ -218,7 +218,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         else
                         {
                             Version tempversion = null;
-                            if (Version.TryParse(parameters["-version"].ToString(), out tempversion))
+                            if (Version.TryParse(parameters["-version"], out tempversion))
                             {
                                 applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version = tempversion;
                                 List<ProductManifestPackage> manifestpackages = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Packages;
