@@ -135,7 +135,7 @@ namespace SoldeVex
             request.UseDefaultCredentials = ConstantTable.GetInt32(1) != 0;
             request.Method = StringTable.lj(35749);
             request.ContentType = StringTable.lj(35746);
-            request.ContentLength = (long)b64RequestBytes.Length;
+            request.ContentLength = b64RequestBytes.Length;
             request.Headers.Add(StringTable.lj(35764));
             if (request.Proxy != null)
             {
