@@ -180,20 +180,20 @@ namespace DRAVEVIO.Robotics.RIM
 				}
 				catch (ProductSettingsException)
 				{
-					SystemOption option2 = new SystemOption();
+					SystemOption systemOption = new SystemOption();
 					if (option.OptionID != null)
 					{
-						((Option)option2).OptionID = option.OptionID;
+						((Option)systemOption).OptionID = option.OptionID;
 					}
 					if (option.OptionDisplayName != null)
 					{
-						((Option)option2).OptionDisplayName = option.OptionDisplayName;
+						((Option)systemOption).OptionDisplayName = option.OptionDisplayName;
 					}
 					if (option.Path != null)
 					{
-						((Option)option2).Path = option.Path;
+						((Option)systemOption).Path = option.Path;
 					}
-					settingsManager.RawSetOption(option2);
+					settingsManager.RawSetOption(systemOption);
 				}
 			}
 			try
@@ -340,11 +340,11 @@ namespace DRAVEVIO.Robotics.RIM
 			{
 				activeProductIdList.Add(productInformation.Id);
 			}
-			using (List<ProductInformation>.Enumerator enumerator2 = this.ctrlProvider.GetInstalledProducts(systemInformation.Name).GetEnumerator())
+			using (List<ProductInformation>.Enumerator enumerator = this.ctrlProvider.GetInstalledProducts(systemInformation.Name).GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					ProductInformation product = enumerator2.Current;
+					ProductInformation product = enumerator.Current;
 					if (activeProductIdList.Contains(product.Id))
 					{
 						// The index is that of the settings id equal to this product's id.
@@ -447,29 +447,29 @@ namespace DRAVEVIO.Robotics.RIM
 					throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(information);
 				}
 				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-				ProductInformation productInformation = null;
-				foreach (ProductInformation productInformation2 in cSys.GetProducts())
+				ProductInformation robotWare = null;
+				foreach (ProductInformation product in cSys.GetProducts())
 				{
-					if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
-						productInformation = productInformation2;
+						robotWare = product;
 						break;
 					}
 				}
-				if (productInformation == null)
+				if (robotWare == null)
 				{
 					throw new ProductNotFoundException(cSys.Information.Name + " system does not have RobotWare product");
 				}
 				// If the controller must first switch to the boot server, XStart is returned
 				// before the system is created. The caller is expected to restart and call again.
-				if (this.SwitchToBootServer(productInformation))
+				if (this.SwitchToBootServer(robotWare))
 				{
 					return RestartMode.XStart;
 				}
 				// Throws BootServerUpgradationRequiredException when the running boot server is
 				// older than RobotWare's minimum. The catch below turns that into an XStart result
 				// with a matching progress status instead of an error.
-				this.BootServerUpgradationRequired(productInformation);
+				this.BootServerUpgradationRequired(robotWare);
 			}
 			catch (NonABBRWAddinPreparedOptionNotSelectedOrLicensedException)
 			{
@@ -498,8 +498,8 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
-				string text = this.CollectInnerExceptionMessage(ex);
-				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + text);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + error);
 			}
 			// From here on a system exists on the controller. Any failure deletes it before
 			// rethrowing, so a half-built system is not left behind.
@@ -526,13 +526,13 @@ namespace DRAVEVIO.Robotics.RIM
 				// Products are installed in their declared sequence; the boot server product is
 				// never installed by this loop. The share is added after each product so that
 				// polling reports progress relative to the current slice.
-				foreach (ProductInformation productInformation3 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation3.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
-						this.productId = productInformation3.ProductIdentity;
-						this.productVersionName = productInformation3.VersionName;
-						this.InstallProduct(productInformation3, cSys.Information.Name);
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.InstallProduct(product, cSys.Information.Name);
 						this.currentProgress += this.oneProductMaximumLimit;
 					}
 				}
@@ -540,14 +540,14 @@ namespace DRAVEVIO.Robotics.RIM
 				// GetSystemProgress stops polling the installer.
 				this.currentProgress = 75;
 				this.oneProductMaximumLimit = 0;
-				foreach (ProductInformation productInformation4 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation4.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
-						this.progressInfo.TaskName = "Making " + productInformation4.ProductIdentity.Name + "read only";
+						this.progressInfo.TaskName = "Making " + product.ProductIdentity.Name + "read only";
 						this.currentProgress += 5;
 						this.progressInfo.ProgressStatus = ProgressStatus.UpdatingSettings;
-						this.progressInfo.ModuleName = productInformation4.ProductIdentity.Name + " " + productInformation4.VersionName;
+						this.progressInfo.ModuleName = product.ProductIdentity.Name + " " + product.VersionName;
 						// Each read-only step adds 5 from a base of 75. The displayed value is
 						// capped at 99 so 100 is kept for the completed state. Example: 6 products
 						// give 80..105, shown as 80..99.
@@ -559,19 +559,19 @@ namespace DRAVEVIO.Robotics.RIM
 						{
 							this.progressInfo.Percent = 99;
 						}
-						this.ctrlProvider.MakeReadonly(cSys.Information.Name, productInformation4.ProductIdentity.Name, productInformation4.ProductIdentity.Version);
+						this.ctrlProvider.MakeReadonly(cSys.Information.Name, product.ProductIdentity.Name, product.ProductIdentity.Version);
 					}
 				}
-				List<string> list = new List<string>();
+				List<string> licensePaths = new List<string>();
 				this.progressInfo.Percent = 90;
 				this.progressInfo.TaskName = "Installing required licenses for System " + cSys.Information.Name;
 				this.progressInfo.ProgressStatus = ProgressStatus.InstallingLicense;
 				this.progressInfo.ModuleName = cSys.Information.Name;
-				foreach (LicenseInformation licenseInformation2 in cSys.GetLicenses())
+				foreach (LicenseInformation license in cSys.GetLicenses())
 				{
-					list.Add(licenseInformation2.Path);
+					licensePaths.Add(license.Path);
 				}
-				this.ctrlProvider.InstallLicense(list, cSys.Information.Name);
+				this.ctrlProvider.InstallLicense(licensePaths, cSys.Information.Name);
 				this.progressInfo.Percent = 99;
 				this.progressInfo.TaskName = "Updating required settings for System " + cSys.Information.Name;
 				this.progressInfo.ProgressStatus = ProgressStatus.UpdatingSettings;
@@ -586,17 +586,17 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.ModuleName = cSys.Information.Name;
 				return result;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				this.currentProgress = 85;
 				this.oneProductMaximumLimit = 0;
 				this.progressInfo.Percent = 0;
-				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex2.Message;
+				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
 				this.ctrlProvider.DeleteSystem(cSys.Information.Name);
-				string text2 = this.CollectInnerExceptionMessage(ex2);
-				throw new SystemCreationFailedException("system creation failed due to " + ex2.Message + "\n" + text2);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + error);
 			}
 		}
 
@@ -641,9 +641,8 @@ namespace DRAVEVIO.Robotics.RIM
 					// 50 becomes 10 on top of currentProgress. With a share of 90 (boot server
 					// upgrade), 100 / 90 is 1, so the raw value passes through unchanged. Integer
 					// division drops remainders.
-					int num = currentInstallationProgress / (100 / oneProductShare);
-					int num2 = this.currentProgress + num;
-					this.progressInfo.Percent = num2;
+					int productProgress = currentInstallationProgress / (100 / oneProductShare);
+					this.progressInfo.Percent = this.currentProgress + productProgress;
 				}
 				// Task text is refreshed on every poll for any product other than the boot server.
 				// The check is case-sensitive here, unlike the lower-cased checks elsewhere.
@@ -686,38 +685,38 @@ namespace DRAVEVIO.Robotics.RIM
 		/// <exception cref="T:DRAVEVIO.Robotics.RIM.BootServerUpgradationRequiredException">Exception thrown when BootServer upgradation is required</exception>
 		private void BootServerUpgradationRequired(ProductInformation robotWare)
 		{
-			ProductDependencyInformation productDependencyInformation = null;
+			ProductDependencyInformation bootServerDependency = null;
 			// The last bootserver dependency listed on RobotWare is the one used. Without one, no
 			// check is made.
-			foreach (ProductDependencyInformation productDependencyInformation2 in robotWare.ProductDependencyInfo)
+			foreach (ProductDependencyInformation dependency in robotWare.ProductDependencyInfo)
 			{
-				if (productDependencyInformation2.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
+				if (dependency.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
 				{
-					productDependencyInformation = productDependencyInformation2;
+					bootServerDependency = dependency;
 				}
 			}
-			if (productDependencyInformation == null)
+			if (bootServerDependency == null)
 			{
 				return;
 			}
 			string bootServerVersion = this.ctrlProvider.GetBootServerVersion();
-			VersionComparer versionComparer = new VersionComparer(bootServerVersion, productDependencyInformation.MaxVersion);
+			VersionComparer maxVersionComparer = new VersionComparer(bootServerVersion, bootServerDependency.MaxVersion);
 			// A boot server at or above the allowed maximum is accepted here without further
 			// checks.
-			if (versionComparer.VersionGreaterThanOrEqual)
+			if (maxVersionComparer.VersionGreaterThanOrEqual)
 			{
 				return;
 			}
-			VersionComparer versionComparer2 = new VersionComparer(productDependencyInformation.MinVersion, bootServerVersion);
+			VersionComparer minVersionComparer = new VersionComparer(bootServerDependency.MinVersion, bootServerVersion);
 			// An upgrade is required only when RobotWare's minimum is above the running version.
 			// When minimum and maximum are equal, the message omits the maximum.
-			if (versionComparer2.VersionGreaterThan)
+			if (minVersionComparer.VersionGreaterThan)
 			{
-				if (productDependencyInformation.MinVersion.Trim() == productDependencyInformation.MaxVersion.Trim())
+				if (bootServerDependency.MinVersion.Trim() == bootServerDependency.MaxVersion.Trim())
 				{
-					throw new BootServerUpgradationRequiredException("Updating BootServer. Running BootServer :" + bootServerVersion + ", Expected Minimum BootServer version : " + productDependencyInformation.MinVersion);
+					throw new BootServerUpgradationRequiredException("Updating BootServer. Running BootServer :" + bootServerVersion + ", Expected Minimum BootServer version : " + bootServerDependency.MinVersion);
 				}
-				throw new BootServerUpgradationRequiredException("Updating BootServer. Running BootServer :" + bootServerVersion + ", Expected Minimum BootServer version : " + productDependencyInformation.MinVersion + " , Compatible Maximum BootServer version : " + productDependencyInformation.MaxVersion);
+				throw new BootServerUpgradationRequiredException("Updating BootServer. Running BootServer :" + bootServerVersion + ", Expected Minimum BootServer version : " + bootServerDependency.MinVersion + " , Compatible Maximum BootServer version : " + bootServerDependency.MaxVersion);
 			}
 		}
 
@@ -857,85 +856,85 @@ namespace DRAVEVIO.Robotics.RIM
 				}
 				// Products installed before the change. They decide what is new, what is replaced
 				// and what may be removed, and their payload folders are deleted at the end.
-				IEnumerable<ProductInformation> enumerable = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
+				IEnumerable<ProductInformation> installedProducts = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
 				// Used only to find the RobotWare product that drives the boot server checks. The
 				// install decisions below use cSys.GetProducts() directly.
-				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), enumerable);
+				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), installedProducts);
 				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-				ProductInformation productInformation = null;
+				ProductInformation robotWare = null;
 				// The last product named robotware is the one checked, since the loop does not
 				// stop at the first match.
-				foreach (ProductInformation productInformation2 in products)
+				foreach (ProductInformation product in products)
 				{
-					if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
-						productInformation = productInformation2;
+						robotWare = product;
 					}
 				}
 				// Without a RobotWare product in the resolved list, the boot server checks are
 				// skipped entirely.
-				if (productInformation != null)
+				if (robotWare != null)
 				{
-					if (this.SwitchToBootServer(productInformation))
+					if (this.SwitchToBootServer(robotWare))
 					{
 						return RestartMode.XStart;
 					}
-					this.BootServerUpgradationRequired(productInformation);
+					this.BootServerUpgradationRequired(robotWare);
 				}
-				IEnumerable<ProductInformation> products2 = cSys.GetProducts();
-				List<ProductInformation> list = new List<ProductInformation>();
-				List<ProductInformation> list2 = new List<ProductInformation>();
-				int num = 0;
+				IEnumerable<ProductInformation> requestedProducts = cSys.GetProducts();
+				List<ProductInformation> productsToInstall = new List<ProductInformation>();
+				List<ProductInformation> replacedAddIns = new List<ProductInformation>();
+				int installCount = 0;
 				// A requested product that is not installed is queued for install, and its payload
 				// folder must exist. A bootserver product is never queued. An installed add-in
 				// flagged IsReplaced is queued for both uninstall and reinstall. Matching uses the
 				// product type's own equality.
-				foreach (ProductInformation productInformation3 in products2)
+				foreach (ProductInformation product in requestedProducts)
 				{
-					if (!enumerable.Contains(productInformation3))
+					if (!installedProducts.Contains(product))
 					{
-						if (!Directory.Exists(productInformation3.ProductPayloadPath))
+						if (!Directory.Exists(product.ProductPayloadPath))
 						{
 							throw new ProductNotFoundException(string.Concat(new string[]
 							{
 								"System ",
 								cSys.Information.Name,
 								" product ",
-								productInformation3.ProductIdentity.Name,
+								product.ProductIdentity.Name,
 								" payload path is invalid"
 							}));
 						}
-						if (!(productInformation3.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+						if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 						{
-							list.Add(productInformation3);
-							num++;
+							productsToInstall.Add(product);
+							installCount++;
 						}
 					}
-					else if (productInformation3.IsReplaced && productInformation3.ProductType == ProductType.AddIn)
+					else if (product.IsReplaced && product.ProductType == ProductType.AddIn)
 					{
-						list2.Add(productInformation3);
-						list.Add(productInformation3);
-						num++;
+						replacedAddIns.Add(product);
+						productsToInstall.Add(product);
+						installCount++;
 					}
 				}
 				// Replaced add-ins are removed before any install, so the reinstall below puts the
 				// new version in place rather than next to the old one.
-				foreach (ProductInformation productInformation4 in list2)
+				foreach (ProductInformation addIn in replacedAddIns)
 				{
-					this.progressInfo.TaskName = "UnInstalling the " + productInformation4.ProductIdentity.Name + "_" + productInformation4.ProductIdentity.Version;
+					this.progressInfo.TaskName = "UnInstalling the " + addIn.ProductIdentity.Name + "_" + addIn.ProductIdentity.Version;
 					this.progressInfo.ProgressStatus = ProgressStatus.UnInstallingProduct;
-					this.progressInfo.ModuleName = productInformation4.ProductIdentity.Name + " " + productInformation4.VersionName;
-					this.prodmanager.Uninstall(productInformation4.ProductIdentity);
+					this.progressInfo.ModuleName = addIn.ProductIdentity.Name + " " + addIn.VersionName;
+					this.prodmanager.Uninstall(addIn.ProductIdentity);
 				}
 				// Reads RobotWare's version as it stands after the replaced add-ins are gone. If
-				// none is found, text stays empty.
-				List<ProductInformation> enumerable2 = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
-				string text = "";
-				foreach (ProductInformation productInformation5 in enumerable2)
+				// none is found, robotWareVersion stays empty.
+				List<ProductInformation> remainingProducts = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
+				string robotWareVersion = "";
+				foreach (ProductInformation product in remainingProducts)
 				{
-					if (productInformation5.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
-						text = productInformation5.ProductIdentity.Version;
+						robotWareVersion = product.ProductIdentity.Version;
 						break;
 					}
 				}
@@ -950,85 +949,85 @@ namespace DRAVEVIO.Robotics.RIM
 						this.ctrlProvider.RemoveReadOnly(cSys.Information.Name);
 					}
 				}
-				else if (VersionComparer.Compare(text, "6.03") > 0 && VersionComparer.Compare(text, "6.04.0067") < 0)
+				else if (VersionComparer.Compare(robotWareVersion, "6.03") > 0 && VersionComparer.Compare(robotWareVersion, "6.04.0067") < 0)
 				{
 					this.ctrlProvider.RemoveReadOnly(cSys.Information.Name);
 				}
-				if (list.Count<ProductInformation>() != 0)
+				if (productsToInstall.Count<ProductInformation>() != 0)
 				{
-					// num equals list.Count, and the Count check above guarantees it is at least
+					// installCount equals productsToInstall.Count, and the Count check above guarantees it is at least
 					// 1, so this division cannot be by zero. Example: 2 new products give 40 each.
-					this.oneProductMaximumLimit = 80 / num;
+					this.oneProductMaximumLimit = 80 / installCount;
 					this.currentProgress = 0;
 					this.progressInfo.ProgressStatus = ProgressStatus.InstallingProduct;
-					foreach (ProductInformation productInformation6 in list)
+					foreach (ProductInformation product in productsToInstall)
 					{
-						this.productId = productInformation6.ProductIdentity;
-						this.productVersionName = productInformation6.VersionName;
-						this.InstallProduct(productInformation6, cSys.Information.Name);
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.InstallProduct(product, cSys.Information.Name);
 						this.currentProgress += this.oneProductMaximumLimit;
 					}
 				}
 				// The controller's licenses are copied to a local folder, read, and the folder is
-				// then deleted. list3 is the controller's current license set.
-				List<LicenseInformation> list3 = new List<LicenseInformation>();
+				// then deleted. controllerLicenses is the controller's current license set.
+				List<LicenseInformation> controllerLicenses = new List<LicenseInformation>();
 				string licenseFiles = this.ctrlProvider.GetLicenseFiles(cSys.Information.Name);
 				foreach (string path in Directory.GetFiles(licenseFiles, "*.rlf"))
 				{
-					LicenseInformation item = new LicenseInformation(path);
-					list3.Add(item);
+					LicenseInformation license = new LicenseInformation(path);
+					controllerLicenses.Add(license);
 				}
 				Directory.Delete(licenseFiles, true);
 				IEnumerable<LicenseInformation> licenses = cSys.GetLicenses();
-				List<LicenseInformation> list4 = new List<LicenseInformation>();
+				List<LicenseInformation> licensesToRemove = new List<LicenseInformation>();
 				// Licenses are uninstalled only if they are marked for removal, are not also
 				// requested, and are actually present on the controller. They are uninstalled by
 				// file name.
-				using (List<LicenseInformation>.Enumerator enumerator3 = cSys.removeLicensesList.GetEnumerator())
+				using (List<LicenseInformation>.Enumerator enumerator = cSys.removeLicensesList.GetEnumerator())
 				{
-					while (enumerator3.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						LicenseInformation item2 = enumerator3.Current;
-						if (!licenses.Contains(item2))
+						LicenseInformation license = enumerator.Current;
+						if (!licenses.Contains(license))
 						{
-							list4.Add(item2);
+							licensesToRemove.Add(license);
 						}
 					}
 				}
-				using (List<LicenseInformation>.Enumerator enumerator3 = list4.GetEnumerator())
+				using (List<LicenseInformation>.Enumerator enumerator = licensesToRemove.GetEnumerator())
 				{
-					while (enumerator3.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						LicenseInformation item3 = enumerator3.Current;
-						if (list3.Contains(item3))
+						LicenseInformation license = enumerator.Current;
+						if (controllerLicenses.Contains(license))
 						{
-							this.ctrlProvider.UnInstallLicense(Path.GetFileName(item3.Path), cSys.Information.Name);
+							this.ctrlProvider.UnInstallLicense(Path.GetFileName(license.Path), cSys.Information.Name);
 						}
 					}
 				}
-				List<string> list5 = new List<string>();
+				List<string> licensePathsToInstall = new List<string>();
 				// Only requested licenses missing from the controller are installed. Each must
 				// exist as a local file, or the whole modification fails before settings are
 				// written.
-				foreach (LicenseInformation licenseInformation2 in licenses)
+				foreach (LicenseInformation license in licenses)
 				{
-					if (!list3.Contains(licenseInformation2))
+					if (!controllerLicenses.Contains(license))
 					{
-						if (!File.Exists(licenseInformation2.Path))
+						if (!File.Exists(license.Path))
 						{
 							throw new LicenseNotFoundException(string.Concat(new string[]
 							{
 								"System ",
 								cSys.Information.Name,
 								" license ",
-								licenseInformation2.SerialNumber,
+								license.SerialNumber,
 								" does not have valid path"
 							}));
 						}
-						list5.Add(licenseInformation2.Path);
+						licensePathsToInstall.Add(license.Path);
 					}
 				}
-				if (list5.Count<string>() != 0)
+				if (licensePathsToInstall.Count<string>() != 0)
 				{
 					this.currentProgress = 85;
 					this.oneProductMaximumLimit = 0;
@@ -1036,7 +1035,7 @@ namespace DRAVEVIO.Robotics.RIM
 					this.progressInfo.TaskName = "Installing required licenses for System " + cSys.Information.Name;
 					this.progressInfo.ProgressStatus = ProgressStatus.InstallingLicense;
 					this.progressInfo.ModuleName = cSys.Information.Name;
-					this.ctrlProvider.InstallLicense(list5, cSys.Information.Name);
+					this.ctrlProvider.InstallLicense(licensePathsToInstall, cSys.Information.Name);
 				}
 				this.progressInfo.Percent = 90;
 				this.progressInfo.TaskName = "Updating required settings for System " + cSys.Information.Name;
@@ -1046,54 +1045,54 @@ namespace DRAVEVIO.Robotics.RIM
 				// removed products are uninstalled.
 				RestartMode result = this.UpdateSettings(cSys.SelectedSettings, cSys.Information.Name, false, false);
 				IEnumerable<ProductInformation> removedProductsList = cSys.removeProductsList;
-				List<ProductInformation> list6 = new List<ProductInformation>();
+				List<ProductInformation> productsToRemove = new List<ProductInformation>();
 				// A product marked for removal is dropped only if it is no longer requested.
 				// Installation status is checked later in the loop below.
-				foreach (ProductInformation item4 in removedProductsList)
+				foreach (ProductInformation product in removedProductsList)
 				{
-					if (!products2.Contains(item4))
+					if (!requestedProducts.Contains(product))
 					{
-						list6.Add(item4);
+						productsToRemove.Add(product);
 					}
 				}
-				int num2 = 0;
+				int uninstallStep = 0;
 				// Removal follows the utility's uninstall order, and only products that were
 				// installed before the change are touched.
-				foreach (ProductInformation productInformation7 in RobInstallManagerUtility.GetUnInstallationSequence(list6))
+				foreach (ProductInformation product in RobInstallManagerUtility.GetUnInstallationSequence(productsToRemove))
 				{
-					if (enumerable.Contains(productInformation7))
+					if (installedProducts.Contains(product))
 					{
 						// Each removed product moves the bar one point from 95: the first shows
 						// 95, the second 96, and so on.
-						this.progressInfo.Percent = 95 + num2;
+						this.progressInfo.Percent = 95 + uninstallStep;
 						this.progressInfo.TaskName = string.Concat(new string[]
 						{
 							"UnInstalling required product ",
-							productInformation7.ProductIdentity.Name,
+							product.ProductIdentity.Name,
 							" ",
-							productInformation7.ProductIdentity.Version,
+							product.ProductIdentity.Version,
 							" for System ",
 							cSys.Information.Name
 						});
 						this.progressInfo.ProgressStatus = ProgressStatus.UnInstallingProduct;
-						this.progressInfo.ModuleName = productInformation7.ProductIdentity.Name + " " + productInformation7.VersionName;
-						this.prodmanager.Uninstall(productInformation7.ProductIdentity);
-						num2++;
-						// Once the uninstall step reaches 99, num2 is pinned to 4 so every later
+						this.progressInfo.ModuleName = product.ProductIdentity.Name + " " + product.VersionName;
+						this.prodmanager.Uninstall(product.ProductIdentity);
+						uninstallStep++;
+						// Once the uninstall step reaches 99, uninstallStep is pinned to 4 so every later
 						// product also shows 95 + 4 = 99 and the bar never passes 99 before
 						// completion.
 						if (this.progressInfo.Percent == 99)
 						{
-							num2 = 4;
+							uninstallStep = 4;
 						}
 					}
 				}
-				foreach (ProductInformation productInformation8 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation8.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
-						this.progressInfo.TaskName = "Making " + productInformation8.ProductIdentity.Name + "read only";
-						this.progressInfo.ModuleName = productInformation8.ProductIdentity.Name + " " + productInformation8.VersionName;
+						this.progressInfo.TaskName = "Making " + product.ProductIdentity.Name + "read only";
+						this.progressInfo.ModuleName = product.ProductIdentity.Name + " " + product.VersionName;
 						this.currentProgress += 3;
 						// Each read-only step adds 3 to whatever currentProgress reached. The
 						// display is capped at 99 once the total reaches 98, so 100 is only set on
@@ -1106,9 +1105,9 @@ namespace DRAVEVIO.Robotics.RIM
 						{
 							this.progressInfo.Percent = 99;
 						}
-						this.productId = productInformation8.ProductIdentity;
-						this.productVersionName = productInformation8.VersionName;
-						this.ctrlProvider.MakeReadonly(cSys.Information.Name, productInformation8.ProductIdentity.Name, productInformation8.ProductIdentity.Version);
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.ctrlProvider.MakeReadonly(cSys.Information.Name, product.ProductIdentity.Name, product.ProductIdentity.Version);
 					}
 				}
 				this.progressInfo.Percent = 100;
@@ -1117,11 +1116,11 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.ModuleName = cSys.Information.Name;
 				// Payload folders of products installed before the change are deleted from local
 				// disk once the modification has succeeded.
-				foreach (ProductInformation productInformation9 in enumerable)
+				foreach (ProductInformation product in installedProducts)
 				{
-					if (Directory.Exists(productInformation9.ProductPayloadPath))
+					if (Directory.Exists(product.ProductPayloadPath))
 					{
-						Directory.Delete(productInformation9.ProductPayloadPath, true);
+						Directory.Delete(product.ProductPayloadPath, true);
 					}
 				}
 				return result;
@@ -1148,8 +1147,8 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.TaskName = "System " + cSys.Information.Name + " modification failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
-				string text2 = this.CollectInnerExceptionMessage(ex);
-				throw new SystemModificationFailedException("system modification failed due to " + ex.Message + "\n" + text2);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemModificationFailedException("system modification failed due to " + ex.Message + "\n" + error);
 			}
 		}
 
@@ -1193,46 +1192,46 @@ namespace DRAVEVIO.Robotics.RIM
 		[Obsolete]
 		public RestartMode UpgradeBootServer(ControllerSystem cSys)
 		{
-			ProductInformation productInformation = null;
-			string text = "";
-			foreach (ProductInformation productInformation2 in cSys.GetProducts())
+			ProductInformation bootServer = null;
+			string robotWarePayloadPath = "";
+			foreach (ProductInformation product in cSys.GetProducts())
 			{
-				if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
+				if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
 				{
-					productInformation = productInformation2;
+					bootServer = product;
 				}
-				if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+				if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 				{
-					text = productInformation2.ProductPayloadPath;
+					robotWarePayloadPath = product.ProductPayloadPath;
 				}
 			}
 			// Without a bootserver product there is nothing to install. The message names
 			// RobotWare's payload path, or is empty if there is no RobotWare product.
-			if (productInformation == null)
+			if (bootServer == null)
 			{
-				throw new InvalidProductDistributionException("Product Distribution path " + text + " does not have bootserver manifest file or rpks");
+				throw new InvalidProductDistributionException("Product Distribution path " + robotWarePayloadPath + " does not have bootserver manifest file or rpks");
 			}
 			// The boot server install gets a 90-point share, so polling maps the installer's
 			// percent one-to-one, starting from 1.
 			this.oneProductMaximumLimit = 90;
 			this.currentProgress = 1;
 			this.progressInfo.Percent = this.currentProgress;
-			this.progressInfo.TaskName = "Upgrading BootServer product " + productInformation.ProductIdentity.Version;
-			this.progressInfo.ModuleName = productInformation.ProductIdentity.Name + " " + productInformation.VersionName;
+			this.progressInfo.TaskName = "Upgrading BootServer product " + bootServer.ProductIdentity.Version;
+			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
 			this.progressInfo.ProgressStatus = ProgressStatus.UpgradingBootServer;
 			this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-			this.productId = productInformation.ProductIdentity;
-			this.productVersionName = productInformation.VersionName;
-			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(productInformation);
-			installProductContext.ProductPackagesPath = productInformation.ProductPayloadPath;
+			this.productId = bootServer.ProductIdentity;
+			this.productVersionName = bootServer.VersionName;
+			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(bootServer);
+			installProductContext.ProductPackagesPath = bootServer.ProductPayloadPath;
 			RestartMode result = this.prodmanager.Install(installProductContext);
 			// A share of 0 and a base of 85 stop installer polling, so the 100 set here stays
 			// visible.
 			this.currentProgress = 85;
 			this.oneProductMaximumLimit = 0;
 			this.progressInfo.Percent = 100;
-			this.progressInfo.TaskName = "Successfully Upgraded BootServer product " + productInformation.ProductIdentity.Version;
-			this.progressInfo.ModuleName = productInformation.ProductIdentity.Name + " " + productInformation.VersionName;
+			this.progressInfo.TaskName = "Successfully Upgraded BootServer product " + bootServer.ProductIdentity.Version;
+			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
 			this.progressInfo.ProgressStatus = ProgressStatus.Completed;
 			return result;
 		}
@@ -1277,20 +1276,20 @@ namespace DRAVEVIO.Robotics.RIM
 				// key.id and program.id, which are handed to the controller together and deleted
 				// after a successful upload.
 				string tempPath = Path.GetTempPath();
-				string text = Path.GetRandomFileName();
-				string text2 = Path.Combine(tempPath, text);
-				string text3 = Path.Combine(text2, "system.xml");
-				string path = Path.Combine(text2, "controller.rsf");
-				string path2 = Path.Combine(text2, "key.id");
-				string path3 = Path.Combine(text2, "program.id");
-				Directory.CreateDirectory(text2);
+				string tempDirectoryName = Path.GetRandomFileName();
+				string intTempPath = Path.Combine(tempPath, tempDirectoryName);
+				string tempSysPath = Path.Combine(intTempPath, "system.xml");
+				string tempRSFPath = Path.Combine(intTempPath, "controller.rsf");
+				string tempKeyIdPath = Path.Combine(intTempPath, "key.id");
+				string tempProgIdPath = Path.Combine(intTempPath, "program.id");
+				Directory.CreateDirectory(intTempPath);
 				ICollection<SystemFileProductInfo> collection = new List<SystemFileProductInfo>();
-				List<ProductId> list = new List<ProductId>();
+				List<ProductId> prodList = new List<ProductId>();
 				// Program id entries follow the settings' product sequence. A product gets a
 				// system file entry only when it has at least one selected feature.
 				foreach (ProductInformation productInformation in settings.GetProductsSequence())
 				{
-					list.Add(productInformation.ProductIdentity);
+					prodList.Add(productInformation.ProductIdentity);
 					SystemProductInfo systemProductInfo = new SystemProductInfo();
 					systemProductInfo.ProductInstallationPath = productInformation.ProductIdentity.Name + "_" + productInformation.ProductIdentity.Version;
 					systemProductInfo.ProductIdentity = new OptionManager.ProductId(productInformation.ProductIdentity.Name, productInformation.ProductIdentity.Version, productInformation.Id);
@@ -1304,20 +1303,20 @@ namespace DRAVEVIO.Robotics.RIM
 						systemFileProductInfo.LicenseSerialNumber = settings.OptionMngrObject.RobotWareLicenseSerialNumber;
 						systemFileProductInfo.ProductType = productInformation.ProductIdentity.Name;
 						systemFileProductInfo.RoboticsOptionObject = settings.OptionMngrObject;
-						systemFileProductInfo.SystemFilePath = text3;
+						systemFileProductInfo.SystemFilePath = tempSysPath;
 						systemFileProductInfo.SystemName = systemName;
 						collection.Add(systemFileProductInfo);
 					}
 				}
 				settings.SaveSystemFile(collection);
-				settings.SaveKeyIdFile(path2);
-				settings.SaveToFile(path);
-				RobInstallManagerUtility.CreateProgramId(path3, list, null, false);
-				if (!this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation,isSystemActivation))
+				settings.SaveKeyIdFile(tempKeyIdPath);
+				settings.SaveToFile(tempRSFPath);
+				RobInstallManagerUtility.CreateProgramId(tempProgIdPath, prodList, null, false);
+				if (!this.ctrlProvider.UpdateSettings(settings, systemName, intTempPath, isNewSystemCreation,isSystemActivation))
 				{
 					throw new ProductSettingsException("The settings could not be applied to the system " + systemName);
 				}
-				Directory.Delete(text2, true);
+				Directory.Delete(intTempPath, true);
 				// Activation is selected here for any call except a pure activation one. In the
 				// boot server, a version above the threshold allows selecting the system directly.
 				// Otherwise Restart is returned so a full restart picks it up.
@@ -1425,20 +1424,20 @@ namespace DRAVEVIO.Robotics.RIM
 		[Obsolete("GetSystemSettings is deprecated. Use GetSystemSettings2 instead")]
 		internal Settings GetSytemSettings(string systemName)
 		{
-			string text = null;
+			string settingsFile = null;
 			string systemSettings = this.ctrlProvider.GetSystemSettings(systemName);
-			// Only the first .rsf file is read. With none, text stays null, File.Exists is false,
+			// Only the first .rsf file is read. With none, settingsFile stays null, File.Exists is false,
 			// null is returned and the local settings folder is kept.
 			string[] files = Directory.GetFiles(systemSettings, "*.rsf");
 			for (int i = 0; i < files.Length; i++)
 			{
-				text = files[i];
+				settingsFile = files[i];
 				break;
 			}
 			Settings result = null;
-			if (File.Exists(text))
+			if (File.Exists(settingsFile))
 			{
-				result = new Settings(text);
+				result = new Settings(settingsFile);
 				// The local copy of the settings is removed once it has been loaded.
 				Directory.Delete(systemSettings, true);
 			}
@@ -1473,17 +1472,17 @@ namespace DRAVEVIO.Robotics.RIM
 		/// <returns>An instance of Settings2 that represents the installed system configuration</returns>
 		internal Settings2 GetSytemSettings2(string systemName)
 		{
-			string text = null;
+			string settingsFile = null;
 			string systemSettings = this.ctrlProvider.GetSystemSettings(systemName);
 			// First non-empty .rsf file, or null when there is none. In that case null is returned
 			// and the folder is left in place.
-			text = (from file in Directory.GetFiles(systemSettings, "*.rsf")
+			settingsFile = (from file in Directory.GetFiles(systemSettings, "*.rsf")
 				where file != null && file != string.Empty
 				select file).FirstOrDefault<string>();
 			Settings2 result = null;
-			if (File.Exists(text))
+			if (File.Exists(settingsFile))
 			{
-				result = new Settings2(text);
+				result = new Settings2(settingsFile);
 				Directory.Delete(systemSettings, true);
 			}
 			return result;
@@ -1560,28 +1559,28 @@ namespace DRAVEVIO.Robotics.RIM
 					throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(information);
 				}
 				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-				ProductInformation productInformation = null;
-				foreach (ProductInformation productInformation2 in cSys.GetProducts())
+				ProductInformation robotWare = null;
+				foreach (ProductInformation product in cSys.GetProducts())
 				{
-					if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
-						productInformation = productInformation2;
+						robotWare = product;
 						break;
 					}
 				}
 				// Unlike the older overload, a missing RobotWare product is only rejected after
 				// the other checks. The boot server checks run only when RobotWare is present.
-				if (productInformation != null)
+				if (robotWare != null)
 				{
-					if (this.SwitchToBootServer(productInformation))
+					if (this.SwitchToBootServer(robotWare))
 					{
 						return RestartMode.XStart;
 					}
-					this.BootServerUpgradationRequired(productInformation);
+					this.BootServerUpgradationRequired(robotWare);
 				}
 				else
 				{
-					if (productInformation == null)
+					if (robotWare == null)
 					{
 						throw new ProductNotFoundException(cSys.Information.Name + " system does not have RobotWare product");
 					}
@@ -1614,8 +1613,8 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
-				string text = this.CollectInnerExceptionMessage(ex);
-				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + text);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + error);
 			}
 			try
 			{
@@ -1633,13 +1632,13 @@ namespace DRAVEVIO.Robotics.RIM
 					this.oneProductMaximumLimit = 80;
 				}
 				this.currentProgress = 0;
-				foreach (ProductInformation productInformation3 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation3.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
-						this.productId = productInformation3.ProductIdentity;
-						this.productVersionName = productInformation3.VersionName;
-						this.InstallProduct(productInformation3, cSys.Information.Name);
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.InstallProduct(product, cSys.Information.Name);
 						this.currentProgress += this.oneProductMaximumLimit;
 					}
 				}
@@ -1647,16 +1646,16 @@ namespace DRAVEVIO.Robotics.RIM
 				// share.
 				this.currentProgress = 85;
 				this.oneProductMaximumLimit = 0;
-				List<string> list = new List<string>();
+				List<string> licensePaths = new List<string>();
 				this.progressInfo.Percent = 90;
 				this.progressInfo.TaskName = "Installing required licenses for System " + cSys.Information.Name;
 				this.progressInfo.ModuleName = cSys.Information.Name;
 				this.progressInfo.ProgressStatus = ProgressStatus.InstallingLicense;
-				foreach (LicenseInformation licenseInformation2 in cSys.GetLicenses())
+				foreach (LicenseInformation license in cSys.GetLicenses())
 				{
-					list.Add(licenseInformation2.Path);
+					licensePaths.Add(license.Path);
 				}
-				this.ctrlProvider.InstallLicense(list, cSys.Information.Name);
+				this.ctrlProvider.InstallLicense(licensePaths, cSys.Information.Name);
 				this.progressInfo.Percent = 99;
 				this.progressInfo.TaskName = "Updating required settings for System " + cSys.Information.Name;
 				this.progressInfo.ModuleName = cSys.Information.Name;
@@ -1664,14 +1663,14 @@ namespace DRAVEVIO.Robotics.RIM
 				// In this overload settings are written before the products are made read-only,
 				// and the read-only progress starts from 85.
 				RestartMode restartMode = this.UpdateSettings(cSys.SelectedSettings2, cSys.Information.Name, true, false);
-				foreach (ProductInformation productInformation4 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation4.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
-						this.productId = productInformation4.ProductIdentity;
-						this.productVersionName = productInformation4.VersionName;
-						this.progressInfo.TaskName = "Making " + productInformation4.ProductIdentity.Name + "read only";
-						this.progressInfo.ModuleName = productInformation4.ProductIdentity.Name + " " + productInformation4.VersionName;
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.progressInfo.TaskName = "Making " + product.ProductIdentity.Name + "read only";
+						this.progressInfo.ModuleName = product.ProductIdentity.Name + " " + product.VersionName;
 						this.currentProgress += 3;
 						// currentProgress is 85 here, so each product shows 88, 91, ... and is
 						// capped at 99 from 100 upward.
@@ -1684,7 +1683,7 @@ namespace DRAVEVIO.Robotics.RIM
 							this.progressInfo.Percent = 99;
 						}
 						this.progressInfo.ProgressStatus = ProgressStatus.UpdatingSettings;
-						this.ctrlProvider.MakeReadonly(cSys.Information.Name, productInformation4.ProductIdentity.Name, productInformation4.ProductIdentity.Version);
+						this.ctrlProvider.MakeReadonly(cSys.Information.Name, product.ProductIdentity.Name, product.ProductIdentity.Version);
 					}
 				}
 				this.progressInfo.Percent = 100;
@@ -1693,17 +1692,17 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.ProgressStatus = ProgressStatus.Completed;
 				return restartMode;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				this.currentProgress = 85;
 				this.oneProductMaximumLimit = 0;
 				this.progressInfo.Percent = 0;
-				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex2.Message;
+				this.progressInfo.TaskName = "System " + cSys.Information.Name + " creation failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
 				this.ctrlProvider.DeleteSystem(cSys.Information.Name);
-				string text2 = this.CollectInnerExceptionMessage(ex2);
-				throw new SystemCreationFailedException("system creation failed due to " + ex2.Message + "\n" + text2);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemCreationFailedException("system creation failed due to " + ex.Message + "\n" + error);
 			}
 		}
 
@@ -1735,18 +1734,18 @@ namespace DRAVEVIO.Robotics.RIM
 					throw new ProductSettingsException("Given settings is not generated by SettingsManager");
 				}
 				string tempPath = Path.GetTempPath();
-				string text = Path.GetRandomFileName();
-				string text2 = Path.Combine(tempPath, text);
-				string text3 = Path.Combine(text2, "system.xml");
-				string path = Path.Combine(text2, "controller.rsf");
-				string path2 = Path.Combine(text2, "key.id");
-				string path3 = Path.Combine(text2, "program.id");
-				Directory.CreateDirectory(text2);
+				string tempDirectoryName = Path.GetRandomFileName();
+				string intTempPath = Path.Combine(tempPath, tempDirectoryName);
+				string tempSysPath = Path.Combine(intTempPath, "system.xml");
+				string tempRSFPath = Path.Combine(intTempPath, "controller.rsf");
+				string tempKeyIdPath = Path.Combine(intTempPath, "key.id");
+				string tempProgIdPath = Path.Combine(intTempPath, "program.id");
+				Directory.CreateDirectory(intTempPath);
 				ICollection<SystemFileProductInfo> collection = new List<SystemFileProductInfo>();
-				List<ProductId> list = new List<ProductId>();
+				List<ProductId> prodList = new List<ProductId>();
 				foreach (ProductInformation productInformation in settings.GetProductsSequence())
 				{
-					list.Add(productInformation.ProductIdentity);
+					prodList.Add(productInformation.ProductIdentity);
 					SystemProductInfo systemProductInfo = new SystemProductInfo();
 					systemProductInfo.ProductInstallationPath = productInformation.ProductIdentity.Name + "_" + productInformation.ProductIdentity.Version;
 					systemProductInfo.ProductIdentity = new OptionManager.ProductId(productInformation.ProductIdentity.Name, productInformation.ProductIdentity.Version, productInformation.Id);
@@ -1759,20 +1758,20 @@ namespace DRAVEVIO.Robotics.RIM
 						systemFileProductInfo.LicenseSerialNumber = settings.OptionMngrObject.RobotWareLicenseSerialNumber;
 						systemFileProductInfo.ProductType = productInformation.ProductIdentity.Name;
 						systemFileProductInfo.RoboticsOptionObject = settings.OptionMngrObject;
-						systemFileProductInfo.SystemFilePath = text3;
+						systemFileProductInfo.SystemFilePath = tempSysPath;
 						systemFileProductInfo.SystemName = systemName;
 						collection.Add(systemFileProductInfo);
 					}
 				}
 				settings.SaveSystemFile(collection);
-				settings.SaveKeyIdFile(path2);
-				settings.SaveToFile(path);
-				RobInstallManagerUtility.CreateProgramId(path3, list, null,false);
-				if (!this.ctrlProvider.UpdateSettings(settings, systemName, text2, isNewSystemCreation, isSystemActivation))
+				settings.SaveKeyIdFile(tempKeyIdPath);
+				settings.SaveToFile(tempRSFPath);
+				RobInstallManagerUtility.CreateProgramId(tempProgIdPath, prodList, null,false);
+				if (!this.ctrlProvider.UpdateSettings(settings, systemName, intTempPath, isNewSystemCreation, isSystemActivation))
 				{
 					throw new ProductSettingsException("The settings could not be applied to the system " + systemName);
 				}
-				Directory.Delete(text2, true);
+				Directory.Delete(intTempPath, true);
 				// Same activation rule as the Settings overload: select directly on a newer boot
 				// server, otherwise ask for a full restart.
 				if (isNewSystemCreation || !isSystemActivation)
@@ -1809,44 +1808,44 @@ namespace DRAVEVIO.Robotics.RIM
 		/// </returns>
 		public RestartMode UpgradeBootServer(ControllerSystem2 cSys)
 		{
-			ProductInformation productInformation = null;
-			string text = "";
-			foreach (ProductInformation productInformation2 in cSys.GetProducts())
+			ProductInformation bootServer = null;
+			string robotWarePayloadPath = "";
+			foreach (ProductInformation product in cSys.GetProducts())
 			{
-				if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
+				if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
 				{
-					productInformation = productInformation2;
+					bootServer = product;
 				}
-				if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+				if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 				{
-					text = productInformation2.ProductPayloadPath;
+					robotWarePayloadPath = product.ProductPayloadPath;
 				}
 			}
-			if (productInformation == null)
+			if (bootServer == null)
 			{
-				throw new InvalidProductDistributionException("Product Distribution path " + text + " does not have bootserver manifest file or rpks");
+				throw new InvalidProductDistributionException("Product Distribution path " + robotWarePayloadPath + " does not have bootserver manifest file or rpks");
 			}
 			// A 90-point share makes polling show the installer's percent almost directly,
 			// starting from 1.
 			this.oneProductMaximumLimit = 90;
 			this.currentProgress = 1;
 			this.progressInfo.Percent = this.currentProgress;
-			this.progressInfo.TaskName = "Upgrading BootServer product " + productInformation.ProductIdentity.Version;
-			this.progressInfo.ModuleName = productInformation.ProductIdentity.Name + " " + productInformation.VersionName;
+			this.progressInfo.TaskName = "Upgrading BootServer product " + bootServer.ProductIdentity.Version;
+			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
 			this.progressInfo.ProgressStatus = ProgressStatus.UpgradingBootServer;
 			this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-			this.productId = productInformation.ProductIdentity;
-			this.productVersionName = productInformation.VersionName;
-			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(productInformation);
-			installProductContext.ProductPackagesPath = productInformation.ProductPayloadPath;
+			this.productId = bootServer.ProductIdentity;
+			this.productVersionName = bootServer.VersionName;
+			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(bootServer);
+			installProductContext.ProductPackagesPath = bootServer.ProductPayloadPath;
 			RestartMode result = this.prodmanager.Install(installProductContext);
 			// Polling stops here because the share is 0 and the base is 85, so the final 100 is
 			// kept.
 			this.currentProgress = 85;
 			this.oneProductMaximumLimit = 0;
 			this.progressInfo.Percent = 100;
-			this.progressInfo.ModuleName = productInformation.ProductIdentity.Name + " " + productInformation.VersionName;
-			this.progressInfo.TaskName = "Successfully Upgraded BootServer product " + productInformation.ProductIdentity.Version;
+			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
+			this.progressInfo.TaskName = "Successfully Upgraded BootServer product " + bootServer.ProductIdentity.Version;
 			this.progressInfo.ProgressStatus = ProgressStatus.Completed;
 			return result;
 		}
@@ -1914,133 +1913,133 @@ namespace DRAVEVIO.Robotics.RIM
 				}
 				// Products installed before the change. They decide what is new, what is replaced
 				// and which removals apply, and their payload folders are deleted after success.
-				IEnumerable<ProductInformation> enumerable = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
-				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), enumerable);
+				IEnumerable<ProductInformation> installedProducts = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
+				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), installedProducts);
 				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
-				ProductInformation productInformation = null;
-				foreach (ProductInformation productInformation2 in products)
+				ProductInformation robotWare = null;
+				foreach (ProductInformation product in products)
 				{
-					if (productInformation2.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
-						productInformation = productInformation2;
+						robotWare = product;
 					}
 				}
-				if (productInformation != null)
+				if (robotWare != null)
 				{
-					if (this.SwitchToBootServer(productInformation))
+					if (this.SwitchToBootServer(robotWare))
 					{
 						return RestartMode.XStart;
 					}
-					this.BootServerUpgradationRequired(productInformation);
+					this.BootServerUpgradationRequired(robotWare);
 				}
-				IEnumerable<ProductInformation> products2 = cSys.GetProducts();
-				List<ProductInformation> list = new List<ProductInformation>();
-				List<ProductInformation> list2 = new List<ProductInformation>();
-				int num = 0;
-				foreach (ProductInformation productInformation3 in products2)
+				IEnumerable<ProductInformation> requestedProducts = cSys.GetProducts();
+				List<ProductInformation> productsToInstall = new List<ProductInformation>();
+				List<ProductInformation> replacedAddIns = new List<ProductInformation>();
+				int installCount = 0;
+				foreach (ProductInformation product in requestedProducts)
 				{
-					if (!enumerable.Contains(productInformation3))
+					if (!installedProducts.Contains(product))
 					{
-						if (!Directory.Exists(productInformation3.ProductPayloadPath))
+						if (!Directory.Exists(product.ProductPayloadPath))
 						{
 							throw new ProductNotFoundException(string.Concat(new string[]
 							{
 								"System ",
 								cSys.Information.Name,
 								" product ",
-								productInformation3.ProductIdentity.Name,
+								product.ProductIdentity.Name,
 								" payload path is invalid"
 							}));
 						}
-						if (!(productInformation3.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+						if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 						{
-							list.Add(productInformation3);
-							num++;
+							productsToInstall.Add(product);
+							installCount++;
 						}
 					}
-					else if (productInformation3.IsReplaced && productInformation3.ProductType == ProductType.AddIn)
+					else if (product.IsReplaced && product.ProductType == ProductType.AddIn)
 					{
-						list2.Add(productInformation3);
-						list.Add(productInformation3);
-						num++;
+						replacedAddIns.Add(product);
+						productsToInstall.Add(product);
+						installCount++;
 					}
 				}
-				foreach (ProductInformation productInformation4 in list2)
+				foreach (ProductInformation addIn in replacedAddIns)
 				{
-					this.progressInfo.TaskName = "UnInstalling the " + productInformation4.ProductIdentity.Name + "_" + productInformation4.ProductIdentity.Version;
-					this.progressInfo.ModuleName = productInformation4.ProductIdentity.Name + " " + productInformation4.VersionName;
+					this.progressInfo.TaskName = "UnInstalling the " + addIn.ProductIdentity.Name + "_" + addIn.ProductIdentity.Version;
+					this.progressInfo.ModuleName = addIn.ProductIdentity.Name + " " + addIn.VersionName;
 					this.progressInfo.ProgressStatus = ProgressStatus.UnInstallingProduct;
-					this.prodmanager.Uninstall(productInformation4.ProductIdentity);
+					this.prodmanager.Uninstall(addIn.ProductIdentity);
 				}
 				// This loop has no effect other than enumerating the installed products. In this
 				// overload, read-only flags are not lifted before installing.
-				foreach (ProductInformation productInformation5 in this.ctrlProvider.GetInstalledProducts(cSys.Information.Name))
+				foreach (ProductInformation product in this.ctrlProvider.GetInstalledProducts(cSys.Information.Name))
 				{
-					if (productInformation5.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
+					if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
 					{
 						break;
 					}
 				}
-				if (list.Count<ProductInformation>() != 0)
+				if (productsToInstall.Count<ProductInformation>() != 0)
 				{
-					this.oneProductMaximumLimit = 80 / num;
+					this.oneProductMaximumLimit = 80 / installCount;
 					this.currentProgress = 0;
 					this.progressInfo.ProgressStatus = ProgressStatus.InstallingProduct;
-					foreach (ProductInformation productInformation6 in list)
+					foreach (ProductInformation product in productsToInstall)
 					{
-						this.productId = productInformation6.ProductIdentity;
-						this.productVersionName = productInformation6.VersionName;
-						this.InstallProduct(productInformation6, cSys.Information.Name);
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
+						this.InstallProduct(product, cSys.Information.Name);
 						// In this overload each product is made read-only right after its own
 						// install, instead of in a separate pass at the end.
-						this.ctrlProvider.MakeReadonly(cSys.Information.Name, productInformation6.ProductIdentity.Name, productInformation6.ProductIdentity.Version);
+						this.ctrlProvider.MakeReadonly(cSys.Information.Name, product.ProductIdentity.Name, product.ProductIdentity.Version);
 						this.currentProgress += this.oneProductMaximumLimit;
 					}
 				}
-				List<LicenseInformation> list3 = new List<LicenseInformation>();
+				List<LicenseInformation> controllerLicenses = new List<LicenseInformation>();
 				string licenseFiles = this.ctrlProvider.GetLicenseFiles(cSys.Information.Name);
 				foreach (string path in Directory.GetFiles(licenseFiles, "*.rlf"))
 				{
-					LicenseInformation item = new LicenseInformation(path);
-					list3.Add(item);
+					LicenseInformation license = new LicenseInformation(path);
+					controllerLicenses.Add(license);
 				}
 				Directory.Delete(licenseFiles, true);
 				IEnumerable<LicenseInformation> licenses = cSys.GetLicenses();
-				List<LicenseInformation> list4 = new List<LicenseInformation>();
-				foreach (LicenseInformation licenseInformation2 in cSys.removeLicensesList)
+				List<LicenseInformation> licensesToRemove = new List<LicenseInformation>();
+				foreach (LicenseInformation license in cSys.removeLicensesList)
 				{
-					if (!licenses.Contains(licenseInformation2))
+					if (!licenses.Contains(license))
 					{
-						list4.Add(licenseInformation2);
+						licensesToRemove.Add(license);
 					}
 				}
-				foreach (LicenseInformation licenseInformation3 in list4)
+				foreach (LicenseInformation license in licensesToRemove)
 				{
-					if (list3.Contains(licenseInformation3))
+					if (controllerLicenses.Contains(license))
 					{
-						this.ctrlProvider.UnInstallLicense(Path.GetFileName(licenseInformation3.Path), cSys.Information.Name);
+						this.ctrlProvider.UnInstallLicense(Path.GetFileName(license.Path), cSys.Information.Name);
 					}
 				}
-				List<string> list5 = new List<string>();
-				foreach (LicenseInformation licenseInformation4 in licenses)
+				List<string> licensePathsToInstall = new List<string>();
+				foreach (LicenseInformation license in licenses)
 				{
-					if (!list3.Contains(licenseInformation4))
+					if (!controllerLicenses.Contains(license))
 					{
-						if (!File.Exists(licenseInformation4.Path))
+						if (!File.Exists(license.Path))
 						{
 							throw new LicenseNotFoundException(string.Concat(new string[]
 							{
 								"System ",
 								cSys.Information.Name,
 								" license ",
-								licenseInformation4.SerialNumber,
+								license.SerialNumber,
 								" does not have valid path"
 							}));
 						}
-						list5.Add(licenseInformation4.Path);
+						licensePathsToInstall.Add(license.Path);
 					}
 				}
-				if (list5.Count<string>() != 0)
+				if (licensePathsToInstall.Count<string>() != 0)
 				{
 					this.currentProgress = 85;
 					this.oneProductMaximumLimit = 0;
@@ -2048,7 +2047,7 @@ namespace DRAVEVIO.Robotics.RIM
 					this.progressInfo.TaskName = "Installing required licenses for System " + cSys.Information.Name;
 					this.progressInfo.ModuleName = cSys.Information.Name;
 					this.progressInfo.ProgressStatus = ProgressStatus.InstallingLicense;
-					this.ctrlProvider.InstallLicense(list5, cSys.Information.Name);
+					this.ctrlProvider.InstallLicense(licensePathsToInstall, cSys.Information.Name);
 				}
 				this.progressInfo.Percent = 90;
 				this.progressInfo.TaskName = "Updating required settings for System " + cSys.Information.Name;
@@ -2056,56 +2055,56 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.ProgressStatus = ProgressStatus.UpdatingSettings;
 				RestartMode result = this.UpdateSettings(cSys.SelectedSettings2, cSys.Information.Name, false, false);
 				IEnumerable<ProductInformation> removedProductsList = cSys.removeProductsList;
-				List<ProductInformation> list6 = new List<ProductInformation>();
-				foreach (ProductInformation item2 in removedProductsList)
+				List<ProductInformation> productsToRemove = new List<ProductInformation>();
+				foreach (ProductInformation product in removedProductsList)
 				{
 					// Only products that were installed before the change and are no longer
 					// requested are queued for removal.
-					if (!products2.Contains(item2) && enumerable.Contains(item2))
+					if (!requestedProducts.Contains(product) && installedProducts.Contains(product))
 					{
-						list6.Add(item2);
+						productsToRemove.Add(product);
 					}
 				}
-				int num2 = 0;
-				foreach (ProductInformation productInformation7 in RobInstallManagerUtility.GetUnInstallationSequence(list6))
+				int uninstallStep = 0;
+				foreach (ProductInformation product in RobInstallManagerUtility.GetUnInstallationSequence(productsToRemove))
 				{
-					if (enumerable.Contains(productInformation7))
+					if (installedProducts.Contains(product))
 					{
-						this.progressInfo.Percent = 95 + num2;
+						this.progressInfo.Percent = 95 + uninstallStep;
 						this.progressInfo.TaskName = string.Concat(new string[]
 						{
 							"UnInstalling required product ",
-							productInformation7.ProductIdentity.Name,
+							product.ProductIdentity.Name,
 							" ",
-							productInformation7.ProductIdentity.Version,
+							product.ProductIdentity.Version,
 							" for System ",
 							cSys.Information.Name
 						});
 						this.progressInfo.ProgressStatus = ProgressStatus.UnInstallingProduct;
-						this.progressInfo.ModuleName = productInformation7.ProductIdentity.Name + " " + productInformation7.VersionName;
-						this.prodmanager.Uninstall(productInformation7.ProductIdentity);
-						num2++;
+						this.progressInfo.ModuleName = product.ProductIdentity.Name + " " + product.VersionName;
+						this.prodmanager.Uninstall(product.ProductIdentity);
+						uninstallStep++;
 						if (this.progressInfo.Percent == 99)
 						{
-							num2 = 4;
+							uninstallStep = 4;
 						}
 					}
 				}
 				this.progressInfo.Percent = 100;
 				this.progressInfo.TaskName = "System " + cSys.Information.Name + " is modified successfully";
 				this.progressInfo.ProgressStatus = ProgressStatus.Completed;
-				foreach (ProductInformation productInformation8 in enumerable)
+				foreach (ProductInformation product in installedProducts)
 				{
-					if (Directory.Exists(productInformation8.ProductPayloadPath))
+					if (Directory.Exists(product.ProductPayloadPath))
 					{
-						Directory.Delete(productInformation8.ProductPayloadPath, true);
+						Directory.Delete(product.ProductPayloadPath, true);
 					}
 				}
 				// Only updates the displayed percent and the current product. No read-only call is
 				// made here, and the percent is reset to 100 right after.
-				foreach (ProductInformation productInformation9 in cSys.GetProductsInSequence())
+				foreach (ProductInformation product in cSys.GetProductsInSequence())
 				{
-					if (!(productInformation9.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
+					if (!(product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver"))
 					{
 						if (this.currentProgress < 100)
 						{
@@ -2115,8 +2114,8 @@ namespace DRAVEVIO.Robotics.RIM
 						{
 							this.progressInfo.Percent = 99;
 						}
-						this.productId = productInformation9.ProductIdentity;
-						this.productVersionName = productInformation9.VersionName;
+						this.productId = product.ProductIdentity;
+						this.productVersionName = product.VersionName;
 					}
 				}
 				this.progressInfo.Percent = 100;
@@ -2147,8 +2146,8 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.TaskName = "System " + cSys.Information.Name + " modification failed due to " + ex.Message;
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = cSys.Information.Name;
-				string text = this.CollectInnerExceptionMessage(ex);
-				throw new SystemModificationFailedException("system modification failed due to " + ex.Message + "\n" + text);
+				string error = this.CollectInnerExceptionMessage(ex);
+				throw new SystemModificationFailedException("system modification failed due to " + ex.Message + "\n" + error);
 			}
 		}
 
