@@ -183,15 +183,15 @@ namespace DRAVEVIO.Robotics.RIM
 					SystemOption systemOption = new SystemOption();
 					if (option.OptionID != null)
 					{
-						((Option)systemOption).OptionID = option.OptionID;
+						systemOption.OptionID = option.OptionID;
 					}
 					if (option.OptionDisplayName != null)
 					{
-						((Option)systemOption).OptionDisplayName = option.OptionDisplayName;
+						systemOption.OptionDisplayName = option.OptionDisplayName;
 					}
 					if (option.Path != null)
 					{
-						((Option)systemOption).Path = option.Path;
+						systemOption.Path = option.Path;
 					}
 					settingsManager.RawSetOption(systemOption);
 				}
@@ -446,7 +446,7 @@ namespace DRAVEVIO.Robotics.RIM
 				{
 					throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(information);
 				}
-				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+				this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 				ProductInformation robotWare = null;
 				foreach (ProductInformation product in cSys.GetProducts())
 				{
@@ -860,7 +860,7 @@ namespace DRAVEVIO.Robotics.RIM
 				// Used only to find the RobotWare product that drives the boot server checks. The
 				// install decisions below use cSys.GetProducts() directly.
 				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), installedProducts);
-				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+				this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 				ProductInformation robotWare = null;
 				// The last product named robotware is the one checked, since the loop does not
 				// stop at the first match.
@@ -1219,7 +1219,7 @@ namespace DRAVEVIO.Robotics.RIM
 			this.progressInfo.TaskName = "Upgrading BootServer product " + bootServer.ProductIdentity.Version;
 			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
 			this.progressInfo.ProgressStatus = ProgressStatus.UpgradingBootServer;
-			this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+			this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 			this.productId = bootServer.ProductIdentity;
 			this.productVersionName = bootServer.VersionName;
 			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(bootServer);
@@ -1558,7 +1558,7 @@ namespace DRAVEVIO.Robotics.RIM
 				{
 					throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(information);
 				}
-				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+				this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 				ProductInformation robotWare = null;
 				foreach (ProductInformation product in cSys.GetProducts())
 				{
@@ -1833,7 +1833,7 @@ namespace DRAVEVIO.Robotics.RIM
 			this.progressInfo.TaskName = "Upgrading BootServer product " + bootServer.ProductIdentity.Version;
 			this.progressInfo.ModuleName = bootServer.ProductIdentity.Name + " " + bootServer.VersionName;
 			this.progressInfo.ProgressStatus = ProgressStatus.UpgradingBootServer;
-			this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+			this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 			this.productId = bootServer.ProductIdentity;
 			this.productVersionName = bootServer.VersionName;
 			InstallProductContext installProductContext = this.prodmanager.GetInstallProductContext(bootServer);
@@ -1915,7 +1915,7 @@ namespace DRAVEVIO.Robotics.RIM
 				// and which removals apply, and their payload folders are deleted after success.
 				IEnumerable<ProductInformation> installedProducts = this.ctrlProvider.GetInstalledProducts(cSys.Information.Name);
 				IEnumerable<ProductInformation> products = RobInstallManagerUtility.ResolveProductDependencies(cSys.GetProducts(), installedProducts);
-				this.prodmanager = new ProductInstallationManager((IController)this, cSys.Information.Name);
+				this.prodmanager = new ProductInstallationManager(this, cSys.Information.Name);
 				ProductInformation robotWare = null;
 				foreach (ProductInformation product in products)
 				{
