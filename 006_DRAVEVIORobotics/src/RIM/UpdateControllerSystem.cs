@@ -129,7 +129,7 @@ namespace DRAVEVIO.Robotics.RIM
                         // sits inside the using block.
                         postResponse = Task.Run(() => { return client.DoPut(request); }).Result;
 
-                        HandleServerOutofMemoryConditon(postResponse);
+                        HandleServerOutOfMemoryCondition(postResponse);
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                     postResponse = Task.Run(() => { return client.DoPost(request); }).Result;
 
-                    HandleServerOutofMemoryConditon(postResponse);
+                    HandleServerOutOfMemoryCondition(postResponse);
 
                     previousPath = pathOnController;
                     pathOnController = pathOnController + "/" + folderName;
@@ -177,7 +177,7 @@ namespace DRAVEVIO.Robotics.RIM
         /// "Server out of memory", a full disk is turned into an OutOfMemoryException. Any other
         /// error status throws an exception naming it; a success returns false.
         /// </summary>
-        private bool HandleServerOutofMemoryConditon(IResponse postResponse)
+        private bool HandleServerOutOfMemoryCondition(IResponse postResponse)
         {
             if (postResponse.GetStatus().ToString().Equals("InternalServerError"))
             {
@@ -243,7 +243,7 @@ namespace DRAVEVIO.Robotics.RIM
 
             client.BaseClient.DefaultRequestHeaders.Clear();
 
-            var postTesponse = Task.Run(() => { return client.DoPost(request); }).Result;
+            var response = Task.Run(() => { return client.DoPost(request); }).Result;
 
             var postSystemResponse = Task.Run(() => { return UploadSystemFiles(sourcePath, systemPath); }).Result;
 
@@ -258,23 +258,23 @@ namespace DRAVEVIO.Robotics.RIM
         public async Task<string> GetControllerOperationMode()
         {
             string opModeText = string.Empty;
-            IResponse postTesponse = null;
+            IResponse response = null;
             var monitorUri = "/rw/panel/opmode";
 
             RWSRequest request = new RWSRequest(new Uri(monitorUri, UriKind.Relative));
             client.BaseClient.DefaultRequestHeaders.Clear();
             client.BaseClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "application/xhtml+xml;v=2.0");
 
-            var postTesponseResult = Task.Run(() => { return client.DoGet(request.GetUri()); });
-            postTesponse = postTesponseResult.Result;
+            var responseTask = Task.Run(() => { return client.DoGet(request.GetUri()); });
+            response = responseTask.Result;
 
             // The body is parsed before the status is checked, so an error page is also stripped
             // of markup but then discarded.
-            opModeText = GetOperationModeOrUpdateStatus(postTesponse.GetString().Result);
+            opModeText = GetOperationModeOrUpdateStatus(response.GetString().Result);
             opModeText = opModeText.Trim();
 
             await Task.Delay(1);
-            if (postTesponse.GetStatus() == HttpStatusCode.OK)
+            if (response.GetStatus() == HttpStatusCode.OK)
             {
                 return opModeText;
             }
@@ -284,21 +284,21 @@ namespace DRAVEVIO.Robotics.RIM
         private async Task<string> GetEnvValue(string envName)
         {
             string valueString = string.Empty;
-            IResponse postTesponse = null;
+            IResponse response = null;
             var monitorUri = "/ctrl/" + envName;
 
             RWSRequest request = new RWSRequest(new Uri(monitorUri, UriKind.Relative));
             client.BaseClient.DefaultRequestHeaders.Clear();
             client.BaseClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "application/xhtml+xml;v=2.0");
 
-            var postTesponseResult = Task.Run(() => { return client.DoGet(request.GetUri()); });
-            postTesponse = postTesponseResult.Result;
+            var responseTask = Task.Run(() => { return client.DoGet(request.GetUri()); });
+            response = responseTask.Result;
 
-            valueString = GetOperationModeOrUpdateStatus(postTesponse.GetString().Result);
+            valueString = GetOperationModeOrUpdateStatus(response.GetString().Result);
             valueString = valueString.Trim();
 
             await Task.Delay(1);
-            if (postTesponse.GetStatus() == HttpStatusCode.OK)
+            if (response.GetStatus() == HttpStatusCode.OK)
             {
                 return valueString;
             }
@@ -332,8 +332,8 @@ namespace DRAVEVIO.Robotics.RIM
         public async Task<ControllerSystem2> GetControllerInformation()
         {
             string systemFolder = "Configuration_Files";
-            IResponse postTesponse = null;
-            var flag = false;
+            IResponse response = null;
+            var ramdiskFound = false;
 
             try
             {
@@ -342,29 +342,29 @@ namespace DRAVEVIO.Robotics.RIM
                 request.SetEntity("path=$RAMDISK/" + systemFolder);
 
                 var result = Task.Run(() => { return client.DoPost(request); });
-                postTesponse = result.Result;
+                response = result.Result;
 
                 string ramdiskString = "";
-                if (postTesponse.IsOk())
+                if (response.IsOk())
                 {
                     var ramdiskResult = Task.Run(() => { return GetEnvValue("$RAMDISK"); }).Result;
                     if (ramdiskResult.Length > 0)
                     {
                         ramdiskString = ramdiskResult;
-                        flag = true;
+                        ramdiskFound = true;
                     }
                 }
                 else
                 {
-                    flag = false;
+                    ramdiskFound = false;
                 }
 
 
-                if (flag)
+                if (ramdiskFound)
                 {
                     var controllerInfo = new ControllerSystem2("System", "7.x Controller System");
 
-                    var state = Task.Run(() => { return postTesponse.ToAppState(); }).Result;
+                    var state = Task.Run(() => { return response.ToAppState(); }).Result;
                     var resourceArray = (state.State as DRAVEVIO.Robotics.RWS.Xhtml.ResourceState).GetResources();
 
                     string path = Path.Combine(Path.GetTempPath(), "SystemInfo");
@@ -391,11 +391,11 @@ namespace DRAVEVIO.Robotics.RIM
                         }
 
                         fileservicecall = "/fileservice" + ramdiskString + "/" + systemFolder + "/" + resource.InstanceName;
-                        var result1 = Task.Run(() => { return client.DoGet(new Uri(fileservicecall, UriKind.Relative)); });
-                        postTesponse = result1.Result;
+                        var fileResult = Task.Run(() => { return client.DoGet(new Uri(fileservicecall, UriKind.Relative)); });
+                        response = fileResult.Result;
 
                         FileStream outputFile = File.Create(outputPath);
-                        CopyFileContents(postTesponse.GetStream().Result, outputFile);
+                        CopyFileContents(response.GetStream().Result, outputFile);
                     }
 
                     foreach (var file in flder.GetFiles())
@@ -489,9 +489,9 @@ namespace DRAVEVIO.Robotics.RIM
                 var request = new RWSRequest(new Uri("/users/impersonate", UriKind.Relative));
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded;v=2.0");
                 request.SetEntity("uid=" + uid.ToString());
-                var postTesponse = await client.DoPost(request).ConfigureAwait(false);
+                var response = await client.DoPost(request).ConfigureAwait(false);
                 
-                if (postTesponse.GetStatus() == HttpStatusCode.OK)
+                if (response.GetStatus() == HttpStatusCode.OK)
                 {
                     impersonateOK = true;
                 }
@@ -502,9 +502,9 @@ namespace DRAVEVIO.Robotics.RIM
                     var updateRequest = new RWSRequest(new Uri("/ctrl/system/update", UriKind.Relative));
                     updateRequest.AddHeader("Content-Type", "application/x-www-form-urlencoded;v=2.0");
                     updateRequest.SetEntity("path=" + systemPathOnController);
-                    var postUpdateTesponse = await client.DoPost(updateRequest).ConfigureAwait(false);
+                    var updateResponse = await client.DoPost(updateRequest).ConfigureAwait(false);
 
-                    if (postUpdateTesponse.GetStatus() == HttpStatusCode.Accepted)
+                    if (updateResponse.GetStatus() == HttpStatusCode.Accepted)
                     {
                         aTimer.Enabled = true;
                         return true;
@@ -540,9 +540,9 @@ namespace DRAVEVIO.Robotics.RIM
                 var updateRequest = new RWSRequest(new Uri("/ctrl/system/update/status", UriKind.Relative));
                 updateRequest.SetEntity(string.Empty);
                 updateRequest.AddHeader("Content-Type", "application/x-www-form-urlencoded;v=2.0");
-                var postUpdateTesponse = await client.DoGet(updateRequest.GetUri());
+                var updateResponse = await client.DoGet(updateRequest.GetUri());
 
-                return GetOperationModeOrUpdateStatus(postUpdateTesponse.GetString().Result);
+                return GetOperationModeOrUpdateStatus(updateResponse.GetString().Result);
             }
             catch
             {
