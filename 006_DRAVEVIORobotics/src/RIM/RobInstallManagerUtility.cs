@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
                 else
                 {
-                    MainSettings = ((RobotController)ctrl).GetSytemSettings(systemName);
+                    MainSettings = ((RobotController)ctrl).GetSystemSettings(systemName);
                     // Only the robot-controller path checks for null; a null from the virtual path
                     // would fail at MainSettings.Features below.
                     if (MainSettings == null)

@@ -320,7 +320,7 @@ namespace DRAVEVIO.Robotics.RIM
 				throw new SystemNotFoundException("System not exist in controller");
 			}
 			controllerSystem = new ControllerSystem(systemInformation);
-			controllerSystem.SelectedSettings = this.GetSytemSettings(controllerSystem.Information.Name);
+			controllerSystem.SelectedSettings = this.GetSystemSettings(controllerSystem.Information.Name);
 			if (controllerSystem.SelectedSettings == null)
 			{
 				throw new SettingsNotFoundException(sysName + " system settings not available");
@@ -1420,9 +1420,9 @@ namespace DRAVEVIO.Robotics.RIM
 		/// This method gets the settings of the given system name.
 		/// </summary>
 		/// <param name="systemName">Name of the system to get the settings</param>
-		/// <returns><see cref="M:DRAVEVIO.Robotics.RIM.RobotController.GetSytemSettings(System.String)" /></returns>
+		/// <returns><see cref="M:DRAVEVIO.Robotics.RIM.RobotController.GetSystemSettings(System.String)" /></returns>
 		[Obsolete("GetSystemSettings is deprecated. Use GetSystemSettings2 instead")]
-		internal Settings GetSytemSettings(string systemName)
+		internal Settings GetSystemSettings(string systemName)
 		{
 			string settingsFile = null;
 			string systemSettings = this.ctrlProvider.GetSystemSettings(systemName);
@@ -1470,7 +1470,7 @@ namespace DRAVEVIO.Robotics.RIM
 		/// </summary>
 		/// <param name="systemName">Name of the system to get the settings</param>
 		/// <returns>An instance of Settings2 that represents the installed system configuration</returns>
-		internal Settings2 GetSytemSettings2(string systemName)
+		internal Settings2 GetSystemSettings2(string systemName)
 		{
 			string settingsFile = null;
 			string systemSettings = this.ctrlProvider.GetSystemSettings(systemName);
@@ -2219,7 +2219,7 @@ namespace DRAVEVIO.Robotics.RIM
 					throw new SystemNotFoundException("System not exist in controller");
 				}
 				controllerSystem = new ControllerSystem2(systemInformation);
-				controllerSystem.SelectedSettings2 = this.GetSytemSettings2(controllerSystem.Information.Name);
+				controllerSystem.SelectedSettings2 = this.GetSystemSettings2(controllerSystem.Information.Name);
 				if (controllerSystem.SelectedSettings2 == null)
 				{
 					throw new SettingsNotFoundException(systemName + " system does not has settings");

@@ -1102,7 +1102,7 @@ namespace DRAVEVIO.Robotics.RIM
                     system.AddLicense(license);
 
 
-                using (var pi = GetProductsInSytem().GetEnumerator())
+                using (var pi = GetProductsInSystem().GetEnumerator())
                 {
                     while (pi.MoveNext())
                     {
@@ -1344,7 +1344,7 @@ namespace DRAVEVIO.Robotics.RIM
             }
         }
 
-        internal IEnumerable<ProductInformation> GetProductsInSytem()
+        internal IEnumerable<ProductInformation> GetProductsInSystem()
         {
             List<ProductInformation> prodInfo = new List<ProductInformation>();
             string sysFilePath = Path.Combine(id.Uri, sysXMLfile);
