@@ -284,10 +284,10 @@ namespace DRAVEVIO.Robotics.RIM
 			// skipped; the list itself is not cleared.
 			for (int i = 0; i < this.ctrlProvider.cleanUpPaths.Count; i++)
 			{
-				string text = this.ctrlProvider.cleanUpPaths[i];
-				if (Directory.Exists(text))
+				string path = this.ctrlProvider.cleanUpPaths[i];
+				if (Directory.Exists(path))
 				{
-					Directory.Delete(text, true);
+					Directory.Delete(path, true);
 				}
 			}
 		}
@@ -1158,13 +1158,13 @@ namespace DRAVEVIO.Robotics.RIM
 		/// </summary>
 		private string CollectInnerExceptionMessage(Exception ex)
 		{
-			string text = string.Empty;
+			string message = string.Empty;
 			while (ex != null)
 			{
-				text = text + "\n" + ex.ToString();
+				message = message + "\n" + ex.ToString();
 				ex = ex.InnerException;
 			}
-			return text;
+			return message;
 		}
 
 		/// <summary>
@@ -1365,14 +1365,14 @@ namespace DRAVEVIO.Robotics.RIM
 				this.progressInfo.TaskName = "No Task";
 				this.progressInfo.ProgressStatus = ProgressStatus.NoStatus;
 				this.progressInfo.ModuleName = "Restart Mode";
-				string text = "";
+				string mode = "";
 				if (restartMode == RestartMode.Restart)
 				{
-					text = "restart";
+					mode = "restart";
 				}
 				else if (restartMode == RestartMode.XStart)
 				{
-					text = "xstart";
+					mode = "xstart";
 				}
 				else
 				{
@@ -1390,16 +1390,16 @@ namespace DRAVEVIO.Robotics.RIM
 						if (bootServerVersion != null)
 						{
 							if (VersionComparer.Compare(bootServerVersion, "6.04.0076") > 0)
-								text = "istart";
+								mode = "istart";
 							else
-								text = "restart";
+								mode = "restart";
 						}
 					}
 					else
-						text = "istart";
+						mode = "istart";
 
 				}
-				this.ctrlProvider.RestartController(text);
+				this.ctrlProvider.RestartController(mode);
 			}
 			catch (Exception ex)
 			{
@@ -1451,7 +1451,7 @@ namespace DRAVEVIO.Robotics.RIM
 		/// <returns>License information object collection of installed licenses.</returns>
 		internal IEnumerable<LicenseInformation> GetLicenses(string systemName)
 		{
-			List<LicenseInformation> list = new List<LicenseInformation>();
+			List<LicenseInformation> licenses = new List<LicenseInformation>();
 			string licenseFiles = this.ctrlProvider.GetLicenseFiles(systemName);
 			
 			// Licenses are read from a local copy of the controller's license folder, and the copy
@@ -1459,10 +1459,10 @@ namespace DRAVEVIO.Robotics.RIM
 			foreach (string path in Directory.GetFiles(licenseFiles, "*.rlf"))
 			{
 				LicenseInformation item = new LicenseInformation(path);
-				list.Add(item);
+				licenses.Add(item);
 			}
 			Directory.Delete(licenseFiles, true);
-			return list;
+			return licenses;
 		}
 
 		/// <summary>
