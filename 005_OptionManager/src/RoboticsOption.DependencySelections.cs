@@ -110,7 +110,7 @@ namespace OptionManager
             if (FindOptions != null)
                 nTemp += Convert.ToInt32(FindOptions);
 
-            if (strOption.StartsWith(OptionOR) || HasConflictingRobotFeature(nRobotNumber))
+            if (strOption.StartsWith(OptionOR) || HasPrimaryFeature(nRobotNumber))
                 nTemp += 1;
 
             if (HasRequiredRobotFeature(nRobotNumber))

@@ -240,7 +240,7 @@ namespace OptionManager
             }
             return productFeatures;
         }
-        private bool IsProductCompatible(ProductInformation productInfo)
+        private bool IsProductAdded(ProductInformation productInfo)
         {
             if (productInfo == null)
             {
@@ -375,7 +375,7 @@ namespace OptionManager
                 // option's own id is not excluded.
                 if (option.GetType() != typeof(SystemOption) || (!featureId.Equals(option.OptionID)))
                 {
-                    if (IsOptionAbsent(featureId, option))
+                    if (IsOptionSelected(featureId, option))
                     {
                         result.ConflictFeatures.Add(featureId);
                     }

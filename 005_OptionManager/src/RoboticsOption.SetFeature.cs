@@ -204,10 +204,10 @@ namespace OptionManager
                     return tempSelect;
                 }
 
-                // HasPendingSelections returns true when every feature in the stacks is already
+                // AreAllSelectionsSet returns true when every feature in the stacks is already
                 // selected. So this early return hands back the expanded items unchanged, and the
                 // feature is not added, when at least one dependency is still unselected.
-                if (!HasPendingSelections(tempSelect))
+                if (!AreAllSelectionsSet(tempSelect))
                 {
                     return tempSelect;
                 }
@@ -217,7 +217,7 @@ namespace OptionManager
                     // Helios product features follow up with a second dependency pass only when
                     // the robot already holds a Helios feature. Otherwise they fall through and
                     // are added directly.
-                    if (HasRobotFeatures(robotNu))
+                    if (HasHeliosFeature(robotNu))
                     {
                         return ResolveDependencies(tempSelect, dep, feature, robotNu);
                     }
@@ -266,7 +266,7 @@ namespace OptionManager
 
             AddDependencySelection(select, dep, feature, robotNumber);
 
-            if (HasPendingSelections(select))
+            if (AreAllSelectionsSet(select))
             {
                 // If every pushed selection is already selected, nothing is left for the caller to
                 // choose, so a plain Success result is returned instead of the Resolve items.
@@ -281,7 +281,7 @@ namespace OptionManager
         /// </summary>
         /// <param name="select"></param>
         /// <returns></returns>
-        private Boolean HasPendingSelections(SelectionItems select)
+        private Boolean AreAllSelectionsSet(SelectionItems select)
         {
             foreach (DependencySelection model in select.DependencySelections)
             {
@@ -340,7 +340,7 @@ namespace OptionManager
             }
         }
 
-        private Boolean IsOptionAbsent(String featureId, Option option)
+        private Boolean IsOptionSelected(String featureId, Option option)
         {
             // This returns true when the option built from the id is already selected.
             return ContainsOption(CreateOption(featureId, option));
@@ -403,7 +403,7 @@ namespace OptionManager
             return systemCount + robotCount;
         }
 
-        private Boolean HasRobotFeatures(int robotNumber)
+        private Boolean HasHeliosFeature(int robotNumber)
         {
             FeatureIdPrefixFilter filter = new FeatureIdPrefixFilter();
             filter.FeatureIdPrefix = "Feature_ProductId_Helios";
@@ -427,7 +427,7 @@ namespace OptionManager
             return FeatureLists[robotNumber].Exists(filter.MatchesFeatureIdPrefixValue);
         }
 
-        private Boolean HasConflictingRobotFeature(int robotNumber)
+        private Boolean HasPrimaryFeature(int robotNumber)
         {
             FeatureIdStartsWithMatcher filter = new FeatureIdStartsWithMatcher();
             filter.FeatureIdPrefixText = HeliosConstant.PrimaryFeatureString;

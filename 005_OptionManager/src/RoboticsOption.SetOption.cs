@@ -10,7 +10,7 @@ namespace OptionManager
         /// <summary>
         /// Returns a SUCCESS response only when the option is already selected; otherwise null.
         /// </summary>
-        private DPResponse CreateResponse(Option inputOption)
+        private DPResponse GetAlreadySelectedResponse(Option inputOption)
         {
             DPResponse response = new DPResponse(inputOption);
 
@@ -24,7 +24,7 @@ namespace OptionManager
             return null;
         }
 
-        private DPResponse ResolveTokens(Option inputOption)
+        private DPResponse ResolveConflicts(Option inputOption)
         {
             Token conflictToken = default(Token);
             DPResponse response = new DPResponse(inputOption);
@@ -55,7 +55,7 @@ namespace OptionManager
             // depended on a conflicting option do not stay behind.
             foreach (Option o in conflictToken.GetOptions())
             {
-                IEnumerable<Token> relatedTokens = ResolveTokens2(o);
+                IEnumerable<Token> relatedTokens = GetDependencyTokens(o);
 
                 if (relatedTokens != null && relatedTokens.Count() > 0)
                 {
@@ -78,7 +78,7 @@ namespace OptionManager
                 return;
             }
 
-            IEnumerable<Token> tokens = ResolveTokens2(inputOption);
+            IEnumerable<Token> tokens = GetDependencyTokens(inputOption);
 
             // Null token results are not cached, so the option counts as having no related
             // features.
@@ -216,7 +216,7 @@ namespace OptionManager
         /// Walks the ADD options not yet selected and returns the conflict response for the first
         /// one that has a conflict, or null when none does.
         /// </summary>
-        private DPResponse FindResponse(Option inputOption)
+        private DPResponse FindConflictResponse(Option inputOption)
         {
             IEnumerable<Token> tokens = ResolveTokenOptions(tokenCache.Get(inputOption.OptionID), inputOption);
 
@@ -248,7 +248,7 @@ namespace OptionManager
                         continue;
                     }
 
-                    DPResponse response = ResolveTokens(o);
+                    DPResponse response = ResolveConflicts(o);
 
                     if (response != null)
                     {
@@ -312,7 +312,7 @@ namespace OptionManager
 
                     // Only conflicting features that are present in the selection are named in the
                     // message; the text keeps a trailing ", " before the final period.
-                    if (IsOptionAbsent(id, inputOption))
+                    if (IsOptionSelected(id, inputOption))
                     {
                         matchedFeatureName = matchedFeatureName + featureInformation.Name + ", ";
                     }

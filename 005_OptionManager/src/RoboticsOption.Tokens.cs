@@ -13,7 +13,7 @@ namespace OptionManager
         /// AND dependencies, plus OR tokens as Optional or NotSatisfied. Returns null when no
         /// dependency rule exists for the option.
         /// </summary>
-        private IEnumerable<Token> ResolveTokens2(Option requested)
+        private IEnumerable<Token> GetDependencyTokens(Option requested)
         {
             List<Token> UsageList = new List<Token>();
 

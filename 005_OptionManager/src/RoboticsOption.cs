@@ -133,7 +133,7 @@ namespace OptionManager
             ProductInformation productInfo = ProductInformation.GetProductInformation(productManifestFilePath);
             // A true result rejects the manifest as a duplicate before any list is touched, so
             // products, productDependencies and ManifestReaders only ever grow together.
-            if (IsProductCompatible(productInfo)) { throw new OptionManagerException(Common.errorDuplicateFound); }
+            if (IsProductAdded(productInfo)) { throw new OptionManagerException(Common.errorDuplicateFound); }
 
             products.Add(productInfo);
             if (productInfo.ProductDependencyInfo.Count != 0)
@@ -156,7 +156,7 @@ namespace OptionManager
             if (productManifest == null) { throw new ArgumentException(Common.ExceptionInvalidInput); }
 
             ProductInformation productInfo = ProductInformation.GetProductInformation(productManifest);
-            if (IsProductCompatible(productInfo)) { throw new OptionManagerException(Common.errorDuplicateFound); }
+            if (IsProductAdded(productInfo)) { throw new OptionManagerException(Common.errorDuplicateFound); }
 
             products.Add(productInfo);
             if (productInfo.ProductDependencyInfo.Count != 0)
@@ -586,25 +586,25 @@ namespace OptionManager
             // tokens are cached.
             CheckLicenseAndUsage(option);
             DPResponse status = new DPResponse(option);
-            DPResponse res = CreateResponse(status.GetInputOption());
+            DPResponse res = GetAlreadySelectedResponse(status.GetInputOption());
             if(res != null)
             {
                 return res;
             }
-            // When ResolveTokens gives a response it is returned at once, and CacheTokens is
+            // When ResolveConflicts gives a response it is returned at once, and CacheTokens is
             // skipped for this option.
             if (HasMatchingRobotOption(option))
             {
-                status = ResolveTokens(option);
+                status = ResolveConflicts(option);
                 if(status != null)
                 {
                     return status;                    
                 }
             }
-            // Tokens must be cached before FindResponse, and ProcessTokens runs only when
-            // FindResponse finds no response.
+            // Tokens must be cached before FindConflictResponse, and ProcessTokens runs only when
+            // FindConflictResponse finds no response.
             CacheTokens(option);
-            status = FindResponse(option);
+            status = FindConflictResponse(option);
             if (status == null)
             {
                 status = ProcessTokens(option);
