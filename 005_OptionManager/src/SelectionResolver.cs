@@ -7,7 +7,7 @@ namespace OptionManager {
 	#region SupportmaterialMethods
 
 	static class SelectionResolver {
-        internal static SelectionItems BuildSelections(RoboticsOption ro, Dependency dependency, int featureNumber)
+        internal static SelectionItems BuildSelections(RoboticsOption ro, Dependency dependency, int robotNumber)
         {
             //Create a SelectionItem for return value
             SelectionItems ret = new SelectionItems();
@@ -21,14 +21,14 @@ namespace OptionManager {
             //every combination of the features in the DependencyAndFeatures list is collected.
 			if (dependency.DependencyAndFeatures.Count > 0) {
 
-                List<Queue<string>> res = GetAllColorDescription(ro, dependency, featureNumber);
+                List<Queue<string>> res = GetFeatureCombinations(ro, dependency, robotNumber);
 
 				foreach (var queue in res) {
 
                     Stack<Feature> Stack = new Stack<Feature>();
 
                     foreach (string featureid in queue) {
-                        Stack.Push(ResolveFeature(ro, featureid, featureNumber));
+                        Stack.Push(ResolveFeature(ro, featureid, robotNumber));
                     }
 
                     DependencySelection ds = new DependencySelection(Stack);
@@ -62,7 +62,7 @@ namespace OptionManager {
 							featuresStack.Push(feature.FeatureId);
 						}
 					}
-					GetFeatures(firstString, ro, featuresStack, featureNumber,ref ret);
+					GetFeatures(firstString, ro, featuresStack, robotNumber,ref ret);
 				}
 			}
 
@@ -76,7 +76,7 @@ namespace OptionManager {
 					// For OR rules, the dependency's owner feature is paired with each OR
 					// alternative, and each alternative is then resolved on its own.
 					featuresStack.Push(dependency.FeatureId);
-					GetFeatures(featureid, ro, featuresStack, featureNumber, ref ret);
+					GetFeatures(featureid, ro, featuresStack, robotNumber, ref ret);
 				}
 			}
 
@@ -92,12 +92,12 @@ namespace OptionManager {
         /// <param name="firstString"></param>
         /// <param name="ro"></param>
         /// <param name="featuresStack"></param>
-        /// <param name="featureNumber"></param>
+        /// <param name="robotNumber"></param>
         /// <param name="ret"></param>
-		private static void GetFeatures(string firstString, RoboticsOption ro, Stack<string> featuresStack, int featureNumber, ref SelectionItems ret) {
+		private static void GetFeatures(string firstString, RoboticsOption ro, Stack<string> featuresStack, int robotNumber, ref SelectionItems ret) {
 			//From the option manager, select the dependency which relates to feature id named firstString.
 			//If the dependency is null, which means firstString does not has any restriction.
-            Dependency dependency = ro.GetDependency(firstString, featureNumber);
+            Dependency dependency = ro.GetDependency(firstString, robotNumber);
 
 			#region condition1
 
@@ -106,9 +106,9 @@ namespace OptionManager {
 			if (dependency == null) {
 				Stack<Feature> stack = new Stack<Feature>();
 				foreach (string featureid in featuresStack) {
-					stack.Push(ResolveFeature(ro, featureid, featureNumber));
+					stack.Push(ResolveFeature(ro, featureid, robotNumber));
 				}
-				stack.Push(ResolveFeature(ro, firstString, featureNumber));
+				stack.Push(ResolveFeature(ro, firstString, robotNumber));
 				DependencySelection dependencystack = new DependencySelection(stack);
                 if (ro.HasLicense(dependencystack))
 					ret.DependencySelections.Add(dependencystack);
@@ -120,14 +120,14 @@ namespace OptionManager {
 
             //This situation means firstString relates to multiple features.
             if (dependency.DependencyAndFeatures.Count > 0) {
-                List<Queue<string>> res = GetAllColorDescription(ro, dependency, featureNumber);
+                List<Queue<string>> res = GetFeatureCombinations(ro, dependency, robotNumber);
                 foreach (var queue1 in res) {
                     Stack<Feature> stack = new Stack<Feature>();
                     foreach (string featureid in featuresStack) {
-                        stack.Push(ResolveFeature(ro, featureid, featureNumber));
+                        stack.Push(ResolveFeature(ro, featureid, robotNumber));
                     }
                     foreach (string featureID1 in queue1) {
-                        stack.Push(ResolveFeature(ro, featureID1, featureNumber));
+                        stack.Push(ResolveFeature(ro, featureID1, robotNumber));
                     }
                     DependencySelection dependencyStack = new DependencySelection(stack);
 					if (ro.HasLicense(dependencyStack))
@@ -142,7 +142,7 @@ namespace OptionManager {
 			if (dependency.DependencyORFeatures.Count > 0) {
 				List<Feature> featureList = new List<Feature>();
 				foreach (string orid in dependency.DependencyORFeatures) {
-					featureList.Add(ResolveFeature(ro, orid, featureNumber));
+					featureList.Add(ResolveFeature(ro, orid, robotNumber));
 				}
 
                 //If the selected feature relates to serveral feature in the DependencyORFeatures list,
@@ -150,22 +150,22 @@ namespace OptionManager {
                 for (int i = 0; i < featureList.Count; i = i + 1) {
                     Stack<Feature> stack1 = new Stack<Feature>();
                     foreach (string featureid in featuresStack) {
-                        stack1.Push(ResolveFeature(ro, featureid, featureNumber));
+                        stack1.Push(ResolveFeature(ro, featureid, robotNumber));
                     }
                     // The owner is pushed before the OR choice so that the OR choice is on top.
                     // ResolveNestedSelection peeks at the top to find the next dependency.
-                    stack1.Push(ResolveFeature(ro, dependency.FeatureId, featureNumber));
+                    stack1.Push(ResolveFeature(ro, dependency.FeatureId, robotNumber));
                     stack1.Push(featureList[i]);
-                    ResolveNestedSelection(ref ret, ro, stack1, featureNumber);
+                    ResolveNestedSelection(ref ret, ro, stack1, robotNumber);
 				}
 			}
 			#endregion
 		}
 
-		private static void ResolveNestedSelection(ref SelectionItems ret, RoboticsOption ro, Stack<Feature> featureStack, int featureNumber) {
+		private static void ResolveNestedSelection(ref SelectionItems ret, RoboticsOption ro, Stack<Feature> featureStack, int robotNumber) {
 			// The top of the stack is the most recently chosen feature. Its own rules decide how
 			// the selection grows.
-			Dependency dependency = ro.GetDependency(featureStack.Peek().FeatureId, featureNumber);
+			Dependency dependency = ro.GetDependency(featureStack.Peek().FeatureId, robotNumber);
 
 			if (dependency == null) {
 				DependencySelection selection = new DependencySelection(featureStack);
@@ -175,15 +175,15 @@ namespace OptionManager {
 			}
 
 			if (dependency.DependencyAndFeatures.Count > 0) {
-				foreach (var queue in GetAllColorDescription(ro, dependency, featureNumber)) {
+				foreach (var queue in GetFeatureCombinations(ro, dependency, robotNumber)) {
 					// A copy of featureStack, so each combination starts from the same stack.
 					Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
 					// This removes the feature that was peeked above. Each AND combination starts
 					// with dependency.FeatureId, which is that same feature, so it goes back on
 					// top as part of the combination.
 					featurestacktmp.Pop();
-					foreach (string conflictids in queue) {
-						featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
+					foreach (string featureId in queue) {
+						featurestacktmp.Push(ResolveFeature(ro, featureId, robotNumber));
 					}
 					DependencySelection ds = new DependencySelection(featurestacktmp);
 					if (ro.HasLicense(ds))
@@ -195,7 +195,7 @@ namespace OptionManager {
 				foreach (string orfeature in dependency.DependencyORFeatures) {
 
 					//get the dependency relevant to the specific or feature.
-					Dependency ncDependency = ro.GetDependency(orfeature, featureNumber);
+					Dependency ncDependency = ro.GetDependency(orfeature, robotNumber);
 
 					#region Conflictsolved
 
@@ -203,7 +203,7 @@ namespace OptionManager {
 						// A copy of featureStack, so each OR feature of this loop is a selection
 						// of its own.
 						Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
-						featurestacktmp.Push(ResolveFeature(ro, orfeature, featureNumber));
+						featurestacktmp.Push(ResolveFeature(ro, orfeature, robotNumber));
 						DependencySelection ds = new DependencySelection(featurestacktmp);
 						if (ro.HasLicense(ds))
 							ret.DependencySelections.Add(ds);
@@ -213,13 +213,13 @@ namespace OptionManager {
 					#region ConflictedSituation
 					else {
 						if (ncDependency.DependencyAndFeatures.Count > 0) {
-							List<Queue<string>> res1 = GetAllColorDescription(ro, ncDependency, featureNumber);
+							List<Queue<string>> res1 = GetFeatureCombinations(ro, ncDependency, robotNumber);
 							foreach (var queue1 in res1) {
 								// A copy of featureStack, so features pushed for one combination
 								// do not stay there for the next one or for later OR features.
 								Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
-								foreach (string conflictids in queue1) {
-									featurestacktmp.Push(ResolveFeature(ro, conflictids, featureNumber));
+								foreach (string featureId in queue1) {
+									featurestacktmp.Push(ResolveFeature(ro, featureId, robotNumber));
 								}
 								DependencySelection ds = new DependencySelection(featurestacktmp);
 								if (ro.HasLicense(ds))
@@ -230,13 +230,13 @@ namespace OptionManager {
 						if (ncDependency.DependencyORFeatures.Count > 0) {
 							List<Feature> orFearurList = new List<Feature>();
 							foreach (string namelist in ncDependency.DependencyORFeatures) {
-								orFearurList.Add(ResolveFeature(ro, namelist, featureNumber));
+								orFearurList.Add(ResolveFeature(ro, namelist, robotNumber));
 							}
 							for (int i = 0; i < orFearurList.Count; i = i + 1) {
 								// A copy of featureStack with this OR feature and one of its own
 								// alternatives, so each selection holds one choice per OR rule.
 								Stack<Feature> featurestacktmp = new Stack<Feature>(featureStack.Reverse());
-								featurestacktmp.Push(ResolveFeature(ro, orfeature, featureNumber));
+								featurestacktmp.Push(ResolveFeature(ro, orfeature, robotNumber));
 								featurestacktmp.Push(orFearurList[i]);
 								DependencySelection ds = new DependencySelection(featurestacktmp);
 								if (ro.HasLicense(ds))
@@ -254,21 +254,21 @@ namespace OptionManager {
         /// </summary>
         /// <param name="ro"></param>
         /// <param name="id"></param>
-        /// <param name="featureNumber"></param>
+        /// <param name="robotNumber"></param>
         /// <returns></returns>
-        internal static Feature ResolveFeature(RoboticsOption ro, string id, int featureNumber) {
+        internal static Feature ResolveFeature(RoboticsOption ro, string id, int robotNumber) {
 
             FeatureType fuc = ro.GetFeatureInformation(id).Classification;
 
-            // System features always get robot number 0, whatever featureNumber is passed.
+            // System features always get robot number 0, whatever robotNumber is passed.
             if (fuc == FeatureType.System) {
                 return new Feature(id, 0);
             }
 
-            // A non-zero featureNumber takes precedence over any robot number already selected for
+            // A non-zero robotNumber takes precedence over any robot number already selected for
             // this id.
-            if (featureNumber != 0) {
-                return new Feature(id, featureNumber);
+            if (robotNumber != 0) {
+                return new Feature(id, robotNumber);
             }
 
             // The id is matched case-insensitively using the invariant culture. The first match's
@@ -285,11 +285,11 @@ namespace OptionManager {
         /// This builds candidate queues from the AND closure of the dependency, following nested
         /// AND rules down to three levels below it. OR rules are expanded from the innermost level
         /// outward, and each OR rule met multiplies the queues built so far. Example: A
-        /// ANDs B, and B ORs {C, D}. colorQueue becomes [A,B], lists becomes [A,B,C] and [A,B,D],
-        /// and the result is [A,B,C], [A,B,D], [A,B]. The plain colorQueue is always added, and it
+        /// ANDs B, and B ORs {C, D}. andClosure becomes [A,B], lists becomes [A,B,C] and [A,B,D],
+        /// and the result is [A,B,C], [A,B,D], [A,B]. The plain andClosure is always added, and it
         /// is never empty because it starts with dependency.FeatureId.
         /// </summary>
-        private static List<Queue<string>> GetAllColorDescription(RoboticsOption ro, Dependency dependency, int robotnum) {
+        private static List<Queue<string>> GetFeatureCombinations(RoboticsOption ro, Dependency dependency, int robotNumber) {
 
 			List<Queue<string>> res = new List<Queue<string>>();
 			IEnumerable<Queue<string>> lists = new List<Queue<string>>();
@@ -297,52 +297,52 @@ namespace OptionManager {
 			bool useorfeature = false;
 			bool useLists = false;
 
-			Queue<string> colorQueue = new Queue<string>();
-			// colorQueue is filled while the OR rules are met. lists is expanded lazily, only when
+			Queue<string> andClosure = new Queue<string>();
+			// andClosure is filled while the OR rules are met. lists is expanded lazily, only when
 			// it is read after the loop, so every queue starts from the whole AND closure.
-			colorQueue.Enqueue(dependency.FeatureId);
+			andClosure.Enqueue(dependency.FeatureId);
 
 			#region Andfeatire
             //Situation that selected feature and features in the DependencyAndFeature list conflict each other.
 			foreach (var andfeature in dependency.DependencyAndFeatures) {
-				colorQueue.Enqueue(andfeature);
-				Dependency dependency1 = ro.GetDependency(andfeature, robotnum);
+				andClosure.Enqueue(andfeature);
+				Dependency dependency1 = ro.GetDependency(andfeature, robotNumber);
 
 				if (dependency1 == null)
 					continue;
 
 				//there are nested dependers.
 				foreach (var andfeature0 in dependency1.DependencyAndFeatures) {
-					colorQueue.Enqueue(andfeature0);
-					Dependency dependency2 = ro.GetDependency(andfeature0, robotnum);
+					andClosure.Enqueue(andfeature0);
+					Dependency dependency2 = ro.GetDependency(andfeature0, robotNumber);
 
 					if (dependency2 == null)
 						continue;
 
 					foreach (var andfeature1 in dependency2.DependencyAndFeatures) {
-						colorQueue.Enqueue(andfeature1);
-						Dependency dependency3 = ro.GetDependency(andfeature1, robotnum);
+						andClosure.Enqueue(andfeature1);
+						Dependency dependency3 = ro.GetDependency(andfeature1, robotNumber);
 
 						if (dependency3 == null)
 							continue;
 
 						foreach (var andfeature2 in dependency3.DependencyAndFeatures) {
-							colorQueue.Enqueue(andfeature2);
+							andClosure.Enqueue(andfeature2);
 						}
 						if (dependency3.DependencyORFeatures.Count > 0) {
-							lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency3, qq));
+							lists = (useLists ? lists : new[] { andClosure }).SelectMany(qq => BranchOnOrFeatures(ro, dependency3, qq));
 							useLists = true;
 						}
 					}
 
 					if (dependency2.DependencyORFeatures.Count > 0) {
-						lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency2, qq));
+						lists = (useLists ? lists : new[] { andClosure }).SelectMany(qq => BranchOnOrFeatures(ro, dependency2, qq));
 						useLists = true;
 					}
 				}
 
 				if (dependency1.DependencyORFeatures.Count > 0) {
-					lists = (useLists ? lists : new[] { colorQueue }).SelectMany(qq => MethodLevel(ro, dependency1, qq));
+					lists = (useLists ? lists : new[] { andClosure }).SelectMany(qq => BranchOnOrFeatures(ro, dependency1, qq));
 					useLists = true;
 				}
 			}
@@ -353,30 +353,30 @@ namespace OptionManager {
 				useorfeature = true;
 				if (useLists) {
 					foreach (var qq in lists) {
-						res.AddRange(MethodLevel(ro, dependency, qq));
+						res.AddRange(BranchOnOrFeatures(ro, dependency, qq));
 					}
 				}
 				else {
-					res = MethodLevel(ro, dependency, colorQueue);
+					res = BranchOnOrFeatures(ro, dependency, andClosure);
 				}
 			}
 			#endregion
 
 			#region resCondition
 			if (useorfeature) {
-				if (colorQueue.Count() != 0) {
-					res.Add(colorQueue);
+				if (andClosure.Count() != 0) {
+					res.Add(andClosure);
 				}
 				return res;
 			}
 			if (useLists) {
-				if (colorQueue.Count() != 0) {
-					res.Add(colorQueue);
+				if (andClosure.Count() != 0) {
+					res.Add(andClosure);
 				}
 				res.AddRange(lists);
 				return res;
 			}
-			res.Add(colorQueue);
+			res.Add(andClosure);
 			return res;
 			#endregion
 		}
@@ -388,7 +388,7 @@ namespace OptionManager {
         /// [A,B], OR {C,D}, and D conflicts with B. The result is only [A,B,C], and only if the
         /// licence allows it.
         /// </summary>
-        private static List<Queue<string>> MethodLevel(RoboticsOption ro, Dependency dependency, Queue<string> first) {
+        private static List<Queue<string>> BranchOnOrFeatures(RoboticsOption ro, Dependency dependency, Queue<string> first) {
 			List<Queue<string>> lists = new List<Queue<string>>();
 
             foreach (var featureid in dependency.DependencyORFeatures) {
@@ -417,23 +417,23 @@ namespace OptionManager {
 		/// This collects id and, recursively, the features already set that depend on it. Ids are
 		/// appended without a duplicate check, so one id can appear more than once.
 		/// </summary>
-		internal static void CollectFeatureIds(string id, RoboticsOption ro, List<string> listIDs, int featureNumber) {
+		internal static void CollectFeatureIds(string id, RoboticsOption ro, List<string> listIDs, int robotNumber) {
 
             listIDs.Add(id);
 
-            List<string> conflicteds = GetRelatedCleanFeatures(id, ro, featureNumber);
-            if (conflicteds.Count == 0)
+            List<string> dependents = GetSelectedDependents(id, ro, robotNumber);
+            if (dependents.Count == 0)
                 return;
 
             // The depth limits recursion to five levels of dependents below id. This also ends the
             // walk when dependency rules form a cycle.
-            AddRelatedFeatureIds(conflicteds, ro, listIDs, featureNumber, 4);
+            AddRelatedFeatureIds(dependents, ro, listIDs, robotNumber, 4);
 		}
 
-		private static void AddRelatedFeatureIds(List<string> ids, RoboticsOption ro, List<string> listIDs, int featureNumber, int depth) {
+		private static void AddRelatedFeatureIds(List<string> ids, RoboticsOption ro, List<string> listIDs, int robotNumber, int depth) {
 			foreach (string strid in ids) {
 				listIDs.Add(strid);
-				List<string> tmp = GetRelatedCleanFeatures(strid, ro, featureNumber);
+				List<string> tmp = GetSelectedDependents(strid, ro, robotNumber);
 				if (tmp.Count == 0)
 					continue;
 
@@ -441,16 +441,16 @@ namespace OptionManager {
 				if (depth == 1)
 					listIDs.AddRange(tmp);
 				else
-					AddRelatedFeatureIds(tmp, ro, listIDs, featureNumber, depth - 1);
+					AddRelatedFeatureIds(tmp, ro, listIDs, robotNumber, depth - 1);
 			}
 		}
 
 		/// <summary>
 		/// This returns the features that are already set and list id in their AND or OR rules.
-		/// System features are checked at robot 0, and the others at featureNumber. The Contains
+		/// System features are checked at robot 0, and the others at robotNumber. The Contains
 		/// checks keep each id once across all manifests.
 		/// </summary>
-		private static List<string> GetRelatedCleanFeatures(string id, RoboticsOption ro, int featureNumber) {
+		private static List<string> GetSelectedDependents(string id, RoboticsOption ro, int robotNumber) {
 			List<string> listIDs = new List<string>();
 			foreach (var manifestReaders in ro.ManifestReaders) {
 				foreach (var dependencys in manifestReaders.RulesInfo.dependenciesDB) {
@@ -470,7 +470,7 @@ namespace OptionManager {
 
 						}
 						else {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, featureNumber)) {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, robotNumber)) {
 
 								listIDs.Add(dependencys.FeatureId);
 							}
@@ -490,7 +490,7 @@ namespace OptionManager {
 
 						}
 						else {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, featureNumber)) {
+							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, robotNumber)) {
 
 								listIDs.Add(dependencys.FeatureId);
 							}
@@ -508,7 +508,7 @@ namespace OptionManager {
 		/// its AND or OR list. Ids are compared ordinally and case-sensitively, and null means no
 		/// rule mentions id.
 		/// </summary>
-		internal static Dependency FindDependencyForFeature(string id, RoboticsOption ro, int featureNumber) {
+		internal static Dependency FindDependencyForFeature(string id, RoboticsOption ro, int robotNumber) {
 
 			foreach (var manifestReaders in ro.ManifestReaders) {
 				foreach (var dependencys in manifestReaders.RulesInfo.dependenciesDB) {
