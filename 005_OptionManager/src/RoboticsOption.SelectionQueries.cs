@@ -20,14 +20,14 @@ namespace OptionManager
         {
             // Feature information from all manifests is pooled so a wildcard conflict can expand
             // to features of any product.
-            List<FeatureInformation> nodeFeaturesInformation = new List<FeatureInformation>();
+            List<FeatureInformation> allFeatures = new List<FeatureInformation>();
 
             foreach (ProductManifestReader node in ManifestReaders)
             {
-                nodeFeaturesInformation.AddRange(node.FeaturesInfo);
+                allFeatures.AddRange(node.FeaturesInfo);
             }
 
-            List<Conflict> getConflict = new List<Conflict>();
+            List<Conflict> conflicts = new List<Conflict>();
 
             // Each manifest may contribute its own conflict; all of them are merged.
             foreach (ProductManifestReader node in ManifestReaders)
@@ -36,7 +36,7 @@ namespace OptionManager
 
                 if (conflict != null)
                 {
-                    getConflict.Add(conflict);
+                    conflicts.Add(conflict);
                 }
             }
 
@@ -44,9 +44,9 @@ namespace OptionManager
             // empty.
             List<string> CompleteConflictFeatures = new List<string>();
 
-            foreach (Conflict conflic in getConflict)
+            foreach (Conflict conflict in conflicts)
             {
-                foreach (string confFeatures in conflic.ConflictFeatures)
+                foreach (string confFeatures in conflict.ConflictFeatures)
                 {
                     #region Updating the conflicts properly
 
@@ -56,22 +56,22 @@ namespace OptionManager
 
                         string[] val = confFeatures.Split(new char[] { '_' });
 
-                        foreach (FeatureInformation FeaturesInfo in nodeFeaturesInformation)
+                        foreach (FeatureInformation featureInfo in allFeatures)
                         {
                             // The text before the first underscore of a wildcard entry is matched
                             // anywhere inside each Id, not only at its start, across the features
                             // of all manifests.
-                            if (FeaturesInfo.Id.Contains(val[0]))
+                            if (featureInfo.Id.Contains(val[0]))
                             {
-                                conflictFeatures.Add(FeaturesInfo.Id);
+                                conflictFeatures.Add(featureInfo.Id);
                             }
                         }
 
-                        foreach (string confusionFeatures in conflictFeatures)
+                        foreach (string conflictId in conflictFeatures)
                         {
-                            if (!CompleteConflictFeatures.Contains(confusionFeatures))
+                            if (!CompleteConflictFeatures.Contains(conflictId))
                             {
-                                CompleteConflictFeatures.Add(confusionFeatures);
+                                CompleteConflictFeatures.Add(conflictId);
                             }
                         }
                     }
@@ -139,23 +139,23 @@ namespace OptionManager
         /// or less always gives true.
         /// </summary>
         private bool
-IsFeatureCountAtLeast(string enumerableFeatureType, int count)
+IsFeatureCountAtLeast(string featureId, int count)
         {
-            int maximumPermissibleCount = 0;
+            int robotCount = 0;
 
             for (int selectionDBIndex = 1; selectionDBIndex <= 5; selectionDBIndex++)
             {
-                foreach (Feature featureInformation in FeatureLists[selectionDBIndex])
+                foreach (Feature selected in FeatureLists[selectionDBIndex])
                 {
-                    if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == enumerableFeatureType.ToLower(CultureInfo.InvariantCulture))
+                    if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                     {
-                        maximumPermissibleCount += 1;
+                        robotCount += 1;
                         break;
                     }
                 }
             }
 
-            if (maximumPermissibleCount >= count)
+            if (robotCount >= count)
             {
                 return true;
             }
@@ -167,23 +167,23 @@ IsFeatureCountAtLeast(string enumerableFeatureType, int count)
         /// Same count but strict: with the feature on two robots, a count of 2 gives false and 1
         /// gives true.
         /// </summary>
-        private bool IsFeatureCountAbove(string enumerableFeatureType, int count)
+        private bool IsFeatureCountAbove(string featureId, int count)
         {
-            int maximumPermissibleCount = 0;
+            int robotCount = 0;
 
             for (int selectionDBIndex = 1; selectionDBIndex <= 5; selectionDBIndex++)
             {
-                foreach (Feature featureInformation in FeatureLists[selectionDBIndex])
+                foreach (Feature selected in FeatureLists[selectionDBIndex])
                 {
-                    if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == enumerableFeatureType.ToLower(CultureInfo.InvariantCulture))
+                    if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                     {
-                        maximumPermissibleCount += 1;
+                        robotCount += 1;
                         break;
                     }
                 }
             }
 
-            if (maximumPermissibleCount > count)
+            if (robotCount > count)
             {
                 return true;
             }
@@ -197,9 +197,9 @@ IsFeatureInAnyGroup(string featureId)
             return this.FeatureLists.Any(
                 (features) =>
                 {
-                    foreach (Feature featureInformation in features)
+                    foreach (Feature selected in features)
                     {
-                        if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
+                        if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                         {
                             return true;
                         }
@@ -210,7 +210,7 @@ IsFeatureInAnyGroup(string featureId)
         }
 
         private bool
-HasSameFeatureOnRobot(Feature featureId, int selctionDBIndex)
+HasSameFeatureOnRobot(Feature feature, int selctionDBIndex)
         {
             var featureSelectionInfo = FeatureLists[selctionDBIndex];
 
@@ -223,11 +223,11 @@ HasSameFeatureOnRobot(Feature featureId, int selctionDBIndex)
             // match needs the same id, ignoring case, and the same RobotNumber.
             for (int selectionDBIndex = 0; selectionDBIndex < FeatureLists.Count(); selectionDBIndex++)
             {
-                foreach (Feature featureInformation in FeatureLists[selectionDBIndex])
+                foreach (Feature selected in FeatureLists[selectionDBIndex])
                 {
-                    if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.FeatureId.ToLower(CultureInfo.InvariantCulture))
+                    if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == feature.FeatureId.ToLower(CultureInfo.InvariantCulture))
                     {
-                        if (featureInformation.RobotNumber == featureId.RobotNumber)
+                        if (selected.RobotNumber == feature.RobotNumber)
                         {
                             return true;
                         }
@@ -248,9 +248,9 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                 return false;
             }
 
-            foreach (Feature featureInformation in featureSelectionInfo)
+            foreach (Feature selected in featureSelectionInfo)
             {
-                if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
+                if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                 {
                     return true;
                 }
@@ -259,9 +259,9 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             // Selections in list 0 count as selected for every robot index.
             if (FeatureLists[0] != null)
             {
-                foreach (Feature featureInformation in FeatureLists[0])
+                foreach (Feature selected in FeatureLists[0])
                 {
-                    if (featureInformation.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
+                    if (selected.FeatureId.ToLower(CultureInfo.InvariantCulture) == featureId.ToLower(CultureInfo.InvariantCulture))
                     {
                         return true;
                     }
@@ -307,7 +307,7 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                 return null;
             }
 
-            bool comefeature = false;
+            bool isSelected = false;
 
             // Every AND feature must be chosen; the first missing one returns the whole
             // dependency.
@@ -317,14 +317,14 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                 // list holds it, the controller's or any robot's.
                 if (this.GetFeatureInformation(andFeature).Classification == FeatureType.Robot && selectionDBIndex == 0)
                 {
-                    comefeature = this.IsFeatureInAnyGroup(andFeature);
+                    isSelected = this.IsFeatureInAnyGroup(andFeature);
                 }
                 else
                 {
-                    comefeature = this.IsFeatureSelected(andFeature, selectionDBIndex);
+                    isSelected = this.IsFeatureSelected(andFeature, selectionDBIndex);
                 }
 
-                if (comefeature == false)
+                if (isSelected == false)
                 {
                     if (selectionDBIndex != 0)
                     {
@@ -333,7 +333,7 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                         // satisfy the AND feature; the loop then moves on to the next one.
                         if (this.IsFeatureSelected(andFeature, 0) == true)
                         {
-                            comefeature = false;
+                            isSelected = false;
                         }
                         else
                         {
@@ -347,7 +347,7 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                 }
             }
 
-            comefeature = false;
+            isSelected = false;
 
             // One chosen OR feature is enough; for a robot index, one chosen in list 0 also
             // counts.
@@ -355,14 +355,14 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             {
                 if (this.GetFeatureInformation(orFeature).Classification == FeatureType.Robot && selectionDBIndex == 0)
                 {
-                    comefeature = this.IsFeatureInAnyGroup(orFeature);
+                    isSelected = this.IsFeatureInAnyGroup(orFeature);
                 }
                 else
                 {
-                    comefeature = this.IsFeatureSelected(orFeature, selectionDBIndex);
+                    isSelected = this.IsFeatureSelected(orFeature, selectionDBIndex);
                 }
 
-                if (comefeature == true)
+                if (isSelected == true)
                 {
                     break;
                 }
@@ -371,14 +371,14 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
                 {
                     if (this.IsFeatureSelected(orFeature, 0) == true)
                     {
-                        comefeature = true;
+                        isSelected = true;
 
                         break;
                     }
                 }
             }
 
-            if (comefeature)
+            if (isSelected)
             {
                 return null;
             }
