@@ -13,10 +13,10 @@ namespace OptionManager
         /// Ids containing "_none" are expanded by prefix lookup, and the rest by exact lookup. Ids
         /// that no manifest knows are dropped.
         /// </summary>
-        private IEnumerable<string> ExpandConflictFeatures(Conflict feature)
+        private IEnumerable<string> ExpandConflictFeatures(Conflict conflict)
         {
             List<FeatureInformation> excludeFeaturesList = new List<FeatureInformation>();
-            foreach (var conflictFeature in feature.ConflictFeatures)
+            foreach (var conflictFeature in conflict.ConflictFeatures)
             {
                 var conflictid = conflictFeature;
                 if (conflictid.Contains("_none"))
@@ -28,13 +28,13 @@ namespace OptionManager
                         excludeFeaturesList.Add(conflictSelection);
                 }
             }
-            if(feature.FeatureId!="")
+            if(conflict.FeatureId!="")
             {
-                if (feature.FeatureId.Contains("_none"))
-                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(feature.FeatureId.Replace("_none", "")));
+                if (conflict.FeatureId.Contains("_none"))
+                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(conflict.FeatureId.Replace("_none", "")));
                 else
                 {
-                    FeatureInformation conflictSelection = this.FindFeature(feature.FeatureId);
+                    FeatureInformation conflictSelection = this.FindFeature(conflict.FeatureId);
                     if (conflictSelection != null)
                         excludeFeaturesList.Add(conflictSelection);
                 }
@@ -47,10 +47,10 @@ namespace OptionManager
         /// True only when the clicked option is one of the rule's conflict features and the rest of
         /// the current selection also meets the rule.
         /// </summary>
-        private bool HasConflict(Conflict feature, Option optionClicked)
+        private bool HasConflict(Conflict conflict, Option optionClicked)
         {
             bool exists = false;
-            foreach (var item in feature.ConflictFeatures)
+            foreach (var item in conflict.ConflictFeatures)
             {
                 if (item.EndsWith("_none"))
                 {
@@ -70,9 +70,9 @@ namespace OptionManager
             }
             // "*" (RulesInformation's mark) is a rule with no owning feature. In that case the other conflict
             // entries are checked against the current selection instead.
-            if (feature.FeatureId != "*")
+            if (conflict.FeatureId != "*")
             {
-                string featureName = feature.FeatureId;
+                string featureName = conflict.FeatureId;
                 if (!featureName.Contains('_'))//Its params or bool etc
                 {
                     if (ContainsOption(CreateOption(featureName, optionClicked)))
@@ -90,19 +90,19 @@ namespace OptionManager
                     }
                 }
             }
-            if (feature.FeatureId == "*")
+            if (conflict.FeatureId == "*")
             {
-                List<string> systemOptionsIDs = new List<string>(CollectOptionIds(optionClicked).Distinct());
-                foreach (string item in feature.ConflictFeatures)
+                List<string> selectedOptionIds = new List<string>(CollectOptionIds(optionClicked).Distinct());
+                foreach (string item in conflict.ConflictFeatures)
                 {
                     if (item.EndsWith("_none"))
                     {
-                        if (FindFeatureIdsByPrefix(item.Replace("_none", "")).Intersect(systemOptionsIDs).Count() > 0)
+                        if (FindFeatureIdsByPrefix(item.Replace("_none", "")).Intersect(selectedOptionIds).Count() > 0)
                         {
                             return true;
                         }
                     }
-                    if (systemOptionsIDs.Contains(item))
+                    if (selectedOptionIds.Contains(item))
                         return true;
                 }
             }
@@ -179,7 +179,7 @@ namespace OptionManager
 
         private IEnumerable<string> FindFeatureIdsByPrefix(string id)
         {
-            List<string> products = new List<string>();
+            List<string> featureIds = new List<string>();
             foreach (var item in ManifestReaders)
             {
                 if (id.StartsWith(item.ProductInfo.Id))
@@ -188,12 +188,12 @@ namespace OptionManager
                     {
                         if (itemSP.Id.StartsWith(id))
                         {
-                            products.Add(itemSP.Id);
+                            featureIds.Add(itemSP.Id);
                         }
                     }
                 }
             }
-            return products;
+            return featureIds;
         }
 
         /// <summary>
