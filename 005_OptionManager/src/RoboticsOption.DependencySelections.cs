@@ -311,7 +311,7 @@ namespace OptionManager
                 }
                 nDataCount = bHasSame ? nDataCount + 1 : nDataCount;
             }
-            return (nDataCount > 0) ? true : false;
+            return nDataCount > 0;
         }
     }
 }

@@ -32,7 +32,6 @@ namespace OptionManager
                 // An exact type check is used, so subclasses of RobotOption keep index 1.
                 if (input.GetType() == typeof(RobotOption))
                 {
-                    inputObject = new RobotOption();
                     inputObject = (RobotOption)input;
                     baseModuleObject.RobotIndex = inputObject.RobotIndex;
                 }
@@ -261,9 +260,8 @@ namespace OptionManager
         /// <param name="inputOption"></param>
         public void RawUnSetOption(Option inputOption)
         {
-            Option option = inputOption;
             // Validation runs first. Unsetting an option that is not selected does nothing.
-            ValidateOption(option);
+            ValidateOption(inputOption);
             if (false == ContainsOption(inputOption))
             {
                 return;

@@ -132,8 +132,7 @@ namespace OptionManager
 			// kept; the remaining ones are removed and returned.
 			if (feature.FeatureId.StartsWith("EP"))
 			{
-				Dependency dependency = new Dependency();
-				dependency = FindDependency(feature.FeatureId, robotNumber);
+				Dependency dependency = FindDependency(feature.FeatureId, robotNumber);
 				if (dependency != null)
 				{
 					if (dependency.DependencyAndFeatures != null)

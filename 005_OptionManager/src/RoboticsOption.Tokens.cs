@@ -48,17 +48,17 @@ namespace OptionManager
             //Look for OR Constraints
             if (HasDependencyFeatures(requestedOptionDependency))
             {
-                Token defaul = BuildDependencyToken(requestedOptionDependency, requested);
+                Token orToken = BuildDependencyToken(requestedOptionDependency, requested);
                 // An OR set that falls wholly inside one conflict rule is NotSatisfied and is
                 // added as it is. Otherwise the set is split against the conflict rules into
                 // partial tokens.
-                if (defaul.TokenState == TokenStatus.OrTokenIndependent)
+                if (orToken.TokenState == TokenStatus.OrTokenIndependent)
                 {
                     UsageList.AddRange(GetConflictTokens(requestedOptionDependency.DependencyORFeatures, requested, true));
                 }
-                if (defaul.TokenState == TokenStatus.OrTokenMutual)
+                if (orToken.TokenState == TokenStatus.OrTokenMutual)
                 {
-                    UsageList.Add(defaul);
+                    UsageList.Add(orToken);
                 }
             }
             // featureBuffer is shared state filled by ExpandDependencies. The token built above
@@ -234,7 +234,7 @@ namespace OptionManager
 
         private bool IsRobotFeature(string feature)
         {
-            return GetFeatureInformation(feature).Classification != FeatureType.Robot ? false : true;
+            return GetFeatureInformation(feature).Classification == FeatureType.Robot;
         }
 
         private string GetFeatureName(string featureID)
@@ -323,14 +323,8 @@ namespace OptionManager
         /// </summary>
         private bool MatchesTokens(Token structureToken, IEnumerable<Token> UsageList)
         {
-            IEnumerable<Option> tokops = new List<Option>();
-            IEnumerable<Option> currops = new List<Option>();
-
-            IEnumerable<SystemOption> soOps = structureToken.GetSystemOptions();
-            IEnumerable<Option> robops = structureToken.GetRobotsOptions();
-
-            tokops = soOps;
-            currops = robops;
+            IEnumerable<Option> systemOptions = structureToken.GetSystemOptions();
+            IEnumerable<Option> robotOptions = structureToken.GetRobotsOptions();
 
             foreach (Token item in UsageList) 
             {
@@ -342,22 +336,22 @@ namespace OptionManager
                 List<Option> sos = new List<Option>(item.GetSystemOptions());
                 List<Option> ros = new List<Option>(item.GetRobotsOptions());
 
-                if (sos.Distinct().Count() != tokops.Distinct().Count())
+                if (sos.Distinct().Count() != systemOptions.Distinct().Count())
                 {
                     continue;
                 }
 
-                if (sos.Intersect(tokops).Count() != tokops.Count())
+                if (sos.Intersect(systemOptions).Count() != systemOptions.Count())
                 {
                     continue;
                 }
 
-                if (ros.Distinct().Count() != currops.Distinct().Count())
+                if (ros.Distinct().Count() != robotOptions.Distinct().Count())
                 {
                     continue;
                 }
 
-                if (ros.Intersect(currops).Count() == currops.Count())
+                if (ros.Intersect(robotOptions).Count() == robotOptions.Count())
                 {
                     return true;
                 }
@@ -378,8 +372,7 @@ namespace OptionManager
         /// </summary>
         public DPResponse UnSetOption(Option inputOption)
         {
-            Option reqOption = inputOption;
-            ValidateOption(reqOption);
+            ValidateOption(inputOption);
             DPResponse response = new DPResponse(inputOption);
 
             if (!ContainsOption(inputOption))

@@ -176,7 +176,7 @@ namespace OptionManager
         public bool HasProductDependency(Platform platformType)
         {
             // True when at least one dependency for this platform is unmet by the added products.
-            return (GetProductDependency(platformType).Count() != 0) ? true : false;
+            return GetProductDependency(platformType).Count() != 0;
         }
 
         /// <summary>
