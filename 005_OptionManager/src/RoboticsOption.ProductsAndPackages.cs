@@ -68,9 +68,7 @@ namespace OptionManager
             validPlatforms[2] = Platform.X64;
             validPlatforms[3] = Platform.All;
             bool isValidPlatform = validPlatforms.Contains(platformType);
-            // The body always throws, so this loop runs at most once and acts as a guard for an
-            // unsupported platform or a null or empty id.
-            while (!isValidPlatform || string.IsNullOrEmpty(id))
+            if (!isValidPlatform || string.IsNullOrEmpty(id))
             {
                 throw new System.ArgumentException("Feature name is null or invalid platform type.");
             }
@@ -151,9 +149,7 @@ namespace OptionManager
             validPlatforms[3] = Platform.All;
             // Slot 0 again holds default(Platform), so that value passes this check too.
             bool isValidPlatform = System.Linq.Enumerable.Contains<Platform>(validPlatforms, platformType);
-            // The body always throws, so this loop acts as a single guard for a bad platform or a
-            // null productId.
-            while (!isValidPlatform || productId == null)
+            if (!isValidPlatform || productId == null)
             {
                 throw new System.ArgumentException("Feature name is null or invalid platform type.");
             }
@@ -198,8 +194,7 @@ namespace OptionManager
         }
         internal System.Collections.Generic.IEnumerable<Feature> GetProductFeatures(ProductId pId, System.Collections.Generic.IEnumerable<Feature> allProductSelectedfeatures)
         {
-            // The body always throws, so this loop acts as a guard for null arguments.
-            while (pId == null || allProductSelectedfeatures == null)
+            if (pId == null || allProductSelectedfeatures == null)
             {
                 throw new
                        System.ArgumentException("Feature name is null or invalid platform type.");
@@ -284,39 +279,35 @@ namespace OptionManager
         }
         internal System.Collections.Generic.IEnumerable<Feature> GetInternalFeatures()
         {
-            // The body always returns on the first pass, so this loop never repeats.
-            while(true)
+            Feature languageFeature = default(Feature);
+            System.Collections.Generic.List<Feature> internalFeatures = new System.Collections.Generic.List<Feature>();
+            foreach (ProductManifestReader reader in ManifestReaders)
             {
-                Feature languageFeature = default(Feature);
-                System.Collections.Generic.List<Feature> internalFeatures = new System.Collections.Generic.List<Feature>();
-                foreach (ProductManifestReader reader in ManifestReaders)
+                foreach (FeatureInformation featureInfo in reader.FeaturesInfo)
                 {
-                    foreach (FeatureInformation featureInfo in reader.FeaturesInfo)
+                    // Only features marked both internal and selected by default are returned,
+                    // each created with the value 1. The Language branch adds the same kind of
+                    // Feature as the default branch.
+                    if (featureInfo.IsInternal && featureInfo.isDefaultSelected)
                     {
-                        // Only features marked both internal and selected by default are returned,
-                        // each created with the value 1. The Language branch adds the same kind of
-                        // Feature as the default branch.
-                        if (featureInfo.IsInternal && featureInfo.isDefaultSelected)
+                        FeatureType classification = featureInfo.Classification;
+                        switch (classification)
                         {
-                            FeatureType classification = featureInfo.Classification;
-                            switch (classification)
-                            {
-                                case FeatureType.Language:
-                                    languageFeature = new Feature(featureInfo.Id, 1);
-                                    internalFeatures.Add(languageFeature);
-                                    break;
-                                default:
-                                    Feature feature = new Feature(featureInfo.Id, 1);
-                                    internalFeatures.Add(feature);
-                                    break;
-                            }
+                            case FeatureType.Language:
+                                languageFeature = new Feature(featureInfo.Id, 1);
+                                internalFeatures.Add(languageFeature);
+                                break;
+                            default:
+                                Feature feature = new Feature(featureInfo.Id, 1);
+                                internalFeatures.Add(feature);
+                                break;
                         }
                     }
                 }
-                // With no readers, or no internal default features, this returns an empty list
-                // rather than null.
-                return internalFeatures;
             }
+            // With no readers, or no internal default features, this returns an empty list
+            // rather than null.
+            return internalFeatures;
         }
         public bool IsOptionFromProduct(ProductId product, string optionid)
         {
