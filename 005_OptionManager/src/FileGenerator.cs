@@ -88,7 +88,7 @@ namespace OptionManager
             }
 
             writer.WriteFullEndElement();
-            writer.WriteStartElement(Resources.SourceFilePathStr);
+            writer.WriteStartElement(Resources.FeatureElementStr);
             // Only software-classified features of the RobotWare product go into this section;
             // hardware features are written per robot below.
             foreach (Feature featureId in sysProductInfo.SelectedFeatures)
@@ -127,11 +127,11 @@ namespace OptionManager
             ////Adding sections for each robots in the Control section
             foreach (int robId in robotnums)
             {
-                writer.WriteStartElement(Resources.SourceFilePathStr);
+                writer.WriteStartElement(Resources.FeatureElementStr);
                 writer.WriteStartElement(Resources.ControllerStr);
                 // The controller text is the resource prefix followed by the robot number,
                 // formatted with the current culture.
-                writer.WriteString(Resources.SourceFilePath + robId.ToString());
+                writer.WriteString(Resources.RobotControllerPrefix + robId.ToString());
                 writer.WriteFullEndElement();
                 foreach (Feature robotHwOptFeature in sysProductInfo.SelectedFeatures)
                 {
@@ -158,7 +158,7 @@ namespace OptionManager
                     continue;
                 }
 
-                writer.WriteStartElement(Resources.SourceFilePathStr);
+                writer.WriteStartElement(Resources.FeatureElementStr);
                 writer.WriteStartElement(Resources.ControllerStr); 
                 writer.WriteString(sysProInfo.ProductInfo.ProductIdentity.Name);
                 writer.WriteFullEndElement();
@@ -211,7 +211,7 @@ namespace OptionManager
             xmlWriterObj.Formatting = Formatting.Indented;
             xmlWriterObj.Indentation = 2;
             xmlWriterObj.WriteStartElement(Resources.SettingsStr);
-            xmlWriterObj.WriteAttributeString(Resources.Attribute, Resources.SetStr);
+            xmlWriterObj.WriteAttributeString(Resources.VersionAttribute, Resources.SettingsVersion);
             xmlWriterObj.WriteStartElement(Resources.ProductsStr);
 
             foreach (ProductId productId in settingsInputData.ProductsInfo)
@@ -225,7 +225,7 @@ namespace OptionManager
                 // Only the selected features belonging to this product are listed under it.
                 foreach (Feature feature in settingsInputData.RoboticsOptionObject.GetProductFeatures(productId, settingsInputData.SelectedFeatures))
                 {
-                    xmlWriterObj.WriteStartElement(Resources.SourceFilePathStr);
+                    xmlWriterObj.WriteStartElement(Resources.FeatureElementStr);
                     xmlWriterObj.WriteAttributeString(Resources.FeatureIdStr, feature.FeatureId);
                     xmlWriterObj.WriteAttributeString(Resources.OptionNameStr, settingsInputData.RoboticsOptionObject.GetFeatureInformation(feature.FeatureId).Name);
                     // Robot numbers 2, 3 and 4 are written as numbers; 0, 1 and any other value

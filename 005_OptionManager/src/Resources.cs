@@ -36,16 +36,16 @@ namespace OptionManager
         internal const string InstalledFolderStr = "path";
         internal const string Name = "Name";
         internal const string InstalledVersionStr = "Version";
-        internal const string SourceFilePathStr = "Feature";
+        internal const string FeatureElementStr = "Feature";
         internal const string OptionNameStr = "Option";
         internal const string NameStr = "Name";
         internal const string ControllerStr = "Controller";
-        internal const string SourceFilePath = "Robot";
+        internal const string RobotControllerPrefix = "Robot";
 
         // controller.rsf
         internal const string SettingsStr = "Settings";
-        internal const string Attribute = "Version";
-        internal const string SetStr = "1.0";
+        internal const string VersionAttribute = "Version";
+        internal const string SettingsVersion = "1.0";
         internal const string ProductsStr = "Products";
         internal const string ProductStr = "Product";
         internal const string Version = "Version";

@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 XDocument document = XDocument.Load(settingsFilePath);
-                if ((string)document.Root.Attribute(OptionManager.Resources.Attribute) == Version2)
+                if ((string)document.Root.Attribute(OptionManager.Resources.VersionAttribute) == Version2)
                 {
                     // Product elements come in the order Settings read them.
                     int index = 0;
@@ -157,7 +157,7 @@ namespace DRAVEVIO.Robotics.RIM
                     foreach (OptionManager.Option option in this.options.Where(o => o.OptionID.Contains(product.Id) && !RobInstallManagerUtility.HoldsLongerProductId(o.OptionID, product.Id, this.products.Select(p => p.Id))))
                     {
                         OptionManager.RobotOption robotOption = option as OptionManager.RobotOption;
-                        featuresElement.Add(new XElement(OptionManager.Resources.SourceFilePathStr,
+                        featuresElement.Add(new XElement(OptionManager.Resources.FeatureElementStr,
                             new XAttribute(OptionManager.Resources.FeatureIdStr, option.OptionID),
                             new XAttribute(OptionManager.Resources.OptionNameStr, option.OptionDisplayName ?? ""),
                             new XAttribute(OptionManager.Resources.Robot, robotOption == null ? OptionManager.Resources.SameAsSystem : robotOption.RobotIndex.ToString(CultureInfo.InvariantCulture))));
@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 new XDocument(new XElement(OptionManager.Resources.SettingsStr,
-                    new XAttribute(OptionManager.Resources.Attribute, Version2), productsElement)).Save(settingsFilePath);
+                    new XAttribute(OptionManager.Resources.VersionAttribute, Version2), productsElement)).Save(settingsFilePath);
             }
             catch (Exception exception)
             {
