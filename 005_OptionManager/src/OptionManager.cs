@@ -191,10 +191,10 @@ namespace OptionManager
         /// </summary>
         /// <param name="mediaInfoObject">mediaInfo object to be returned from the parent method</param>
         /// <param name="tempNodes">temp nodes containg the required info</param>
-        /// <param name="defaultPackage">product version</param>
-        private static void MakeUpMediaContextObject(MediaInformation mediaInfoObject, XPathNodeIterator tempNodes, string defaultPackage)
+        /// <param name="productVersion">product version</param>
+        private static void MakeUpMediaContextObject(MediaInformation mediaInfoObject, XPathNodeIterator tempNodes, string productVersion)
         {
-            string defaultPlatform;
+            string platformList;
             try
             {
                 foreach (XPathNavigator node in tempNodes)
@@ -216,18 +216,18 @@ namespace OptionManager
                             featObject.RobotPackageName = childNode.GetAttribute("Id", "");
                             featObject.PackageDigest = childNode.GetAttribute("Digest", "");
 
-                            defaultPlatform = childNode.GetAttribute("Dependency", "");
+                            platformList = childNode.GetAttribute("Dependency", "");
 
                             // An empty attribute counts as absent; GetAttribute returns an empty
                             // string when the attribute is missing.
-                            if (!String.IsNullOrEmpty(defaultPlatform))
+                            if (!String.IsNullOrEmpty(platformList))
                             {
                                 // The Dependency list is split on commas as written, with no
                                 // trimming. Every piece must therefore be exactly one of the
                                 // supported words; an item with surrounding spaces is rejected.
-                                if (defaultPlatform.Contains(","))
+                                if (platformList.Contains(","))
                                 {
-                                    string[] choice = defaultPlatform.Split(',');
+                                    string[] choice = platformList.Split(',');
                                     foreach (var item in choice)
                                     {
                                         MakeUpMediaContextObject(featObject, item);
@@ -235,7 +235,7 @@ namespace OptionManager
                                 }
                                 else
                                 {
-                                    MakeUpMediaContextObject(featObject, defaultPlatform);
+                                    MakeUpMediaContextObject(featObject, platformList);
                                 }
                             }
                             else // when there is no PlatformType listed.
