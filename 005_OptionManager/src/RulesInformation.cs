@@ -242,23 +242,23 @@ namespace OptionManager
 
         /// <summary>
         ///     Gets a new instance of Dependency, this new instance holds the information of the dependencies and optional
-        ///     dependency of the current feature, dependency is true if the function will return dependencies info and false if
+        ///     dependency of the current feature, required is true if the function will return dependencies info and false if
         ///     it will return optional dependencies info
         /// </summary>
         /// <param name="currentFeature">Feature identifier the dependency belongs to</param>
         /// <param name="dependenciesInformationNavigators">Nodes holding the dependent features</param>
         /// <param name="ruleInformationDb">Rules being read</param>
         /// <param name="featuresInformation">All known feature identifiers</param>
-        /// <param name="dependency">True for required dependencies, false for optional ones</param>
+        /// <param name="required">True for required dependencies, false for optional ones</param>
         /// <returns>The dependency information of the current feature</returns>
         private static Dependency GetDependenciesInformation(string currentFeature,
             XPathNodeIterator dependenciesInformationNavigators,
-            RulesInformation ruleInformationDb, IEnumerable<string> featuresInformation, bool dependency)
+            RulesInformation ruleInformationDb, IEnumerable<string> featuresInformation, bool required)
         {
-            var orDependencyList = new List<string>();
+            var featureIds = new List<string>();
             var newDependency = new Dependency();
             newDependency.FeatureId = currentFeature;
-            // Every matched id is added to one flat list. The dependency flag only decides whether
+            // Every matched id is added to one flat list. The required flag only decides whether
             // that list becomes the AND list (required) or the OR list (optional).
             foreach (XPathNavigator requiredFeature in dependenciesInformationNavigators)
             {
@@ -291,21 +291,21 @@ namespace OptionManager
                 }
                 foreach (var temp in listfeature)
                 {
-                    orDependencyList.Add(temp);
+                    featureIds.Add(temp);
                 }
 
                 if (!isWildCharacter)
                 {
-                    orDependencyList.Add(fullDependencyInformaion);
+                    featureIds.Add(fullDependencyInformaion);
                 }
 
 
             }
 
-            if (dependency)
-                newDependency.DependencyAndFeatures = orDependencyList;
+            if (required)
+                newDependency.DependencyAndFeatures = featureIds;
             else
-                newDependency.DependencyORFeatures = orDependencyList;
+                newDependency.DependencyORFeatures = featureIds;
             return newDependency;
         }
 
