@@ -98,15 +98,15 @@ namespace OptionManager
             }
 
             // check its conflicts
-            IEnumerable<string> repo = this.GetConflictFeatures(feature.FeatureId, robotNu);
+            IEnumerable<string> conflictIds = this.GetConflictFeatures(feature.FeatureId, robotNu);
 
             // !! feature conflict with selected options
-            if (repo.Count() > 0)
+            if (conflictIds.Count() > 0)
             {
                 select.Status = SelectionStatus.FoundConflicts;
 
                 // find all conflict features                
-                foreach (var item in repo)
+                foreach (var item in conflictIds)
                 {
                     // System-classified conflicts are reported on robot 0, and the others on the
                     // requested robot when one is known.
