@@ -130,15 +130,15 @@ namespace OptionManager
             // Every ID is looked up under the same robot index as the requested option, so
             // robot-specific rules stay tied to that robot. A zero index means the option is not a
             // robot option.
-            foreach (string var in inputOptionIDList)
+            foreach (string featureId in inputOptionIDList)
             {
-                Dependency d1 = GetDependencyList(ProposeOptionCodeCombinedWithRobotID(var, robotNumber));
+                Dependency dependency = GetDependencyList(ProposeOptionCodeCombinedWithRobotID(featureId, robotNumber));
 
-                if (d1 != null)
+                if (dependency != null)
                 {
-                    if (d1.DependencyAndFeatures != null)
+                    if (dependency.DependencyAndFeatures != null)
                     {
-                        retList.AddRange(d1.DependencyAndFeatures);
+                        retList.AddRange(dependency.DependencyAndFeatures);
                     }
                 }
             }
@@ -155,12 +155,11 @@ namespace OptionManager
 
         private bool HasDependencyFeatures(Dependency requestedOptionDependency)
         {
-            Dependency d1 = requestedOptionDependency;
-            if (d1 == null)
+            if (requestedOptionDependency == null)
             {
                 return false;
             }
-            if (d1.DependencyORFeatures != null && d1.DependencyORFeatures.Count > 0)
+            if (requestedOptionDependency.DependencyORFeatures != null && requestedOptionDependency.DependencyORFeatures.Count > 0)
             {
                 return true;
             }
@@ -203,9 +202,9 @@ namespace OptionManager
         private Token BuildToken(ICollection<string> newCollection, Option requested)
         {
             Token retTok = new Token();
-            foreach (var var in newCollection)
+            foreach (var featureId in newCollection)
             {
-                retTok.AddOption(CreateOption(var, requested));
+                retTok.AddOption(CreateOption(featureId, requested));
             }
             retTok.SetReferenceOption(requested);
             return retTok;
@@ -215,21 +214,20 @@ namespace OptionManager
         /// For a robot feature, the robot index is passed on when it is positive. With no robot
         /// index, robot 1 is used. Non-robot features always get zero.
         /// </summary>
-        private Feature GetFeature(string p, int ro)
+        private Feature GetFeature(string featureId, int robotNumber)
         {
-            int foInRobot;
+            int featureRobotNumber;
 
-            if (ro > 0)
+            if (robotNumber > 0)
             {
-                var t1 = GetFeatureInformation(p).Classification;
-                foInRobot = t1 == FeatureType.Robot ? ro : 0;
+                featureRobotNumber = GetFeatureInformation(featureId).Classification == FeatureType.Robot ? robotNumber : 0;
             }
             else
             {
-                foInRobot = GetFeatureInformation(p).Classification == FeatureType.Robot ? 1 : 0;
+                featureRobotNumber = GetFeatureInformation(featureId).Classification == FeatureType.Robot ? 1 : 0;
             }
 
-            return new Feature(p, foInRobot);
+            return new Feature(featureId, featureRobotNumber);
         }
 
         private bool IsRobotFeature(string feature)

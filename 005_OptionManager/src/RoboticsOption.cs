@@ -186,7 +186,7 @@ namespace OptionManager
         /// <returns>Returns the list of ProductDependencyInformation </returns>
         public IEnumerable<ProductDependencyInformation> GetProductDependencies(string productId)
         {
-            IList<ProductDependencyInformation> productDependencyCIS = new List<ProductDependencyInformation>();
+            IList<ProductDependencyInformation> dependencies = new List<ProductDependencyInformation>();
 
             foreach (ProductInformation prodInfo in products)
             {
@@ -194,11 +194,11 @@ namespace OptionManager
                 // or one with no dependencies gives an empty list, not null.
                 if (prodInfo.Id == productId && prodInfo.ProductDependencyInfo.Count > 0)
                 {
-                    productDependencyCIS = prodInfo.ProductDependencyInfo.ToList<ProductDependencyInformation>();
+                    dependencies = prodInfo.ProductDependencyInfo.ToList<ProductDependencyInformation>();
                     break;
                 }
             }
-            return productDependencyCIS;
+            return dependencies;
         }
         /// <summary>
         /// The function returns product name, min version and max version of the products that has product dependency.
