@@ -66,9 +66,7 @@ namespace OptionManager
         {
             try
             {
-                IXPathNavigable document = Utility.ReadXmlFile(prodManifestFilePath);
-
-                IXPathNavigable navigableProductManifestDoc = document;
+                IXPathNavigable navigableProductManifestDoc = Utility.ReadXmlFile(prodManifestFilePath);
 
                 XPathNodeIterator tempNodes = navigableProductManifestDoc.CreateNavigator().Select("Product/Family/Features/Feature");
                 // Features take precedence. Product/PlatformType nodes are read only when the
@@ -114,9 +112,7 @@ namespace OptionManager
             {
                 // Same parsing as the file-path overload; the two bodies must be kept in step when
                 // either changes.
-                IXPathNavigable document = Utility.ReadXmlFile(prodManifestFile);
-
-                 IXPathNavigable navigableProductManifestDoc = document;
+                IXPathNavigable navigableProductManifestDoc = Utility.ReadXmlFile(prodManifestFile);
 
                  XPathNodeIterator tempNodes = navigableProductManifestDoc.CreateNavigator().Select("Product/Family/Features/Feature");
                  if (tempNodes.Count == 0)
@@ -296,39 +292,38 @@ namespace OptionManager
         /// Maps one Dependency word to a Platform value, ignoring case. It throws
         /// OptionManagerException when the word matches none of the supported values.
         /// </summary>
-        private static void MakeUpMediaContextObject(MediaInformationContext mediaContextObject, string node)
+        private static void MakeUpMediaContextObject(MediaInformationContext mediaContextObject, string platformWord)
         {
-            string dump = node.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+            string word = platformWord.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 
-            bool option = false;
+            bool matched = false;
 
-            // dump is already lower-cased with the invariant culture, so the comparison is
+            // word is already lower-cased with the invariant culture, so the comparison is
             // case-insensitive whatever the machine's culture. Several checks may run, but at most
             // one can match a single word.
-            if (dump.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "no_choice")
+            if (word == "no_choice")
             {
                 mediaContextObject.PlatformTypes.Add(Platform.NoChoice);
-                option = true;
+                matched = true;
             }
 
-            if (dump.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "nospawncheckneeded")
+            if (word == "nospawncheckneeded")
             {
                 mediaContextObject.PlatformTypes.Add(Platform.NoSpawnCheckNeeded);
-                option = true;
+                matched = true;
             }
 
-            bool next = dump.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "common";
-            if (next)
+            if (word == "common")
             {
                 mediaContextObject.PlatformTypes.Add(Platform.Common);
-                option = true;
+                matched = true;
             }
 
             // Reached only when no supported word matched, so an empty piece from a trailing comma
             // also throws.
-            if (!option)
+            if (!matched)
             {
-                throw new OptionManagerException("PlatformType not supported : " + node);
+                throw new OptionManagerException("PlatformType not supported : " + platformWord);
             }
         }
         #endregion Methods
@@ -884,18 +879,18 @@ namespace OptionManager
                 return false;
             }
 
-            SystemOption rec_opt = (SystemOption)obj;
+            SystemOption other = (SystemOption)obj;
 
             if ((OptionID).ToLower(System.Globalization.CultureInfo.InvariantCulture) ==
-                (rec_opt.OptionID).ToLower(System.Globalization.CultureInfo.InvariantCulture))
+                (other.OptionID).ToLower(System.Globalization.CultureInfo.InvariantCulture))
             {
                 // Unlike the base Option, a SystemOption with a missing or empty Path on either
                 // side is equal on ID alone. Paths are compared only when both are present.
-                if (this.Path != null && rec_opt.Path != null && this.Path != string.Empty &&
-                    rec_opt.Path != string.Empty)
+                if (this.Path != null && other.Path != null && this.Path != string.Empty &&
+                    other.Path != string.Empty)
                 {
                     if ((this.Path).ToLower(System.Globalization.CultureInfo.InvariantCulture) ==
-                        (rec_opt.Path).ToLower(System.Globalization.CultureInfo.InvariantCulture))
+                        (other.Path).ToLower(System.Globalization.CultureInfo.InvariantCulture))
                     {
                         return true;
                     }
