@@ -6,7 +6,7 @@ namespace OptionManager
     internal static class Constants
     {
         /// <summary>Manifest: the version of the manifest format.</summary>
-        internal const string PRODUCFCOMPATIBILITYPATH = "/Product/Compatibility/@Version";
+        internal const string PRODUCTCOMPATIBILITYPATH = "/Product/Compatibility/@Version";
         internal const string PRODUCTINFOPATH = "/Product";
         internal const string PRODUCTCATEGORIESINFOPATH = "/Product/Categories/Category";
         internal const string ALLFEATURESPATH = "/Product/Features/Feature";
@@ -21,7 +21,7 @@ namespace OptionManager
         internal const string ID = "Id";
         internal const string ALLFEATURESPROPERTY = "Features/Feature";
         internal const string FEATURESPROPERTY = "Feature";
-        internal const string SELECTEDVALUE = "Robot";
+        internal const string ROBOTATTRIBUTE = "Robot";
         internal const string DISPLAYNAMEATTRIBUTE = "Option";
         internal const string SETTINGSERROR = "Error reading the settings file: ";
     }

@@ -10,7 +10,7 @@ namespace OptionManager
         internal const string MM_1X_PRODUCT_INFORMATION_ELEMENT = "ProductInformation";
         internal const string MM_1X_MANIFESTVERSION_ATTRIBUTE = "ManifestVersion";
         internal const string MM_1X_PACKAGE_ID_ATTRIBUTE = "Id";
-        internal const string MM_1X_YACPAC_ATTRIBUTE = "VersionName";
+        internal const string MM_1X_VERSIONNAME_ATTRIBUTE = "VersionName";
         internal const string MM_1X_COMPANYURL_ATTRIBUTE = "CompanyUrl";
         internal const string MM_1X_NAME_ATTRIBUTE = "Name";
         internal const string MM_1X_VERSION_ATTRIBUTE = "Version";
@@ -20,7 +20,7 @@ namespace OptionManager
         internal const string MM_1X_TYPE_OPERATINGSOFTWARE = "Type";
         internal const string MM_1X_INSTALLATIONLOCATION_ATTRIBUTE = "InstallationLocation";
         /// <summary>Characters allowed in a product name (it becomes part of folder names).</summary>
-        internal const string MMRULES_VERSION = "^[^\\\\/:*?\"<>|]*$";
+        internal const string MMRULES_NAME = "^[^\\\\/:*?\"<>|]*$";
         internal const string VALUEVAR = " value ";
         internal const string ILLEGAL_CHAR_FOUND = " contains an illegal character.";
         /// <summary>Manifest versions from this major version on carry the installation location.</summary>
@@ -32,6 +32,6 @@ namespace OptionManager
         internal const string MM_1X_MIN_VERSION_DEPENDENCY_ATTRIBUTE = "MinVersion";
         internal const string MM_1X_PLATFORM_ELEMENT = "Platform";
         internal const string COMMA = ",";
-        internal const char PRODUCTDEPENDENCY_PLATFROM_DELIMITER = ',';
+        internal const char PRODUCTDEPENDENCY_PLATFORM_DELIMITER = ',';
     }
 }

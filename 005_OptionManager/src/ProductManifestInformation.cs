@@ -416,7 +416,7 @@ namespace OptionManager
                 {
                     productManifestVersion = nav.SelectSingleNode(ConstantsLib.MM_1X_PRODUCT_ROOT + ConstantsLib.SLASH + ConstantsLib.MM_1X_PRODUCT_INFORMATION_ELEMENT).GetAttribute(ConstantsLib.MM_1X_MANIFESTVERSION_ATTRIBUTE, string.Empty),
                     productId = nav.GetAttribute(ConstantsLib.MM_1X_PACKAGE_ID_ATTRIBUTE, string.Empty) ?? string.Empty,
-                    productVersionName = nav.GetAttribute(ConstantsLib.MM_1X_YACPAC_ATTRIBUTE, string.Empty) ?? string.Empty,
+                    productVersionName = nav.GetAttribute(ConstantsLib.MM_1X_VERSIONNAME_ATTRIBUTE, string.Empty) ?? string.Empty,
                     productCompanyUrl = nav.GetAttribute(ConstantsLib.MM_1X_COMPANYURL_ATTRIBUTE, string.Empty) ?? string.Empty,
                     productName = nav.GetAttribute(ConstantsLib.MM_1X_NAME_ATTRIBUTE, string.Empty) ?? string.Empty,
                     productVersion = nav.GetAttribute(ConstantsLib.MM_1X_VERSION_ATTRIBUTE, string.Empty) ?? string.Empty,
@@ -428,7 +428,7 @@ namespace OptionManager
 
                 // The rule is checked against the name, which can be empty but never null here. A
                 // value that fails makes parsing throw before any other field is used.
-                if (System.Text.RegularExpressions.Regex.IsMatch(productInfo.productName, ConstantsLib.MMRULES_VERSION) == false)
+                if (System.Text.RegularExpressions.Regex.IsMatch(productInfo.productName, ConstantsLib.MMRULES_NAME) == false)
                 {
                     throw new OptionManagerException(ConstantsLib.MM_1X_NAME_ATTRIBUTE + ConstantsLib.VALUEVAR + productInfo.productName + ConstantsLib.ILLEGAL_CHAR_FOUND);
                 }
@@ -490,11 +490,11 @@ namespace OptionManager
                     if (!string.IsNullOrEmpty(platforms))
                     {
                         // Splitting only happens when the text contains COMMA. A text using some
-                        // other PRODUCTDEPENDENCY_PLATFROM_DELIMITER character without a comma is
+                        // other PRODUCTDEPENDENCY_PLATFORM_DELIMITER character without a comma is
                         // passed whole to GetPlatformType.
                         if (platforms.Contains(ConstantsLib.COMMA))
                         {
-                            string[] platformData = platforms.Split(ConstantsLib.PRODUCTDEPENDENCY_PLATFROM_DELIMITER);
+                            string[] platformData = platforms.Split(ConstantsLib.PRODUCTDEPENDENCY_PLATFORM_DELIMITER);
                             for (int i = 0; i < platformData.Length; i++)
                             {
                                 string platform = (string)platformData.GetValue(i);

@@ -140,7 +140,7 @@ namespace OptionManager
 
                 // A missing node or an unparsable value such as "abc" is not an error; the 1.1
                 // default set in the constructor stays in place.
-                XPathNavigator compatibilityValue = productNodeContent.CreateNavigator().SelectSingleNode(Constants.PRODUCFCOMPATIBILITYPATH);
+                XPathNavigator compatibilityValue = productNodeContent.CreateNavigator().SelectSingleNode(Constants.PRODUCTCOMPATIBILITYPATH);
                 if (compatibilityValue != null && compatibilityValue.Value != null)
                 {
                     Version compatibility;
@@ -192,7 +192,7 @@ namespace OptionManager
                 // depend on how each reader handles the stream position after this one.
                 IXPathNavigable productNodeContent = Utility.ReadXmlFile(productManifest);
 
-                XPathNavigator compatibilityValue = productNodeContent.CreateNavigator().SelectSingleNode(Constants.PRODUCFCOMPATIBILITYPATH);
+                XPathNavigator compatibilityValue = productNodeContent.CreateNavigator().SelectSingleNode(Constants.PRODUCTCOMPATIBILITYPATH);
                 if (compatibilityValue != null && compatibilityValue.Value != null)
                 {
                     Version compatibility;

@@ -220,9 +220,9 @@ namespace OptionManager
 
                     foreach (XPathNavigator featureNode in productFeatures)
                     {
-                        // A missing or empty selected value counts as 0 rather than an error.
+                        // A missing or empty robot value counts as 0 rather than an error.
                         if (string.IsNullOrEmpty(
-                            featureNode.GetAttribute(Constants.SELECTEDVALUE, string.Empty)))
+                            featureNode.GetAttribute(Constants.ROBOTATTRIBUTE, string.Empty)))
                         {
                             Feature f = new Feature(featureNode.GetAttribute(Constants.ID, string.Empty), 0)
                             {
@@ -240,7 +240,7 @@ namespace OptionManager
                             // already collected are discarded.
                             Feature f = new Feature(featureNode.GetAttribute(Constants.ID, string.Empty),
                                 int.Parse(
-                                featureNode.GetAttribute(Constants.SELECTEDVALUE, string.Empty),
+                                featureNode.GetAttribute(Constants.ROBOTATTRIBUTE, string.Empty),
                                 CultureInfo.CurrentCulture))
                                 {
                                     FeatureDisplayName =
@@ -299,9 +299,9 @@ namespace OptionManager
 
                     foreach (XPathNavigator featureNode in productFeatures)
                     {
-                        // An empty selected value defaults to 0.
+                        // An empty robot value defaults to 0.
                         if (string.IsNullOrEmpty(
-                            featureNode.GetAttribute(Constants.SELECTEDVALUE, string.Empty)))
+                            featureNode.GetAttribute(Constants.ROBOTATTRIBUTE, string.Empty)))
                         {
                             Feature f =
                                 new Feature(featureNode.GetAttribute(Constants.ID, string.Empty), 0)
@@ -316,7 +316,7 @@ namespace OptionManager
                             // A malformed number fails the whole read here.
                             Feature f = new Feature(featureNode.GetAttribute(Constants.ID, string.Empty),
                                 int.Parse(
-                                featureNode.GetAttribute(Constants.SELECTEDVALUE, string.Empty),
+                                featureNode.GetAttribute(Constants.ROBOTATTRIBUTE, string.Empty),
                                 CultureInfo.CurrentCulture))
                                 {
                                     FeatureDisplayName = featureNode.GetAttribute(Constants.DISPLAYNAMEATTRIBUTE, string.Empty)
