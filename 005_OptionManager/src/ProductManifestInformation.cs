@@ -433,16 +433,16 @@ namespace OptionManager
                     throw new OptionManagerException(ConstantsLib.MM_1X_NAME_ATTRIBUTE + ConstantsLib.VALUEVAR + productInfo.productName + ConstantsLib.ILLEGAL_CHAR_FOUND);
                 }
 
-                System.Version me;
+                System.Version manifestVersion;
                 // A missing or unparsable manifest version is treated as 1.1. Whether that reads
                 // the install path depends on MMVERSION_MAJOR.
-                if (!System.Version.TryParse(productInfo.productManifestVersion, out me))
+                if (!System.Version.TryParse(productInfo.productManifestVersion, out manifestVersion))
                 {
-                    me = new System.Version(1, 1);
+                    manifestVersion = new System.Version(1, 1);
                 }
                 // The install path is read only for manifests at or above MMVERSION_MAJOR.
                 // Otherwise InstallPath stays null.
-                if (me.Major >= ConstantsLib.MMVERSION_MAJOR)
+                if (manifestVersion.Major >= ConstantsLib.MMVERSION_MAJOR)
                 {
                     productInfo.productInstallPath = nav.GetAttribute(ConstantsLib.MM_1X_INSTALLATIONLOCATION_ATTRIBUTE, string.Empty);
                 }
@@ -450,15 +450,15 @@ namespace OptionManager
                 // LCID, leaves the raw attribute text in CreationDate.
                 try
                 {
-                    DateTime ne;
+                    DateTime creationDate;
 
                     // The fixed invariant format is tried first. After that comes a parse in the
                     // current culture, so an ambiguous value such as "03/04/2020" depends on the
                     // machine's culture.
-                    if (DateTime.TryParseExact(productInfo.CreationDate, ConstantsLib.MM_1X_CREATIONDATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out ne) || DateTime.TryParse(productInfo.CreationDate, out ne))
+                    if (DateTime.TryParseExact(productInfo.CreationDate, ConstantsLib.MM_1X_CREATIONDATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out creationDate) || DateTime.TryParse(productInfo.CreationDate, out creationDate))
                     {
                         CultureInfo ci = new CultureInfo(GetUserDefaultLCID());
-                        productInfo.productCreationDate = ne.ToString(ci.DateTimeFormat.ShortDatePattern);
+                        productInfo.productCreationDate = creationDate.ToString(ci.DateTimeFormat.ShortDatePattern);
                     }
                 }
                 catch (Exception)
@@ -474,7 +474,7 @@ namespace OptionManager
 
                 foreach (XPathNavigator innerNav in nav.Select(ConstantsLib.MM_1X_PRODUCTDEPENDENCY_XPATH))
                 {
-                    ProductDependencyInformation dependecyInfo = new ProductDependencyInformation
+                    ProductDependencyInformation dependencyInfo = new ProductDependencyInformation
                     {
                         Id = innerNav.GetAttribute(ConstantsLib.MM_1X_PACKAGE_ID_ATTRIBUTE, string.Empty) ?? string.Empty,
                         Name = innerNav.GetAttribute(ConstantsLib.MM_1X_NAME_ATTRIBUTE, string.Empty) ?? string.Empty,
@@ -497,22 +497,21 @@ namespace OptionManager
                             string[] platformData = platforms.Split(ConstantsLib.PRODUCTDEPENDENCY_PLATFORM_DELIMITER);
                             for (int i = 0; i < platformData.Length; i++)
                             {
-                                string platform = (string)platformData.GetValue(i);
-                                dependecyInfo.PlatformTypes.Add(Utility.GetPlatformType(platform));
+                                dependencyInfo.PlatformTypes.Add(Utility.GetPlatformType(platformData[i]));
                             }
                         }
                         else
                         {
-                            dependecyInfo.PlatformTypes.Add(Utility.GetPlatformType(platforms));
+                            dependencyInfo.PlatformTypes.Add(Utility.GetPlatformType(platforms));
                         }
                     }
                     else
                     {
                         // A dependency with no platform attribute, or an empty one, defaults to a
                         // single VirtualController entry.
-                        dependecyInfo.PlatformTypes.Add(Platform.VC);
+                        dependencyInfo.PlatformTypes.Add(Platform.VC);
                     }
-                    productInfo.productDependencyInfo.Add(dependecyInfo);
+                    productInfo.productDependencyInfo.Add(dependencyInfo);
                 }
                 return productInfo;
             }
