@@ -91,13 +91,13 @@ namespace OptionManager
             writer.WriteStartElement(Resources.FeatureElementStr);
             // Only software-classified features of the RobotWare product go into this section;
             // hardware features are written per robot below.
-            foreach (Feature featureId in sysProductInfo.SelectedFeatures)
+            foreach (Feature feature in sysProductInfo.SelectedFeatures)
             {
-                if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Classification ==
+                if (sysProductInfo.RoboticsOptionObject.GetFeatureInformation(feature.FeatureId).Classification ==
                     FeatureType.System)
                 {
                     writer.WriteStartElement(Resources.OptionNameStr);
-                    writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(featureId.FeatureId).Name);
+                    writer.WriteAttributeString(Resources.NameStr,sysProductInfo.RoboticsOptionObject.GetFeatureInformation(feature.FeatureId).Name);
                     writer.WriteFullEndElement();
                 }
             }
@@ -335,7 +335,7 @@ namespace OptionManager
 
                         // The robot placeholder is replaced in both the id and the key, e.g. an id
                         // containing "<RobotNumber>" on robot 2 becomes that id with 2.
-                        fileText = Encoding.ASCII.GetBytes(Resources.Componentstr + featureData.Id.Replace("<RobotNumber>", robotId.ToString()) + Resources.RegisterId + featureData.Key.Substring(uniquekeyindex).Replace("<RobotNumber>", robotId.ToString()).Trim() + Resources.RegisterSerilal);
+                        fileText = Encoding.ASCII.GetBytes(Resources.Componentstr + featureData.Id.Replace("<RobotNumber>", robotId.ToString()) + Resources.RegisterId + featureData.Key.Substring(uniquekeyindex).Replace("<RobotNumber>", robotId.ToString()).Trim() + Resources.RegisterSerial);
                         memStream.Write(fileText, 0, fileText.Length);
                         continue;
                     }
@@ -346,7 +346,7 @@ namespace OptionManager
                     {
                         var softwareKeyIndex = featureData.Key.IndexOf(Resources.softwareKey, StringComparison.OrdinalIgnoreCase) + Resources.softwareKey.Length;
 
-                        fileText = Encoding.ASCII.GetBytes(Resources.Componentstr + featureData.Id.Replace("<RobotNumber>", robotId.ToString()) + Resources.RegisterSoftwareKey + featureData.Key.Substring(softwareKeyIndex).Replace("<RobotNumber>", robotId.ToString()).Trim() + Resources.RegisterSerilal);
+                        fileText = Encoding.ASCII.GetBytes(Resources.Componentstr + featureData.Id.Replace("<RobotNumber>", robotId.ToString()) + Resources.RegisterSoftwareKey + featureData.Key.Substring(softwareKeyIndex).Replace("<RobotNumber>", robotId.ToString()).Trim() + Resources.RegisterSerial);
                         memStream.Write(fileText, 0, fileText.Length);
                         continue;
                     }

@@ -63,7 +63,7 @@ namespace OptionManager
         internal const string RegisterId = " UniqueKey ";
         internal const string RegisterSoftwareKey = " SoftwareKey ";
         internal const string RegisterKeyData = " KeyData ";
-        internal const string RegisterSerilal = "\n";
+        internal const string RegisterSerial = "\n";
         internal const string RegisterFeature = "\n";
     }
 }

@@ -25,12 +25,12 @@ namespace OptionManager
                 throw new ArgumentException(Resources.NullRobotWareObject);
             }
 
-            foreach (ProductInformation prodId in products)
+            foreach (ProductInformation product in products)
             {
                 // The first product whose lower-cased name matches wins; a null name throws here.
-                if (prodId.Name.ToLower(CultureInfo.InvariantCulture) == Resources.RobotWareStr)
+                if (product.Name.ToLower(CultureInfo.InvariantCulture) == Resources.RobotWareStr)
                 {
-                    return prodId.Version;
+                    return product.Version;
                 }
             }
 
@@ -78,19 +78,19 @@ namespace OptionManager
         {
             // A null name is mapped to an empty string, which matches no platform and gives None;
             // ToLower here uses the current culture.
-            string platforms = plat != null ? plat.ToLower() : string.Empty;
+            string platformName = plat != null ? plat.ToLower() : string.Empty;
 
-            if (platforms == Resources.PlatformWindows)
+            if (platformName == Resources.PlatformWindows)
             {
                 return Platform.WINDOWS;
             }
 
-            if (platforms == Resources.PlatformNovb)
+            if (platformName == Resources.PlatformNovb)
             {
                 return Platform.NOVB;
             }
 
-            if (platforms == Resources.PlatformLinux)
+            if (platformName == Resources.PlatformLinux)
             {
                 return Platform.LINUX;
             }
