@@ -150,9 +150,7 @@ namespace OptionManager
 			{
 				while (xPathNodeIterator.MoveNext())
 				{
-					XPathNavigator obj = xPathNodeIterator.Current;
-					FeatureInformation featureInformation = ParseFeature(obj);
-					list.Add(featureInformation);
+					list.Add(ParseFeature(xPathNodeIterator.Current));
 				}
 			}
 			finally
@@ -175,9 +173,7 @@ namespace OptionManager
 			{
 				while (xPathNodeIterator.MoveNext())
 				{
-					XPathNavigator obj = xPathNodeIterator.Current;
-					FeatureInformation featureInformation = ParseFeature(obj);
-					list.Add(featureInformation);
+					list.Add(ParseFeature(xPathNodeIterator.Current));
 				}
 			}
 			finally
@@ -202,9 +198,7 @@ namespace OptionManager
 			{
 				while (enumerator.MoveNext())
 				{
-					XPathNavigator obj = (XPathNavigator)enumerator.Current;
-					FeatureInformation featureInformation = ParseFeature(obj);
-					list.Add(featureInformation);
+					list.Add(ParseFeature((XPathNavigator)enumerator.Current));
 				}
 			}
 			finally

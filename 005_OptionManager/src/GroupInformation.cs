@@ -60,9 +60,7 @@ namespace OptionManager
 			{
 				while (enumerator.MoveNext())
 				{
-					XPathNavigator obj = (XPathNavigator)enumerator.Current;
-					GroupInformation groupInformation = ParseGroup(obj, categoryFeatures);
-					list.Add(groupInformation);
+					list.Add(ParseGroup((XPathNavigator)enumerator.Current, categoryFeatures));
 				}
 			}
 			finally
