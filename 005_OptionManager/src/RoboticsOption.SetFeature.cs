@@ -394,7 +394,7 @@ namespace OptionManager
 
         private int CountOptionsNamed(String optionId)
         {
-            OptionCountFilter filter = new OptionCountFilter();
+            OptionIdFilter filter = new OptionIdFilter();
             filter.OptionIdValue = optionId;
             int systemCount = selectedOption.GetSysOptions().ToList().Count(filter.MatchesOptionId);
             int robotCount = selectedOption.GetRobotOptions().ToList().Count(filter.MatchesOptionId);

@@ -3,7 +3,7 @@ namespace OptionManager
     /// <summary>
     /// Predicate: the option id equals OptionIdValue.
     /// </summary>
-    internal class OptionCountFilter
+    internal class OptionIdFilter
     {
         internal string OptionIdValue { get; set; }
 
