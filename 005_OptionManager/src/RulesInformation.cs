@@ -69,7 +69,7 @@ namespace OptionManager
                         var requiredFeatures = dependenciesInformationNavigator.Select("RequiredFeature");
                         var optDependenciesInformation = dependenciesInformationNavigator.Select("OptionalDependency");
                         var featuresList = new List<string>();
-                        var currentFeatureCount = currentFeature.Length;
+                        var currentFeatureLength = currentFeature.Length;
                         if (currentFeature.Contains("*"))
                         {
                             string[] featureSplit;
@@ -77,7 +77,7 @@ namespace OptionManager
                             // so "Tools.*" passes and "Tools.*.Extra" is rejected. This exception
                             // is caught below and rethrown as a new OptionManagerException that
                             // keeps only the message.
-                            if (currentFeature.Substring(currentFeatureCount - 1) != "*")
+                            if (currentFeature.Substring(currentFeatureLength - 1) != "*")
                             {
                                 throw new OptionManagerException("The valid syntax is:" + currentFeature);
                             }
@@ -111,10 +111,10 @@ namespace OptionManager
                                     ruleInformationDB,
                                     ruleInformationDB.Features, true);
 
-                                // dependenciesCount ends as the index of the first entry whose
+                                // existingIndex ends as the index of the first entry whose
                                 // FeatureId matches case-insensitively. Only when existsFeature is
                                 // true is it a valid index into dependenciesDB.
-                                var dependenciesCount = 0;
+                                var existingIndex = 0;
                                 var existsFeature = false;
                                 foreach (var existingDependency in ruleInformationDB.dependenciesDB)
                                 {
@@ -126,7 +126,7 @@ namespace OptionManager
                                         existsFeature = true;
                                         break;
                                     }
-                                    dependenciesCount++;
+                                    existingIndex++;
                                 }
                                 // Each feature keeps a single Dependency entry. Rules from later
                                 // Dependencies/Feature nodes, or from several wildcards that
@@ -136,12 +136,12 @@ namespace OptionManager
                                 {
                                     foreach (var featureId in dependency.DependencyAndFeatures)
                                     {
-                                        ruleInformationDB.dependenciesDB[dependenciesCount].DependencyAndFeatures.Add
+                                        ruleInformationDB.dependenciesDB[existingIndex].DependencyAndFeatures.Add
                                             (featureId);
                                     }
                                     foreach (var featureId in dependency.DependencyORFeatures)
                                     {
-                                        ruleInformationDB.dependenciesDB[dependenciesCount].DependencyORFeatures.Add
+                                        ruleInformationDB.dependenciesDB[existingIndex].DependencyORFeatures.Add
                                             (featureId);
                                     }
                                 }
@@ -158,7 +158,7 @@ namespace OptionManager
                                     ruleInformationDB,
                                     ruleInformationDB.Features, false);
 
-                                var dependenciesCount = 0;
+                                var existingIndex = 0;
                                 var existsFeature = false;
                                 foreach (var existingDependency in ruleInformationDB.dependenciesDB)
                                 {
@@ -170,18 +170,18 @@ namespace OptionManager
                                         existsFeature = true;
                                         break;
                                     }
-                                    dependenciesCount++;
+                                    existingIndex++;
                                 }
                                 if (existsFeature)
                                 {
                                     foreach (var featureId in dependency.DependencyAndFeatures)
                                     {
-                                        ruleInformationDB.dependenciesDB[dependenciesCount].DependencyAndFeatures.Add
+                                        ruleInformationDB.dependenciesDB[existingIndex].DependencyAndFeatures.Add
                                             (featureId);
                                     }
                                     foreach (var featureId in dependency.DependencyORFeatures)
                                     {
-                                        ruleInformationDB.dependenciesDB[dependenciesCount].DependencyORFeatures.Add
+                                        ruleInformationDB.dependenciesDB[existingIndex].DependencyORFeatures.Add
                                             (featureId);
                                     }
                                 }
@@ -203,13 +203,13 @@ namespace OptionManager
                     foreach (XPathNavigator conflictingFeatures in conflictsInformation.Select("RequiredFeature"))
                     {
                         var conflictInformation = conflictingFeatures.GetAttribute("id", "");
-                        var featureCount = conflictInformation.Length;
+                        var conflictIdLength = conflictInformation.Length;
                         if (conflictInformation.Contains("*"))
                         {
                             string[] featureSplit;
                             // Same rule as for dependencies: a "*" anywhere but at the end rejects
                             // the whole manifest.
-                            if (conflictInformation.Substring(featureCount - 1) != "*")
+                            if (conflictInformation.Substring(conflictIdLength - 1) != "*")
                                 throw new OptionManagerException("The valid syntax is:" + conflictInformation);
                             featureSplit = conflictInformation.Split('.');
                             foreach (var feature in ruleInformationDB.Features)
@@ -262,25 +262,25 @@ namespace OptionManager
             // that list becomes the AND list (required) or the OR list (optional).
             foreach (XPathNavigator requiredFeature in dependenciesInformationNavigators)
             {
-                var fullDependencyInformaion = requiredFeature.GetAttribute("id", "");
+                var dependencyId = requiredFeature.GetAttribute("id", "");
 
-                var currentFullDependencyInformationCount = fullDependencyInformaion.Length;
+                var dependencyIdLength = dependencyId.Length;
                 var isWildCharacter = false;
                 List<string> listfeature = new List<string>();
                 // An empty or missing id has Length 0 and no "*", so it is added as a literal
                 // empty entry. Substring(Length - 1) is only reached when "*" is present, so
                 // Length is at least 1 there.
-                if (fullDependencyInformaion.Contains("*"))
+                if (dependencyId.Contains("*"))
                 {
-                    string[] fullDependencyInformaionSplit;
-                    if (fullDependencyInformaion.Substring(currentFullDependencyInformationCount - 1) != "*")
+                    string[] dependencyIdSplit;
+                    if (dependencyId.Substring(dependencyIdLength - 1) != "*")
                     {
-                        throw new OptionManagerException("The valid syntax is:" + fullDependencyInformaion);
+                        throw new OptionManagerException("The valid syntax is:" + dependencyId);
                     }
-                    fullDependencyInformaionSplit = fullDependencyInformaion.Split('.');
+                    dependencyIdSplit = dependencyId.Split('.');
                     foreach (var feature in featuresInformation)
                     {
-                        if (feature.Contains(fullDependencyInformaionSplit[0]))
+                        if (feature.Contains(dependencyIdSplit[0]))
                         {
                             listfeature.Add(feature);
                         }
@@ -296,7 +296,7 @@ namespace OptionManager
 
                 if (!isWildCharacter)
                 {
-                    featureIds.Add(fullDependencyInformaion);
+                    featureIds.Add(dependencyId);
                 }
 
 
@@ -430,8 +430,7 @@ namespace OptionManager
                         {
                             continue;
                         }
-                        var featureInfo = conflictFeature;
-                        String[] conflictFeatureSplit = featureInfo.Split('.');
+                        String[] conflictFeatureSplit = conflictFeature.Split('.');
                         if (featureId.Contains(conflictFeatureSplit[0]))
                         {
                             conflictingFeatures.Add(conflict);
