@@ -16,7 +16,6 @@ namespace OptionManager
 		[Obsolete]public ICollection<Feature> SetFeature(DependencySelection dependencySelection)
 		{
 			Dependency dependency = null;
-			Feature conflictFeature;
 			int robotNumber;
 			FeatureInformation information;
 
@@ -65,8 +64,7 @@ namespace OptionManager
 					continue;
 				foreach (string conflictId in conflictIds)
 				{
-					conflictFeature = new Feature(conflictId, selected.RobotNumber);
-					conflicts.Add(conflictFeature);
+					conflicts.Add(new Feature(conflictId, selected.RobotNumber));
 					// Conflicts are removed before the limit checks below, so a removed conflict
 					// no longer counts toward an instance limit.
 					RemoveFeature(conflictId, selected.RobotNumber);
@@ -292,28 +290,28 @@ namespace OptionManager
 						List<string> items = new List<string>();
 						foreach (ProductManifestReader reader in ManifestReaders)
 						{
-							foreach (Dependency item1 in reader.RulesInfo.dependenciesDB)
+							foreach (Dependency dependency in reader.RulesInfo.dependenciesDB)
 							{
-								if (!item1.DependencyAndFeatures.Contains(item) && !item1.DependencyORFeatures.Contains(item))
+								if (!dependency.DependencyAndFeatures.Contains(item) && !dependency.DependencyORFeatures.Contains(item))
 								{
 									continue;
 								}
 								if (robotNumber != 0)
 								{
-									if (IsFeatureSelected(item1.FeatureId, robotNumber))
+									if (IsFeatureSelected(dependency.FeatureId, robotNumber))
 									{
-										items.Add(item1.FeatureId);
+										items.Add(dependency.FeatureId);
 									}
-									if (IsFeatureSelected(item1.FeatureId, 0))
+									if (IsFeatureSelected(dependency.FeatureId, 0))
 									{
-										items.Add(item1.FeatureId);
+										items.Add(dependency.FeatureId);
 									}
 								}
 								else
 								{
-									if (IsFeatureSelected(item1.FeatureId, 0))
+									if (IsFeatureSelected(dependency.FeatureId, 0))
 									{
-										items.Add(item1.FeatureId);
+										items.Add(dependency.FeatureId);
 									}
 								}
 							}
