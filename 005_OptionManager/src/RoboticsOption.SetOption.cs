@@ -268,9 +268,9 @@ namespace OptionManager
         {
             if (inputOption.GetType() == typeof (RobotOption))
             {
-                var tmpOption = (RobotOption)inputOption;
+                var robotOption = (RobotOption)inputOption;
 
-                if (selectedOption.GetRobotOptions().Any(o => o.OptionID == tmpOption.RobotOptionID))
+                if (selectedOption.GetRobotOptions().Any(o => o.OptionID == robotOption.RobotOptionID))
                 {
                     return true;
                 }
@@ -301,8 +301,7 @@ namespace OptionManager
             //==============================
             // Conflict　Feature　Integrity
             //==============================
-            Conflict conflictInformation = default(Conflict);
-            conflictInformation = GetConflicts(inputOption);
+            Conflict conflictInformation = GetConflicts(inputOption);
 
             if (conflictInformation != null && conflictInformation.ConflictFeatures.Count > 0)
             {

@@ -174,11 +174,11 @@ namespace OptionManager
 
         }
 
-        private Token CreateTokenWithState(ICollection<string> newCollection, Option requested, bool status)
+        private Token CreateTokenWithState(ICollection<string> newCollection, Option requested, bool isMutual)
         {
             Token retTok = BuildToken(newCollection, requested);
 
-            retTok.TokenState = status ? TokenStatus.OrTokenMutual : TokenStatus.OrTokenIndependent;
+            retTok.TokenState = isMutual ? TokenStatus.OrTokenMutual : TokenStatus.OrTokenIndependent;
             return retTok;
         }
 
@@ -290,24 +290,21 @@ namespace OptionManager
             }
 
             List<Token> UsageList = new List<Token>();
-            Token temp = null;
+            Token resolvedToken = null;
             foreach (Token structureToken in deltaListOfFeatures)
             {
-                bool addstatus = MatchesTokens(structureToken, UsageList);
-
-                if (!addstatus)
+                if (!MatchesTokens(structureToken, UsageList))
                 {
-                    temp = new Token();
+                    resolvedToken = new Token();
                     if (structureToken.GetOptions().Count() > 0)
                     {
                         foreach (var feature in structureToken.GetOptions())
                         {
-                            Option oneFeature = CreateOption(feature.OptionID, requested);
-                            temp.AddOption(oneFeature);
+                            resolvedToken.AddOption(CreateOption(feature.OptionID, requested));
                         }
-                        temp.SetReferenceOption(structureToken.GetReferenceOption());
-                        UsageList.Add(temp);
-                        temp.TokenState = structureToken.TokenState;
+                        resolvedToken.SetReferenceOption(structureToken.GetReferenceOption());
+                        UsageList.Add(resolvedToken);
+                        resolvedToken.TokenState = structureToken.TokenState;
                     }
                 }
             }
@@ -408,9 +405,9 @@ namespace OptionManager
             Token redundancyToken = new Token();
            
 
-            foreach (var itr in tokenCache.Keys())
+            foreach (var optionId in tokenCache.Keys())
             {
-                Token tempToken = tokenCache.Get(itr).FirstOrDefault(x => x.TokenState == TokenStatus.AndToken);
+                Token tempToken = tokenCache.Get(optionId).FirstOrDefault(x => x.TokenState == TokenStatus.AndToken);
 
                 if (tempToken == null)
                 {
@@ -426,7 +423,7 @@ namespace OptionManager
                     {
                         if (requested.Equals(item))
                         {
-                        Option tempOption = CreateOption(itr, requested);
+                        Option tempOption = CreateOption(optionId, requested);
                         if (ContainsOption(tempOption))
                         {
                             redundancyToken.AddOption(tempOption);
@@ -441,7 +438,7 @@ namespace OptionManager
                     {
                         if (requested.Equals(item))
                         {
-                            Option tempOption = CreateOption(itr, requested);
+                            Option tempOption = CreateOption(optionId, requested);
                             if (ContainsOption(tempOption))
                             {
                                 redundancyToken.AddOption(tempOption);
