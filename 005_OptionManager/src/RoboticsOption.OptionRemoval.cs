@@ -14,17 +14,16 @@ namespace OptionManager
         /// </summary>
         private Option CreateOption(String OptionName, Option input = null)
         {
-            Boolean isRobotFeature = IsRobotFeature(OptionName);
-            if (!isRobotFeature)
+            if (!IsRobotFeature(OptionName))
             {
                 return new SystemOption { OptionID = OptionName, OptionDisplayName = GetFeatureName(OptionName) };
             }
 
-            RobotOption baseModuleObject = new RobotOption();
-            baseModuleObject.RobotIndex = 1;
-            baseModuleObject.OptionID = OptionName;
-            baseModuleObject.OptionDisplayName = GetFeatureName(OptionName);
-            baseModuleObject.Path = String.Empty;
+            RobotOption robotOption = new RobotOption();
+            robotOption.RobotIndex = 1;
+            robotOption.OptionID = OptionName;
+            robotOption.OptionDisplayName = GetFeatureName(OptionName);
+            robotOption.Path = String.Empty;
             if (input != null)
             {
                 RobotOption inputObject = null;
@@ -33,10 +32,10 @@ namespace OptionManager
                 if (input.GetType() == typeof(RobotOption))
                 {
                     inputObject = (RobotOption)input;
-                    baseModuleObject.RobotIndex = inputObject.RobotIndex;
+                    robotOption.RobotIndex = inputObject.RobotIndex;
                 }
             }
-            return baseModuleObject;
+            return robotOption;
         }
 
         private DPResponse EvaluateOption(Option inputOption)

@@ -18,7 +18,7 @@ namespace OptionManager
             removedFeatures = new System.Collections.Generic.HashSet<Feature>();
             try
             {
-                if (isFeatureAlreadySetted(id, robotIndex))
+                if (IsFeatureAlreadySet(id, robotIndex))
                 {
                     foreach (string dependencyFeatureId in dependency.DependencyAndFeatures)
                     {

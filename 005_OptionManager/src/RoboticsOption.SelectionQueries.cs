@@ -448,7 +448,7 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             return true;
         }
 
-        internal bool isFeatureAlreadySetted(string featureId, int selectionDBIndex)
+        internal bool IsFeatureAlreadySet(string featureId, int selectionDBIndex)
         {
             // Index 0 searches all six lists, 0 to 5, skipping null ones; a robot index searches
             // only its own list, without the fallback to list 0 that IsFeatureSelected applies.
@@ -456,9 +456,9 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             {
                 for (int index = 0; index <= 5; index++)
                 {
-                    var tempNode = FeatureLists[index];
+                    var featureList = FeatureLists[index];
 
-                    if (tempNode == null)
+                    if (featureList == null)
                     {
                         continue;
                     }
@@ -474,9 +474,9 @@ IsFeatureSelected(string featureId, int selctionDBIndex)
             }
             else
             {
-                var tempNode = FeatureLists[selectionDBIndex];
+                var featureList = FeatureLists[selectionDBIndex];
 
-                if (tempNode == null)
+                if (featureList == null)
                 {
                     return false;
                 }

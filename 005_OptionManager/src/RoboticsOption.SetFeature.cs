@@ -72,7 +72,7 @@ namespace OptionManager
                 if (isPriceItem(feature.FeatureId))
                 {
                     // check if selected feature already get selected
-                    if (isFeatureAlreadySetted(feature.FeatureId, robotNu))
+                    if (IsFeatureAlreadySet(feature.FeatureId, robotNu))
                     {
                         select.Status = SelectionStatus.SelectionOk;
                     }
@@ -145,7 +145,7 @@ namespace OptionManager
                     List<string> remakeItems = new List<string>();
                     foreach (var item in alreadySelectedFeatures)
                     {
-                        if (item != select.ConflictFeatures.FirstOrDefault().FeatureId && isFeatureAlreadySetted(item, robotNu))
+                        if (item != select.ConflictFeatures.FirstOrDefault().FeatureId && IsFeatureAlreadySet(item, robotNu))
                         {
                             remakeItems.Add(item);
                         }
@@ -291,13 +291,13 @@ namespace OptionManager
                     // the selection entry carries.
                     if (this.GetFeatureInformation(fo.FeatureId).Classification == FeatureType.System)
                     {
-                        if (isFeatureAlreadySetted(fo.FeatureId, 0))
+                        if (IsFeatureAlreadySet(fo.FeatureId, 0))
                         {
                             continue;
                         }
                         return false;
                     }
-                    if (isFeatureAlreadySetted(fo.FeatureId, fo.RobotNumber))
+                    if (IsFeatureAlreadySet(fo.FeatureId, fo.RobotNumber))
                     {
                         continue;
                     }
@@ -314,7 +314,7 @@ namespace OptionManager
         /// <param name="robotNumber"></param>
         private void AddRobotFeature(Feature feature, int robotNumber)
         {
-            if (!isFeatureAlreadySetted(feature.FeatureId, robotNumber))
+            if (!IsFeatureAlreadySet(feature.FeatureId, robotNumber))
             {
                 // Duplicates are skipped, so selecting the same feature twice keeps a single entry
                 // per robot.
@@ -356,8 +356,7 @@ namespace OptionManager
             }
             if (option.GetType() == typeof(RobotOption))
             {
-                RobotOption convert = (RobotOption)option;
-                return ((selectedOption.GetRobotOptions().ToList().Contains((convert))));
+                return selectedOption.GetRobotOptions().ToList().Contains((RobotOption)option);
             }
             // Any option type other than SystemOption or RobotOption is reported as absent.
             return false;

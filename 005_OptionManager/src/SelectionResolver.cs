@@ -464,13 +464,13 @@ namespace OptionManager {
 						#region type
 
 						if (featureInformation.Classification == FeatureType.System) {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
+							if (ro.IsFeatureAlreadySet(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}
 
 						}
 						else {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, robotNumber)) {
+							if (ro.IsFeatureAlreadySet(dependencys.FeatureId, robotNumber)) {
 
 								listIDs.Add(dependencys.FeatureId);
 							}
@@ -484,13 +484,13 @@ namespace OptionManager {
 
 					if ((dependencys.DependencyORFeatures.Contains(id)) && (!listIDs.Contains(dependencys.FeatureId))) {
 						if (featureInformation.Classification == FeatureType.System) {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, 0)) {
+							if (ro.IsFeatureAlreadySet(dependencys.FeatureId, 0)) {
 								listIDs.Add(dependencys.FeatureId);
 							}
 
 						}
 						else {
-							if (ro.isFeatureAlreadySetted(dependencys.FeatureId, robotNumber)) {
+							if (ro.IsFeatureAlreadySet(dependencys.FeatureId, robotNumber)) {
 
 								listIDs.Add(dependencys.FeatureId);
 							}
