@@ -18,12 +18,11 @@ namespace OptionManager
             List<FeatureInformation> excludeFeaturesList = new List<FeatureInformation>();
             foreach (var conflictFeature in conflict.ConflictFeatures)
             {
-                var conflictid = conflictFeature;
-                if (conflictid.Contains("_none"))
-                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(conflictid.Replace("_none", "")));
+                if (conflictFeature.Contains("_none"))
+                    excludeFeaturesList.AddRange(FindFeaturesByPrefix(conflictFeature.Replace("_none", "")));
                 else
                 {
-                    FeatureInformation conflictSelection = this.FindFeature(conflictid);
+                    FeatureInformation conflictSelection = this.FindFeature(conflictFeature);
                     if (conflictSelection != null)
                         excludeFeaturesList.Add(conflictSelection);
                 }

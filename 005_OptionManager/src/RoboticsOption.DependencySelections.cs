@@ -69,11 +69,11 @@ namespace OptionManager
 
         private int CountDependencyValue(String strOption, int nRobotNumber)
         {
-            int nTemp = 0;
+            int nCount = 0;
             String FindOptions = null;
             String OptionOR = "OptionOR";
             String strSelection = FindRobotFeatureId(nRobotNumber);
-            Dependency dependency = new Dependency();
+            Dependency dependency;
 
             if (strOption.StartsWith(OptionOR) && strSelection == null)
                 return 1;
@@ -108,15 +108,15 @@ namespace OptionManager
             }
 
             if (FindOptions != null)
-                nTemp += Convert.ToInt32(FindOptions);
+                nCount += Convert.ToInt32(FindOptions);
 
             if (strOption.StartsWith(OptionOR) || HasPrimaryFeature(nRobotNumber))
-                nTemp += 1;
+                nCount += 1;
 
             if (HasRequiredRobotFeature(nRobotNumber))
-                nTemp += 1;
+                nCount += 1;
 
-            return (nTemp >= 2) ? 2 : nTemp;
+            return (nCount >= 2) ? 2 : nCount;
         }
 
         private void RemoveRobotFeatures(int nRobotNumber)
