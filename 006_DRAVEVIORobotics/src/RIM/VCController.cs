@@ -100,11 +100,9 @@ namespace DRAVEVIO.Robotics.RIM
         public VCController(string controllerName, string controllerLocation, string productPath)
         {
             ProductPath = productPath;
-            string prodloc = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string prodpath = prodPath;
-            if (!System.IO.Directory.Exists(prodpath))
+            if (!System.IO.Directory.Exists(productPath))
             {
-                System.IO.Directory.CreateDirectory(prodpath);
+                System.IO.Directory.CreateDirectory(productPath);
             }
             id = new ControllerId();
             id.Name = controllerName;
@@ -118,7 +116,7 @@ namespace DRAVEVIO.Robotics.RIM
             progressInfo.ProgressStatus = ProgressStatus.NoStatus;
             try
             {
-                vcontroller.CreateInstance(controllerLocation, productPath, prodpath);
+                vcontroller.CreateInstance(controllerLocation, productPath, productPath);
             }
             catch (Exception ex)
             {
@@ -135,11 +133,9 @@ namespace DRAVEVIO.Robotics.RIM
             ProductPath = productPath;
             SysXmlPath = sysxmlpath;
             SettingsPath = settingspath;
-            string prodloc = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string prodpath = prodPath;
-            if (!System.IO.Directory.Exists(prodpath))
+            if (!System.IO.Directory.Exists(productPath))
             {
-                System.IO.Directory.CreateDirectory(prodpath);
+                System.IO.Directory.CreateDirectory(productPath);
             }
             id = new ControllerId();
             id.Name = controllerName;
@@ -153,7 +149,7 @@ namespace DRAVEVIO.Robotics.RIM
             progressInfo.ProgressStatus = ProgressStatus.NoStatus;
             try
             {
-                vcontroller.CreateInstance(controllerLocation, productPath, prodpath);
+                vcontroller.CreateInstance(controllerLocation, productPath, productPath);
             }
             catch (Exception ex)
             {
@@ -433,7 +429,7 @@ namespace DRAVEVIO.Robotics.RIM
                 // Get the list of new products need to be installed
                 //
                 IEnumerable<ProductInformation> selectedProducts = cSys.GetProducts();
-                IEnumerable<ProductInformation> idlProducts = GetInstalledProducts();
+                IEnumerable<ProductInformation> installedProducts = GetInstalledProducts();
                 List<ProductInformation> prodToBeInstalled = new List<ProductInformation>();
                 List<ProductInformation> prodsToBeUnInstalled = new List<ProductInformation>();
                 int prodcount = 0;
@@ -442,8 +438,8 @@ namespace DRAVEVIO.Robotics.RIM
                     // A selected product that is not installed yet is queued for install. An
                     // installed product is queued again only when it is flagged as replaced, and
                     // is then uninstalled first so the new payload goes in cleanly.
-                    bool toInstall = idlProducts.Contains(prod);
-                    if (toInstall == false)
+                    bool isInstalled = installedProducts.Contains(prod);
+                    if (!isInstalled)
                     {
                         // The bootserver product is never installed from here, even when it is
                         // selected.
@@ -458,19 +454,18 @@ namespace DRAVEVIO.Robotics.RIM
                         prodcount++;
                         continue;
                     }
-                    var replaceprod = prod;
                     // A replaced product appears in both lists: the uninstall loop below runs
                     // first, then it is installed again with the other products.
-                    if (replaceprod.IsReplaced)
+                    if (prod.IsReplaced)
                     {
-                        prodsToBeUnInstalled.Add(replaceprod);
-                        prodToBeInstalled.Add(replaceprod);
+                        prodsToBeUnInstalled.Add(prod);
+                        prodToBeInstalled.Add(prod);
                         prodcount++;
                     }
 
                 }
 
-                prodmanager = new ProductInstallationManager(getProductsPath());
+                prodmanager = new ProductInstallationManager(GetProductsPath());
 
                 // Uninstalls run before any install, so a replaced product is removed before its
                 // new payload is installed.
@@ -613,12 +608,12 @@ namespace DRAVEVIO.Robotics.RIM
                 int oneProductShare = oneProductMaximumLimit;
                 if ((oneProductShare != 0) && (prodmanager != null))
                 {
-                    int percetProgress = prodmanager.PollOnInstallationProgress();
+                    int installPercent = prodmanager.PollOnInstallationProgress();
                     // A poll of 0 shows the shares already done, and at least 1 so the caller
                     // sees that work has started.
-                    if (percetProgress == 0)
+                    if (installPercent == 0)
                         progressInfo.Percent = Math.Max(currentProgress, 1);
-                    else if (percetProgress == 100)
+                    else if (installPercent == 100)
                         progressInfo.Percent = currentProgress;
                     else
                     {
@@ -628,7 +623,7 @@ namespace DRAVEVIO.Robotics.RIM
                         // two products are already done (currentProgress 52), the bar shows 52 +
                         // 16 = 68. Integer division keeps every step whole and below the next
                         // product's start.
-                        int singleProductPercentageProgress = percetProgress / (100 / oneProductShare);
+                        int singleProductPercentageProgress = installPercent / (100 / oneProductShare);
                         int totalPercentage = currentProgress + singleProductPercentageProgress;
                         progressInfo.Percent = totalPercentage;
                     }
@@ -858,14 +853,14 @@ namespace DRAVEVIO.Robotics.RIM
                 // Get the list of new products need to be installed
                 //
                 IEnumerable<ProductInformation> selectedProducts = cSys.GetProducts();
-                IEnumerable<ProductInformation> idlProducts = GetInstalledProducts();
+                IEnumerable<ProductInformation> installedProducts = GetInstalledProducts();
                 List<ProductInformation> prodToBeInstalled = new List<ProductInformation>();
                 List<ProductInformation> prodsToBeUnInstalled = new List<ProductInformation>();
                 int prodcount = 0;
                 foreach (var prod in selectedProducts)
                 {
-                    bool toInstall = idlProducts.Contains(prod);
-                    if (toInstall == false)
+                    bool isInstalled = installedProducts.Contains(prod);
+                    if (!isInstalled)
                     {
                         if (prod.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
                             continue;
@@ -875,17 +870,16 @@ namespace DRAVEVIO.Robotics.RIM
                         prodcount++;
                         continue;
                     }
-                    var replaceprod = prod;
-                    if (replaceprod.IsReplaced)
+                    if (prod.IsReplaced)
                     {
-                        prodsToBeUnInstalled.Add(replaceprod);
-                        prodToBeInstalled.Add(replaceprod);
+                        prodsToBeUnInstalled.Add(prod);
+                        prodToBeInstalled.Add(prod);
                         prodcount++;
                     }
 
                 }
 
-                prodmanager = new ProductInstallationManager(getProductsPath());
+                prodmanager = new ProductInstallationManager(GetProductsPath());
 
                 foreach (var prodToBeUnInstalled in prodsToBeUnInstalled)
                 {
@@ -1159,14 +1153,14 @@ namespace DRAVEVIO.Robotics.RIM
         internal void InstallLicense(String licenseFile)
         {
             string filename = Path.GetFileName(licenseFile);
-            string destlicensefile = Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE);
-            if (!Directory.Exists(destlicensefile))
-                destlicensefile = Path.Combine(id.Uri, INTERNAL, LICENSE);
+            string licenseFolder = Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE);
+            if (!Directory.Exists(licenseFolder))
+                licenseFolder = Path.Combine(id.Uri, INTERNAL, LICENSE);
             try
             {
                 // File.Copy does not overwrite, so an existing file of the same name raises an
                 // IOException, which the loop overload ignores.
-                File.Copy(licenseFile, Path.Combine(destlicensefile, filename));
+                File.Copy(licenseFile, Path.Combine(licenseFolder, filename));
             }
             catch (IOException)
             {
@@ -1224,14 +1218,14 @@ namespace DRAVEVIO.Robotics.RIM
             List<LicenseInformation> licenses = new List<LicenseInformation>();
             // The CtrlData/license folder takes precedence over internal/license. Having neither
             // folder, or a folder with no .rlf file, is treated as a corrupted system.
-            string licenseFile = Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE);
-            if (!Directory.Exists(licenseFile))
+            string licenseFolder = Path.Combine(id.Uri, INTERNAL, CtrlData, LICENSE);
+            if (!Directory.Exists(licenseFolder))
             {
-                licenseFile = Path.Combine(id.Uri, INTERNAL, LICENSE);
-                if (!Directory.Exists(licenseFile))
+                licenseFolder = Path.Combine(id.Uri, INTERNAL, LICENSE);
+                if (!Directory.Exists(licenseFolder))
                    throw new SystemCorruptedException("license folder does not exist");
             }
-            DirectoryInfo licenseDirectory = new DirectoryInfo(licenseFile);
+            DirectoryInfo licenseDirectory = new DirectoryInfo(licenseFolder);
             foreach(var fi in licenseDirectory.GetFiles("*.rlf"))
             {
                 LicenseInformation licinfo = new LicenseInformation(fi.FullName);
@@ -1249,7 +1243,6 @@ namespace DRAVEVIO.Robotics.RIM
             if (Directory.Exists(productLocation))
             {
                 CreateProductXML(productLocation);
-                string prodloc = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 CreateDatabaseXML(productLocation);
             }
             return true;
@@ -1291,7 +1284,7 @@ namespace DRAVEVIO.Robotics.RIM
         /// Gets the physical location of the media containing products
         /// </summary>
         /// <returns></returns>
-        internal string getProductsPath()
+        internal string GetProductsPath()
         {
             // PRODLIST.XML in the internal folder takes precedence, and product.xml under PRODUCTS
             // is read only when it is absent.
@@ -1346,9 +1339,9 @@ namespace DRAVEVIO.Robotics.RIM
 
         internal IEnumerable<ProductInformation> GetProductsInSystem()
         {
-            List<ProductInformation> prodInfo = new List<ProductInformation>();
+            List<ProductInformation> products = new List<ProductInformation>();
             string sysFilePath = Path.Combine(id.Uri, sysXMLfile);
-            List<string> mediapath = new List<string>();
+            List<string> mediaPaths = new List<string>();
             if (!File.Exists(sysFilePath))
             {
                 throw new SystemCorruptedException("system.xml does not exist");
@@ -1362,24 +1355,22 @@ namespace DRAVEVIO.Robotics.RIM
                         // Media paths are resolved and de-duplicated, so a product listed under
                         // several media elements is read once.
                         String mediaPath = RobInstallManager.GetCurrentMediaPath(reader["path"]);
-                        if (!mediapath.Contains(mediaPath))
-                            mediapath.Add(mediaPath);
+                        if (!mediaPaths.Contains(mediaPath))
+                            mediaPaths.Add(mediaPath);
                     }
                 }
             }
-            List<String> installedList = new List<string>();
-            foreach (var path in mediapath)
+            foreach (var path in mediaPaths)
             {
                 if (Directory.Exists(path))
                 {
                     // Only the first .rmf file in each media folder is read, and media folders
                     // that do not exist are skipped.
-                    String product = Directory.GetFiles(path, "*" + ".rmf", SearchOption.TopDirectoryOnly).ToList().First();
-                    ProductInformation prodInfo1 = new ProductInformation(product);
-                    prodInfo.Add(prodInfo1);
+                    String manifestPath = Directory.GetFiles(path, "*" + ".rmf", SearchOption.TopDirectoryOnly).ToList().First();
+                    products.Add(new ProductInformation(manifestPath));
                 }
             }
-            return prodInfo;
+            return products;
         }
 
         private string CollectInnerExceptionMessage(Exception ex)
