@@ -93,7 +93,7 @@ namespace DRAVEVIO.Robotics.RIM
             }
 
             // check if system has RobotWare product
-            ProductInformation pRw = null;
+            ProductInformation robotWare = null;
             if (cSys.GetProducts().Count() == 0)
                 throw new ProductNotFoundException(cSys.Information.Name + " does not have any products");
 
@@ -109,7 +109,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 throw new ControllerAlreadyExistException();
             }
-            string addinNotALowedForPreparedRW = String.Empty;
+            string errorMessage = String.Empty;
             
             // Names are compared case-insensitively with the invariant culture, so the result does
             // not depend on the user's locale.
@@ -117,11 +117,11 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 if (pr.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
                 {
-                    pRw = pr;
+                    robotWare = pr;
                     break;
                 }
             }
-            if(pRw == null)
+            if(robotWare == null)
                 throw new ProductNotFoundException(cSys.Information.Name + " does not have RobotWare Product");
 
             int noOfProducts=0;
@@ -134,9 +134,9 @@ namespace DRAVEVIO.Robotics.RIM
                 }
             }
 
-            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable(cSys, out addinNotALowedForPreparedRW)))
+            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable(cSys, out errorMessage)))
             {
-                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(addinNotALowedForPreparedRW);
+                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(errorMessage);
             }
 
             
@@ -160,9 +160,9 @@ namespace DRAVEVIO.Robotics.RIM
                         // Stored so progress reports can name the product being installed.
                         productId = new ProductId(pr.ProductIdentity.Name, pr.ProductIdentity.Version);
                         productVersionName = pr.VersionName;
-                        InstallProductContext ipc = prodInstallationmanager.GetInstallProductContext(pr);
-                        ipc.ProductPackagesPath = pr.ProductPayloadPath;
-                        prodInstallationmanager.Install(ipc);
+                        InstallProductContext installProductContext = prodInstallationmanager.GetInstallProductContext(pr);
+                        installProductContext.ProductPackagesPath = pr.ProductPayloadPath;
+                        prodInstallationmanager.Install(installProductContext);
                         currentProgress += oneProductMaximumLimit;
                         
                     }
@@ -288,7 +288,7 @@ namespace DRAVEVIO.Robotics.RIM
             }
 
             // check if system has RobotWare product
-            ProductInformation pRw = null;
+            ProductInformation robotWare = null;
             if (cSys.GetProducts().Count() == 0)
                 throw new ProductNotFoundException(cSys.Information.Name + " does not have any products");
 
@@ -304,17 +304,17 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 throw new ControllerAlreadyExistException();
             }
-            string addinNotALowedForPreparedRW = String.Empty;
+            string errorMessage = String.Empty;
 
             foreach (ProductInformation pr in cSys.GetProducts())
             {
                 if (pr.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
                 {
-                    pRw = pr;
+                    robotWare = pr;
                     break;
                 }
             }
-            if (pRw == null)
+            if (robotWare == null)
                 throw new ProductNotFoundException(cSys.Information.Name + " does not have RobotWare Product");
 
             int noOfProducts = 0;
@@ -326,9 +326,9 @@ namespace DRAVEVIO.Robotics.RIM
                 }
             }
 
-            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable2(cSys, out addinNotALowedForPreparedRW)))
+            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable2(cSys, out errorMessage)))
             {
-                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(addinNotALowedForPreparedRW);
+                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(errorMessage);
             }
 
 
@@ -347,9 +347,9 @@ namespace DRAVEVIO.Robotics.RIM
                     {
                         productId = new ProductId(pr.ProductIdentity.Name, pr.ProductIdentity.Version);
                         productVersionName = pr.VersionName;
-                        InstallProductContext ipc = prodInstallationmanager.GetInstallProductContext(pr);
-                        ipc.ProductPackagesPath = pr.ProductPayloadPath;
-                        prodInstallationmanager.Install(ipc);
+                        InstallProductContext installProductContext = prodInstallationmanager.GetInstallProductContext(pr);
+                        installProductContext.ProductPackagesPath = pr.ProductPayloadPath;
+                        prodInstallationmanager.Install(installProductContext);
                         currentProgress += oneProductMaximumLimit;
 
                     }
@@ -470,8 +470,8 @@ namespace DRAVEVIO.Robotics.RIM
                     // oneProductShare is between 1 and 90 whenever this runs, so 100 /
                     // oneProductShare is at least 1. Example: share 30 gives 100 / 30 = 3,
                     // and 60 % gives 60 / 3 = 20, added to the points of products already done.
-                    int innnerPercent = currentPercent / (100 / oneProductShare);
-                    int totalPercent = currentProgress + innnerPercent;
+                    int productPercent = currentPercent / (100 / oneProductShare);
+                    int totalPercent = currentProgress + productPercent;
                     progressInfo.Percent = totalPercent;
                 }
                 if (productId != null)
@@ -640,7 +640,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 DirectoryInfo directoryInfo = new DirectoryInfo(controllerId.Uri);
-                string productPath = getProductPath(controllerId.Name, directoryInfo.Parent.FullName);
+                string productPath = GetProductPathFromProductXml(controllerId.Name, directoryInfo.Parent.FullName);
                 // A handle cached by Connect is also returned by Connect2, and the reverse.
                 if (!VCHolder.ContainsKey(controllerId.Uri))
                 {
@@ -707,7 +707,7 @@ namespace DRAVEVIO.Robotics.RIM
 
         /// <summary>
         /// Reads the product directory from system.xml, not from PRODUCTS\product.xml as
-        /// getProductPath does.
+        /// GetProductPathFromProductXml does.
         /// </summary>
         private string GetProductPath(string controllerName, string controllerPath)
         {
@@ -768,7 +768,7 @@ namespace DRAVEVIO.Robotics.RIM
             return mediaDir;
         }
 
-        private string getProductPath(string controllerName, string controllerPath)
+        private string GetProductPathFromProductXml(string controllerName, string controllerPath)
         {
             if (!(Directory.Exists(Path.Combine(controllerPath, controllerName, productDirName))))
             {
