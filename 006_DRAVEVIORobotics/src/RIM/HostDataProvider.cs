@@ -198,10 +198,10 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // The product packages are copied into an IronPython List so the Python side
                 // receives a native list.
-                List productList = new List();
-                foreach (var packages in installCtx.ProductPackages)
+                List packages = new List();
+                foreach (var package in installCtx.ProductPackages)
                 {
-                    productList.Add(packages);
+                    packages.Add(package);
                 }
 
                 string xmlType = "product";
@@ -217,7 +217,7 @@ namespace DRAVEVIO.Robotics.RIM
                 var result = rim.install_product(installCtx.ProductIdentity.Name,
                     installCtx.ProductIdentity.Version,
                     installCtx.ProductPackagesPath,
-                    productList, systemName,
+                    packages, systemName,
                     installCtx.ProductManifestFilePath, xmlType);
                 return result;
 
@@ -401,7 +401,7 @@ namespace DRAVEVIO.Robotics.RIM
                 _updateProducts.Wait();
 
                 List pyList = rim.get_installed_products(systemName);
-                PythonDictionary prod_info;
+                PythonDictionary productDetails;
                 List<ProductInformation> result = new List<
                     ProductInformation>();
                 foreach (PythonDictionary product in pyList)
@@ -410,22 +410,22 @@ namespace DRAVEVIO.Robotics.RIM
                        !String.IsNullOrWhiteSpace(product["name"].ToString()))
                     {
 
-                        prod_info = GetProductInformation(
+                        productDetails = GetProductInformation(
                             product["name"].ToString(), product["version"].ToString());
                         // The manifest path is put together from two fields of the Python product
                         // info. Either field missing makes the whole listing fail.
-                        string mfLocation = Path.Combine(prod_info["manifest_location"].ToString(),
-                            prod_info["manifest_file"].ToString());
+                        string mfLocation = Path.Combine(productDetails["manifest_location"].ToString(),
+                            productDetails["manifest_file"].ToString());
                         ProductInformation activeProduct = null;
                         // The cache is keyed by the full manifest path, so a product whose
                         // manifest was already parsed is reused and the manifest file is read only
                         // once. For example, manifest_location "C:\p" and manifest_file "m.xml"
                         // give the key "C:\p\m.xml".
-                        foreach (var obj in _allProductInfoList)
+                        foreach (var knownProduct in _allProductInfoList)
                         {
-                            if (obj.ProductManifestFilePath == mfLocation)
+                            if (knownProduct.ProductManifestFilePath == mfLocation)
                             {
-                                activeProduct = obj;
+                                activeProduct = knownProduct;
                                 break;
                             }
                         }
@@ -441,7 +441,7 @@ namespace DRAVEVIO.Robotics.RIM
                                 product["name"].ToString(),
                                 product["version"].ToString());
                             activeProduct.ProductInstallationPath =
-                                prod_info["installed_path"].ToString();
+                                productDetails["installed_path"].ToString();
                             _allProductInfoList.Add(activeProduct);
                         } 
                         
