@@ -434,8 +434,7 @@ namespace DRAVEVIO.Robotics.RIM
 				// the same shared list object, which the delete, rename and create methods edit in
 				// place.
 				if (needFreshSystemList) {
-					List systemLists = new List();
-					systemLists = rim.get_system_list();
+					List systemLists = rim.get_system_list();
 					// The list is cleared before refilling, so a null or empty reply leaves no
 					// names cached and still marks the list as fresh.
 					systemNames.Clear();
@@ -877,7 +876,7 @@ namespace DRAVEVIO.Robotics.RIM
 		/// <returns>List of New licences</returns>
 		internal IEnumerable<string> InstallLicense(IEnumerable<string> licensefiles, string systemName)
 		{
-			List result = new List();
+			List result;
 			List<string> movedLicense = new List<string>();
 			// An empty input returns an empty list without calling the controller.
 			if(licensefiles.Count() ==0)
@@ -891,8 +890,8 @@ namespace DRAVEVIO.Robotics.RIM
 			// install are left out.
 			result = rim.install_license_files(licFiles, systemName);
 			if (result.Count > 0) {
-				foreach (string c in result) {
-					movedLicense.Add(c);
+				foreach (string fileName in result) {
+					movedLicense.Add(fileName);
 				}
 			}
 			return movedLicense;
