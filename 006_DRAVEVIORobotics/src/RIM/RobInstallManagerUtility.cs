@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.RIM
             // Collects the controller's licenses, then the merged product list, and finally
             // replays the controller's saved features against them; each step needs the earlier
             // ones loaded.
-            var fmservice = new SettingsManager(string.Empty);
+            var settingsManager = new SettingsManager(string.Empty);
 
             IEnumerable<LicenseInformation> licensesList = null;
             IEnumerable<ProductInformation> productsList = null;
@@ -65,12 +65,12 @@ namespace DRAVEVIO.Robotics.RIM
             // against license limits.
             if (licensesList.Any())
             {
-                fmservice.AddLicense(licensesList);
+                settingsManager.AddLicense(licensesList);
             }
 
             if (additionalLicenses != null)
             {
-                fmservice.AddLicense(additionalLicenses);
+                settingsManager.AddLicense(additionalLicenses);
             }
 
             // When nothing new is requested, the controller's current products are validated as
@@ -79,23 +79,23 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 if (productsList.Any())
                 {
-                    List<ProductInformation> finalproduct_list = new List<ProductInformation>();
-                    List<ProductInformation> replaceproductlist = new List<ProductInformation>();
+                    List<ProductInformation> keptProducts = new List<ProductInformation>();
+                    List<ProductInformation> replacingProducts = new List<ProductInformation>();
                     // Builds the merged list: an installed product is kept only when no requested
                     // product has the same ProductType and name (ignoring case); otherwise the
                     // requested one replaces it. For example, installed {RobotWare 7.1, AddIn B}
                     // plus requested {RobotWare 7.2} gives kept {B} and replacements {RobotWare 7.2}.
-                    foreach (ProductInformation install_prod in productsList)
+                    foreach (ProductInformation installedProduct in productsList)
                     {
                         bool addProduct = true;
                         foreach (ProductInformation product in productsHasToBeInstalled)
                         {
-                            if (install_prod.ProductType == product.ProductType && install_prod.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) == product.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture))
+                            if (installedProduct.ProductType == product.ProductType && installedProduct.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) == product.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                             {
                                 // Only the first requested product with a matching type and name
                                 // is taken as the replacement, so a second one falls through to
                                 // the loop below.
-                                replaceproductlist.Add(product);
+                                replacingProducts.Add(product);
                                 addProduct = false;
                                 break;
                             }
@@ -103,55 +103,55 @@ namespace DRAVEVIO.Robotics.RIM
 
                         if (addProduct)
                         {
-                            finalproduct_list.Add(install_prod);
+                            keptProducts.Add(installedProduct);
                         }
                     }
 
-                    if (finalproduct_list.Count() != 0)
+                    if (keptProducts.Count() != 0)
                     {
-                        fmservice.AddProduct(finalproduct_list);
+                        settingsManager.AddProduct(keptProducts);
                     }
 
-                    if (replaceproductlist.Count() != 0)
+                    if (replacingProducts.Count() != 0)
                     {
-                        fmservice.AddProduct(replaceproductlist);
+                        settingsManager.AddProduct(replacingProducts);
                     }
 
                     // Requested products whose type is not installed yet are added one by one
                     // after the kept and replacement products.
                     foreach (ProductInformation productHasToBeInstalled in productsHasToBeInstalled)
                     {
-                        if (!replaceproductlist.Contains(productHasToBeInstalled))
+                        if (!replacingProducts.Contains(productHasToBeInstalled))
                         {
-                            fmservice.AddProduct(productHasToBeInstalled);
+                            settingsManager.AddProduct(productHasToBeInstalled);
                         }
                     }
                 }
                 else
                 {
-                    fmservice.AddProduct(productsHasToBeInstalled);
+                    settingsManager.AddProduct(productsHasToBeInstalled);
                 }
             }
             else
             {
-                fmservice.AddProduct(productsList);
+                settingsManager.AddProduct(productsList);
             }
 
             // The saved feature selection has to be read after the products are loaded, because
             // SetFeature checks each feature against those products and licenses.
-            Settings MainSettings = new Settings();
+            Settings controllerSettings;
             try
             {
                 if (ctrl.ControllerPlatformType == PlatformType.VC)
                 {
-                    MainSettings = ((VCController)ctrl).GetSettings();
+                    controllerSettings = ((VCController)ctrl).GetSettings();
                 }
                 else
                 {
-                    MainSettings = ((RobotController)ctrl).GetSystemSettings(systemName);
+                    controllerSettings = ((RobotController)ctrl).GetSystemSettings(systemName);
                     // Only the robot-controller path checks for null; a null from the virtual path
-                    // would fail at MainSettings.Features below.
-                    if (MainSettings == null)
+                    // would fail at controllerSettings.Features below.
+                    if (controllerSettings == null)
                     {
                         throw new IncompatibleSettingsException(systemName + " system does not has settings on controller");
                     }
@@ -173,7 +173,7 @@ namespace DRAVEVIO.Robotics.RIM
             // Copies the features into a list so the dependency check below can use Contains on
             // the controller's own selection.
             List<Feature> finalChoosenFeatures = new List<Feature>();
-            foreach (Feature feature in MainSettings.Features)
+            foreach (Feature feature in controllerSettings.Features)
             {
                 finalChoosenFeatures.Add(feature);
             }
@@ -185,7 +185,7 @@ namespace DRAVEVIO.Robotics.RIM
                     // Features are set in the controller's saved order; a failing status either
                     // finds a dependency option fully present in that selection or stops
                     // validation.
-                    SetFeatureResult result = fmservice.SetFeature(feature);
+                    SetFeatureResult result = settingsManager.SetFeature(feature);
                     if (result.Status != SelectionStatus.SelectionOk)
                     {
                         if (result.Status == SelectionStatus.FoundDependencies)
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                             // Only the chosen dependency is applied; the SetFeature result for
                             // that call is not checked.
-                            fmservice.SetFeature(RequiredDependency);
+                            settingsManager.SetFeature(RequiredDependency);
                         }
                         else
                         {
@@ -430,30 +430,30 @@ namespace DRAVEVIO.Robotics.RIM
             // Compares the minimum version with the product version, so VersionGreaterThan here
             // means the product is below the minimum. For example, min 6.10 and product 6.08
             // fails.
-            VersionComparer versioncompareobj = new VersionComparer(dependencyProductInfo.MinVersion, product.ProductIdentity.Version);
+            VersionComparer minVersionComparer = new VersionComparer(dependencyProductInfo.MinVersion, product.ProductIdentity.Version);
 
             if (!string.IsNullOrEmpty(dependencyProductInfo.MaxVersion))
             {
                 // Compares the product version with the maximum, so VersionGreaterThan here means
                 // the product is above the maximum.
-                VersionComparer compareobj2 = new VersionComparer(product.ProductIdentity.Version, dependencyProductInfo.MaxVersion);
+                VersionComparer maxVersionComparer = new VersionComparer(product.ProductIdentity.Version, dependencyProductInfo.MaxVersion);
 
                 // A BootServer at or above its maximum version is accepted without the minimum
                 // check.
-                if (product.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "bootserver" && compareobj2.VersionGreaterThanOrEqual)
+                if (product.ProductIdentity.Name.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "bootserver" && maxVersionComparer.VersionGreaterThanOrEqual)
                 {
                     return product;
                 }
 
                 // Both bounds are inclusive: a product equal to the minimum or the maximum passes.
-                if (versioncompareobj.VersionGreaterThan || compareobj2.VersionGreaterThan)
+                if (minVersionComparer.VersionGreaterThan || maxVersionComparer.VersionGreaterThan)
                 {
                     throw new ProductNotFoundException("Dependency product " + dependencyProductInfo.Name + " version is not in the range as per the root product dependency information");
                 }
             }
             else
             {
-                if (versioncompareobj.VersionGreaterThan)
+                if (minVersionComparer.VersionGreaterThan)
                 {
                     throw new ProductNotFoundException("Dependency product " + dependencyProductInfo.Name + " minimum version is not as per the root product dependency information");
                 }
@@ -660,7 +660,7 @@ namespace DRAVEVIO.Robotics.RIM
         /// <returns>The selected options</returns>
         internal static ICollection<OptionManager.Feature> GetProductSelectedFeatures(string productId, OptionManager.RoboticsOption OptionMngrObject)
         {
-            List<OptionManager.Feature> _Features = new List<OptionManager.Feature>();
+            List<OptionManager.Feature> features = new List<OptionManager.Feature>();
 
             foreach (OptionManager.Feature feature in OptionMngrObject.SelectedFeatures)
             {
@@ -668,11 +668,11 @@ namespace DRAVEVIO.Robotics.RIM
                 // not only as a prefix.
                 if (IsProductFeature(feature.FeatureId, productId, OptionMngrObject))
                 {
-                    _Features.Add(feature);
+                    features.Add(feature);
                 }
             }
 
-            return _Features;
+            return features;
         }
 
         /// <summary>
@@ -681,37 +681,37 @@ namespace DRAVEVIO.Robotics.RIM
         /// </summary>
         internal static ICollection<OptionManager.Feature> GetProductSelectedOptions(string productId, OptionManager.RoboticsOption OptionMngrObject)
         {
-            List<OptionManager.Feature> _Features = new List<OptionManager.Feature>();
+            List<OptionManager.Feature> features = new List<OptionManager.Feature>();
 
-            foreach (var selsysoption in OptionMngrObject.SelectedSystemOptions)
+            foreach (var systemOption in OptionMngrObject.SelectedSystemOptions)
             {
-                OptionManager.Feature fObj = new OptionManager.Feature(selsysoption.OptionID, 1);
-                if (selsysoption.OptionDisplayName != null)
+                OptionManager.Feature feature = new OptionManager.Feature(systemOption.OptionID, 1);
+                if (systemOption.OptionDisplayName != null)
                 {
-                    fObj.FeatureDisplayName = selsysoption.OptionDisplayName;
+                    feature.FeatureDisplayName = systemOption.OptionDisplayName;
                 }
 
-                if (IsProductFeature(fObj.FeatureId, productId, OptionMngrObject))
+                if (IsProductFeature(feature.FeatureId, productId, OptionMngrObject))
                 {
-                    _Features.Add(fObj);
+                    features.Add(feature);
                 }
             }
 
-            foreach (var robotsysoption in OptionMngrObject.SelectedRobotOptions)
+            foreach (var robotOption in OptionMngrObject.SelectedRobotOptions)
             {
-                OptionManager.Feature fObj = new OptionManager.Feature(robotsysoption.OptionID, robotsysoption.RobotIndex);
-                if (robotsysoption.OptionDisplayName != null)
+                OptionManager.Feature feature = new OptionManager.Feature(robotOption.OptionID, robotOption.RobotIndex);
+                if (robotOption.OptionDisplayName != null)
                 {
-                    fObj.FeatureDisplayName = robotsysoption.OptionDisplayName;
+                    feature.FeatureDisplayName = robotOption.OptionDisplayName;
                 }
 
-                if (IsProductFeature(fObj.FeatureId, productId, OptionMngrObject))
+                if (IsProductFeature(feature.FeatureId, productId, OptionMngrObject))
                 {
-                    _Features.Add(fObj);
+                    features.Add(feature);
                 }
             }
 
-            return _Features;
+            return features;
         }
 
         /// <summary>
