@@ -109,9 +109,9 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // Licences are loaded straight into the option manager, skipping the name, GUID
                 // and compatibility checks that AddLicense applies.
-                foreach (LicenseInformation licenFile in licensesInfo)
+                foreach (LicenseInformation license in licensesInfo)
                 {
-                    optionMngrObject.LoadLicense(licenFile.LicenseMemoryStream);
+                    optionMngrObject.LoadLicense(license.LicenseMemoryStream);
                 }
             }
             catch (Exception ex)
@@ -409,9 +409,9 @@ namespace DRAVEVIO.Robotics.RIM
                 throw new ProductSettingsException("No license found. Please add the license.");
             }
 
-            foreach (LicenseInformation licenFile in licensesInfo)
+            foreach (LicenseInformation license in licensesInfo)
             {
-                AddLicense(licenFile);
+                AddLicense(license);
             }
         }
 
@@ -652,8 +652,7 @@ namespace DRAVEVIO.Robotics.RIM
                 OptionManager.FeatureInformation featureInfo = optionMngrObject.GetFeatureInformation(featureId);
 
                 // The source name becomes DisplayName.
-                FeatureInformation fetureInfo =
-                new FeatureInformation()
+                return new FeatureInformation()
                 {
                     Id = featureInfo.Id,
                     DisplayName = featureInfo.Name,
@@ -665,8 +664,6 @@ namespace DRAVEVIO.Robotics.RIM
                     MaximumUsage = featureInfo.MaximumUsage.Value,
                     Classification = (FeatureType)featureInfo.Classification
                 };
-
-                return fetureInfo;
             }
             catch (Exception ex)
             {
@@ -714,8 +711,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // The robot number is passed as given, even for System features. The option
                 // manager decides how to use it.
-                OptionManager.Feature f = new OptionManager.Feature(feature.FeatureId, feature.RobotNumber);
-                OptionManager.OptionSelectionResult result =  optionMngrObject.SelectFeature(f);                
+                OptionManager.OptionSelectionResult result =  optionMngrObject.SelectFeature(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));                
 
                 if (result.Status == OptionManager.SelectionStatus.SelectionOk)
                 {
@@ -735,15 +731,15 @@ namespace DRAVEVIO.Robotics.RIM
 
                     foreach (string id in result.ConflictFeatures)
                     {
-                        FeatureInformation tmpFeatureInfo = GetFeatureInformation(id);
+                        FeatureInformation conflictInfo = GetFeatureInformation(id);
                         // Only Robot-classified features inherit the robot number of the requested
                         // feature. All other features are reported for robot 1.
                         int robotNumber = 1;
-                        if (tmpFeatureInfo.Classification == FeatureType.Robot)
+                        if (conflictInfo.Classification == FeatureType.Robot)
                         {
                             robotNumber = feature.RobotNumber;
                         }
-                        selRes.conflictFeatures.Add(new Feature(tmpFeatureInfo.Id, tmpFeatureInfo.DisplayName, robotNumber));
+                        selRes.conflictFeatures.Add(new Feature(conflictInfo.Id, conflictInfo.DisplayName, robotNumber));
                     }
 
                     // Only conflicts are filled in for this status, so andFeatures and orFeatures
@@ -756,24 +752,24 @@ namespace DRAVEVIO.Robotics.RIM
 
                     foreach (string id in result.AndFeatures)
                     {
-                        FeatureInformation tmpFeatureInfo = GetFeatureInformation(id);
+                        FeatureInformation dependencyInfo = GetFeatureInformation(id);
                         int robotNumber = 1;
-                        if (tmpFeatureInfo.Classification == FeatureType.Robot)
+                        if (dependencyInfo.Classification == FeatureType.Robot)
                         {
                             robotNumber = feature.RobotNumber;
                         }
-                        selRes.andFeatures.Add(new Feature(tmpFeatureInfo.Id, tmpFeatureInfo.DisplayName, robotNumber));
+                        selRes.andFeatures.Add(new Feature(dependencyInfo.Id, dependencyInfo.DisplayName, robotNumber));
                     }
 
                     foreach (string id in result.OrFeatures)
                     {
-                        FeatureInformation tmpFeatureInfo = GetFeatureInformation(id);
+                        FeatureInformation dependencyInfo = GetFeatureInformation(id);
                         int robotNumber = 1;
-                        if (tmpFeatureInfo.Classification == FeatureType.Robot)
+                        if (dependencyInfo.Classification == FeatureType.Robot)
                         {
                             robotNumber = feature.RobotNumber;
                         }
-                        selRes.orFeatures.Add(new Feature(tmpFeatureInfo.Id, tmpFeatureInfo.DisplayName, robotNumber));
+                        selRes.orFeatures.Add(new Feature(dependencyInfo.Id, dependencyInfo.DisplayName, robotNumber));
                     }
                     return selRes;
                 }
@@ -845,7 +841,7 @@ namespace DRAVEVIO.Robotics.RIM
                     // Used only as a validity test. Any lookup failure marks the feature as
                     // corrupted with robot 1, and that feature is excluded from every check that
                     // follows.
-                    FeatureInformation featureInfoTmp = GetFeatureInformation(selectedFeat.FeatureId);                    
+                    GetFeatureInformation(selectedFeat.FeatureId);
                 }
                 catch (Exception)
                 {                    
@@ -1082,9 +1078,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
 
                 // Unlike the list overload, System features are not mapped to robot 0 here.
-                OptionManager.Feature feature1 = new OptionManager.Feature(feature.FeatureId, feature.RobotNumber);
-
-                IEnumerable<OptionManager.Feature> features = this.optionMngrObject.UnSetFeature(feature1);
+                IEnumerable<OptionManager.Feature> features = this.optionMngrObject.UnSetFeature(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));
 
                 List<Feature> reverseDepFeatures = new List<Feature>();
                 // When the feature is selected on two or more robots, System features are left out
@@ -1095,8 +1089,7 @@ namespace DRAVEVIO.Robotics.RIM
                     {
                         if (GetFeatureInformation(f.FeatureId).Classification != FeatureType.System)
                         {
-                            Feature f1 = new Feature(f.FeatureId, f.RobotNumber);
-                            reverseDepFeatures.Add(f1);
+                            reverseDepFeatures.Add(new Feature(f.FeatureId, f.RobotNumber));
                         }
                     }
                 }
@@ -1108,13 +1101,11 @@ namespace DRAVEVIO.Robotics.RIM
                         {
                             // System features are reported with robot 1, whatever robot number the
                             // option manager returned.
-                            Feature f1 = new Feature(f.FeatureId, 1);
-                            reverseDepFeatures.Add(f1);
+                            reverseDepFeatures.Add(new Feature(f.FeatureId, 1));
                         }
                         else
                         {
-                            Feature f1 = new Feature(f.FeatureId, f.RobotNumber);
-                            reverseDepFeatures.Add(f1);
+                            reverseDepFeatures.Add(new Feature(f.FeatureId, f.RobotNumber));
                         }
                     }
                 }
@@ -1185,21 +1176,17 @@ namespace DRAVEVIO.Robotics.RIM
 
                 List<OptionManager.Feature> tmpFeatures = new List<OptionManager.Feature>();
 
-                foreach (Feature tmpFeature in features)
+                foreach (Feature feature in features)
                 {
-                    if (GetFeatureInformation(tmpFeature.FeatureId).Classification == FeatureType.System)
+                    if (GetFeatureInformation(feature.FeatureId).Classification == FeatureType.System)
                     {
                         // System features go to the option manager with robot 0, while callers see
                         // them with robot 1.
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, 0);
-
-                        tmpFeatures.Add(f1);
+                        tmpFeatures.Add(new OptionManager.Feature(feature.FeatureId, 0));
                     }
                     else
                     {
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, tmpFeature.RobotNumber);
-
-                        tmpFeatures.Add(f1);
+                        tmpFeatures.Add(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));
                     }
                 }
 
@@ -1234,13 +1221,11 @@ namespace DRAVEVIO.Robotics.RIM
                 FeatureInformation selFeature = GetFeatureInformation(feature.FeatureId);
                 if (selFeature.Classification == FeatureType.System)
                 {
-                    Feature f1 = new Feature(feature.FeatureId, selFeature.DisplayName, 1);
-                    features.Add(f1);
+                    features.Add(new Feature(feature.FeatureId, selFeature.DisplayName, 1));
                 }
                 else
                 {
-                    Feature f1 = new Feature(feature.FeatureId, selFeature.DisplayName, feature.RobotNumber);
-                    features.Add(f1);
+                    features.Add(new Feature(feature.FeatureId, selFeature.DisplayName, feature.RobotNumber));
                 }
             }
             return features.ToList();
@@ -1583,20 +1568,16 @@ namespace DRAVEVIO.Robotics.RIM
 
                 Queue<OptionManager.Feature> tmpFeatureQueue = new Queue<OptionManager.Feature>();
 
-                foreach (Feature tmpFeature in dependencySelection.Selection)
+                foreach (Feature feature in dependencySelection.Selection)
                 {
-                    if (GetFeatureInformation(tmpFeature.FeatureId).Classification == FeatureType.System)
+                    if (GetFeatureInformation(feature.FeatureId).Classification == FeatureType.System)
                     {
                         // System features go to the option manager with robot 0.
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, 0);
-
-                        tmpFeatureQueue.Enqueue(f1);
+                        tmpFeatureQueue.Enqueue(new OptionManager.Feature(feature.FeatureId, 0));
                     }
                     else
                     {
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, tmpFeature.RobotNumber);
-
-                        tmpFeatureQueue.Enqueue(f1);
+                        tmpFeatureQueue.Enqueue(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));
                     }
                 }
 
@@ -1642,21 +1623,17 @@ namespace DRAVEVIO.Robotics.RIM
 
                 Queue<OptionManager.Feature> tmpFeatureQueue = new Queue<OptionManager.Feature>();
 
-                foreach (Feature tmpFeature in dependencySelection.Selection)
+                foreach (Feature feature in dependencySelection.Selection)
                 {
                     // System features are converted to robot 0 for the option manager, as in
                     // SetFeature.
-                    if (GetFeatureInformation(tmpFeature.FeatureId).Classification == FeatureType.System)
+                    if (GetFeatureInformation(feature.FeatureId).Classification == FeatureType.System)
                     {
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, 0);
-
-                        tmpFeatureQueue.Enqueue(f1);
+                        tmpFeatureQueue.Enqueue(new OptionManager.Feature(feature.FeatureId, 0));
                     }
                     else
                     {
-                        OptionManager.Feature f1 = new OptionManager.Feature(tmpFeature.FeatureId, tmpFeature.RobotNumber);
-
-                        tmpFeatureQueue.Enqueue(f1);
+                        tmpFeatureQueue.Enqueue(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));
                     }
                 }
 
@@ -1678,13 +1655,11 @@ namespace DRAVEVIO.Robotics.RIM
                     {
                         // System features in the result are reported with robot 1, while robot 0
                         // was sent in.
-                        Feature f = new Feature(feature.FeatureId, 1);
-                        result.Add(f);
+                        result.Add(new Feature(feature.FeatureId, 1));
                     }
                     else
                     {
-                        Feature f = new Feature(feature.FeatureId, feature.RobotNumber);
-                        result.Add(f);
+                        result.Add(new Feature(feature.FeatureId, feature.RobotNumber));
                     }
                 }
 
@@ -1717,9 +1692,7 @@ namespace DRAVEVIO.Robotics.RIM
                     throw new ArgumentException("Invalid feature id");
                 }
 
-                OptionManager.Feature feature1 = new OptionManager.Feature(feature.FeatureId, feature.RobotNumber);
-
-                OptionManager.SelectionItems selectionItems = this.optionMngrObject.SetFeature(feature1);
+                OptionManager.SelectionItems selectionItems = this.optionMngrObject.SetFeature(new OptionManager.Feature(feature.FeatureId, feature.RobotNumber));
 
                 SetFeatureResult setFeatureResult = new SetFeatureResult();
 
@@ -1755,13 +1728,11 @@ namespace DRAVEVIO.Robotics.RIM
                 {
                     if (GetFeatureInformation(feat.FeatureId).Classification == FeatureType.System)
                     {
-                        Feature f1 = new Feature(feat.FeatureId, 1);
-                        setFeatureResult.ConflictFeatures.Add(f1);
+                        setFeatureResult.ConflictFeatures.Add(new Feature(feat.FeatureId, 1));
                     }
                     else
                     {
-                        Feature f1 = new Feature(feat.FeatureId, feat.RobotNumber);
-                        setFeatureResult.ConflictFeatures.Add(f1);
+                        setFeatureResult.ConflictFeatures.Add(new Feature(feat.FeatureId, feat.RobotNumber));
                     }
                 }
 
