@@ -90,24 +90,24 @@ namespace DRAVEVIO.Robotics.RIM
                 {
                     throw new InvalidProductDistributionException("Given RobotWare Distribution does not have any product manifest files");
                 }
-                ProductInformation prdtInfo = null;
+                ProductInformation bootServer = null;
                 foreach (ProductInformation info in products)
                 {
                     if (info.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
-                        prdtInfo = info;
+                        bootServer = info;
                 }
                 // Each manifest is loaded until one names bootserver; only the first such match is
                 // used.
                 foreach (FileInfo dirFile in rmfFiles)
                 {
-                    ProductInformation tempProd = new ProductInformation(dirFile.FullName);
-                    if (tempProd.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
+                    ProductInformation manifestProduct = new ProductInformation(dirFile.FullName);
+                    if (manifestProduct.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
                     {
-                        if (prdtInfo != null)
+                        if (bootServer != null)
                         {
-                            products.Remove(prdtInfo);
+                            products.Remove(bootServer);
                         }
-                        products.Add(tempProd);
+                        products.Add(manifestProduct);
                         break;
                     }
                 }
@@ -132,18 +132,18 @@ namespace DRAVEVIO.Robotics.RIM
             // was not in the list; that bootserver is not recorded in removeProductsList.
             if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
             {
-                ProductInformation tempProd = null;
+                ProductInformation bootServer = null;
                 foreach (ProductInformation info in products)
                 {
                     if (info.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
                     {
-                        tempProd = info;
+                        bootServer = info;
                         break;
                     }
                 }
-                if (tempProd != null)
+                if (bootServer != null)
                 {
-                    products.Remove(tempProd);
+                    products.Remove(bootServer);
                 }
             }
         }
@@ -294,7 +294,7 @@ namespace DRAVEVIO.Robotics.RIM
                 }
                 // Any existing bootserver is removed before the new one is inserted, so at most
                 // one stays listed.
-                ProductInformation prdtInfo = products.Find(p => p.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver");                
+                ProductInformation bootServer = products.Find(p => p.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver");                
                 string bootServerManifest = "dravevio.robotics.robotware.bootserver";
                 foreach (FileInfo dirFile in rmfFiles)
                 {
@@ -302,8 +302,8 @@ namespace DRAVEVIO.Robotics.RIM
                     // contents are not loaded while searching.
                     if (dirFile.Name.ToLower(CultureInfo.InvariantCulture).StartsWith(bootServerManifest))
                     {
-                        if (prdtInfo != null)
-                            products.Remove(prdtInfo);
+                        if (bootServer != null)
+                            products.Remove(bootServer);
 
                         // Inserted at index 0 so that bootserver comes before every other product
                         // in the list.
@@ -330,18 +330,18 @@ namespace DRAVEVIO.Robotics.RIM
             }
             if (product.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "robotware")
             {
-                ProductInformation tempProd = null;
+                ProductInformation bootServer = null;
                 foreach (ProductInformation info in products)
                 {
                     if (info.ProductIdentity.Name.ToLower(CultureInfo.InvariantCulture) == "bootserver")
                     {
-                        tempProd = info;
+                        bootServer = info;
                         break;
                     }
                 }
-                if (tempProd != null)
+                if (bootServer != null)
                 {
-                    products.Remove(tempProd);
+                    products.Remove(bootServer);
                 }
             }
         }
