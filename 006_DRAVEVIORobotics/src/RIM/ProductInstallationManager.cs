@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.RIM
         private String databasePath;
         private HostDataProvider vcontrollerProvider;
         private ControllerProvider rcontrollerProvider;
-        private RobotController tempRController;
+        private RobotController robotController;
         private PlatformType platFormType;
         private int progressStatus;
         private bool isRCplatForm;
@@ -50,9 +50,9 @@ namespace DRAVEVIO.Robotics.RIM
                 isRCplatForm = true;
                 // RC and RCSimulation controllers must be RobotController instances; any other
                 // type throws InvalidCastException here.
-                tempRController = (RobotController)controller;
+                robotController = (RobotController)controller;
                 platFormType = controller.ControllerPlatformType;
-                rcontrollerProvider = tempRController.ctrlProvider;
+                rcontrollerProvider = robotController.ctrlProvider;
             }
             else
             {
@@ -97,9 +97,9 @@ namespace DRAVEVIO.Robotics.RIM
             if (controller.ControllerPlatformType.Equals(PlatformType.RCSimulation) || controller.ControllerPlatformType.Equals(PlatformType.RC))
             {
                 isRCplatForm = true;
-                tempRController = (RobotController)controller;
+                robotController = (RobotController)controller;
                 platFormType= controller.ControllerPlatformType;
-                rcontrollerProvider = tempRController.ctrlProvider;
+                rcontrollerProvider = robotController.ctrlProvider;
             }
             else
             {
@@ -132,7 +132,6 @@ namespace DRAVEVIO.Robotics.RIM
             platFormType = PlatformType.VC;
             vcontrollerProvider = new HostDataProvider();
             path = locationToInstallOrUninstall;
-            string specialfolderpath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             databasePath = locationToInstallOrUninstall;
 
             if (!Directory.Exists(databasePath))
