@@ -183,31 +183,31 @@ namespace DRAVEVIO.Robotics.RIM.DiskAccess
                     {
                         continue;
                     }
-                    string base_id_version2 = reader.ProductInfo.Id + "_" + reader.ProductInfo.Version;
+                    string rmf_id_version = reader.ProductInfo.Id + "_" + reader.ProductInfo.Version;
                     // A manifest is only usable when the package named in its first media entry
                     // sits next to it.
-                    if (!_prodRmfCache.ContainsKey(base_id_version2) && reader.MediaInfo.MediaContextInfo.Any() &&
+                    if (!_prodRmfCache.ContainsKey(rmf_id_version) && reader.MediaInfo.MediaContextInfo.Any() &&
                         File.Exists(Path.Combine(Path.GetDirectoryName(p), reader.MediaInfo.MediaContextInfo.First().RobotPackageName)))
                     {
                         try
                         {
-                            _prodRmfCache[base_id_version2] = new RmfFileAndReader(p, reader);
-                            Version version2 = new Version(reader.ProductInfo.Version);
+                            _prodRmfCache[rmf_id_version] = new RmfFileAndReader(p, reader);
+                            Version rmfVersion = new Version(reader.ProductInfo.Version);
                             if (reader.ProductInfo.Id == id)
                             {
                                 // With "*" a match must be strictly newer than minVersion, and the
                                 // newest match is returned. For example, with minVersion 6.05, a
                                 // found 6.05 is skipped and 6.06 is returned.
                                 if (reader.ProductInfo.Version == version ||
-                                    (minVersion != null && version == "*" && version2 > minVersion))
+                                    (minVersion != null && version == "*" && rmfVersion > minVersion))
                                 {
-                                    foundVersion = version2;
+                                    foundVersion = rmfVersion;
                                     if (version != "*")
                                     {
-                                        return _prodRmfCache[base_id_version2];
+                                        return _prodRmfCache[rmf_id_version];
                                     }
-                                    newest = _prodRmfCache[base_id_version2];
-                                    minVersion = version2;
+                                    newest = _prodRmfCache[rmf_id_version];
+                                    minVersion = rmfVersion;
                                 }
                             }
                         }
