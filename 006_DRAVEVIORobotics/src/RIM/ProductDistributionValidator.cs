@@ -92,21 +92,21 @@ namespace DRAVEVIO.Robotics.RIM
             throw new InvalidProductDistributionException("Given productDistribution does not have any rpk files");
          }
          OM.MediaInformation mediaInfo = OM.MediaInformation.GetMediaInformation(productManifestPath);
-         IEnumerable<string> packageCountents = mediaInfo.GetPackages(OM.Platform.Common);
+         IEnumerable<string> packageContents = mediaInfo.GetPackages(OM.Platform.Common);
          // Only the first listed package is matched here, as a substring of the full path, and a
          // manifest with no packages skips this check.
-         if ((packageCountents.Count() > 0) && (rpkFiles.Where(f => f.FullName.Contains(packageCountents.First())).Count() == 0))
+         if ((packageContents.Count() > 0) && (rpkFiles.Where(f => f.FullName.Contains(packageContents.First())).Count() == 0))
          {
             throw new InvalidProductDistributionException("Invalid productDistribution, rpk is missing ");
          }
          try
          {
-         Parallel.ForEach(mediaInfo.MediaContextInfo, (miCntxt) =>
+         Parallel.ForEach(mediaInfo.MediaContextInfo, (mediaContext) =>
          {
             // Here the file name must match exactly, with letter case, and each package's digest
             // is then compared with the digest worked out from that file.
             var query = from product in rpkFiles
-                        where product.Name == miCntxt.RobotPackageName
+                        where product.Name == mediaContext.RobotPackageName
                         select product;
 
             //2. Check RPK name if it matches with mic.(Ex: bootserver.rpk)
@@ -115,7 +115,7 @@ namespace DRAVEVIO.Robotics.RIM
                throw new InvalidProductDistributionException("product Distribution is corrupted");
             }
 
-            if (miCntxt.PackageDigest != DS.DSUtility.GetRPKDigest(query.First().FullName))
+            if (mediaContext.PackageDigest != DS.DSUtility.GetRPKDigest(query.First().FullName))
             {
                throw new InvalidProductDistributionException("product Distribution is corrupted");
             }
