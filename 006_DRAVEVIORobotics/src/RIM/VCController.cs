@@ -999,7 +999,7 @@ namespace DRAVEVIO.Robotics.RIM
                 string tempDirectoryName = Path.GetRandomFileName();
                 string intTempPath = Path.Combine(tempPath, tempDirectoryName);
 
-                string tempSysPath = Path.Combine(intTempPath, "system.xml");
+                string tempSysPath = Path.Combine(intTempPath, sysXMLfile);
                 string tempRSFPath = Path.Combine(intTempPath, "controller.rsf");
                 string tempKeyIdPath = Path.Combine(intTempPath, "key.id");
                 string tempProgIdPath = Path.Combine(intTempPath, "program.id");
@@ -1288,7 +1288,7 @@ namespace DRAVEVIO.Robotics.RIM
         {
             // PRODLIST.XML in the internal folder takes precedence, and product.xml under PRODUCTS
             // is read only when it is absent.
-            string productxmlpath = System.IO.Path.Combine(id.Uri, "internal", "PRODLIST.XML");
+            string productxmlpath = System.IO.Path.Combine(id.Uri, internalDir, "PRODLIST.XML");
             string productxmlAttribute = "installPath";
             if (!System.IO.File.Exists(productxmlpath))
             {
