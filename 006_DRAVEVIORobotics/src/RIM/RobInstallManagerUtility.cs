@@ -172,15 +172,15 @@ namespace DRAVEVIO.Robotics.RIM
 
             // Copies the features into a list so the dependency check below can use Contains on
             // the controller's own selection.
-            List<Feature> finalChoosenFeatures = new List<Feature>();
+            List<Feature> controllerFeatures = new List<Feature>();
             foreach (Feature feature in controllerSettings.Features)
             {
-                finalChoosenFeatures.Add(feature);
+                controllerFeatures.Add(feature);
             }
 
             try
             {
-                foreach (Feature feature in finalChoosenFeatures)
+                foreach (Feature feature in controllerFeatures)
                 {
                     // Features are set in the controller's saved order; a failing status either
                     // finds a dependency option fully present in that selection or stops
@@ -191,7 +191,7 @@ namespace DRAVEVIO.Robotics.RIM
                         if (result.Status == SelectionStatus.FoundDependencies)
                         {
                             bool anyRequiredFeatureIsMissing = false;
-                            DependencySelection RequiredDependency = null;
+                            DependencySelection requiredDependency = null;
                             // Picks the first dependency alternative whose features are all in the
                             // controller's selection; if none is fully present, the settings are
                             // rejected.
@@ -200,7 +200,7 @@ namespace DRAVEVIO.Robotics.RIM
                                 anyRequiredFeatureIsMissing = false;
                                 foreach (Feature dependencyFeature in dependencySelection.Selection)
                                 {
-                                    if (!finalChoosenFeatures.Contains(dependencyFeature))
+                                    if (!controllerFeatures.Contains(dependencyFeature))
                                     {
                                         anyRequiredFeatureIsMissing = true;
                                         break;
@@ -209,20 +209,20 @@ namespace DRAVEVIO.Robotics.RIM
 
                                 if (!anyRequiredFeatureIsMissing)
                                 {
-                                    RequiredDependency = dependencySelection;
+                                    requiredDependency = dependencySelection;
                                     anyRequiredFeatureIsMissing = false;
                                     break;
                                 }
                             }
 
-                            if (RequiredDependency == null)
+                            if (requiredDependency == null)
                             {
                                 throw new IncompatibleSettingsException("Dependency Features are Missing: Check Controller settings");
                             }
 
                             // Only the chosen dependency is applied; the SetFeature result for
                             // that call is not checked.
-                            settingsManager.SetFeature(RequiredDependency);
+                            settingsManager.SetFeature(requiredDependency);
                         }
                         else
                         {
