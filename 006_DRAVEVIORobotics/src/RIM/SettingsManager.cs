@@ -854,9 +854,9 @@ namespace DRAVEVIO.Robotics.RIM
                 selectedFeatureValid.Add(new Feature(selectedFeat.FeatureId, selectedFeat.DisplayName, selectedFeat.RobotNumber));
             }
             // first validate dependency
-            foreach (Feature ff in selectedFeatureValid)
+            foreach (Feature feature in selectedFeatureValid)
             {
-                OptionManager.Dependency dep = optionMngrObject.GetDependencyList(ff.FeatureId);
+                OptionManager.Dependency dep = optionMngrObject.GetDependencyList(feature.FeatureId);
                 if (dep != null)
                 {                    
                     // check for AND features fulfill based on featureIdForDep
@@ -866,7 +866,7 @@ namespace DRAVEVIO.Robotics.RIM
                         // selected features needing the same missing id produce two entries.
                         if (!featureIdForDep.Contains(depAndId))
                         {
-                            resultValidator.missingDependencyFeatures.Add(new Feature(depAndId, ff.RobotNumber));
+                            resultValidator.missingDependencyFeatures.Add(new Feature(depAndId, feature.RobotNumber));
                         }
                     }
 
@@ -886,7 +886,7 @@ namespace DRAVEVIO.Robotics.RIM
                         {                            
                             // When no OR alternative is selected, only the first alternative is
                             // reported as missing.
-                            resultValidator.missingDependencyFeatures.Add(new Feature(dep.DependencyORFeatures.FirstOrDefault(), ff.RobotNumber));
+                            resultValidator.missingDependencyFeatures.Add(new Feature(dep.DependencyORFeatures.FirstOrDefault(), feature.RobotNumber));
                         }
                     }
                 }
@@ -899,8 +899,8 @@ namespace DRAVEVIO.Robotics.RIM
                 if (GetFeatureInformation(feature.FeatureId).Classification == FeatureType.System)
                 {
                     // dirty hack to get the conflicts.
-                    IEnumerable<string> confSys = optionMngrObject.GetConflictFeatures(feature.FeatureId, 0);
-                    foreach (string conflictFeature in confSys)
+                    IEnumerable<string> systemConflicts = optionMngrObject.GetConflictFeatures(feature.FeatureId, 0);
+                    foreach (string conflictFeature in systemConflicts)
                     {
                         FeatureInformation conflictFeatureInfo = GetFeatureInformation(conflictFeature);
                         int robotNumber = 1;
