@@ -109,7 +109,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 throw new ControllerAlreadyExistException();
             }
-            string errorMessage = String.Empty;
+            string addinNotALowedForPreparedRW = String.Empty;
             
             // Names are compared case-insensitively with the invariant culture, so the result does
             // not depend on the user's locale.
@@ -134,9 +134,9 @@ namespace DRAVEVIO.Robotics.RIM
                 }
             }
 
-            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable(cSys, out errorMessage)))
+            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable(cSys, out addinNotALowedForPreparedRW)))
             {
-                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(errorMessage);
+                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(addinNotALowedForPreparedRW);
             }
 
             
@@ -304,7 +304,7 @@ namespace DRAVEVIO.Robotics.RIM
             {
                 throw new ControllerAlreadyExistException();
             }
-            string errorMessage = String.Empty;
+            string addinNotALowedForPreparedRW = String.Empty;
 
             foreach (ProductInformation pr in cSys.GetProducts())
             {
@@ -326,9 +326,9 @@ namespace DRAVEVIO.Robotics.RIM
                 }
             }
 
-            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable2(cSys, out errorMessage)))
+            if (!(RobInstallManagerUtility.IsNonDravevioAddinInstallable2(cSys, out addinNotALowedForPreparedRW)))
             {
-                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(errorMessage);
+                throw new NonABBRWAddinPreparedOptionNotSelectedOrLicensedException(addinNotALowedForPreparedRW);
             }
 
 

@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.RIM
             // Collects the controller's licenses, then the merged product list, and finally
             // replays the controller's saved features against them; each step needs the earlier
             // ones loaded.
-            var settingsManager = new SettingsManager(string.Empty);
+            var fmservice = new SettingsManager(string.Empty);
 
             IEnumerable<LicenseInformation> licensesList = null;
             IEnumerable<ProductInformation> productsList = null;
@@ -65,12 +65,12 @@ namespace DRAVEVIO.Robotics.RIM
             // against license limits.
             if (licensesList.Any())
             {
-                settingsManager.AddLicense(licensesList);
+                fmservice.AddLicense(licensesList);
             }
 
             if (additionalLicenses != null)
             {
-                settingsManager.AddLicense(additionalLicenses);
+                fmservice.AddLicense(additionalLicenses);
             }
 
             // When nothing new is requested, the controller's current products are validated as
@@ -109,12 +109,12 @@ namespace DRAVEVIO.Robotics.RIM
 
                     if (keptProducts.Count() != 0)
                     {
-                        settingsManager.AddProduct(keptProducts);
+                        fmservice.AddProduct(keptProducts);
                     }
 
                     if (replacingProducts.Count() != 0)
                     {
-                        settingsManager.AddProduct(replacingProducts);
+                        fmservice.AddProduct(replacingProducts);
                     }
 
                     // Requested products whose type is not installed yet are added one by one
@@ -123,18 +123,18 @@ namespace DRAVEVIO.Robotics.RIM
                     {
                         if (!replacingProducts.Contains(productHasToBeInstalled))
                         {
-                            settingsManager.AddProduct(productHasToBeInstalled);
+                            fmservice.AddProduct(productHasToBeInstalled);
                         }
                     }
                 }
                 else
                 {
-                    settingsManager.AddProduct(productsHasToBeInstalled);
+                    fmservice.AddProduct(productsHasToBeInstalled);
                 }
             }
             else
             {
-                settingsManager.AddProduct(productsList);
+                fmservice.AddProduct(productsList);
             }
 
             // The saved feature selection has to be read after the products are loaded, because
@@ -185,7 +185,7 @@ namespace DRAVEVIO.Robotics.RIM
                     // Features are set in the controller's saved order; a failing status either
                     // finds a dependency option fully present in that selection or stops
                     // validation.
-                    SetFeatureResult result = settingsManager.SetFeature(feature);
+                    SetFeatureResult result = fmservice.SetFeature(feature);
                     if (result.Status != SelectionStatus.SelectionOk)
                     {
                         if (result.Status == SelectionStatus.FoundDependencies)
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.RIM
 
                             // Only the chosen dependency is applied; the SetFeature result for
                             // that call is not checked.
-                            settingsManager.SetFeature(requiredDependency);
+                            fmservice.SetFeature(requiredDependency);
                         }
                         else
                         {

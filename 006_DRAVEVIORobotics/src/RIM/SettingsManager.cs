@@ -109,9 +109,9 @@ namespace DRAVEVIO.Robotics.RIM
 
                 // Licences are loaded straight into the option manager, skipping the name, GUID
                 // and compatibility checks that AddLicense applies.
-                foreach (LicenseInformation license in licensesInfo)
+                foreach (LicenseInformation licenFile in licensesInfo)
                 {
-                    optionMngrObject.LoadLicense(license.LicenseMemoryStream);
+                    optionMngrObject.LoadLicense(licenFile.LicenseMemoryStream);
                 }
             }
             catch (Exception ex)
@@ -409,9 +409,9 @@ namespace DRAVEVIO.Robotics.RIM
                 throw new ProductSettingsException("No license found. Please add the license.");
             }
 
-            foreach (LicenseInformation license in licensesInfo)
+            foreach (LicenseInformation licenFile in licensesInfo)
             {
-                AddLicense(license);
+                AddLicense(licenFile);
             }
         }
 
